@@ -1,0 +1,9 @@
+using UnityEngine;
+public class StartUp : MonoBehaviour {
+    void Start () {
+    }
+    private void Update()
+    {
+       
+    }
+}

@@ -1,0 +1,10 @@
+using MiniJSON;
+using play.place.proto;
+using Com.Dorvivo.Minilegend;
+
+namespace Aether {
+	public static class Auth {
+
+		public const string SERVICE_NAME = "auth";
+	}
+}

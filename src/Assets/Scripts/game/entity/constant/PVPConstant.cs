@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public enum WinType
+{
+    win_opponent = 0,
+	time_attack,
+}
+
+public enum RaceMode
+{
+	STORY = 0,
+    ACTIVITY = 1,
+	PVP = 2,
+	TEST_PVP = 3,
+	TA = 4,
+	TEST_TA = 5,
+}

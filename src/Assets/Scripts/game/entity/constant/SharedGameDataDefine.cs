@@ -1,0 +1,8 @@
+public enum OtherFilterEnum
+{
+    level,
+    type,
+    rare,
+    sys_id,
+    new_parts
+}

@@ -1,0 +1,6 @@
+using Twitchy.UI;
+
+public class PartSellPanel : UIPanelView
+{
+
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class UICyclingList : MonoBehaviour {
+
+	void Start ()
+	{
+	}
+
+	void Update()
+	{
+	}
+}

@@ -1,0 +1,15 @@
+using HutongGames.PlayMaker;
+using Twitchy.Localization;
+using Twitchy.UIPanel;
+
+[ActionCategory("GameUI")]
+public class PartSellAction : CarEditGroupAction {
+
+    protected override void firstPageEntering()
+    {
+        PartSellPanel partSellPanel = (PartSellPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.PartSell);
+        partSellPanel.OnClickBackButton = pageBacked;
+
+        base.firstPageEntering();
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UnitDevelop : MonoBehaviour{
+	void Start (){
+	}
+	
+	void Update () {
+	}
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityEngine.UI;
+using HutongGames.PlayMaker;
+
+[HutongGames.PlayMaker.ActionCategory("GameUI")]
+public class ShellColorEditorAction : ShellEditorMiniGroupAction
+{
+	protected void moveToShellColorEditorPage()
+	{
+		var panasShellColorEditorPanel = (ShellEditorPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.ShellEditor);
+		
+		panasShellColorEditorPanel.OnClickPanelButton = (_btnIdx) => changeGroupAction(_btnIdx, ChangePanelSubmission.ChangeActionFlag.Default);
+		panasShellColorEditorPanel.OnClickBackButton = pageBacked;
+		panasShellColorEditorPanel.OnColorPicked = handleOnColorPicked;
+
+		panasShellColorEditorPanel.SetStartingState(CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.color);
+	}
+
+	protected override void firstPageEntering()
+	{
+		moveToShellColorEditorPage();
+
+		base.firstPageEntering();
+	}
+	
+	protected void handleOnColorPicked(Color _color)
+	{
+		newColor = _color;
+		CarRoomController.Instance.CustomModelCar.SetBodyColor(_color);
+	}
+}
