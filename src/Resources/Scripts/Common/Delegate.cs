@@ -16,6 +16,11 @@ public class Delegate
     public delegate void VoidDelegate();
 
     // ----- PUBLIC STATIC METHOD AREA S -----
+    public static bool Exists(System.Delegate anyDelegate)
+    {
+        return anyDelegate != null;
+    }
+
     public static void SafeCall(VoidDelegate voidDelegate)
     {
         if (voidDelegate != null)

@@ -1,0 +1,17 @@
+/// <summary>
+/// The global Delegate library, under the namespaces whose callers reach it by that name
+/// </summary>
+namespace Twitchy
+{
+    public class Delegate : global::Delegate
+    {
+    }
+}
+
+namespace ListScrollerCollections
+{
+    // Its files import System inside the namespace, so Delegate would be System.Delegate.
+    public class Delegate : global::Delegate
+    {
+    }
+}
