@@ -94,7 +94,8 @@ namespace UnityEngine
 				return copy;
 			}
 			if (type.IsValueType) return value;
-			if (type.IsSerializable && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			// PlayMaker's actions are copied with their machine, [Serializable] or not.
+			if ((type.IsSerializable || type.IsSubclassOf(typeof(HutongGames.PlayMaker.FsmStateAction))) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
 				var copy = Activator.CreateInstance(type, true);
 				foreach (var f in SerializedFields(type)) f.SetValue(copy, Convert(f.GetValue(value), map, depth + 1));

@@ -8,7 +8,8 @@
 //     "children": [ { ...the same... } ] }
 //
 // A field value is a JSON value of the field's type: a number, string, bool, enum name, [x,y(,z,w)] for a
-// vector or colour, a list, or an object for a [Serializable] class. A reference to an object of the same
+// vector or colour, a list, or an object for a [Serializable] class ({ "type": "ClassName", "fields": { ... } }
+// where the field's type is abstract, e.g. a PlayMaker action). A reference to an object of the same
 // prefab is { "ref": "Child/Path" } (the empty path is the root), with "component": "ClassName" for a
 // component of it; { "asset": "Resources/path" } is a Resources.Load; { "sprite": "name" } is a blank sprite.
 using System;
@@ -151,6 +152,7 @@ namespace UnityEngine
 			}
 			if (value is JObject obj && !type.IsPrimitive)
 			{
+				if (type.IsAbstract && obj["type"] != null) { type = FindType((string)obj["type"]); obj = obj["fields"] as JObject ?? new JObject(); }
 				var target = Activator.CreateInstance(type, true);
 				foreach (var p in obj.Properties()) SetMember(target, p.Name, p.Value, root);
 				return target;
