@@ -7,9 +7,7 @@ namespace HutongGames.PlayMaker
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ActionCategoryAttribute : Attribute
 	{
-		readonly string category;
-		public ActionCategoryAttribute(string category) { this.category = category; }
-		public string Category { get { return category; } }
+		public ActionCategoryAttribute(string category) { }
 	}
 
 	public enum UIHint { Variable, FsmEvent, Description, Tag }
@@ -17,9 +15,7 @@ namespace HutongGames.PlayMaker
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class UIHintAttribute : Attribute
 	{
-		readonly UIHint hint;
-		public UIHintAttribute(UIHint hint) { this.hint = hint; }
-		public UIHint Hint { get { return hint; } }
+		public UIHintAttribute(UIHint hint) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

@@ -6,14 +6,16 @@
 //
 // In a prefab (see stubs/UnityEngine/Prefab.cs) it is the component's "Fsm" field:
 //   { "type": "PlayMakerFSM", "fields": { "Fsm": {
-//       "Name": "UI", "StartState": "Init",
+//       "Name": "UI", "StartState": "Title",
 //       "Variables": { "StringVariables": [ { "Name": "stageIDSelected", "Value": "" } ],
 //                      "IntVariables": [...], "BoolVariables": [...], "ObjectVariables": [...] },
-//       "GlobalTransitions": [ { "EventName": "RESTART", "ToState": "Init" } ],
-//       "States": [ { "Name": "Init",
-//                     "Actions": [ { "type": "TitlePanelAction", "fields": { "back": { "Name": "BACK" },
-//                                    "selectedCarID": { "Name": "selectedCarID" }, "title": "..." } } ],
-//                     "Transitions": [ { "EventName": "FINISHED", "ToState": "Main" } ] }, ... ] } } }
+//       "GlobalTransitions": [ { "EventName": "RESTART", "ToState": "Title" } ],
+//       "States": [ { "Name": "Title",
+//                     "Actions": [ { "type": "TitlePanelAction", "fields": { "tapStart": { "Name": "START" },
+//                                    "isHasBackBtn": false } } ],
+//                     "Transitions": [ { "EventName": "START", "ToState": "Main" } ] },
+//                   { "Name": "Main", "Actions": [ { "type": "MainPageAction", "fields": {
+//                                    "avatarId": { "Name": "avatarId" } } } ], "Transitions": [...] }, ... ] } } }
 // An action is { "type": "ClassName" (full name if in a namespace), "fields": { its fields by name } }.
 // An FsmEvent field is { "Name": "EVENT" }; a variable field is { "Value": v } for a value of its own, or
 // { "Name": "var" } for the machine's variable of that name (declared in Variables, or by its first use).
@@ -29,7 +31,8 @@
 // a state without actions) the event FINISHED is sent. Event(name) takes the active state's transition for
 // the name, else the global one, else does nothing: OnExit of each action of the state, then the new state
 // is entered (the same state again, too). An event sent while a state is being entered is taken after the
-// OnEnter that sent it, and the state's later actions are not entered; an event sent during OnExit is dropped.
+// OnEnter that sent it, and the state's later actions are not entered; an event sent during OnExit is dropped;
+// a chain of more than 1000 transitions at once is stopped. An event before the machine starts is dropped.
 // Instantiate copies the machine with its actions; Reset() is for the editor and is not called.
 using System;
 using System.Linq;
@@ -41,7 +44,8 @@ namespace HutongGames.PlayMaker
 	[Serializable]
 	public class Fsm
 	{
-		public const string FinishedEvent = "FINISHED";
+		const string FinishedEvent = "FINISHED";
+		const int MaxSwitches = 1000;
 
 		[SerializeField] string name = "FSM";
 		[SerializeField] string startState = "";
@@ -62,7 +66,6 @@ namespace HutongGames.PlayMaker
 
 		public PlayMakerFSM Owner { get { return owner; } internal set { owner = value; } }
 		public GameObject GameObject { get { return owner != null ? owner.gameObject : null; } }
-		public bool Started { get { return started; } }
 		public FsmState ActiveState { get { return activeState; } }
 		public string ActiveStateName { get { return activeState != null ? activeState.Name : ""; } }
 		public FsmState PreviousActiveState { get { return previousActiveState; } }
@@ -137,10 +140,16 @@ namespace HutongGames.PlayMaker
 		void SwitchTo(FsmState to)
 		{
 			switching = true;
+			int switches = 0;
 			try
 			{
 				while (to != null)
 				{
+					if (++switches > MaxSwitches)
+					{
+						Debug.LogError("Fsm " + name + ": more than " + MaxSwitches + " transitions at once, stopped in " + activeState.Name);
+						break;
+					}
 					if (activeState != null)
 					{
 						foreach (var action in activeState.Actions) action.OnExit();
@@ -163,6 +172,7 @@ namespace HutongGames.PlayMaker
 
 		void Enter(FsmState state)
 		{
+			if (state.Fsm != this || state.Actions.Any(a => a.State != state)) Prepare(state);
 			state.finishedSent = false;
 			foreach (var action in state.Actions) action.Finished = false;
 			entering = true;

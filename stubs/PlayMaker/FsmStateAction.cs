@@ -5,8 +5,8 @@ namespace HutongGames.PlayMaker
 	{
 		// The machine and state that run this action (set when the machine starts).
 		public Fsm Fsm { get; internal set; }
-		public FsmState State { get; internal set; }
-		public bool Finished { get; internal set; }
+		internal FsmState State { get; set; }
+		internal bool Finished { get; set; }
 
 		// Sets the fields' defaults in PlayMaker's editor; not called at run time.
 		public virtual void Reset() { }

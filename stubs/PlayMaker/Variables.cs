@@ -14,8 +14,6 @@ namespace HutongGames.PlayMaker
 		[SerializeField] string name = "";
 
 		public string Name { get { return name; } set { name = value ?? ""; } }
-
-		public override string ToString() { return name; }
 	}
 
 	[Serializable]
@@ -25,7 +23,6 @@ namespace HutongGames.PlayMaker
 
 		public string Value { get { return value ?? ""; } set { this.value = value; } }
 
-		public static implicit operator FsmString(string value) { return new FsmString { value = value }; }
 		public override string ToString() { return Value; }
 	}
 
@@ -47,7 +44,6 @@ namespace HutongGames.PlayMaker
 
 		public bool Value { get { return value; } set { this.value = value; } }
 
-		public static implicit operator FsmBool(bool value) { return new FsmBool { value = value }; }
 		public override string ToString() { return value.ToString(); }
 	}
 
@@ -58,7 +54,6 @@ namespace HutongGames.PlayMaker
 
 		public UnityEngine.Object Value { get { return value; } set { this.value = value; } }
 
-		public static implicit operator FsmObject(UnityEngine.Object value) { return new FsmObject { value = value }; }
 		public override string ToString() { return value == null ? "None" : value.ToString(); }
 	}
 
@@ -112,8 +107,6 @@ namespace HutongGames.PlayMaker
 		public FsmEvent(string name) { this.name = name ?? ""; }
 
 		public string Name { get { return name; } set { name = value ?? ""; } }
-
-		public override string ToString() { return name; }
 	}
 
 	// Where Fsm.Event(target, event) sends the event: this machine, the machines of a game object (the
