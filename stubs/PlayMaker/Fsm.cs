@@ -64,8 +64,8 @@ namespace HutongGames.PlayMaker
 		public FsmTransition[] GlobalTransitions { get { return globalTransitions; } set { globalTransitions = value ?? new FsmTransition[0]; } }
 		public FsmVariables Variables { get { return variables; } set { variables = value ?? new FsmVariables(); } }
 
-		public PlayMakerFSM Owner { get { return owner; } internal set { owner = value; } }
-		public GameObject GameObject { get { return owner != null ? owner.gameObject : null; } }
+		internal PlayMakerFSM Owner { get { return owner; } set { owner = value; } }
+		GameObject GameObject { get { return owner != null ? owner.gameObject : null; } }
 		public FsmState ActiveState { get { return activeState; } }
 		public string ActiveStateName { get { return activeState != null ? activeState.Name : ""; } }
 		public FsmState PreviousActiveState { get { return previousActiveState; } }
@@ -86,11 +86,6 @@ namespace HutongGames.PlayMaker
 			foreach (var state in states) Prepare(state);
 			var first = GetState(startState) ?? states.FirstOrDefault();
 			if (first != null) SwitchTo(first);
-		}
-
-		public void Event(FsmEvent fsmEvent)
-		{
-			if (fsmEvent != null) Event(fsmEvent.Name);
 		}
 
 		public void Event(FsmEventTarget eventTarget, FsmEvent fsmEvent)
