@@ -1,0 +1,51 @@
+// Stand-in for UnityEngine.EventSystems: UIBehaviour, the EventSystem, pointer event data and the pointer handler interfaces.
+// Pointer events are not raised by input here: a handler's method is called by whoever delivers the event.
+namespace UnityEngine.EventSystems
+{
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+		protected virtual void OnEnable() { }
+		protected virtual void OnDisable() { }
+		protected virtual void OnRectTransformDimensionsChange() { }
+
+		public virtual bool IsActive() { return isActiveAndEnabled; }
+	}
+
+	public class EventSystem : UIBehaviour
+	{
+		// The most recently enabled EventSystem, as in Unity.
+		public static EventSystem current { get; set; }
+
+		[SerializeField] int m_DragThreshold = 10;
+		public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
+		internal GameObject selected;
+
+		protected override void OnEnable() { base.OnEnable(); current = this; }
+		protected override void OnDisable() { if (current == this) current = null; base.OnDisable(); }
+	}
+
+	public class BaseEventData
+	{
+		protected readonly EventSystem m_EventSystem;
+		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+		public Vector2 position { get; set; }
+		public Vector2 delta { get; set; }
+	}
+
+	public interface IEventSystemHandler { }
+	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+	public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
+}
