@@ -7,9 +7,7 @@ namespace UnityEngine
 	[Flags]
 	public enum DrivenTransformProperties
 	{
-		None = 0,
-		AnchorMinX = 1 << 1, AnchorMinY = 1 << 2, AnchorMaxX = 1 << 3, AnchorMaxY = 1 << 4,
-		SizeDeltaX = 1 << 10, SizeDeltaY = 1 << 11,
+		AnchorMaxX = 1024, AnchorMaxY = 2048, SizeDeltaX = 4096, SizeDeltaY = 8192,
 	}
 
 	// Records which rect properties a component drives; the editor greys them out, nothing else reads them.

@@ -14,7 +14,7 @@ namespace UnityEngine.EventSystems
 	public class EventSystem : UIBehaviour
 	{
 		// The most recently enabled EventSystem, as in Unity.
-		public static EventSystem current { get; set; }
+		public static EventSystem current { get; private set; }
 
 		[SerializeField] int m_DragThreshold = 10;
 		public int pixelDragThreshold { get { return m_DragThreshold; } set { m_DragThreshold = value; } }
@@ -24,15 +24,10 @@ namespace UnityEngine.EventSystems
 		protected override void OnDisable() { if (current == this) current = null; base.OnDisable(); }
 	}
 
-	public class BaseEventData
+	// What a pointer handler is told: where the pointer is and how far it moved since the last event.
+	public class PointerEventData
 	{
-		protected readonly EventSystem m_EventSystem;
-		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-	}
-
-	public class PointerEventData : BaseEventData
-	{
-		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+		public PointerEventData(EventSystem eventSystem) { }
 
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
@@ -44,7 +39,6 @@ namespace UnityEngine.EventSystems
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 	public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }

@@ -14,7 +14,6 @@ namespace UnityEngine.UI
 
 		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
 		public virtual Material materialForRendering { get { return material; } }
-		public virtual Texture mainTexture { get { return null; } }
 	}
 
 	public class Image : Graphic
@@ -22,7 +21,6 @@ namespace UnityEngine.UI
 		[SerializeField] Sprite m_Sprite;
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-		public override Texture mainTexture { get { return m_Sprite == null ? null : m_Sprite.texture; } }
 
 		// Sizes the rect to the sprite's pixel size, as Unity does.
 		public void SetNativeSize()
@@ -38,7 +36,6 @@ namespace UnityEngine.UI
 		[SerializeField] Texture m_Texture;
 
 		public Texture texture { get { return m_Texture; } set { m_Texture = value; } }
-		public override Texture mainTexture { get { return m_Texture; } }
 	}
 
 	public class Text : Graphic

@@ -24,10 +24,7 @@ namespace UnityEngine.UI
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
-
-		public virtual bool IsInteractable() { return m_Interactable; }
+		public Image image { get { return m_TargetGraphic as Image; } }
 
 		// Makes this the current event system's selected object.
 		public virtual void Select() { if (EventSystem.current != null) EventSystem.current.selected = gameObject; }
@@ -38,7 +35,7 @@ namespace UnityEngine.UI
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+		public ButtonClickedEvent onClick { get { return m_OnClick; } }
 	}
 
 	public class Toggle : Selectable
@@ -72,9 +69,8 @@ namespace UnityEngine.UI
 
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
-		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
 		public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
-		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public SliderEvent onValueChanged { get { return m_OnValueChanged; } }
 
 		// Clamps to the range (and rounds for whole numbers); raises onValueChanged when the value changes.
 		protected virtual void Set(float input, bool sendCallback)
@@ -98,9 +94,9 @@ namespace UnityEngine.UI
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		public OnValidateInput onValidateInput { get; set; }
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public OnChangeEvent onValueChange { get { return onValueChanged; } set { onValueChanged = value; } }
+		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } }
+		// The old name of onValueChanged, which is what src uses.
+		public OnChangeEvent onValueChange { get { return m_OnValueChanged; } }
 
 		// Each character passes onValidateInput (a 0 drops it); a changed text raises onValueChanged.
 		public string text
@@ -134,7 +130,7 @@ namespace UnityEngine.UI
 		Vector2 prevPosition, prevSize;
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } }
 
 		// As in Unity: after the frame's updates, a content that moved or resized raises onValueChanged
 		// with the scroll position (0..1 on each axis, 0 at the content's left/bottom edge).
