@@ -26,6 +26,9 @@ namespace UnityEngine.UI
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
 		public Image image { get { return m_TargetGraphic as Image; } }
 
+		// As in Unity: with no target graphic set, the selectable takes the graphic on its own object.
+		protected virtual void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); }
+
 		// Makes this the current event system's selected object.
 		public virtual void Select() { if (EventSystem.current != null) EventSystem.current.selected = gameObject; }
 	}
