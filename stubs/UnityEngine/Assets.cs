@@ -12,11 +12,11 @@ namespace UnityEngine
 	public partial class Material : Object
 	{
 		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; name = source.name; }
+		public Material(Material source) { shader = source.shader; CopyPropertiesFromMaterial(source); name = source.name; }
 		internal Material() { }
 		public Shader shader { get; set; }
-		public Color color { get; set; } = Color.white;
-		public Texture mainTexture { get; set; }
+		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 	}
 
 	public partial class Texture : Object

@@ -10,7 +10,9 @@
 // A field value is a JSON value of the field's type: a number, string, bool, enum name, [x,y(,z,w)] for a
 // vector or colour, a list, or an object for a [Serializable] class. A reference to an object of the same
 // prefab is { "ref": "Child/Path" } (the empty path is the root), with "component": "ClassName" for a
-// component of it; { "asset": "Resources/path" } is a Resources.Load; { "sprite": "name" } is a blank sprite.
+// component of it; { "asset": "Resources/path" } is a Resources.Load; { "sprite": "name" } is a blank sprite;
+// { "clip": "name", "length": seconds } is a blank audio clip.
+// A ScriptableObject asset (<path>.asset) is { "type": "ClassName", "fields": { "field": value, ... } }.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,10 +34,26 @@ namespace UnityEngine
 				var prefab = LoadPrefab(path);
 				if (prefab != null) result = type.IsAssignableFrom(typeof(GameObject)) ? (Object)prefab : prefab.GetComponent(type);
 			}
+			if (result == null && (typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAssignableFrom(typeof(ScriptableObject))))
+			{
+				var file = FindFile(path, ".asset");
+				if (file != null) result = ScriptableObject.Read(JObject.Parse(File.ReadAllText(file)));
+				if (result != null && !type.IsInstanceOfType(result)) result = null;
+			}
+			else if (type == typeof(AudioClip))
+			{
+				var file = FindFile(path, ".wav", ".ogg", ".mp3");
+				if (file != null) result = new AudioClip(Path.GetFileNameWithoutExtension(file), 0f);
+			}
 			else if (type == typeof(Sprite) || type == typeof(Texture2D) || type == typeof(Texture))
 			{
 				var file = FindFile(path, ".png", ".jpg");
-				if (file != null) result = type == typeof(Sprite) ? (Object)Sprite.Create(new Texture2D(0, 0) { name = Path.GetFileNameWithoutExtension(file) }, Rect.zero, Vector2.zero) : new Texture2D(0, 0);
+				if (file != null)
+				{
+					var texture = new Texture2D(0, 0) { name = Path.GetFileNameWithoutExtension(file) };
+					texture.LoadImage(File.ReadAllBytes(file));
+					result = type == typeof(Sprite) ? (Object)Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f)) : texture;
+				}
 			}
 		}
 
@@ -55,18 +73,20 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
-		public static Type FindType(string name)
+		public static Type FindType(string name) { return FindType(name, typeof(Component)); }
+		// The type of that full name, or of that short name among the subclasses of the base type.
+		public static Type FindType(string name, Type baseType)
 		{
-			if (types.TryGetValue(name, out var t)) return t;
+			if (types.TryGetValue(baseType.Name + ":" + name, out var t)) return t;
 			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
 			{
 				Type[] all;
 				try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types.Where(x => x != null).ToArray(); }
-				t = all.FirstOrDefault(x => x.FullName == name) ?? all.FirstOrDefault(x => x.Name == name && typeof(Component).IsAssignableFrom(x));
+				t = all.FirstOrDefault(x => x.FullName == name) ?? all.FirstOrDefault(x => x.Name == name && baseType.IsAssignableFrom(x));
 				if (t != null) break;
 			}
-			if (t == null) throw new ArgumentException("Prefab: no component type " + name);
-			return types[name] = t;
+			if (t == null) throw new ArgumentException("Prefab: no " + baseType.Name + " type " + name);
+			return types[baseType.Name + ":" + name] = t;
 		}
 
 		// Builds the tree as an asset: it is not in the scene, and no message reaches it.
@@ -106,7 +126,7 @@ namespace UnityEngine
 			return go;
 		}
 
-		static void SetMember(object target, string name, JToken value, GameObject root)
+		internal static void SetMember(object target, string name, JToken value, GameObject root)
 		{
 			var type = target.GetType();
 			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -163,6 +183,7 @@ namespace UnityEngine
 			var obj = (JObject)value;
 			if (obj["asset"] != null) return Resources.Load((string)obj["asset"], type);
 			if (obj["sprite"] != null) return Sprite.Create(new Texture2D(0, 0) { name = (string)obj["sprite"] }, Rect.zero, Vector2.zero);
+			if (obj["clip"] != null) return new AudioClip((string)obj["clip"], (float?)obj["length"] ?? 0f);
 			var path = (string)obj["ref"];
 			var t = string.IsNullOrEmpty(path) ? root.transform : root.transform.Find(path);
 			if (t == null) throw new ArgumentException("Prefab: no object " + path + " under " + root.name);

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.Rendering;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using System;
 using System.IO;

@@ -1,0 +1,144 @@
+// Stand-in for UnityEngine's WWW: real HTTP through HttpClient, and file:// reads. A WWW is a yield instruction
+// (`yield return www` waits until it is done). The answer is handed to the player loop's thread and the WWW
+// becomes done at the start of a frame, so nothing of the game runs on HttpClient's threads. Only the loopback
+// host (127.0.0.1 / localhost) is reached; any other host fails as on a device without a connection.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+
+namespace UnityEngine
+{
+	public partial class WWW : CustomYieldInstruction, IDisposable
+	{
+		static readonly HttpClient client = new HttpClient();
+		readonly CancellationTokenSource cancel = new CancellationTokenSource();
+		byte[] data;
+		Texture2D textureValue;
+		AssetBundle bundleValue;
+		volatile bool done;
+
+		public WWW(string url) : this(url, null, null) { }
+		public WWW(string url, byte[] postData) : this(url, postData, null) { }
+		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			this.url = url;
+			responseHeaders = new Dictionary<string, string>();
+			if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) ReadFile();
+			else Send(postData, headers);
+		}
+
+		// Unity keeps downloaded bundles in a cache by version; here every call downloads.
+		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
+		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? ""); }
+		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s ?? ""); }
+
+		public string url { get; private set; }
+		public bool isDone { get { return done; } }
+		public float progress { get { return done ? 1f : 0f; } }
+		public float uploadProgress { get { return done ? 1f : 0f; } }
+		public string error { get; private set; }
+		public Dictionary<string, string> responseHeaders { get; private set; }
+		public int bytesDownloaded { get { return data == null ? 0 : data.Length; } }
+		public override bool keepWaiting { get { return !done; } }
+
+		public byte[] bytes { get { return data ?? new byte[0]; } }
+		public string text { get { return data == null ? "" : new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF'); } }
+
+		// The image in the answer; a texture of 8x8 when the answer is not a PNG, as Unity's question-mark image.
+		public Texture2D texture
+		{
+			get
+			{
+				if (textureValue == null && done)
+				{
+					textureValue = new Texture2D(8, 8) { name = Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath) };
+					if (data != null) textureValue.LoadImage(data);
+				}
+				return textureValue;
+			}
+		}
+		public Texture2D textureNonReadable { get { return texture; } }
+
+		public AssetBundle assetBundle
+		{
+			get
+			{
+				if (bundleValue == null && done && error == null && data != null)
+				{
+					bundleValue = AssetBundle.LoadFromMemory(data);
+					if (bundleValue != null) bundleValue.name = Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath);
+				}
+				return bundleValue;
+			}
+		}
+
+		void ReadFile()
+		{
+			var path = Uri.UnescapeDataString(url.Substring("file://".Length));
+			if (File.Exists(path)) data = File.ReadAllBytes(path);
+			else error = "Couldn't open file " + path;
+			done = true;
+		}
+
+		void Send(byte[] postData, Dictionary<string, string> headers)
+		{
+			Uri uri;
+			if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
+			{
+				error = "<url> malformed";
+				done = true;
+				return;
+			}
+			if (!uri.IsLoopback)
+			{
+				error = "Cannot resolve destination host";
+				done = true;
+				return;
+			}
+			var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
+			string contentType = "application/x-www-form-urlencoded";
+			if (headers != null)
+				foreach (var h in headers)
+				{
+					if (string.Equals(h.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)) contentType = h.Value;
+					else request.Headers.TryAddWithoutValidation(h.Key, h.Value);
+				}
+			if (postData != null)
+			{
+				request.Content = new ByteArrayContent(postData);
+				request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+			}
+			client.SendAsync(request, cancel.Token).ContinueWith(async t =>
+			{
+				string err = null; byte[] body = null;
+				var received = new Dictionary<string, string>();
+				try
+				{
+					var response = t.Result;
+					body = await response.Content.ReadAsByteArrayAsync();
+					foreach (var h in response.Headers.Concat(response.Content.Headers)) received[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
+					received["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
+					if ((int)response.StatusCode >= 400) err = (int)response.StatusCode + " " + response.ReasonPhrase;
+				}
+				catch (AggregateException e) { err = e.InnerException is System.Threading.Tasks.TaskCanceledException ? "Request aborted" : "Cannot connect to destination host"; }
+				catch (Exception) { err = "Cannot connect to destination host"; }
+				PlayerLoop.Post(() =>
+				{
+					data = body; error = err; responseHeaders = received;
+					done = true;
+				});
+			});
+		}
+
+		// Stops a download that has not finished; it then ends with an error.
+		public void Dispose()
+		{
+			if (!done) { cancel.Cancel(); }
+		}
+	}
+}
