@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
 using Twitchy.Localization;
-using Twitchy.Popup;
-using Twitchy.ResourcesManagement;
 using UnityEngine;
 
 [ActionCategory("GameUI")]

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
-using Twitchy.Car;
 using Twitchy.Localization;
-using Twitchy.ResourcesManagement;
 using UnityEngine;
 
 [ActionCategory("GameUI")]

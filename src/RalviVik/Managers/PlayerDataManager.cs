@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using MiniJSON;
-using TouchScript.Gestures.TransformGestures;
 using UnityEngine;
 
 public class PlayerDataManager : MonoBehaviour {

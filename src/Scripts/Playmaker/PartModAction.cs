@@ -1,8 +1,6 @@
 using System;
 using UnityEngine.Events;
 using HutongGames.PlayMaker;
-using Twitchy.JSON;
-using Twitchy.UIPanel;
 using Twitchy.Localization;
 
 [ActionCategory("GameUI")]

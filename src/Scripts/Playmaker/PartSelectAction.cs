@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Twitchy.UIPanel;
 using HutongGames.PlayMaker;
 using Twitchy.Localization;
 

@@ -1,6 +1,5 @@
 using HutongGames.PlayMaker;
 using Twitchy.Localization;
-using Twitchy.UIPanel;
 
 [ActionCategory("GameUI")]
 public class PartSellAction : CarEditGroupAction {

@@ -1,7 +1,6 @@
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine;
-using DG.Tweening;
 using Twitchy;
 
 public class MenuPanelView : MonoBehaviour

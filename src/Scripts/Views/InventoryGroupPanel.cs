@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Twitchy.Localization;
 
 using Twitchy.Animation;
-using Twitchy.Extension;
 
 public class InventoryGroupPanel : UIPanelView
 {

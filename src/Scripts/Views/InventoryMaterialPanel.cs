@@ -3,18 +3,13 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using UnityEngine.UI;
-using DG.Tweening;
 
 
 
 
-using Twitchy.Word;
 using Twitchy.Localization;
-using Twitchy.Logger;
-using Anima2D;
 
 using Twitchy.Animation;
-using Twitchy.Extension;
 
 public class InventoryMaterialPanel : UIPanelView
 {

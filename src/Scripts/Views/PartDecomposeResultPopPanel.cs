@@ -4,11 +4,8 @@ using UnityEngine;
 
 using UnityEngine.UI;
 
-using DG.Tweening;
 
 using Twitchy.Localization;
-using Twitchy.Extension;
-using Twitchy.Word;
 
 public class PartDecomposeResultPopPanel : PopPanel
 {

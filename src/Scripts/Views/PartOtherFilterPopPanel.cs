@@ -3,12 +3,9 @@ using UnityEngine;
 
 using UnityEngine.UI;
 
-using DG.Tweening;
 
-using Twitchy.Item;
 
 using Twitchy.Animation;
-using Twitchy.Extension;
 
 public class PartOtherFilterPopPanel : PopPanel
 {

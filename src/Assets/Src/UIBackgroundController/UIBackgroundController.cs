@@ -4,7 +4,6 @@ using TouchScript.Gestures;
 using Twitchy;
 using Twitchy.UI;
 using TouchScript;
-using DG.Tweening;
 
 public class UIBackgroundController : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Twitchy;
-using Twitchy.GUI;
 using UnityEngine;
 using UnityEngine.Purchasing;
 

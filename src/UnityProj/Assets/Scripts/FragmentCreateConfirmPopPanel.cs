@@ -1,6 +1,5 @@
 using System;
 using Twitchy;
-using Twitchy.Pool;
 using Twitchy.Localization;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Twitchy;
 using Twitchy.UI;
-using Twitchy.Pool;
 
 
 public class TimeAttackResultContent : MonoBehaviour

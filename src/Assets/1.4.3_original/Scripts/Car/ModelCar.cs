@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using TouchScript.Examples.Tap;
-using DG.Tweening;
 
 public class ModelCar : MonoBehaviour {
 

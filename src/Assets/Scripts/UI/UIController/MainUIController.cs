@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Delegate;
+using static Delegate;
 using Facebook.Unity;
 using HutongGames.PlayMaker;
 using Newtonsoft.Json;

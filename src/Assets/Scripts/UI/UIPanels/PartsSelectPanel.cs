@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
-using DragonSoundSpace;
 using Twitchy;
 using Twitchy.Localization;
 using Twitchy.UI;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Twitchy;
-using DG.Tweening;
 using Com.Dorvivo.Minilegend;
 using Google.Protobuf.Collections;
 

@@ -3,11 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using SimpleJSON;
 using Facebook.Unity;
 using UnityEngine.SceneManagement;
-using TwitchyCommon;
-using DG.Tweening;
 using Twitchy;
 using Twitchy.Localization;
 

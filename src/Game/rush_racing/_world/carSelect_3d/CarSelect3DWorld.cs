@@ -9,8 +9,6 @@ using Twitchy.Animation;
 
 using TouchScript;
 using TouchScript.Gestures;
-using TouchScript.Gestures.Simple;
-using TouchScript.Hit;
 
 
 public class CarSelect3DWorld : UIWorld<CarSelect3DWorld> {

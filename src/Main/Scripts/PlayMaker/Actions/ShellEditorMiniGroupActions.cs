@@ -1,8 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Core.PathCore;
-using DG.Tweening.Plugins.Options;
 using HutongGames.PlayMaker;
 using Twitchy;
 using Twitchy.Localization;

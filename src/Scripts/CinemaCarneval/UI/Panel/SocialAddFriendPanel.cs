@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using CompareAndTest.Scripts;
-using TriInspectorMVP;
 using Twitchy;
 using Twitchy.Localization;
-using Twitchy.Localization.Extension;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using CompareAndTest.Scripts;
-using DG.Tweening.Plugins;
-using TriInspectorMVP;
 using Twitchy;
 using Twitchy.Localization;
-using Twitchy.Localization.Extension;
 using UnityEngine;
 using UnityEngine.UI;
 

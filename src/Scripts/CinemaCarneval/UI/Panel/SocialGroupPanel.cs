@@ -1,7 +1,4 @@
 using System;
-using EnumData;
-using Twitchy.Localization.Extension;
-using TriInspectorMVP;
 using Twitchy.Localization;
 
 public class SocialGroupPanel : UIPanelView

@@ -1,7 +1,5 @@
-using TriInspectorMVP;
 using System;
 using Twitchy;
-using Twitchy.Localization.Extension;
 using Twitchy.Localization;
 using UnityEngine.UI;
 using UnityEngine;

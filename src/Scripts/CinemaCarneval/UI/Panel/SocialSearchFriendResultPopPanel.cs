@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TriInspectorMVP;
-using Twitchy.Localization.Extension;
 using UnityEngine;
-using Util;
 
 public class SocialSearchFriendResultPopPanel : UIPanelView
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ICSharpCode.SharpZipLib.Zip;
 using Google.Protobuf;
 
 public class MaterialRef

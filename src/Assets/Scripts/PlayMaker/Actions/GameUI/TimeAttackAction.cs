@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using HutongGames.PlayMaker;
 using Twitchy.Localization;
 using UnityEngine;

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using HutongGames.PlayMaker;
-using DG.Tweening;
 using Twitchy;
 using Twitchy.Localization;
 using Twitchy.Iterators;
-using Orienteering;
 
-using UnitySocialGifts.Requests;
 
 [ActionCategory("GameUI")]
 public class CarEditGroupAction : WDGroupedAction

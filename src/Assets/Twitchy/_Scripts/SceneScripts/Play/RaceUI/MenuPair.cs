@@ -5,7 +5,6 @@ using System.Collections;
 using UnityEngine;
 
 using Twitchy.Localization;
-using DG.Tweening;
 
 public class MenuPair : MonoBehaviour
 {

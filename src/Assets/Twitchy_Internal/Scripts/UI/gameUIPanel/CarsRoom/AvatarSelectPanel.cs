@@ -1,5 +1,4 @@
 using UnityEngine;
-using ListScrollerSpace;
 using System.Collections.Generic;
 using Twitchy;
 using Twitchy.UI;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Facebook.Unity;
-using SpriteTrim;
 
 public class ItemListPopup : AdvancePopup
 {

@@ -1,9 +1,6 @@
 using System;
 
 using UnityEngine;
-using DG.Tweening;
-using Twitchy.Effects;
-using Twitchy.ObjHandler;
 
 public class PopPanel : UIPanelView
 {

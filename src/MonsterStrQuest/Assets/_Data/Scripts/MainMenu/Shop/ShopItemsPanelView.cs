@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Twitchy;
 using Twitchy.Localization;
-using Twitchy.Loading;
 using UnityEngine;
 using UnityEngine.UI;
 

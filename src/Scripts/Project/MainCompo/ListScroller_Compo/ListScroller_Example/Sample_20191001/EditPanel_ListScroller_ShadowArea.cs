@@ -1,7 +1,6 @@
 using UnityEngine;
 using Twitchy.Math;
 using UnityEngine.UI;
-using DG.Tweening;
 using ListScrollerCollections;
 
 

@@ -3,7 +3,6 @@ using Twitchy.Math;
 
 
 using UnityEngine.UI;
-using DG.Tweening;
 using ListScrollerCollections;
 
 public class ListScroller_Example_CustomArea_Visibility : ListScroller_CustomAreaBehaviour

@@ -4,7 +4,6 @@ using Twitchy.Math;
 
 
 using UnityEngine.UI;
-using DG.Tweening;
 using ListScrollerCollections;
 
 

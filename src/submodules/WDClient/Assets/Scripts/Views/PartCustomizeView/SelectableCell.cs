@@ -1,5 +1,4 @@
 using UnityEngine;
-using TwitchyConst;
 
 public class SelectableCell : MonoBehaviour
 {

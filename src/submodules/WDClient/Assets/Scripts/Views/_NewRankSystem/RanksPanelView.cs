@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using Twitchy;
-using TwitchyConst;
 
 public class RanksPanelView : UIPanelView
 {

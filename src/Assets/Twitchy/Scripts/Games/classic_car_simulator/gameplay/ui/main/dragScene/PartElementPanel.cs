@@ -4,9 +4,7 @@ using System;
 using Twitchy;
 using Twitchy.UI;
 using Twitchy.Localization;
-using DG.Tweening;
 using UnityEngine.UI;
-using Twitchy.Utils;
 
 /// <summary>
 /// PartElementPanel is the common panel for two element's info : PartData & ModData, with tabbed-folder interface widget.
