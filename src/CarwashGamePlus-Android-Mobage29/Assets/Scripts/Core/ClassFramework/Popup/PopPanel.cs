@@ -1,6 +1,7 @@
 using System;
 
 using UnityEngine;
+using Twitchy.ObjHandler;
 
 public class PopPanel : UIPanelView
 {

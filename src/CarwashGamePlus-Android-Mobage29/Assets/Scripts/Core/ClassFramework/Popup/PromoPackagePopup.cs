@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Twitchy.ObjHandler;
 using Twitchy.Localization;
 
 public class PromoPackagePopup : MessagePopup

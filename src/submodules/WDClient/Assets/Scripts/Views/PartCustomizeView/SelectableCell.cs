@@ -1,4 +1,5 @@
 using UnityEngine;
+using TwitchyConst;
 
 public class SelectableCell : MonoBehaviour
 {

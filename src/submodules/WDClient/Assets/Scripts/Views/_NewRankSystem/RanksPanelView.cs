@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using Twitchy;
+using TwitchyConst;
 
 public class RanksPanelView : UIPanelView
 {
