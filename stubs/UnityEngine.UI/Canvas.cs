@@ -4,5 +4,8 @@ namespace UnityEngine
 	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
+		// The camera that shows a screen-space-camera or world-space canvas.
+		[SerializeField] Camera m_Camera;
+		public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
 	}
 }
