@@ -12,7 +12,10 @@ namespace UnityEngine.UI
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
-		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
+		// With none set, a graphic draws with the shared default UI material, as in Unity.
+		public virtual Material material { get { return m_Material != null ? m_Material : DefaultMaterial; } set { m_Material = value; } }
+		static Material s_DefaultMaterial;
+		static Material DefaultMaterial { get { return s_DefaultMaterial ?? (s_DefaultMaterial = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" }); } }
 		public virtual Material materialForRendering { get { return material; } }
 	}
 
