@@ -1,13 +1,11 @@
-// Stand-in for UnityEngine's AnimationCurve, Keyframe and WrapMode: a curve of keys evaluated by cubic
-// Hermite interpolation from each key's tangents, with the wrap modes before the first and after the last key.
+// Stand-in for UnityEngine's AnimationCurve and Keyframe: a curve of keys evaluated by cubic Hermite
+// interpolation from each key's tangents, held at the first and last key's value outside them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-
 	[Serializable]
 	public struct Keyframe
 	{
@@ -30,8 +28,6 @@ namespace UnityEngine
 	public partial class AnimationCurve
 	{
 		[SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
-		[SerializeField] WrapMode m_PreWrapMode = WrapMode.ClampForever;
-		[SerializeField] WrapMode m_PostWrapMode = WrapMode.ClampForever;
 
 		public AnimationCurve() { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
@@ -41,11 +37,6 @@ namespace UnityEngine
 			float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
 		}
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		}
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value) { return Linear(timeStart, value, timeEnd, value); }
 
 		// The keys in time order; setting them replaces the curve.
 		public Keyframe[] keys
@@ -55,8 +46,6 @@ namespace UnityEngine
 		}
 		public int length { get { return m_Keys.Count; } }
 		public Keyframe this[int index] { get { return m_Keys[index]; } }
-		public WrapMode preWrapMode { get { return m_PreWrapMode; } set { m_PreWrapMode = value; } }
-		public WrapMode postWrapMode { get { return m_PostWrapMode; } set { m_PostWrapMode = value; } }
 
 		// Adds a key with smooth tangents; -1 when a key already stands at that time.
 		public int AddKey(float time, float value)
@@ -80,10 +69,8 @@ namespace UnityEngine
 			m_Keys.RemoveAt(index);
 			return AddKey(key);
 		}
-		public void RemoveKey(int index) { m_Keys.RemoveAt(index); UpdateAutoTangents(Mathf.Min(index, m_Keys.Count - 1)); }
-
 		// Gives the key smooth tangents: the slope between its neighbours (a flat end at the first and last key).
-		public void SmoothTangents(int index, float weight)
+		void SmoothTangents(int index)
 		{
 			if (index < 0 || index >= m_Keys.Count) return;
 			var k = m_Keys[index];
@@ -101,7 +88,7 @@ namespace UnityEngine
 		void UpdateAutoTangents(int around)
 		{
 			for (int i = around - 1; i <= around + 1; i++)
-				if (i >= 0 && i < m_Keys.Count && m_Keys[i].autoTangents) SmoothTangents(i, 0f);
+				if (i >= 0 && i < m_Keys.Count && m_Keys[i].autoTangents) SmoothTangents(i);
 		}
 
 		public float Evaluate(float time)
@@ -109,21 +96,10 @@ namespace UnityEngine
 			if (m_Keys.Count == 0) return 0f;
 			if (m_Keys.Count == 1) return m_Keys[0].value;
 			var first = m_Keys[0]; var last = m_Keys[m_Keys.Count - 1];
-			float start = first.time, end = last.time, span = end - start;
-			if (time < start) time = Wrap(time, start, span, m_PreWrapMode);
-			else if (time > end) time = Wrap(time, start, span, m_PostWrapMode);
-			if (time <= start) return first.value;
-			if (time >= end) return last.value;
+			if (time <= first.time) return first.value;
+			if (time >= last.time) return last.value;
 			int i = m_Keys.FindIndex(k => k.time > time);
 			return Hermite(m_Keys[i - 1], m_Keys[i], time);
-		}
-
-		static float Wrap(float time, float start, float span, WrapMode mode)
-		{
-			if (span <= 0f) return start;
-			if (mode == WrapMode.Loop) return start + Mathf.Repeat(time - start, span);
-			if (mode == WrapMode.PingPong) return start + Mathf.PingPong(time - start, span);
-			return Mathf.Clamp(time, start, start + span);
 		}
 
 		static float Hermite(Keyframe a, Keyframe b, float time)

@@ -14,7 +14,6 @@ namespace UnityEngine
 	public partial class AssetBundle : Object
 	{
 		static readonly string[] TextExtensions = { ".txt", ".json", ".csv", ".bytes", ".xml", ".html", ".htm", ".yaml" };
-		static readonly List<AssetBundle> loaded = new List<AssetBundle>();
 
 		readonly Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>();
 		readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
@@ -48,13 +47,9 @@ namespace UnityEngine
 				Debug.LogError("Failed to decompress data for the AssetBundle 'Memory'.");
 				return null;
 			}
-			loaded.Add(bundle);
 			return bundle;
 		}
 
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) }; }
-		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest { assetBundle = LoadFromMemory(binary) }; }
-		public static AssetBundle[] GetAllLoadedAssetBundles() { return loaded.ToArray(); }
 
 		// The bundle's main asset: its only file, else the file named as the bundle, else the first file.
 		public Object mainAsset
@@ -127,14 +122,6 @@ namespace UnityEngine
 			var key = Find(name, type);
 			return key == null ? null : Load(key, type);
 		}
-		public AssetBundleRequest LoadAssetAsync(string name, Type type) { return new AssetBundleRequest { asset = LoadAsset(name, type) }; }
-		public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
-		public Object[] LoadAllAssets() { return entries.Keys.Select(k => Load(k, typeof(Object))).Where(a => a != null).ToArray(); }
-		public T[] LoadAllAssets<T>() where T : Object { return entries.Keys.Where(k => Fits(k, typeof(T))).Select(k => Load(k, typeof(T)) as T).Where(a => a != null).ToArray(); }
-
-		// The names of the files, lower case, as Unity lists them.
-		public string[] GetAllAssetNames() { return entries.Keys.Select(k => k.ToLowerInvariant()).ToArray(); }
-		public bool Contains(string name) { return Find(name, typeof(Object)) != null; }
 
 		// Forgets the files; with true the assets loaded from the bundle are destroyed too.
 		public void Unload(bool unloadAllLoadedObjects)
@@ -142,18 +129,6 @@ namespace UnityEngine
 			if (unloadAllLoadedObjects) foreach (var a in assets.Values) if (a != null) a.DoDestroy();
 			assets.Clear();
 			entries.Clear();
-			loaded.Remove(this);
 		}
-		public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in loaded.ToArray()) b.Unload(unloadAllObjects); }
-	}
-
-	public partial class AssetBundleCreateRequest : AsyncOperation
-	{
-		public AssetBundle assetBundle { get; internal set; }
-	}
-
-	public partial class AssetBundleRequest : AsyncOperation
-	{
-		public Object asset { get; internal set; }
 	}
 }

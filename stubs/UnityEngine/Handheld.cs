@@ -15,6 +15,5 @@ namespace UnityEngine
 			playedMovies.Add(path);
 			return true;
 		}
-		public static void Vibrate() { }
 	}
 }

@@ -43,7 +43,12 @@ namespace UnityEngine
 		}
 		public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { if (obj != null) obj.DoDestroy(); }
-		public static void DontDestroyOnLoad(Object target) { }
+		// Keeps the object's root out of the clearing that a level load does.
+		public static void DontDestroyOnLoad(Object target)
+		{
+			var t = target is GameObject g ? g.transform : target is Component c ? c.transform : null;
+			if (t != null) t.root.gameObject.keptOnLoad = true;
+		}
 
 		internal virtual void DoDestroy() { destroyed = true; }
 
@@ -100,6 +105,7 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		bool activeSelfValue = true;
 		internal bool isAsset;
+		internal bool keptOnLoad;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, new Type[0]) { }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's physics components: colliders and rigid bodies keep their values and simulate nothing.
 // Rays are real geometry: Physics.Raycast and Collider.Raycast hit the boxes of the enabled colliders in the scene.
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -79,10 +78,8 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get; set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public static class Physics
@@ -100,15 +97,6 @@ namespace UnityEngine
 				if (c.Raycast(ray, out var hit, maxDistance) && (!found || hit.distance < hitInfo.distance)) { hitInfo = hit; found = true; }
 			}
 			return found;
-		}
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(ray, out _, maxDistance, layerMask); }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask); }
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Object.FindObjectsOfType<Collider>()
-				.Where(c => (layerMask & (1 << c.gameObject.layer)) != 0)
-				.Select(c => c.Raycast(ray, out var hit, maxDistance) ? (RaycastHit?)hit : null)
-				.Where(h => h.HasValue).Select(h => h.Value).OrderBy(h => h.distance).ToArray();
 		}
 	}
 }

@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine's renderers, meshes, material properties, textures' pixels, render textures, lights
-// and GL. Nothing is drawn: each holds the values that code sets, and textures hold real pixels that PNG files
-// can be read into and written from.
+// Stand-in for UnityEngine's renderers, meshes and mesh filters, material properties, textures' pixels, render textures,
+// lights and GL. Nothing is drawn: each holds the values that code sets, and textures hold real pixels that
+// PNG files can be read into and written from.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,51 +9,34 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	public partial class Material
 	{
 		readonly Dictionary<string, object> properties = new Dictionary<string, object>();
-		public int renderQueue { get; set; } = -1;
-
-		public bool HasProperty(string name) { return properties.ContainsKey(name) || name == "_Color"; }
 		public void SetColor(string name, Color value) { properties[name] = value; }
 		public Color GetColor(string name) { return properties.TryGetValue(name, out var v) && v is Color c ? c : name == "_Color" ? Color.white : default(Color); }
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
 		public Texture GetTexture(string name) { return properties.TryGetValue(name, out var v) ? v as Texture : null; }
-		public void SetFloat(string name, float value) { properties[name] = value; }
-		public float GetFloat(string name) { return properties.TryGetValue(name, out var v) && v is float f ? f : 0f; }
-		public void SetInt(string name, int value) { SetFloat(name, value); }
-		public int GetInt(string name) { return (int)GetFloat(name); }
-		public void SetVector(string name, Vector4 value) { properties[name] = value; }
-		public Vector4 GetVector(string name) { return properties.TryGetValue(name, out var v) && v is Vector4 x ? x : default(Vector4); }
-		public void SetTextureOffset(string name, Vector2 value) { properties[name + "_ST.offset"] = value; }
-		public Vector2 GetTextureOffset(string name) { return properties.TryGetValue(name + "_ST.offset", out var v) ? (Vector2)v : Vector2.zero; }
-		public void SetTextureScale(string name, Vector2 value) { properties[name + "_ST.scale"] = value; }
-		public Vector2 GetTextureScale(string name) { return properties.TryGetValue(name + "_ST.scale", out var v) ? (Vector2)v : Vector2.one; }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-		public void CopyPropertiesFromMaterial(Material source)
+		public Vector2 mainTextureOffset
 		{
-			foreach (var p in source.properties) properties[p.Key] = p.Value;
-			renderQueue = source.renderQueue;
+			get { return properties.TryGetValue("_MainTex.offset", out var v) ? (Vector2)v : Vector2.zero; }
+			set { properties["_MainTex.offset"] = value; }
 		}
+		public Vector2 mainTextureScale
+		{
+			get { return properties.TryGetValue("_MainTex.scale", out var v) ? (Vector2)v : Vector2.one; }
+			set { properties["_MainTex.scale"] = value; }
+		}
+		internal void CopyPropertiesFromMaterial(Material source) { foreach (var p in source.properties) properties[p.Key] = p.Value; }
 	}
 
 	public partial class Mesh : Object
 	{
-		public Mesh() { }
 		public Vector3[] vertices { get; set; } = new Vector3[0];
-		public Vector3[] normals { get; set; } = new Vector3[0];
-		public Vector2[] uv { get; set; } = new Vector2[0];
-		public Color[] colors { get; set; } = new Color[0];
 		public int[] triangles { get; set; } = new int[0];
-		public int vertexCount { get { return vertices.Length; } }
+		// The box around the vertices, as RecalculateBounds last found it (or as set).
 		public Bounds bounds { get; set; }
-		public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; }
 		public void RecalculateBounds()
 		{
 			if (vertices.Length == 0) { bounds = new Bounds(); return; }
@@ -69,13 +52,12 @@ namespace UnityEngine
 		bool instanced;
 
 		public bool enabled { get; set; } = true;
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
-		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 
-		public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } set { sharedMaterials = new[] { value }; } }
-		public Material[] sharedMaterials { get { return (Material[])shared.Clone(); } set { shared = value ?? new Material[0]; instanced = false; } }
+		public Material sharedMaterial
+		{
+			get { return shared.Length > 0 ? shared[0] : null; }
+			set { shared = new[] { value }; instanced = false; }
+		}
 
 		// As in Unity, reading material(s) gives this renderer its own copies of the shared materials, once.
 		public Material material
@@ -100,11 +82,6 @@ namespace UnityEngine
 
 	public partial class MeshRenderer : Renderer { }
 
-	public partial class SkinnedMeshRenderer : Renderer
-	{
-		public Mesh sharedMesh { get; set; }
-	}
-
 	public partial class MeshFilter : Component
 	{
 		Mesh meshValue;
@@ -117,8 +94,7 @@ namespace UnityEngine
 			{
 				if (!instanced && meshValue != null)
 				{
-					var copy = new Mesh { name = meshValue.name + " Instance", vertices = meshValue.vertices, normals = meshValue.normals, uv = meshValue.uv, colors = meshValue.colors, triangles = meshValue.triangles, bounds = meshValue.bounds };
-					meshValue = copy;
+					meshValue = new Mesh { name = meshValue.name + " Instance", vertices = meshValue.vertices, triangles = meshValue.triangles, bounds = meshValue.bounds };
 					instanced = true;
 				}
 				return meshValue;
@@ -127,20 +103,9 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LightType { Spot, Directional, Point, Area }
-
 	public partial class Light : Behaviour
 	{
-		public LightType type { get; set; } = LightType.Point;
 		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1f;
-		public float range { get; set; } = 10f;
-	}
-
-	public partial class Texture
-	{
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
 	}
 
 	public partial class Texture2D
@@ -150,6 +115,7 @@ namespace UnityEngine
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { this.format = format; }
 		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
+		// How many times the pixels were handed on (Apply); nothing draws them.
 		public int applyCount { get; private set; }
 
 		Color[] Pixels
@@ -191,12 +157,7 @@ namespace UnityEngine
 				for (int i = 0; i < blockWidth; i++)
 					if (j * blockWidth + i < colors.Length) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
 		}
-		public Color32[] GetPixels32() { return Pixels.Select(c => (Color32)c).ToArray(); }
-		public void SetPixels32(Color32[] colors) { SetPixels(colors.Select(c => (Color)c).ToArray()); }
 		public void Apply() { applyCount++; }
-		public void Apply(bool updateMipmaps) { Apply(); }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { Apply(); }
-		public bool Resize(int w, int h) { width = w; height = h; pixels = null; encoded = null; return true; }
 
 		// Copies the screen (or the active render texture) into the texture. Nothing is drawn, so the screen is clear.
 		public void ReadPixels(Rect source, int destX, int destY)
@@ -215,7 +176,6 @@ namespace UnityEngine
 			if (Png.ReadSize(data, out int w, out int h)) { width = w; height = h; pixels = null; }
 			return true;
 		}
-		public bool LoadImage(byte[] data, bool markNonReadable) { return LoadImage(data); }
 
 		public byte[] EncodeToPNG() { return Png.Encode(width, height, Pixels); }
 	}
@@ -223,10 +183,6 @@ namespace UnityEngine
 	public partial class RenderTexture : Texture
 	{
 		public static RenderTexture active { get; set; }
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
 		Color[] pixels;
 		internal Color GetPixel(int x, int y)
 		{
@@ -235,15 +191,12 @@ namespace UnityEngine
 		}
 		// Fills the whole target with one colour, as a clear does.
 		internal void Fill(Color color) { pixels = Enumerable.Repeat(color, Math.Max(0, width * height)).ToArray(); }
-		public bool Create() { return true; }
-		public void Release() { pixels = null; }
-		public bool IsCreated() { return true; }
 	}
 
 	public partial class Sprite
 	{
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { var s = Create(texture, rect, pivot); s.pixelsPerUnit = pixelsPerUnit; return s; }
-		public float pixelsPerUnit { get; private set; } = 100f;
+		// The pixels per unit only matter to drawing.
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot); }
 	}
 
 	public static class GL

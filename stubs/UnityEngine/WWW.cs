@@ -27,23 +27,17 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			responseHeaders = new Dictionary<string, string>();
 			if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) ReadFile();
 			else Send(postData, headers);
 		}
 
 		// Unity keeps downloaded bundles in a cache by version; here every call downloads.
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? ""); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s ?? ""); }
 
 		public string url { get; private set; }
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
-		public float uploadProgress { get { return done ? 1f : 0f; } }
 		public string error { get; private set; }
-		public Dictionary<string, string> responseHeaders { get; private set; }
-		public int bytesDownloaded { get { return data == null ? 0 : data.Length; } }
 		public override bool keepWaiting { get { return !done; } }
 
 		public byte[] bytes { get { return data ?? new byte[0]; } }
@@ -62,7 +56,6 @@ namespace UnityEngine
 				return textureValue;
 			}
 		}
-		public Texture2D textureNonReadable { get { return texture; } }
 
 		public AssetBundle assetBundle
 		{
@@ -116,20 +109,17 @@ namespace UnityEngine
 			client.SendAsync(request, cancel.Token).ContinueWith(async t =>
 			{
 				string err = null; byte[] body = null;
-				var received = new Dictionary<string, string>();
 				try
 				{
 					var response = t.Result;
 					body = await response.Content.ReadAsByteArrayAsync();
-					foreach (var h in response.Headers.Concat(response.Content.Headers)) received[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-					received["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
 					if ((int)response.StatusCode >= 400) err = (int)response.StatusCode + " " + response.ReasonPhrase;
 				}
 				catch (AggregateException e) { err = e.InnerException is System.Threading.Tasks.TaskCanceledException ? "Request aborted" : "Cannot connect to destination host"; }
 				catch (Exception) { err = "Cannot connect to destination host"; }
 				PlayerLoop.Post(() =>
 				{
-					data = body; error = err; responseHeaders = received;
+					data = body; error = err;
 					done = true;
 				});
 			});
