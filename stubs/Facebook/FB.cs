@@ -8,7 +8,7 @@ namespace Facebook.Unity
 	public delegate void InitDelegate();
 	public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET }
 
 	public interface IResult
 	{

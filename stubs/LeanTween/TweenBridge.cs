@@ -57,7 +57,7 @@ public class Tweener
 		return this;
 	}
 
-	public Tweener setOnComplete(Action<object> onComplete) { onCompleteParam = onComplete; return this; }
+	internal Tweener setOnComplete(Action<object> onComplete) { onCompleteParam = onComplete; return this; }
 
 	// Adds a callback beside those already set.
 	public void AddOnCompleteCallback(Action callback) { onComplete.Add(callback); }

@@ -10,11 +10,10 @@ using System.Text;
 namespace UnityEngine.Purchasing
 {
 	public enum ProductType { Consumable }
-	public enum PurchaseProcessingResult { Complete, Pending }
+	public enum PurchaseProcessingResult { Pending }
 	public enum PurchaseFailureReason { PaymentDeclined, ProductUnavailable, ExistingPurchasePending }
 	public enum InitializationFailureReason { NoProductsAvailable }
 
-	public interface IPurchasingModule { }
 	public interface IExtensionProvider { }
 
 	public interface IStoreListener
@@ -37,7 +36,7 @@ namespace UnityEngine.Purchasing
 		public const string Name = "GooglePlay";
 	}
 
-	public class StandardPurchasingModule : IPurchasingModule
+	public class StandardPurchasingModule
 	{
 		public static StandardPurchasingModule Instance() { return new StandardPurchasingModule(); }
 	}
@@ -113,7 +112,7 @@ namespace UnityEngine.Purchasing
 	{
 		internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
 
-		public static ConfigurationBuilder Instance(IPurchasingModule module) { return new ConfigurationBuilder(); }
+		public static ConfigurationBuilder Instance(StandardPurchasingModule module) { return new ConfigurationBuilder(); }
 
 		public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
 		{
