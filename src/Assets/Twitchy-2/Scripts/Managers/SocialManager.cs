@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
 using Facebook.Unity;
-using UnityEngine.SceneManagement;
 using Twitchy;
 using Twitchy.Localization;
 
