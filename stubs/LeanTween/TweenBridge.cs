@@ -22,6 +22,7 @@ public class Tweener
 	readonly Action<Vector4> apply;
 
 	LeanTweenType ease = LeanTweenType.linear;
+	AnimationCurve curve;
 	int loops; // 0 or 1: once; -1: for ever; n: n runs
 	bool pingPong, onCompleteOnRepeat;
 	readonly List<Action> onComplete = new List<Action>();
@@ -44,6 +45,7 @@ public class Tweener
 	}
 
 	public Tweener setEase(LeanTweenType easeType) { ease = easeType; return this; }
+	public Tweener setEase(AnimationCurve easeCurve) { ease = LeanTweenType.animationCurve; curve = easeCurve; return this; }
 	public Tweener setDelay(float delay) { this.delay = delay; return this; }
 	public Tweener setRepeat(int repeat) { loops = repeat; return this; }
 	public Tweener setLoopPingPong() { pingPong = true; if (loops == 0) loops = -1; return this; }
@@ -126,6 +128,8 @@ public class Tweener
 				if (t < 1f) return 0.5f * t * t * t * t * t;
 				t -= 2f;
 				return 0.5f * (t * t * t * t * t + 2f);
+			case LeanTweenType.animationCurve:
+				return curve != null ? curve.Evaluate(t) : t;
 			default:
 				return t;
 		}
