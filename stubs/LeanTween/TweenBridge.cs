@@ -264,7 +264,7 @@ public static class TweenBridge
 }
 
 // The hidden runner: moves every tween on by the frame's time.
-public class TweenRunner : MonoBehaviour
+class TweenRunner : MonoBehaviour
 {
 	void Update() { TweenBridge.Update(Time.deltaTime); }
 }
