@@ -68,7 +68,7 @@ namespace RpcServer
 		}
 
 		readonly Func<string, Player> findSession;
-		readonly TcpListener listener;
+		TcpListener listener;
 		readonly object gate = new object();
 		readonly List<Team> teams = new List<Team>();
 		readonly List<Session> sessions = new List<Session>();
@@ -90,14 +90,13 @@ namespace RpcServer
 		{
 			this.findSession = findSession;
 			p = RandomPrime(256);
-			listener = new TcpListener(IPAddress.Loopback, 0);
 		}
 
 		// Listens on 127.0.0.1:port (RPCManager's port setting; 0 takes a free one).
 		public TeamServer Start(int port)
 		{
+			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-			listener.Server.Bind(new IPEndPoint(IPAddress.Loopback, port));
 			listener.Start();
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			new Thread(Accept) { IsBackground = true, Name = "RpcServer" }.Start();
@@ -167,11 +166,11 @@ namespace RpcServer
 				s.Response = ack.HandshakeAck.Response;
 				Numeric shared = Numeric.ModPow(new Numeric(ack.HandshakeAck.K.Span, true, true), secret, p);
 				s.Key = SessionKeyBytes(shared);
+				lock (gate) Responses.Add(s.Response);
 				Write(s, new RPCMsg { SessionReady = new SessionReady() });
 
 				lock (gate)
 				{
-					Responses.Add(s.Response);
 					foreach (var m in teams.SelectMany(t => t.Members).Where(m => m.Player.Id == s.Player.Id)) m.Player = s.Player;
 					sessions.Add(s);
 					var team = TeamOf(s.Player.Id);
