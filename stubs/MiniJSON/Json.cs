@@ -73,8 +73,7 @@ namespace MiniJSON
 			if (obj is char c) return new JValue(c.ToString());
 			if (obj is float f) return new JValue((double)f);
 			if (obj is double || obj is decimal) return new JValue(System.Convert.ToDouble(obj, CultureInfo.InvariantCulture));
-			if (obj is System.Enum) return new JValue(System.Convert.ToInt64(obj));
-			if (obj is System.IConvertible && !(obj is System.DateTime)) return new JValue(System.Convert.ToInt64(obj, CultureInfo.InvariantCulture));
+			if (obj is int || obj is uint || obj is long || obj is sbyte || obj is byte || obj is short || obj is ushort || obj is ulong) return new JValue(System.Convert.ToInt64(obj, CultureInfo.InvariantCulture));
 			return new JValue(obj.ToString());
 		}
 	}
