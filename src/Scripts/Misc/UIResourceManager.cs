@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Twitchy;
 using Twitchy.Localization;
-using GameDataManager;
 using ImportedLibrary;
 
 public class UIResourceManager : TwitchySingleton<UIResourceManager>

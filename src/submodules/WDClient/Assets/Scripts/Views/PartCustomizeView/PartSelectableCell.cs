@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PartsData;
 using TwitchyConst;
 using Twitchy.Localization;
 
