@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Twitchy;
-using Solnomex.PopupUI;
 using Twitchy.Localization;
 
 public class DLCManager : TwitchySingleton<DLCManager>

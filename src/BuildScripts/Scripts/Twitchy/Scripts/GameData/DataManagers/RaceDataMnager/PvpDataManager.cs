@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Twitchy;
 using Twitchy.Localization;
-using Twitchy.Tutorial.Dialog;
 
 public class PvpDataManager : MonoBehaviour
 {
