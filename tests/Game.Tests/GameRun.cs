@@ -1,0 +1,68 @@
+// Runs the game as the host does: the game server stand-in on 127.0.0.1, a fresh data folder and PlayerPrefs,
+// and the first scene (ServerCommManager pointed at the server, then StartUp). Keeps the console lines it prints.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace Game.Tests
+{
+	public sealed class GameRun : IDisposable
+	{
+		public readonly GameServer.Server Server;
+		public readonly string DataPath;
+		public readonly List<string> Log = new List<string>();
+
+		public GameRun()
+		{
+			Server = new GameServer.Server().Start();
+			DataPath = Path.Combine(Path.GetTempPath(), "minilegend-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(DataPath);
+			Application.persistentDataPath = DataPath;
+			PlayerPrefs.Reload();
+			Application.logMessageReceived += OnLog;
+		}
+
+		void OnLog(string text, string stack, LogType type) { lock (Log) Log.Add(text); }
+
+		public bool Logged(string part) { lock (Log) return Log.Any(l => l.Contains(part)); }
+
+		// The first scene: the server setting, then StartUp.
+		public void Start()
+		{
+			var scene = new GameObject("StartUp");
+			scene.AddComponent<ServerCommManager>();
+			ServerCommManager.SetServerURL(Server.Url);
+			scene.AddComponent<StartUp>();
+		}
+
+		// Starts the game and runs it until the game data is loaded and checked ("Game data loaded"), or refused.
+		public bool Boot()
+		{
+			Start();
+			RunUntil(() => Logged("Game data loaded") || Logged("Game data failed") || Logged("DLC failed"));
+			return Logged("Game data loaded");
+		}
+
+		// Runs frames until the condition holds, giving the server's answers time to arrive (at most 20 s).
+		public static bool RunUntil(Func<bool> condition)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (clock.Elapsed.TotalSeconds > 20) return false;
+				PlayerLoop.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return true;
+		}
+
+		public void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			Server.Dispose();
+			try { Directory.Delete(DataPath, true); } catch (IOException) { }
+		}
+	}
+}
