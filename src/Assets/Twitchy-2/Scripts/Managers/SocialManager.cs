@@ -2,10 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
 using Facebook.Unity;
-using UnityEngine.SceneManagement;
-using DG.Tweening;
 using Twitchy;
 using Twitchy.Localization;
 
