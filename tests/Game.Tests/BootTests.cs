@@ -157,7 +157,10 @@ namespace Game.Tests
 			player.ExpToLevelData(25000, out level, out exp, out maxExp);
 			Assert.Equal((20, 0, 0), (level, exp, maxExp));
 
-			// The player as the server sends it: the first starting pack's car, each part an item of that car.
+			// The player as the server sends it (the analytics service takes the player's id): the first starting pack's car,
+			// each part an item of that car.
+			Aether.SDK.Init();
+			PlayerLoop.Frame();
 			Dictionary<string, object> beginning = null;
 			GameDataManager.GetBeginningData(d => beginning = d);
 			var car = new Dictionary<string, object>((Dictionary<string, object>)((Dictionary<string, object>)((List<object>)beginning["startPack"])[0])["car"]);
