@@ -51,18 +51,9 @@ namespace RESTClient {
 
 		public void Send(Action<Request> callback) {
 			State = State.Sending;
-			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), uri);
-			foreach (KeyValuePair<string, List<string>> header in headers) {
-				if (header.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) {
-					continue;
-				}
-				message.Headers.TryAddWithoutValidation(header.Key, header.Value);
-			}
-			if (body != null) {
-				message.Content = new StringContent(body, Encoding.UTF8, "application/json");
-			}
 			Task.Run(async () => {
 				try {
+					using (HttpRequestMessage message = Message())
 					using (HttpResponseMessage answer = await client.SendAsync(message)) {
 						State = State.Receiving;
 						response = new Response((int)answer.StatusCode, await answer.Content.ReadAsStringAsync(), answer);
@@ -77,6 +68,20 @@ namespace RESTClient {
 					}
 				});
 			});
+		}
+
+		HttpRequestMessage Message() {
+			HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), uri);
+			foreach (KeyValuePair<string, List<string>> header in headers) {
+				if (header.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) {
+					continue;
+				}
+				message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+			}
+			if (body != null) {
+				message.Content = new StringContent(body, Encoding.UTF8, "application/json");
+			}
+			return message;
 		}
 	}
 
