@@ -154,7 +154,9 @@ namespace Game.Tests
 			Heard<EventArgs>("JoinRequestSent");
 			Assert.Equal(Me, Heard<TeamManager.JoinRequestEventArgs>("PlayerJoined").PlayerId);
 			TeamManager.GetTeamRankingTable();
-			Heard<TeamManager.TeamRankingEventArgs>("GetTeamRankingTableResult");
+			var ranking = Heard<TeamManager.TeamRankingEventArgs>("GetTeamRankingTableResult").rankings.Single();
+			Assert.Equal(300 + 120, ranking.RankingPts);
+			Assert.Equal(new[] { Bob, Me }, ranking.Members.Select(m => m.PlayerID));
 
 			TeamManager.LeaveTeam();
 			Heard<EventArgs>("LeaveTeamSent");

@@ -307,7 +307,7 @@ public class TeamManager : TwitchySingleton<TeamManager>
 	}
 	public class TeamRankingEventArgs : EventArgs
 	{
-		private List<TeamRanking> rankings;
+		public List<TeamRanking> rankings;
 		
 		public TeamRankingEventArgs(List<TeamRanking> r ) {
 			this.rankings = r;
