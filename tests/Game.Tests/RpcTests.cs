@@ -4,7 +4,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Numerics;
 using System.Security.Cryptography;
@@ -24,7 +26,7 @@ namespace Game.Tests
 		const string Me = "ME000001", Bob = "BOB00002";
 
 		readonly Dictionary<string, RpcServer.Player> sessions = new Dictionary<string, RpcServer.Player>();
-		readonly TeamServer server;
+		TeamServer server;
 		// TeamManager's events as raised, by name, and how many of each the test has taken.
 		readonly Dictionary<string, List<EventArgs>> heard = new Dictionary<string, List<EventArgs>>();
 		readonly Dictionary<string, int> taken = new Dictionary<string, int>();
@@ -144,7 +146,7 @@ namespace Game.Tests
 		public void AMemberFindsJoinsAndLeavesAnotherPlayersTeam()
 		{
 			Connect();
-			bob = new RpcPeer(Port, "bob-secret");
+			bob = new RpcPeer(server.Port, "bob-secret");
 			bob.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = "Bob's Blue Racers", Emblem = "{}", Motd = "Hi" } });
 			string teamId = bob.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus).TeamStatus.TeamId;
 
@@ -167,11 +169,25 @@ namespace Game.Tests
 		public void AMessageWithABadSignatureIsRefused()
 		{
 			Connect();
-			bob = new RpcPeer(Port, "bob-secret");
+			bob = new RpcPeer(server.Port, "bob-secret");
 			bob.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = "Forged" } }, badSignature: true);
 			Assert.Equal(TeamServer.AuthenticationFailed, bob.ReceiveUntil(RPCMsg.MsgOneofCase.RpcError).RpcError.Code);
 			TeamManager.SearchTeam("Forged");
 			Assert.Empty(Heard<TeamManager.TeamInfoEventArgs>("TeamSearchResultReceived").teams);
+		}
+
+		[Fact]
+		public void RPCManagerRefusesAMessageWhoseSignatureIsSpoilt()
+		{
+			server.Dispose();
+			server = new TeamServer(secret => sessions.TryGetValue(secret, out var p) ? p : null).Start(0);
+			using (new Relay(Port, server.Port, m => m.TeamChatReceived != null && m.TeamChatReceived.Message == "spoilt"))
+			{
+				CreateTeam(false);
+				TeamManager.SendTeamChat("spoilt");
+				TeamManager.SendTeamChat("fine");
+				Assert.Equal("fine", Heard<TeamManager.TeamChatEventArgs>("TeamChatReceived").Message);
+			}
 		}
 
 		[Fact]
@@ -206,7 +222,7 @@ namespace Game.Tests
 			var created = Heard<TeamManager.TeamInfoEventArgs>("TeamCreated").teams[0];
 			Assert.Equal(TeamManager.MemberStatus.LEADER, created.Status);
 			Assert.Equal(Me, created.Members.Single().PlayerID);
-			if (bob == null) bob = new RpcPeer(Port, "bob-secret");
+			if (bob == null) bob = new RpcPeer(server.Port, "bob-secret");
 			return created.TeamID;
 		}
 
@@ -246,6 +262,54 @@ namespace Game.Tests
 				Thread.Sleep(1);
 			}
 			return (T)heard[name][taken[name]++];
+		}
+	}
+
+	// Sits between RPCManager and the server, passing the frames on; spoils the signature of the server's messages that spoil picks.
+	sealed class Relay : IDisposable
+	{
+		readonly TcpListener listener;
+		readonly List<TcpClient> ends = new List<TcpClient>();
+
+		public Relay(int port, int serverPort, Func<RPCMsg, bool> spoil)
+		{
+			listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+			listener.Start();
+			new Thread(() => {
+				var game = listener.AcceptTcpClient();
+				var server = new TcpClient("127.0.0.1", serverPort);
+				ends.Add(game);
+				ends.Add(server);
+				new Thread(() => Pass(game.GetStream(), server.GetStream(), m => false)) { IsBackground = true }.Start();
+				Pass(server.GetStream(), game.GetStream(), spoil);
+			}) { IsBackground = true }.Start();
+		}
+
+		static void Pass(Stream from, Stream to, Func<RPCMsg, bool> spoil)
+		{
+			try
+			{
+				while (true)
+				{
+					var frame = SignedRPC.Parser.ParseDelimitedFrom(from);
+					if (!frame.Sig.IsEmpty && spoil(RPCMsg.Parser.ParseFrom(frame.Data)))
+					{
+						var sig = frame.Sig.ToByteArray();
+						sig[0] ^= 0xFF;
+						frame.Sig = ByteString.CopyFrom(sig);
+					}
+					frame.WriteDelimitedTo(to);
+				}
+			}
+			catch (IOException) { }
+			catch (ObjectDisposedException) { }
+		}
+
+		public void Dispose()
+		{
+			listener.Stop();
+			foreach (var end in ends) end.Close();
 		}
 	}
 
