@@ -32,6 +32,7 @@ namespace RpcServer
 		public int Total;
 		public int RankingPts;
 		public int Exp;
+		// The player's car as JSON (TeamController reads it into a dictionary).
 		public string Car = "";
 	}
 
@@ -132,7 +133,7 @@ namespace RpcServer
 			try
 			{
 				var start = Read(s);
-				if (start == null || start.MsgCase != RPCMsg.MsgOneofCase.SessionStart)
+				if (start.MsgCase != RPCMsg.MsgOneofCase.SessionStart)
 				{
 					Write(s, new RPCMsg { RpcError = new RpcError { Code = UnexpectedMessage, Msg = "SessionStart expected" } });
 					return;
@@ -153,7 +154,7 @@ namespace RpcServer
 					Challenge = Convert.ToBase64String(Encoding.UTF8.GetBytes(challenge)) } });
 
 				var ack = Read(s);
-				if (ack == null || ack.MsgCase != RPCMsg.MsgOneofCase.HandshakeAck)
+				if (ack.MsgCase != RPCMsg.MsgOneofCase.HandshakeAck)
 				{
 					Write(s, new RPCMsg { RpcError = new RpcError { Code = UnexpectedMessage, Msg = "HandshakeAck expected" } });
 					return;

@@ -36,7 +36,7 @@ namespace Game.Tests
 		public RpcTests()
 		{
 			sessions[""] = new RpcServer.Player { Id = Me, Name = "Me", RankingPts = 120 };
-			sessions["bob-secret"] = new RpcServer.Player { Id = Bob, Name = "Bob", RankingPts = 300, Car = "CAR002" };
+			sessions["bob-secret"] = new RpcServer.Player { Id = Bob, Name = "Bob", RankingPts = 300, Car = "{\"id\":\"CAR002\"}" };
 			server = new TeamServer(secret => sessions.TryGetValue(secret, out var p) ? p : null).Start(Port);
 			new GameObject("ServerCommManager").AddComponent<ServerCommManager>();
 			ServerCommManager.SetServerURL("http://127.0.0.1:" + Port + "/");
@@ -128,7 +128,7 @@ namespace Game.Tests
 			string teamId = CreateTeam(false);
 			JoinBob(teamId);
 			TeamManager.GetMemberProfile(teamId, Bob);
-			Assert.Equal("CAR002", Heard<TeamManager.TeamMemberProfileEventArgs>("TeamMemberProfileReceived").Profile.Car);
+			Assert.Equal("{\"id\":\"CAR002\"}", Heard<TeamManager.TeamMemberProfileEventArgs>("TeamMemberProfileReceived").Profile.Car);
 
 			TeamManager.PromotePlayer(Bob, TeamManager.MemberStatus.SUB_LEADER);
 			Assert.Equal(TeamManager.MemberStatus.SUB_LEADER, Heard<TeamManager.PlayerStatusChangeEventArgs>("PlayerStatusChanged").Position);
