@@ -10,33 +10,22 @@ namespace UnityEngine
 	public struct Keyframe
 	{
 		[SerializeField] float m_Time, m_Value, m_InTangent, m_OutTangent;
-		// A key added by AddKey(time, value): its tangents follow its neighbours (smooth).
-		[SerializeField] internal bool autoTangents;
 
 		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{
-			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent; autoTangents = false;
+			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent;
 		}
 		public float time { get { return m_Time; } set { m_Time = value; } }
 		public float value { get { return m_Value; } set { m_Value = value; } }
-		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; autoTangents = false; } }
-		public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; autoTangents = false; } }
+		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
+		public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
 	}
 
 	[Serializable]
 	public partial class AnimationCurve
 	{
 		[SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
-
-		public AnimationCurve() { }
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-		}
 
 		// The keys in time order; setting them replaces the curve.
 		public Keyframe[] keys
@@ -50,8 +39,8 @@ namespace UnityEngine
 		// Adds a key with smooth tangents; -1 when a key already stands at that time.
 		public int AddKey(float time, float value)
 		{
-			int index = AddKey(new Keyframe(time, value) { autoTangents = true });
-			if (index >= 0) UpdateAutoTangents(index);
+			int index = AddKey(new Keyframe(time, value));
+			if (index >= 0) SmoothTangents(index);
 			return index;
 		}
 		public int AddKey(Keyframe key)
@@ -69,26 +58,18 @@ namespace UnityEngine
 			m_Keys.RemoveAt(index);
 			return AddKey(key);
 		}
-		// Gives the key smooth tangents: the slope between its neighbours (a flat end at the first and last key).
+		// Gives the key smooth tangents: the slope to its neighbour at either end, else the mean of the slopes
+		// of the segments on its left and right.
 		void SmoothTangents(int index)
 		{
-			if (index < 0 || index >= m_Keys.Count) return;
+			if (m_Keys.Count < 2) return;
+			float Slope(int a, int b) { float dt = m_Keys[b].time - m_Keys[a].time; return dt != 0f ? (m_Keys[b].value - m_Keys[a].value) / dt : 0f; }
+			float slope = index == 0 ? Slope(0, 1)
+				: index == m_Keys.Count - 1 ? Slope(index - 1, index)
+				: 0.5f * Slope(index - 1, index) + 0.5f * Slope(index, index + 1);
 			var k = m_Keys[index];
-			float slope = 0f;
-			if (index > 0 && index < m_Keys.Count - 1)
-			{
-				var a = m_Keys[index - 1]; var b = m_Keys[index + 1];
-				slope = b.time != a.time ? (b.value - a.value) / (b.time - a.time) : 0f;
-			}
-			bool auto = k.autoTangents;
-			k.inTangent = slope; k.outTangent = slope; k.autoTangents = auto;
+			k.inTangent = slope; k.outTangent = slope;
 			m_Keys[index] = k;
-		}
-
-		void UpdateAutoTangents(int around)
-		{
-			for (int i = around - 1; i <= around + 1; i++)
-				if (i >= 0 && i < m_Keys.Count && m_Keys[i].autoTangents) SmoothTangents(i);
 		}
 
 		public float Evaluate(float time)

@@ -29,5 +29,12 @@ namespace UnityEngine
 		public static void Press(KeyCode key) { pressedAt[key] = Time.frameCount; }
 		public static void Release(KeyCode key) { pressedAt.Remove(key); }
 		public static bool GetKeyDown(KeyCode key) { return pressedAt.TryGetValue(key, out int f) && f == Time.frameCount; }
+
+		// Nothing touched or pressed, the mouse at the corner and the device flat: a new start.
+		internal static void Reset()
+		{
+			touches.Clear(); pressedAt.Clear();
+			mousePosition = Vector3.zero; acceleration = new Vector3(0f, 0f, -1f);
+		}
 	}
 }

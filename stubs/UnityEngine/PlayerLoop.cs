@@ -139,6 +139,8 @@ namespace UnityEngine
 			lock (mainThreadQueue) mainThreadQueue.Clear();
 			Time.time = 0f; Time.unscaledTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
 			Application.quitRequested = false;
+			Application.ResetLevels();
+			Input.Reset();
 		}
 
 		static IEnumerable<MonoBehaviour> Live()

@@ -14,6 +14,9 @@ namespace UnityEngine
 		public static string loadedLevelName { get; private set; } = "";
 		public static int loadCount { get; private set; }
 
+		// No level loaded yet (the levels the host registered stay): a new start.
+		internal static void ResetLevels() { loadedLevelName = ""; loadCount = 0; }
+
 		public static void LoadLevel(string name)
 		{
 			PlayerLoop.Post(() =>
