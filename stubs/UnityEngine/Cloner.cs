@@ -65,8 +65,16 @@ namespace UnityEngine
 		{
 			for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && !f.IsInitOnly && !typeof(System.Delegate).IsAssignableFrom(f.FieldType))
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), true) || IsEngineComponent(t)) && !f.IsNotSerialized && !f.IsInitOnly && !typeof(System.Delegate).IsAssignableFrom(f.FieldType))
 						yield return f;
+		}
+
+		// Unity keeps the whole state of its own components (a camera's settings, an audio source's clip, ...):
+		// every field of the engine's component classes is copied, but not those of the object model itself.
+		static bool IsEngineComponent(Type t)
+		{
+			return t.Assembly == typeof(Object).Assembly && t.Namespace == "UnityEngine" && typeof(Component).IsAssignableFrom(t)
+				&& t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && !typeof(Transform).IsAssignableFrom(t);
 		}
 
 		static void CopyFields(object from, object to, Dictionary<Object, Object> map)

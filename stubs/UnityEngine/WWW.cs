@@ -50,7 +50,7 @@ namespace UnityEngine
 			{
 				if (textureValue == null && done)
 				{
-					textureValue = new Texture2D(8, 8) { name = Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath) };
+					textureValue = new Texture2D(8, 8) { name = Path.GetFileNameWithoutExtension(url.Split('?')[0]) };
 					if (data != null) textureValue.LoadImage(data);
 				}
 				return textureValue;
@@ -64,7 +64,7 @@ namespace UnityEngine
 				if (bundleValue == null && done && error == null && data != null)
 				{
 					bundleValue = AssetBundle.LoadFromMemory(data);
-					if (bundleValue != null) bundleValue.name = Path.GetFileNameWithoutExtension(new Uri(url).AbsolutePath);
+					if (bundleValue != null) bundleValue.name = Path.GetFileNameWithoutExtension(url.Split('?')[0]);
 				}
 				return bundleValue;
 			}
