@@ -2,10 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleJSON;
 using Facebook.Unity;
-using TwitchyCommon;
-using DG.Tweening;
 using Twitchy;
 using Twitchy.Localization;
 
