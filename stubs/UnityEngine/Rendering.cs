@@ -18,6 +18,7 @@ namespace UnityEngine
 		public Color GetColor(string name) { return properties.TryGetValue(name, out var v) && v is Color c ? c : name == "_Color" ? Color.white : default(Color); }
 		public void SetTexture(string name, Texture value) { properties[name] = value; }
 		public Texture GetTexture(string name) { return properties.TryGetValue(name, out var v) ? v as Texture : null; }
+		public void SetVector(string name, Vector4 value) { properties[name] = value; }
 		public Vector2 mainTextureOffset
 		{
 			get { return properties.TryGetValue("_MainTex.offset", out var v) ? (Vector2)v : Vector2.zero; }
