@@ -7,8 +7,8 @@ namespace UnityEngine
 {
 	public partial class AudioClip : Object
 	{
-		public AudioClip() { }
-		public AudioClip(string name, float length) { this.name = name; this.length = length; }
+		internal AudioClip() { }
+		internal AudioClip(string name, float length) { this.name = name; this.length = length; }
 		// The length in seconds; 0 when the clip's data is not known.
 		public float length { get; internal set; }
 	}

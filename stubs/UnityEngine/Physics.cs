@@ -84,7 +84,7 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
+		const int DefaultRaycastLayers = -5;
 
 		// The nearest enabled collider in the scene that the ray meets within the distance, on the layers of the mask.
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine's renderers, meshes and mesh filters, material properties, textures' pixels, render textures,
-// lights and GL. Nothing is drawn: each holds the values that code sets, and textures hold real pixels that
-// PNG files can be read into and written from.
+// Stand-in for UnityEngine's renderers, meshes and mesh filters, material properties, textures' pixels,
+// render textures, lights and GL. Nothing is drawn: each holds the values that code sets, and textures hold
+// real pixels that PNG files can be read into and written from.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -115,9 +115,9 @@ namespace UnityEngine
 		byte[] encoded;
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { this.format = format; }
-		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
+		internal TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 		// How many times the pixels were handed on (Apply); nothing draws them.
-		public int applyCount { get; private set; }
+		internal int applyCount { get; private set; }
 
 		Color[] Pixels
 		{
@@ -138,19 +138,12 @@ namespace UnityEngine
 			x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1);
 			return Pixels[y * width + x];
 		}
-		public void SetPixel(int x, int y, Color color)
+		internal void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= width || y >= height) return;
 			Pixels[y * width + x] = color;
 		}
 		public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-		{
-			var block = new Color[blockWidth * blockHeight];
-			for (int j = 0; j < blockHeight; j++)
-				for (int i = 0; i < blockWidth; i++) block[j * blockWidth + i] = GetPixel(x + i, y + j);
-			return block;
-		}
 		public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{

@@ -3,10 +3,7 @@
 // becomes done at the start of a frame, so nothing of the game runs on HttpClient's threads. Only the loopback
 // host (127.0.0.1 / localhost) is reached; any other host fails as on a device without a connection.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -22,19 +19,18 @@ namespace UnityEngine
 		AssetBundle bundleValue;
 		volatile bool done;
 
-		public WWW(string url) : this(url, null, null) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		readonly string url;
+
+		public WWW(string url)
 		{
 			this.url = url;
 			if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) ReadFile();
-			else Send(postData, headers);
+			else Send();
 		}
 
 		// Unity keeps downloaded bundles in a cache by version; here every call downloads.
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
 
-		public string url { get; private set; }
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : 0f; } }
 		public string error { get; private set; }
@@ -78,7 +74,7 @@ namespace UnityEngine
 			done = true;
 		}
 
-		void Send(byte[] postData, Dictionary<string, string> headers)
+		void Send()
 		{
 			Uri uri;
 			if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
@@ -93,20 +89,7 @@ namespace UnityEngine
 				done = true;
 				return;
 			}
-			var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
-			string contentType = "application/x-www-form-urlencoded";
-			if (headers != null)
-				foreach (var h in headers)
-				{
-					if (string.Equals(h.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)) contentType = h.Value;
-					else request.Headers.TryAddWithoutValidation(h.Key, h.Value);
-				}
-			if (postData != null)
-			{
-				request.Content = new ByteArrayContent(postData);
-				request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
-			}
-			client.SendAsync(request, cancel.Token).ContinueWith(async t =>
+			client.GetAsync(uri, cancel.Token).ContinueWith(async t =>
 			{
 				string err = null; byte[] body = null;
 				try
@@ -126,9 +109,6 @@ namespace UnityEngine
 		}
 
 		// Stops a download that has not finished; it then ends with an error.
-		public void Dispose()
-		{
-			if (!done) { cancel.Cancel(); }
-		}
+		public void Dispose() { if (!done) cancel.Cancel(); }
 	}
 }
