@@ -69,6 +69,8 @@ namespace UnityEngine
 		void ReadFile()
 		{
 			var path = Uri.UnescapeDataString(url.Substring("file://".Length));
+			// "file://" + a path whose leading slash was taken off still names the file from the root, as on the device.
+			if (!Path.IsPathRooted(path) && !File.Exists(path)) path = "/" + path;
 			if (File.Exists(path)) data = File.ReadAllBytes(path);
 			else error = "Couldn't open file " + path;
 			done = true;
