@@ -27,6 +27,16 @@ namespace UnityEngine
 	{
 		[SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
 
+		public AnimationCurve() { }
+		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+		// A straight line between two keys.
+		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+		{
+			float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
+			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
+		}
+
 		// The keys in time order; setting them replaces the curve.
 		public Keyframe[] keys
 		{

@@ -8,7 +8,8 @@ namespace UnityEngine
 	public partial class AudioClip : Object
 	{
 		internal AudioClip() { }
-		internal AudioClip(string name, float length) { this.name = name; this.length = length; }
+		// A blank clip of that name and length (as the prefabs' { "clip": ... } makes; tests make them too).
+		public AudioClip(string name, float length) { this.name = name; this.length = length; }
 		// The length in seconds; 0 when the clip's data is not known.
 		public float length { get; internal set; }
 	}

@@ -35,6 +35,9 @@ namespace UnityEngine
 	public partial class Mesh : Object
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
+		public Vector3[] normals { get; set; } = new Vector3[0];
+		public Vector2[] uv { get; set; } = new Vector2[0];
+		public Color[] colors { get; set; } = new Color[0];
 		public int[] triangles { get; set; } = new int[0];
 		// The box around the vertices, as RecalculateBounds last found it (or as set).
 		public Bounds bounds { get; set; }
@@ -95,7 +98,8 @@ namespace UnityEngine
 			{
 				if (!instanced && meshValue != null)
 				{
-					meshValue = new Mesh { name = meshValue.name + " Instance", vertices = meshValue.vertices, triangles = meshValue.triangles, bounds = meshValue.bounds };
+					var m = meshValue;
+					meshValue = new Mesh { name = m.name + " Instance", vertices = m.vertices, normals = m.normals, uv = m.uv, colors = m.colors, triangles = m.triangles, bounds = m.bounds };
 					instanced = true;
 				}
 				return meshValue;
