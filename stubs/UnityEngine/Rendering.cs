@@ -35,9 +35,6 @@ namespace UnityEngine
 	public partial class Mesh : Object
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
-		public Vector3[] normals { get; set; } = new Vector3[0];
-		public Vector2[] uv { get; set; } = new Vector2[0];
-		public Color[] colors { get; set; } = new Color[0];
 		public int[] triangles { get; set; } = new int[0];
 		// The box around the vertices, as RecalculateBounds last found it (or as set).
 		public Bounds bounds { get; set; }
@@ -99,7 +96,7 @@ namespace UnityEngine
 				if (!instanced && meshValue != null)
 				{
 					var m = meshValue;
-					meshValue = new Mesh { name = m.name + " Instance", vertices = m.vertices, normals = m.normals, uv = m.uv, colors = m.colors, triangles = m.triangles, bounds = m.bounds };
+					meshValue = new Mesh { name = m.name + " Instance", vertices = m.vertices, triangles = m.triangles, bounds = m.bounds };
 					instanced = true;
 				}
 				return meshValue;
