@@ -19,6 +19,13 @@ namespace Twitchy
             }
         }
 
+        // A plain changer changes at once, so the requested state is the current one; animations override this.
+        public virtual int RequestedStateIndex
+        {
+            get { return currentStateIndex; }
+            set { CurrentStateIndex = value; }
+        }
+
         public TwitchyChanger[] NextChangerAry { get { return nextChangerAry; } }
         protected virtual void ReportRunNextChangers()
         {

@@ -17,7 +17,8 @@ namespace Ralmero
             ReverseAnimate,//5
             AtReverseAnimationStart,//6
             AtReverseAnimationMiddle,//7
-            AtReverseAnimationEnd//8
+            AtReverseAnimationEnd,//8
+            None//9
         }
 
         [SerializeField]
@@ -31,7 +32,7 @@ namespace Ralmero
 
         protected int requestedStateIndex;
 
-        public int RequestedStateIndex
+        public override int RequestedStateIndex
         {
             get { return requestedStateIndex; }
             set

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Ralmero
 {
-    public abstract class RalmeroAnimationActor : RalmeroAnimation
+    public abstract class RalmeroAnimationActor : Twitchy.TwitchyAnimation
     {
         [SerializeField]
         protected GameObject animatedGO;

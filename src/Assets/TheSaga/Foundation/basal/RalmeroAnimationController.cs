@@ -6,10 +6,10 @@ using UnityEngine;
 namespace Ralmero
 {
 
-    public class RalmeroAnimationController : RalmeroAnimation
+    public class RalmeroAnimationController : Twitchy.TwitchyAnimation
     {
         
-        protected RalmeroList2dfier<RalmeroAnimation> list2dfier;
+        protected RalmeroList2dfier<Twitchy.TwitchyAnimation> list2dfier;
         [SerializeField]
         protected float timeWaitPerLayer = 0.1f;
         [SerializeField]
@@ -17,7 +17,7 @@ namespace Ralmero
         [Tooltip("The time that the animation controller will considered all animations has completed regardless of whether that is the case.")]
         [SerializeField]
         protected float timeOut = 5.0f;
-        public RalmeroList2dfier<RalmeroAnimation> LayeredAnimations
+        public RalmeroList2dfier<Twitchy.TwitchyAnimation> LayeredAnimations
         {
             get
             {
@@ -31,8 +31,8 @@ namespace Ralmero
 
         [HideInInspector]
         [SerializeField]
-        protected List<RalmeroAnimation> animations = new List<RalmeroAnimation>();
-        public List<RalmeroAnimation> Animations
+        protected List<Twitchy.TwitchyAnimation> animations = new List<Twitchy.TwitchyAnimation>();
+        public List<Twitchy.TwitchyAnimation> Animations
         {
             get { return animations; }
         }
@@ -330,7 +330,7 @@ namespace Ralmero
 
         protected override void Set()
         {
-            list2dfier = new RalmeroList2dfier<RalmeroAnimation>(animations, accumulativeLayerSizes);
+            list2dfier = new RalmeroList2dfier<Twitchy.TwitchyAnimation>(animations, accumulativeLayerSizes);
         }
 
         protected void OnEnable()
