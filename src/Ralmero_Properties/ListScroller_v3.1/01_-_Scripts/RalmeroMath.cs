@@ -6,4 +6,12 @@ namespace Ralmero.Math {
 
 	public class VectorCollection : Twitchy.Math.VectorCollection {
 	}
+
+	public class DragAnalyser : Twitchy.Math.DragAnalyser {
+		public DragAnalyser(UnityEngine.Vector2 firstFrameDelta) : base(firstFrameDelta){
+		}
+
+		public DragAnalyser(UnityEngine.Vector2 firstFrameDelta, int _sampleFrameNum) : base(firstFrameDelta, _sampleFrameNum){
+		}
+	}
 }
