@@ -13,5 +13,15 @@ namespace ListScrollerCollections
     // Its files import System inside the namespace, so Delegate would be System.Delegate.
     public class Delegate : global::Delegate
     {
+        // ListScroller_ButtonContainer names its arguments: SafeCall(the: handler, with: value).
+        public static new void SafeCall(IntDelegate the, int with)
+        {
+            global::Delegate.SafeCall(the, with);
+        }
+
+        public static new void SafeCall(BooleanDelegate the, bool with)
+        {
+            global::Delegate.SafeCall(the, with);
+        }
     }
 }
