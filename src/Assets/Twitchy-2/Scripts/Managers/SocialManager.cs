@@ -2,12 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
-using SimpleJSON;
 using Facebook.Unity;
-using UnityEngine.SceneManagement;
-using TwitchyCommon;
-using DG.Tweening;
 using Twitchy;
 using Twitchy.Localization;
 
