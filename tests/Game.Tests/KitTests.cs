@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Twitchy;
 using Twitchy.Animation;
+using Twitchy.UI;
 using Twitchy.Utility;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -127,6 +130,78 @@ namespace Game.Tests
 			Assert.Equal(Vector3.up, curve.GetDirection(0f));
 			Assert.Equal(Vector3.right, curve.GetDirection(0.5f));
 			Assert.Equal(Vector3.down, curve.GetDirection(1f));
+		}
+	}
+
+	public class KitTouchTests : EngineTest
+	{
+		static GameObject Make(string json) { return Object.Instantiate(Prefab.Read(JObject.Parse(json))); }
+
+		static PointerEventData Pointer(float x, float y) { return new PointerEventData(null) { delta = new Vector2(x, y), position = new Vector2(x, y) }; }
+
+		[Fact]
+		public void SlidersAndTouchWidgetsTurnPointerDragsIntoValues()
+		{
+			// UIAnalogControl: the drags on its panel add up to a move of (drag / valueToTrigger) the other way.
+			var analog = Make(@"{ ""name"": ""Analog"", ""components"": [ { ""type"": ""UIAnalogControl"", ""fields"": { ""dragPanel"": { ""ref"": ""Pad"" }, ""valueToTrigger"": 50 } } ],
+				""children"": [ { ""name"": ""Pad"" } ] }").GetComponent<UIAnalogControl>();
+			var moves = new List<Vector2>();
+			Vector2 moveEnd = Vector2.zero;
+			analog.AddMoveListener(moves.Add);
+			analog.AddMoveEndListener(v => moveEnd = v);
+			var pad = analog.transform.Find("Pad").GetComponent<DragDropEventListener>();
+			pad.OnDrag(Pointer(-30f, 10f));
+			pad.OnDrag(Pointer(-45f, 0f));
+			pad.OnEndDrag(Pointer(0f, 0f));
+			Assert.Equal(new[] { new Vector2(-30f, 10f), new Vector2(-45f, 0f) }, moves);
+			Assert.Equal(new Vector2(1.5f, -0.2f), moveEnd);
+
+			// TwitchySlider: the slider's own range [0.2, 0.6] reads as 0..1, and it is kept inside it.
+			var slider = Make(@"{ ""name"": ""Volume"", ""components"": [ { ""type"": ""TwitchySlider"", ""fields"": { ""slidersLowerBound"": 0.2, ""slidersUpperBound"": 0.6,
+				""slider"": { ""ref"": ""Bar"", ""component"": ""Slider"" } } } ], ""children"": [ { ""name"": ""Bar"", ""rect"": true, ""components"": [ { ""type"": ""Slider"" } ] } ] }")
+				.GetComponent<TwitchySlider>();
+			float sliderValue = -1f;
+			slider.OnValueChange = v => sliderValue = v;
+			slider.Slider.value = 0.4f;
+			Assert.Equal(0.5f, sliderValue, 3);
+			slider.Slider.value = 0.9f;
+			Assert.Equal(1f, sliderValue, 3);
+			Assert.Equal(0.6f, slider.Slider.value, 3);
+
+			// TwitchyCircularSlider: a point on the ring gives its angle from the top, clockwise, as 0..1.
+			var circular = Make(@"{ ""name"": ""Dial"", ""rect"": true, ""transform"": { ""sizeDelta"": [200, 200] },
+				""components"": [ { ""type"": ""TwitchyCircularSlider"", ""fields"": { ""circleSquare"": { ""ref"": """", ""component"": ""RectTransform"" },
+				""internalCircleSquare"": { ""ref"": ""Hole"", ""component"": ""RectTransform"" } } } ],
+				""children"": [ { ""name"": ""Hole"", ""rect"": true, ""transform"": { ""sizeDelta"": [100, 100] } } ] }").GetComponent<TwitchyCircularSlider>();
+			bool within;
+			float angle;
+			circular.CalculateValue(new Vector2(75f, 0f), out within, out angle);
+			Assert.True(within);
+			Assert.Equal(0.25f, angle, 3);
+			circular.CalculateValue(new Vector2(-75f, 0f), out within, out angle);
+			Assert.Equal(0.75f, angle, 3);
+			circular.CalculateValue(new Vector2(0f, 20f), out within, out angle);
+			Assert.False(within);
+
+			// TwitchyTouchPlane: drags on its areas come out as drags; a short press in place is a tap.
+			var plane = Make(@"{ ""name"": ""Plane"", ""components"": [ { ""type"": ""TwitchyTouchPlane"", ""fields"": { ""isNormalizeDragVector"": false,
+				""touchAreas"": [ { ""ref"": ""Area"" } ] } } ], ""children"": [ { ""name"": ""Area"" } ] }").GetComponent<TwitchyTouchPlane>();
+			var area = plane.transform.Find("Area");
+			Vector2 dragged = Vector2.zero;
+			int taps = 0;
+			plane.onDrag = (e, v) => dragged += v;
+			plane.onTapped = e => taps++;
+			area.GetComponent<DragDropEventListener>().OnDrag(Pointer(12f, 5f));
+			Assert.Equal(new Vector2(12f, 5f), dragged);
+			var press = area.GetComponent<PointerEventListener>();
+			press.OnPointerDown(Pointer(100f, 100f));
+			PlayerLoop.RunSeconds(0.2f);
+			press.OnPointerUp(Pointer(101f, 100f));
+			Assert.Equal(1, taps);
+			press.OnPointerDown(Pointer(100f, 100f));
+			PlayerLoop.RunSeconds(2f);
+			press.OnPointerUp(Pointer(100f, 100f));
+			Assert.Equal(1, taps);
 		}
 	}
 }
