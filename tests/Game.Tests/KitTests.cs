@@ -107,6 +107,81 @@ namespace Game.Tests
 			PlayerLoop.RunSeconds(0.5f);
 			Assert.Equal(z, wheel.transform.localEulerAngles.z);
 		}
+
+		[Fact]
+		public void ChangersPulseSwingRecolourAndPlayUntilStopped()
+		{
+			new GameObject("FrameHelper").AddComponent<TwitchyFrameHelper>();
+			var prefab = Prefab.Read(JObject.Parse(@"{ ""name"": ""Kit"", ""children"": [
+				{ ""name"": ""Pulse"", ""components"": [ { ""type"": ""TwitchyInstantScaleAnimation"", ""fields"": { ""nextChangerAry"": [], ""AfterAnimChangerAry"": [],
+					""targetRatioIncrease"": [1, 1, 1], ""intervalTime"": 1, ""stateAry"": [""Rest"", ""Animate""] } } ] },
+				{ ""name"": ""Swing"", ""components"": [ { ""type"": ""TwitchyInstantSwingAnimation"", ""fields"": { ""nextChangerAry"": [], ""AfterAnimChangerAry"": [],
+					""targetDelta"": [0, 10, 0], ""intervalTime"": 1, ""stateAry"": [""None"", ""Animate""], ""animatedGO"": { ""ref"": ""Swing"" } } } ] },
+				{ ""name"": ""Tint"", ""rect"": true, ""components"": [ { ""type"": ""Image"" }, { ""type"": ""TwitchyImageColorDynamic"", ""fields"": {
+					""nextChangerAry"": [], ""AfterAnimChangerAry"": [], ""stateNum"": 2, ""intervalTimes"": [0.5, 0.5], ""animStates"": [""AtAnimationEnd"", ""AtAnimationEnd""],
+					""isStateChangeRGBOnly"": [false, false], ""isStateChangeAplhaOnly"": [false, false], ""stateColors"": [[1, 1, 1, 1], [1, 0, 0, 1]],
+					""graphics"": [ { ""ref"": ""Tint"", ""component"": ""Image"" } ] } } ] },
+				{ ""name"": ""Voice"", ""components"": [ { ""type"": ""AudioSource"" }, { ""type"": ""RalmeroAudioSourceDynamic"", ""fields"": {
+					""nextChangerAry"": [], ""AfterAnimChangerAry"": [], ""audioSource"": { ""ref"": ""Voice"", ""component"": ""AudioSource"" } } } ] } ] }"));
+			var tintPrefab = prefab.transform.Find("Tint").GetComponent<TwitchyImageColorDynamic>();
+			tintPrefab.AnimCurves.Add(AnimationCurve.Linear(0f, 0f, 1f, 1f));
+			tintPrefab.AnimCurves.Add(AnimationCurve.Linear(0f, 0f, 1f, 1f));
+			var kit = Object.Instantiate(prefab);
+			PlayerLoop.Frame();
+
+			// The scale pulses between 1 and 2 until it is put back to rest.
+			var pulse = kit.transform.Find("Pulse");
+			pulse.GetComponent<TwitchyInstantScaleAnimation>().RequestedStateIndex = 1;
+			float biggest = 0f;
+			PlayerLoop.RunUntil(() => { biggest = Mathf.Max(biggest, pulse.localScale.x); return Time.time > 0.8f; });
+			Assert.InRange(biggest, 1.95f, 2.01f);
+			Assert.True(pulse.localScale.x < biggest, "it scales back after the peak");
+			pulse.GetComponent<TwitchyInstantScaleAnimation>().CurrentStateIndex = 0;
+			float restScale = pulse.localScale.x;
+			PlayerLoop.RunSeconds(1f);
+			Assert.Equal(restScale, pulse.localScale.x);
+
+			// The swing goes up by its delta and back, until its state is None.
+			var swing = kit.transform.Find("Swing");
+			swing.GetComponent<TwitchyInstantSwingAnimation>().CurrentStateIndex = 1;
+			float highest = 0f;
+			float start = Time.time;
+			PlayerLoop.RunUntil(() => { highest = Mathf.Max(highest, swing.position.y); return Time.time - start > 0.9f; });
+			Assert.InRange(highest, 9.9f, 10.01f);
+			Assert.InRange(swing.position.y, 0f, 5f);
+			swing.GetComponent<TwitchyInstantSwingAnimation>().CurrentStateIndex = 0;
+			float swingRest = swing.position.y;
+			PlayerLoop.RunSeconds(1f);
+			Assert.Equal(swingRest, swing.position.y);
+
+			// The image turns from white to red over half a second; stopped half way, it stays there.
+			var tint = kit.transform.Find("Tint");
+			var image = tint.GetComponent<Image>();
+			var colour = tint.GetComponent<TwitchyImageColorDynamic>();
+			colour.RequestedStateIndex = 1;
+			PlayerLoop.RunSeconds(0.25f);
+			colour.AcceptStopAllAnimation();
+			float green = image.color.g;
+			Assert.InRange(green, 0.2f, 0.8f);
+			PlayerLoop.RunSeconds(1f);
+			Assert.Equal(green, image.color.g);
+			colour.RequestedStateIndex = 1;
+			PlayerLoop.RunSeconds(1f);
+			Assert.Equal(Color.red, image.color);
+
+			// The Ralmero twin runs through the same state machine: each state plays its clip.
+			var voice = kit.transform.Find("Voice");
+			var sound = voice.GetComponent<RalmeroAudioSourceDynamic>();
+			AudioClip rest = new AudioClip("rest", 1f), enter = new AudioClip("enter", 1f);
+			sound.StateAudioClip.Add(rest);
+			sound.StateAudioClip.Add(enter);
+			sound.RequestedStateIndex = 1;
+			PlayerLoop.Frame();
+			Assert.Same(enter, voice.GetComponent<AudioSource>().clip);
+			Assert.True(voice.GetComponent<AudioSource>().isPlaying);
+			sound.CurrentStateIndex = 0;
+			Assert.Same(rest, voice.GetComponent<AudioSource>().clip);
+		}
 	}
 
 	public class KitCurveTests : EngineTest
