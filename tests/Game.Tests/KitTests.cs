@@ -1,5 +1,6 @@
 // Jobs of the Twitchy UI and animation kit (#4), through the kit's own code on the player loop.
 using System.Collections.Generic;
+using ListScrollerCollections;
 using Newtonsoft.Json.Linq;
 using Twitchy;
 using Twitchy.Animation;
@@ -277,6 +278,102 @@ namespace Game.Tests
 			PlayerLoop.RunSeconds(2f);
 			press.OnPointerUp(Pointer(100f, 100f));
 			Assert.Equal(1, taps);
+		}
+	}
+
+	public class KitListScrollerTests : EngineTest
+	{
+		static string Button(string name, float x, float y)
+		{
+			return @"{ ""name"": """ + name + @""", ""rect"": true, ""transform"": { ""position"": [" + x + ", " + y + @", 0], ""sizeDelta"": [80, 80] },
+				""components"": [ { ""type"": ""ListScroller_Button"", ""fields"": { ""imgs"": [], ""txts"": [], ""shadows"": [],
+				""highlightScale"": 1.1, ""highlightMaxScale"": 1.2, ""highlightTotalChangeTime"": 0.2, ""highlightToMaxChangeTime"": 0.1, ""dehighlightChangeTime"": 0.1 } } ] }";
+		}
+
+		static string List(string name, string type, bool vertical, string extraFields, string extraChildren)
+		{
+			float dx = vertical ? 0f : 100f, dy = vertical ? -100f : 0f;
+			return @"{ ""name"": """ + name + @""", ""rect"": true, ""transform"": { ""sizeDelta"": [600, 600] }, ""components"": [ { ""type"": """ + type + @""", ""fields"": {
+				""isVerticalScroll"": " + (vertical ? "true" : "false") + @", ""canvas"": { ""ref"": """", ""component"": ""Canvas"" },
+				""buttonContainer"": { ""ref"": """ + name + @"/Container"", ""component"": ""ListScroller_ButtonContainer"" }" + extraFields + @" } } ],
+				""children"": [ { ""name"": ""Container"", ""rect"": true, ""components"": [ { ""type"": ""ListScroller_ButtonContainer"", ""fields"": {
+					""perButtonMovingTime"": 0.2, ""focusAfterDraggingWaitTime"": 0.2, ""frictionAfterDragging"": 1, ""draggingSpeedLimit"": 10, ""slidingSpeedLimit"": 10,
+					""templateButtonRects"": [ { ""ref"": """ + name + @"/Container/B0"", ""component"": ""RectTransform"" }, { ""ref"": """ + name + @"/Container/B1"", ""component"": ""RectTransform"" } ] } } ],
+					""children"": [ " + Button("B0", 0f, 0f) + ", " + Button("B1", dx, dy) + @" ] }" + extraChildren + @" ] }";
+		}
+
+		static string Area(string list, string name, float x, float y, float w, float h)
+		{
+			return @"{ ""name"": """ + name + @""", ""rect"": true, ""transform"": { ""position"": [" + x + ", " + y + @", 0], ""sizeDelta"": [" + w + ", " + h + @"] },
+				""components"": [ { ""type"": ""RatioSensor2D"", ""fields"": { ""rectTransform"": { ""ref"": """ + list + "/" + name + @""", ""component"": ""RectTransform"" } } } ] }";
+		}
+
+		[Fact]
+		public void ListScrollersScrollSnapAndFocusAndRaiseTheirEventsWhenDragged()
+		{
+			var example = Object.Instantiate(Prefab.Read(JObject.Parse(@"{ ""name"": ""Example"", ""rect"": true, ""components"": [ { ""type"": ""Canvas"" },
+				{ ""type"": ""ExampleListScrollerCaller"", ""fields"": { ""listScroller"": { ""ref"": ""Vertical"", ""component"": ""ListScroller"" },
+					""listScroller_Hor"": { ""ref"": ""Horizontal"", ""component"": ""WDListScroller"" }, ""listScroller_NotInfiniteLoop"": { ""ref"": ""Short"", ""component"": ""ListScroller"" } } } ],
+				""children"": [ " + List("Vertical", "ListScroller", true, @", ""visiblilityChangeArea"": { ""ref"": ""Vertical/Visibility"", ""component"": ""ListScroller_VisibilityChangeArea"" }",
+						@", { ""name"": ""Visibility"", ""components"": [ { ""type"": ""ListScroller_VisibilityChangeArea"", ""fields"": {
+							""topArea"": { ""ref"": ""Vertical/Top"", ""component"": ""RatioSensor2D"" }, ""bottomArea"": { ""ref"": ""Vertical/Bottom"", ""component"": ""RatioSensor2D"" } } } ] }, "
+						+ Area("Vertical", "Top", 0f, 75f, 600f, 50f) + ", " + Area("Vertical", "Bottom", 0f, -75f, 600f, 50f)) + ", "
+					+ List("Horizontal", "WDListScroller", false, @", ""isPlayBtnChangeSFX"": false, ""listScrollerCustomVisibilityArea"": { ""ref"": ""Horizontal/Visibility"", ""component"": ""WDListScroller_CustomVisibilityArea"" }",
+						@", { ""name"": ""Visibility"", ""components"": [ { ""type"": ""WDListScroller_CustomVisibilityArea"", ""fields"": { ""listScroller"": { ""ref"": ""Horizontal"", ""component"": ""WDListScroller"" },
+							""topArea"": { ""ref"": ""Horizontal/Top"", ""component"": ""RatioSensor2D"" }, ""bottomArea"": { ""ref"": ""Horizontal/Bottom"", ""component"": ""RatioSensor2D"" } } } ] }, "
+						+ Area("Horizontal", "Top", 200f, 0f, 100f, 600f) + ", " + Area("Horizontal", "Bottom", -200f, 0f, 100f, 600f)) + ", "
+					+ List("Short", "ListScroller", true, "", "") + " ] }")));
+			PlayerLoop.Frame(); // ExampleListScrollerCaller.Start creates the three lists
+
+			var vertical = example.transform.Find("Vertical").GetComponent<ListScroller>();
+			Assert.Equal(3, vertical.GetButtons().Count);
+			Assert.Equal(0, vertical.CurrentFocusButtonIndex);
+			Assert.Equal(0f, vertical.GetButton(0).transform.position.y, 3);
+			var focused = new List<int>();
+			var highlighted = new List<int>();
+			vertical.onButtonFocused += focused.Add;
+			vertical.onButtonHighlighted += highlighted.Add;
+
+			// Drag the list up by 60 over three frames, then let go: it snaps to the nearest button, button 1.
+			var drag = example.transform.Find("Vertical").GetComponent<DragDropEventListener>();
+			for (int i = 0; i < 3; i++)
+			{
+				drag.OnDrag(new PointerEventData(null) { delta = new Vector2(0f, 20f) });
+				PlayerLoop.Frame();
+			}
+			Assert.Equal(60f, vertical.GetButton(0).transform.position.y, 3);
+			Assert.Equal(-40f, vertical.GetButton(1).transform.position.y, 3);
+			drag.OnEndDrag(new PointerEventData(null) { delta = Vector2.zero });
+			PlayerLoop.RunSeconds(1f);
+			Assert.Equal(new[] { 1 }, focused);
+			Assert.Equal(new[] { 1 }, highlighted);
+			Assert.Equal(1, vertical.CurrentFocusButtonIndex);
+			Assert.Equal(0f, vertical.GetButton(1).transform.position.y, 3);
+			Assert.Equal(100f, vertical.GetButton(0).transform.position.y, 3);
+			Assert.Equal(1f, vertical.GetButton(1).CurrentVisibilityRatio, 3); // in the middle of the visibility area
+			Assert.Equal(0f, vertical.GetButton(0).CurrentVisibilityRatio, 3); // at its top edge
+
+			// The WDListScroller scrolls sideways to a button it is asked to focus.
+			var horizontal = example.transform.Find("Horizontal").GetComponent<WDListScroller>();
+			var sideFocused = new List<int>();
+			horizontal.onButtonFocused += sideFocused.Add;
+			horizontal.AcceptFocusButton(2);
+			PlayerLoop.RunSeconds(0.1f);
+			Assert.Empty(sideFocused);
+			PlayerLoop.RunSeconds(1f);
+			Assert.Equal(new[] { 2 }, sideFocused);
+			Assert.Equal(2, horizontal.CurrentFocusButtonIndex);
+			Assert.Equal(0f, horizontal.GetButton(2).transform.position.x, 3);
+			Assert.All(horizontal.GetButtonsAndClones(), b => Assert.True(b.gameObject.activeSelf));
+
+			// A list that does not loop stops at its ends.
+			var shortList = example.transform.Find("Short").GetComponent<ListScroller>();
+			shortList.AcceptFocusNextButton(false);
+			PlayerLoop.RunSeconds(1f);
+			int end = shortList.CurrentFocusButtonIndex;
+			shortList.AcceptFocusNextButton(false);
+			PlayerLoop.RunSeconds(1f);
+			Assert.Equal(end, shortList.CurrentFocusButtonIndex);
 		}
 	}
 }
