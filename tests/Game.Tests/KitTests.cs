@@ -376,4 +376,41 @@ namespace Game.Tests
 			Assert.Equal(end, shortList.CurrentFocusButtonIndex);
 		}
 	}
+
+	public class KitScrollerTests : EngineTest
+	{
+		static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual); }
+
+		[Fact]
+		public void TwitchyScrollerMakesItsItemsAndScrollsToTheRequestedOne()
+		{
+			var scroller = Object.Instantiate(Prefab.Read(JObject.Parse(@"{ ""name"": ""Cells"", ""components"": [ { ""type"": ""TwitchyScroller"", ""fields"": {
+				""focusTime"": 0.3, ""positions"": [ { ""ref"": ""P0"" }, { ""ref"": ""P1"" } ] } } ],
+				""children"": [ { ""name"": ""P0"", ""transform"": { ""position"": [0, 0, 0] } }, { ""name"": ""P1"", ""transform"": { ""position"": [100, 0, 0] } } ] }")))
+				.GetComponent<TwitchyScroller>();
+			scroller.SetItemsCount(3);
+			scroller.AcceptSet();
+			Assert.Equal(3, scroller.Items.Count);
+			Assert.Equal(new Vector3(200f, 0f, 0f), scroller.Items[2].transform.localPosition);
+			Assert.False(scroller.transform.Find("P0").gameObject.activeSelf);
+
+			var moved = Vector3.zero;
+			int calls = 0;
+			scroller.onItemMove = v => moved += v;
+			scroller.SetRequestedFocusButtonIndex(2, () => calls++);
+			Assert.Equal(2, scroller.RequestedFocusButtonIndex);
+			PlayerLoop.RunSeconds(0.1f);
+			Assert.Equal(0, calls);
+			PlayerLoop.RunSeconds(0.5f);
+			Assert.Equal(1, calls);
+			Assert.Equal(2, scroller.CurrentFocusButtonIndex);
+			Near(Vector3.zero, scroller.Items[2].transform.localPosition);
+			Near(new Vector3(-200f, 0f, 0f), moved);
+
+			scroller.AcceptMoveItemsInLocalSpace(new Vector3(130f, 0f, 0f));
+			Assert.Equal(1, scroller.GetClosestItemIdx());
+			scroller.AcceptMoveItemsInLocalSpace(new Vector3(500f, 0f, 0f)); // no further than the first item
+			Near(Vector3.zero, scroller.Items[0].transform.localPosition);
+		}
+	}
 }
