@@ -26,7 +26,7 @@ namespace Ralmero
 
         [Tooltip("Animators that will animate after this animator has completed its animation.")]
         [SerializeField]
-        protected RalmeroChanger[] AfterAnimChangerAry;
+        protected Twitchy.TwitchyChanger[] AfterAnimChangerAry;
 
 
 
