@@ -94,7 +94,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void Simple360RotationTurnsUntilStopped()
+		public void RotationsTurnUntilStopped()
 		{
 			var go = Prefab.Read(JObject.Parse(@"{ ""name"": ""Wheel"", ""components"": [ { ""type"": ""TwitchySimple360Rotation"",
 				""fields"": { ""speed"": 90, ""isYRot"": false, ""isZRot"": true, ""items"": [ { ""ref"": """" } ] } } ] }"));
@@ -107,6 +107,26 @@ namespace Game.Tests
 			rotation.StopAnimation();
 			PlayerLoop.RunSeconds(0.5f);
 			Assert.Equal(z, wheel.transform.localEulerAngles.z);
+
+			// TwitchyTransformDynamicAdv: an Animate state that turns by 90 degrees each half second keeps turning.
+			new GameObject("FrameHelper").AddComponent<TwitchyFrameHelper>();
+			var spinnerPrefab = Prefab.Read(JObject.Parse(@"{ ""name"": ""Spinner"", ""components"": [ { ""type"": ""TwitchyTransformDynamicAdv"", ""fields"": {
+				""nextChangerAry"": [], ""AfterAnimChangerAry"": [], ""stateNum"": 2, ""intervalTimes"": [0.5, 0.5], ""animStates"": [""AtAnimationEnd"", ""Animate""],
+				""isStateMoveAnim"": [false, false], ""isStateMoveLocal"": [true, true], ""isStateMoveByDelta"": [true, true], ""stateTargetPossValues"": [[0,0,0], [0,0,0]],
+				""isStateRotAnim"": [false, true], ""isStateRotLocal"": [true, true], ""isStateRotByDelta"": [true, true], ""stateTargetRotsValues"": [[0,0,0], [0,0,90]],
+				""isStateScaleAnim"": [false, false], ""stateTargetScalesValues"": [[1,1,1], [1,1,1]], ""items"": [ { ""ref"": """" } ] } } ] }"));
+			var spinnerDynamic = spinnerPrefab.GetComponent<TwitchyTransformDynamicAdv>();
+			spinnerDynamic.AnimCurves.Add(AnimationCurve.Linear(0f, 0f, 1f, 1f));
+			spinnerDynamic.AnimCurves.Add(AnimationCurve.Linear(0f, 0f, 1f, 1f));
+			var spinner = Object.Instantiate(spinnerPrefab).GetComponent<TwitchyTransformDynamicAdv>();
+			spinner.RequestedStateIndex = 1;
+			PlayerLoop.RunSeconds(0.8f);
+			float turned = spinner.transform.localEulerAngles.z;
+			Assert.InRange(turned, 110f, 160f);
+			Assert.Equal(1, spinner.CurrentStateIndex);
+			spinner.AcceptStopAllAnimation();
+			PlayerLoop.RunSeconds(0.5f);
+			Assert.Equal(turned, spinner.transform.localEulerAngles.z);
 		}
 
 		[Fact]
