@@ -1,6 +1,7 @@
 // The host: what Unity's player does for the game. It builds the first scene (one object with StartUp)
 // and runs the player loop at the game's frame rate until the game quits, or for the frames ("600")
-// or seconds ("10s") given on the command line.
+// or seconds ("10s") given on the command line. Another first argument names a Resources prefab to run
+// as the scene instead, e.g. "ListScrollerExample 5s" for the ListScroller's own example.
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -11,12 +12,21 @@ static class Program
 	static int Main(string[] args)
 	{
 		int frames = int.MaxValue;
+		string scene = null;
+		if (args.Length > 0 && !char.IsDigit(args[0][0]))
+		{
+			scene = args[0];
+			args = args[1..];
+		}
 		if (args.Length > 0)
 		{
 			var arg = args[0];
 			frames = arg.EndsWith("s") ? (int)Math.Ceiling(float.Parse(arg.TrimEnd('s')) / Time.fixedDeltaTime) : int.Parse(arg);
 		}
-		new GameObject("StartUp").AddComponent<StartUp>();
+		if (scene != null)
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>(scene));
+		else
+			new GameObject("StartUp").AddComponent<StartUp>();
 		var clock = Stopwatch.StartNew();
 		for (int i = 0; i < frames && !Application.quitting; i++)
 		{

@@ -303,46 +303,11 @@ namespace Game.Tests
 
 	public class KitListScrollerTests : EngineTest
 	{
-		static string Button(string name, float x, float y)
-		{
-			return @"{ ""name"": """ + name + @""", ""rect"": true, ""transform"": { ""position"": [" + x + ", " + y + @", 0], ""sizeDelta"": [80, 80] },
-				""components"": [ { ""type"": ""ListScroller_Button"", ""fields"": { ""imgs"": [], ""txts"": [], ""shadows"": [],
-				""highlightScale"": 1.1, ""highlightMaxScale"": 1.2, ""highlightTotalChangeTime"": 0.2, ""highlightToMaxChangeTime"": 0.1, ""dehighlightChangeTime"": 0.1 } } ] }";
-		}
-
-		static string List(string name, string type, bool vertical, string extraFields, string extraChildren)
-		{
-			float dx = vertical ? 0f : 100f, dy = vertical ? -100f : 0f;
-			return @"{ ""name"": """ + name + @""", ""rect"": true, ""transform"": { ""sizeDelta"": [600, 600] }, ""components"": [ { ""type"": """ + type + @""", ""fields"": {
-				""isVerticalScroll"": " + (vertical ? "true" : "false") + @", ""canvas"": { ""ref"": """", ""component"": ""Canvas"" },
-				""buttonContainer"": { ""ref"": """ + name + @"/Container"", ""component"": ""ListScroller_ButtonContainer"" }" + extraFields + @" } } ],
-				""children"": [ { ""name"": ""Container"", ""rect"": true, ""components"": [ { ""type"": ""ListScroller_ButtonContainer"", ""fields"": {
-					""perButtonMovingTime"": 0.2, ""focusAfterDraggingWaitTime"": 0.2, ""frictionAfterDragging"": 1, ""draggingSpeedLimit"": 10, ""slidingSpeedLimit"": 10,
-					""templateButtonRects"": [ { ""ref"": """ + name + @"/Container/B0"", ""component"": ""RectTransform"" }, { ""ref"": """ + name + @"/Container/B1"", ""component"": ""RectTransform"" } ] } } ],
-					""children"": [ " + Button("B0", 0f, 0f) + ", " + Button("B1", dx, dy) + @" ] }" + extraChildren + @" ] }";
-		}
-
-		static string Area(string list, string name, float x, float y, float w, float h)
-		{
-			return @"{ ""name"": """ + name + @""", ""rect"": true, ""transform"": { ""position"": [" + x + ", " + y + @", 0], ""sizeDelta"": [" + w + ", " + h + @"] },
-				""components"": [ { ""type"": ""RatioSensor2D"", ""fields"": { ""rectTransform"": { ""ref"": """ + list + "/" + name + @""", ""component"": ""RectTransform"" } } } ] }";
-		}
-
 		[Fact]
 		public void ListScrollersScrollSnapAndFocusAndRaiseTheirEventsWhenDragged()
 		{
-			var example = Object.Instantiate(Prefab.Read(JObject.Parse(@"{ ""name"": ""Example"", ""rect"": true, ""components"": [ { ""type"": ""Canvas"" },
-				{ ""type"": ""ExampleListScrollerCaller"", ""fields"": { ""listScroller"": { ""ref"": ""Vertical"", ""component"": ""ListScroller"" },
-					""listScroller_Hor"": { ""ref"": ""Horizontal"", ""component"": ""WDListScroller"" }, ""listScroller_NotInfiniteLoop"": { ""ref"": ""Short"", ""component"": ""ListScroller"" } } } ],
-				""children"": [ " + List("Vertical", "ListScroller", true, @", ""visiblilityChangeArea"": { ""ref"": ""Vertical/Visibility"", ""component"": ""ListScroller_VisibilityChangeArea"" }",
-						@", { ""name"": ""Visibility"", ""components"": [ { ""type"": ""ListScroller_VisibilityChangeArea"", ""fields"": {
-							""topArea"": { ""ref"": ""Vertical/Top"", ""component"": ""RatioSensor2D"" }, ""bottomArea"": { ""ref"": ""Vertical/Bottom"", ""component"": ""RatioSensor2D"" } } } ] }, "
-						+ Area("Vertical", "Top", 0f, 75f, 600f, 50f) + ", " + Area("Vertical", "Bottom", 0f, -75f, 600f, 50f)) + ", "
-					+ List("Horizontal", "WDListScroller", false, @", ""isPlayBtnChangeSFX"": false, ""listScrollerCustomVisibilityArea"": { ""ref"": ""Horizontal/Visibility"", ""component"": ""WDListScroller_CustomVisibilityArea"" }",
-						@", { ""name"": ""Visibility"", ""components"": [ { ""type"": ""WDListScroller_CustomVisibilityArea"", ""fields"": { ""listScroller"": { ""ref"": ""Horizontal"", ""component"": ""WDListScroller"" },
-							""topArea"": { ""ref"": ""Horizontal/Top"", ""component"": ""RatioSensor2D"" }, ""bottomArea"": { ""ref"": ""Horizontal/Bottom"", ""component"": ""RatioSensor2D"" } } } ] }, "
-						+ Area("Horizontal", "Top", 200f, 0f, 100f, 600f) + ", " + Area("Horizontal", "Bottom", -200f, 0f, 100f, 600f)) + ", "
-					+ List("Short", "ListScroller", true, "", "") + " ] }")));
+			// The example scene that ships with the ListScroller: three lists and the ExampleListScrollerCaller that fills them.
+			var example = Object.Instantiate(Resources.Load<GameObject>("ListScrollerExample"));
 			PlayerLoop.Frame(); // ExampleListScrollerCaller.Start creates the three lists
 
 			var vertical = example.transform.Find("Vertical").GetComponent<ListScroller>();
