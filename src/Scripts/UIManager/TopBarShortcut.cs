@@ -15,7 +15,10 @@ public class MenuShortcut : UIPanelView
         CUSTOMIZE,
         SHOP,
         SOCIAL,
-        GUILD
+        GUILD,
+        CHAMPION,
+        CAR,
+        FRIEND
     }
 
     [SerializeField]

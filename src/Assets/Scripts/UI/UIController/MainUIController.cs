@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Delegate;
+using static Delegate;
 using Facebook.Unity;
 using HutongGames.PlayMaker;
 using Newtonsoft.Json;
@@ -466,7 +466,7 @@ public class MainUIController : MonoBehaviour {
 		MenuPair.MenuShortcut.RemoveAllOptionListeners();
 	}
 
-	public void SetMenuTitle(string title, bool visible, bool runAnim = true, bool autoLocalize = true) {
+	public void SetMenuTitle(string title, bool visible = true, bool runAnim = true, bool autoLocalize = true) {
 		if(!isMainMenuReady) {
 			return;
 		}
@@ -762,6 +762,7 @@ public class MainUIController : MonoBehaviour {
 
 	public enum PageEnum {
 		Empty,
+		None = Empty,
 		Loading,
 		Main,
 		CarSelect,

@@ -60,7 +60,7 @@ public class TwitchyAction : FsmStateAction
             _beforeEnterAnimCallback?.Invoke();
         };
 
-        var subs = ChangePanelSubmission.NewEnterPanelSubmission(_enterPage, _changeActionFlag, enteringCallback, _afterEnterAnimCallback);
+        ChangePanelSubmission.NewEnterPanelSubmission(_enterPage, _changeActionFlag, enteringCallback, _afterEnterAnimCallback);
     }
 
     protected void removePage(MainUIController.PageEnum _leavePage, Action _afterEnterAnimCallback = null, ChangePanelSubmission.ChangeActionFlag _changeActionFlag = ChangePanelSubmission.ChangeActionFlag.Default)
@@ -74,7 +74,7 @@ public class TwitchyAction : FsmStateAction
             _afterEnterAnimCallback?.Invoke();
         };
 
-        var subs = ChangePanelSubmission.NewLeavePanelSubmission(_leavePage, _changeActionFlag, leavingCallback);
+        ChangePanelSubmission.NewLeavePanelSubmission(_leavePage, _changeActionFlag, leavingCallback);
     }
 
     protected void swapPage(MainUIController.PageEnum _enterPage, MainUIController.PageEnum _leavePage, Action _beforeEnterAnimCallback = null, Action _afterEnterAnimCallback = null, ChangePanelSubmission.ChangeActionFlag _changeActionFlag = ChangePanelSubmission.ChangeActionFlag.Default)

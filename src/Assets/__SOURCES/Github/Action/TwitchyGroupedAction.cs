@@ -106,7 +106,7 @@ public class TwitchyGroupedAction : TwitchyAction
             _beforeEnterAnimCallback?.Invoke();
         };
 
-        var subs = ChangePanelSubmission.NewEnterPanelSubmission(_enterPage, _changeActionFlag, enteringCallback, _afterEnterAnimCallback);
+        ChangePanelSubmission.NewEnterPanelSubmission(_enterPage, _changeActionFlag, enteringCallback, _afterEnterAnimCallback);
     }
 
     protected void removeGroupPage(MainUIController.PageEnum _leavePage, Action _afterEnterAnimCallback = null, ChangePanelSubmission.ChangeActionFlag _changeActionFlag = ChangePanelSubmission.ChangeActionFlag.Default)
@@ -120,7 +120,7 @@ public class TwitchyGroupedAction : TwitchyAction
             _afterEnterAnimCallback?.Invoke();
         };
 
-        var subs = ChangePanelSubmission.NewLeavePanelSubmission(_leavePage, _changeActionFlag, leavingCallback);
+        ChangePanelSubmission.NewLeavePanelSubmission(_leavePage, _changeActionFlag, leavingCallback);
     }
 
     protected void swapGroupPage(MainUIController.PageEnum _enterPage, MainUIController.PageEnum _leavePage, Action _beforeEnterAnimCallback = null, Action _afterEnterAnimCallback = null, ChangePanelSubmission.ChangeActionFlag _changeActionFlag = ChangePanelSubmission.ChangeActionFlag.Default)

@@ -14,4 +14,6 @@ public enum RaceMode
 	TEST_PVP = 3,
 	TA = 4,
 	TEST_TA = 5,
+	TOUR = STORY,
+	NULL = -1,
 }

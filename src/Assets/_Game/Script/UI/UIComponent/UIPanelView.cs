@@ -9,6 +9,8 @@ using System;
 
 public class UIPanelView : MonoBehaviour
 {
+	public enum PanelAnimIndex { MainAnimIndex, CustomAnimIndex }
+
 	[SerializeField]
 	protected Button[] buttonList;
 

@@ -224,7 +224,7 @@ public class MenuPair : MonoBehaviour
         };    
     }
 
-    public void ShowMenuPair(Action _callback)
+    public void ShowMenuPair(Action _callback = null)
     {
         int check = 2;
 
@@ -249,7 +249,7 @@ public class MenuPair : MonoBehaviour
     }
 
 
-    public void HideMenuPair(Action _callback)
+    public void HideMenuPair(Action _callback = null)
     {
         int check = 2;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Twitchy.Localization;
 
-public class MessagePopup : PopupPanel
+public partial class MessagePopup : PopupPanel
 {
     protected bool canCancel = true;
     public bool CanCancel { get { return canCancel; } set { canCancel = value; } }

@@ -28,7 +28,9 @@ public abstract class PopupPanel : UIPanelView
         TeamInfo,
         TeamEdit,
         Loading,
-        PvpReward
+        PvpReward,
+        Empty,
+        ColorPicker
     }
     public enum ResponseEnum
     {

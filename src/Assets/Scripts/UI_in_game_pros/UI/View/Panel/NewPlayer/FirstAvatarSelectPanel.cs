@@ -1,4 +1,3 @@
-using Delegate;
 using System;
 using System.Collections.Generic;
 using Twitchy;

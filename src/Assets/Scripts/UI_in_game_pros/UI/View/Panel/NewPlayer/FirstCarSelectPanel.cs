@@ -1,4 +1,3 @@
-using Delegate;
 using System;
 using Twitchy;
 using Twitchy.Animation;

@@ -3,7 +3,6 @@ using Twitchy.Localization;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Delegate;
 using Twitchy;
 using Twitchy.UI;
 

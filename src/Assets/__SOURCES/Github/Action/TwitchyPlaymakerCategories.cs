@@ -1,0 +1,4 @@
+public static class TwitchyPlaymakerCategories
+{
+    public const string GAME_UI = "GameUI";
+}
