@@ -98,7 +98,9 @@ namespace UnityEngine
 			if ((type.IsSerializable || type.IsSubclassOf(typeof(HutongGames.PlayMaker.FsmStateAction))) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
 				var copy = Activator.CreateInstance(type, true);
+				if (value is ISerializationCallbackReceiver original) original.OnBeforeSerialize();
 				foreach (var f in SerializedFields(type)) f.SetValue(copy, Convert(f.GetValue(value), map, depth + 1));
+				if (copy is ISerializationCallbackReceiver receiver) receiver.OnAfterDeserialize();
 				return copy;
 			}
 			return value;
