@@ -12,10 +12,10 @@
 // where the field's type is abstract, e.g. a PlayMaker action). A reference to an object of the same
 // prefab is { "ref": "Child/Path" } (the empty path is the root), with "component": "ClassName" for a
 // component of it; { "asset": "Resources/path" } is a Resources.Load; { "sprite": "name" } is a blank sprite;
-// An ISerializationCallbackReceiver (e.g. a pseudo-serializable dictionary of keys and values lists) gets
-// OnAfterDeserialize once its fields are read, and on Instantiate, as in Unity.
 // { "clip": "name", "length": seconds } is a blank audio clip.
 // A ScriptableObject asset (<path>.asset) is { "type": "ClassName", "fields": { "field": value, ... } }.
+// An ISerializationCallbackReceiver (e.g. a pseudo-serializable dictionary of keys and values lists) gets
+// OnAfterDeserialize once its fields are read, and on Instantiate, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
