@@ -15,7 +15,8 @@
 // { "clip": "name", "length": seconds } is a blank audio clip.
 // A ScriptableObject asset (<path>.asset) is { "type": "ClassName", "fields": { "field": value, ... } }.
 // An ISerializationCallbackReceiver (e.g. a pseudo-serializable dictionary of keys and values lists) gets
-// OnAfterDeserialize once its fields are read, and on Instantiate, as in Unity.
+// OnAfterDeserialize once its fields are read, and on Instantiate, as in Unity. A component's serialized array,
+// list or string that the prefab leaves out is empty, not null, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -121,12 +122,25 @@ namespace UnityEngine
 				{
 					var component = go.AddComponentInternal(FindType((string)c["type"]));
 					if (c["enabled"] != null && component is Behaviour b) b.SetEnabledSilently((bool)c["enabled"]);
+					EmptySerializedFields(component);
 					if (c["fields"] is JObject fields) pending.Add((component, fields));
 				}
 			if (json["children"] is JArray children)
 				foreach (JObject child in children) Build(child, go.transform, pending);
 			if (json["active"] != null && !(bool)json["active"]) go.SetActive(false);
 			return go;
+		}
+
+		// As after Unity's deserialization: a serialized array, list or string that the prefab leaves out is empty, not null.
+		static void EmptySerializedFields(Component component)
+		{
+			foreach (var f in Cloner.SerializedFields(component.GetType()))
+			{
+				if (f.GetValue(component) != null) continue;
+				if (f.FieldType.IsArray) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				else if (f.FieldType == typeof(string)) f.SetValue(component, "");
+				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(component, Activator.CreateInstance(f.FieldType));
+			}
 		}
 
 		internal static void SetMember(object target, string name, JToken value, GameObject root)
