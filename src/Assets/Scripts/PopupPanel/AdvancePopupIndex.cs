@@ -1,10 +1,27 @@
 /// <summary>
-/// Advance popup: indices of the extra valueAry texts that its data popups show after the message texts.
+/// Advance popup: indices of its valueAry texts and internalButtonAry buttons. Without "CONFIRM" it hides
+/// the Yes button and its other button answers Ok; its data popups show their extra texts after the labels.
 /// </summary>
 public partial class AdvancePopup
 {
+	public new enum e_Value
+	{
+		Title,
+		Text,
+		ButtonYesText,
+		ButtonNoText,
+		ButtonOkText = ButtonNoText,
+	}
+
+	public new enum e_InternalButton
+	{
+		Yes,
+		No,
+		Ok = No,
+	}
+
 	public enum e_UIText
 	{
-		UsePrice = (int)MessagePopup.e_Value.ButtonYesText + 1,
+		UsePrice = e_Value.ButtonNoText + 1,
 	}
 }

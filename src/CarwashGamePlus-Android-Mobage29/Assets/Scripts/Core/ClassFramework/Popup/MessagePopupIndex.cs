@@ -1,6 +1,6 @@
 /// <summary>
-/// Message popup: indices of its valueAry texts and internalButtonAry buttons, shared by the confirm and advance popups.
-/// A one-button popup uses the first button as Ok; a two-button popup adds Yes after it.
+/// Message popup: indices of its valueAry texts and internalButtonAry buttons, shared by the confirm popups.
+/// A one-button popup has its Ok button (and label) where a two-button popup has its Yes button.
 /// </summary>
 public partial class MessagePopup
 {
@@ -8,15 +8,15 @@ public partial class MessagePopup
     {
         Title,
         Text,
-        ButtonNoText,
         ButtonYesText,
-        ButtonOkText = ButtonNoText,
+        ButtonNoText,
+        ButtonOkText = ButtonYesText,
     }
 
     public enum e_InternalButton
     {
-        No,
         Yes,
-        Ok = No,
+        No,
+        Ok = Yes,
     }
 }
