@@ -189,7 +189,7 @@ namespace UnityEngine
 			if (value is JObject obj && !type.IsPrimitive)
 			{
 				if (type.IsAbstract && obj["type"] != null) { type = FindType((string)obj["type"]); obj = obj["fields"] as JObject ?? new JObject(); }
-				var target = Activator.CreateInstance(type, true);
+				var target = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
 				foreach (var p in obj.Properties()) SetMember(target, p.Name, p.Value, root);
 				if (target is ISerializationCallbackReceiver receiver) receiver.OnAfterDeserialize();
 				return target;
