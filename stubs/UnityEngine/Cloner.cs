@@ -94,6 +94,12 @@ namespace UnityEngine
 				return copy;
 			}
 			if (type.IsValueType) return value;
+			if (value is IDictionary dict && type.GetConstructor(Type.EmptyTypes) != null)
+			{
+				var copy = (IDictionary)Activator.CreateInstance(type);
+				foreach (DictionaryEntry e in dict) copy[Convert(e.Key, map, depth + 1)] = Convert(e.Value, map, depth + 1);
+				return copy;
+			}
 			// PlayMaker's actions are copied with their machine, [Serializable] or not.
 			if ((type.IsSerializable || type.IsSubclassOf(typeof(HutongGames.PlayMaker.FsmStateAction))) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{

@@ -16,7 +16,8 @@
 // A ScriptableObject asset (<path>.asset) is { "type": "ClassName", "fields": { "field": value, ... } }.
 // An ISerializationCallbackReceiver (e.g. a pseudo-serializable dictionary of keys and values lists) gets
 // OnAfterDeserialize once its fields are read, and on Instantiate, as in Unity. A component's serialized array,
-// list or string that the prefab leaves out is empty, not null, as in Unity.
+// list or string that the prefab leaves out is empty, not null, as in Unity. A dictionary (e.g. a SerializableDictionary)
+// is an object of its entries: { "key": value }, a key being a string, number or enum name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -185,6 +186,13 @@ namespace UnityEngine
 				var list = (IList)Activator.CreateInstance(type);
 				foreach (var x in items) list.Add(x);
 				return list;
+			}
+			if (value is JObject entries && typeof(IDictionary).IsAssignableFrom(type))
+			{
+				var kv = type.GetInterfaces().First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IDictionary<,>)).GetGenericArguments();
+				var dict = (IDictionary)Activator.CreateInstance(type, true);
+				foreach (var p in entries.Properties()) dict[Convert(new JValue(p.Name), kv[0], root)] = Convert(p.Value, kv[1], root);
+				return dict;
 			}
 			if (value is JObject obj && !type.IsPrimitive)
 			{
