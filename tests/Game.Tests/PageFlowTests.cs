@@ -1,0 +1,196 @@
+// Issue #5: the UI root (MainUI) with its page machine, panels and popups.
+using System.Collections.Generic;
+using System.Linq;
+using HutongGames.PlayMaker;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class PageFlowTests : EngineTest
+	{
+		static MainUIController ui;
+
+		// What StartUp does for the UI: the game's managers, then the UI root from its prefab, whose page machine
+		// starts on the next frame.
+		static MainUIController StartUI()
+		{
+			GameManager.InstantiateGameManager();
+			Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+			PlayerLoop.RunFrames(2);
+			ui = MainUIController.Instance;
+			return ui;
+		}
+
+		static UIPanelView View(MainUIController.PanelViewID id) { return ui.GetPanelView(id); }
+		static void Tap(Component c, string path) { c.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
+
+		[Fact]
+		public void PagesEnterLeaveAndGoBackAlongTheViewSequence()
+		{
+			StartUI();
+			Assert.Equal("Title", ui.UIFsm.ActiveStateName);
+
+			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.MenuPair);
+			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.Loading);
+			PlayerLoop.RunFrames(30);
+			Assert.True(View(MainUIController.PanelViewID.Loading).IsPanelShown);
+			var infoBar = View(MainUIController.PanelViewID.PlayerInfo);
+			Assert.False(infoBar.IsPlayingEnterPanelAnimation);
+			Assert.Equal(Vector3.zero, infoBar.transform.Find("Full").localPosition);
+
+			new ChangePanelSubmission(MainUIController.PageEnum.NumberPopPanel, MainUIController.PageEnum.Loading);
+			PlayerLoop.RunFrames(30);
+			Assert.Null(View(MainUIController.PanelViewID.Loading));
+			Assert.True(View(MainUIController.PanelViewID.NumberPopPanel).IsPanelShown);
+
+			// the last view is an internal one: it hands the back button to its page's action
+			bool backed = false;
+			View(MainUIController.PanelViewID.NumberPopPanel).OnClickBackButton = () => backed = true;
+			ui.TutorialDone = true;
+			ui.HandleOnClickBackButton();
+			PlayerLoop.RunFrames(30);
+			Assert.True(backed);
+
+			ui.ReturnToMainPage();
+			PlayerLoop.RunFrames(30);
+			Assert.Null(View(MainUIController.PanelViewID.NumberPopPanel));
+			Assert.Null(View(MainUIController.PanelViewID.PopPanelDimBackground));
+			Assert.NotNull(View(MainUIController.PanelViewID.PlayerInfo));
+			Assert.Equal("Main", ui.UIFsm.ActiveStateName);
+		}
+
+		[Fact]
+		public void PopupsAnswerQueueAndCloseWithTheBackButton()
+		{
+			StartUI();
+			var answers = new List<PopupPanel.ResponseEnum>();
+			var message = PopupController.AddMessagePopup("TITLE", "HELLO", "", PopupController.PopupActionEnum.Queue, r => answers.Add(r));
+			var confirm = PopupController.AddConfirmPopup("TITLE", "SURE", "YES", "NO", PopupController.PopupActionEnum.Queue, r => answers.Add(r));
+			PlayerLoop.RunFrames(10);
+			Assert.Same(message, PopupController.GetCurrentTopPupup());
+			Assert.NotNull(PopupController.GetDimBackground());
+			Assert.False(confirm.gameObject.activeSelf);
+
+			Tap(message, "Buttons/Ok");
+			PlayerLoop.RunFrames(10);
+			Assert.Same(confirm, PopupController.GetCurrentTopPupup());
+			Tap(confirm, "Buttons/No");
+			PlayerLoop.RunFrames(10);
+			Assert.Equal(new[] { PopupPanel.ResponseEnum.Ok, PopupPanel.ResponseEnum.No }, answers);
+			Assert.False(PopupController.IsShowingPopup);
+
+			PopupController.AddTextInputPopup("TITLE", "NAME", "YES", "NO");
+			PlayerLoop.RunFrames(10);
+			ui.TutorialDone = true;
+			ui.HandleOnClickBackButton();
+			PlayerLoop.RunFrames(10);
+			Assert.False(PopupController.IsShowingPopup);
+			Assert.Null(PopupController.GetDimBackground());
+		}
+
+		[Fact]
+		public void APageActionEntersItsPageAndItsEventMovesTheMachine()
+		{
+			StartUI();
+			var fsm = ui.UIFsm.Fsm;
+			fsm.AddState(new FsmState("Loading") {
+				Actions = new FsmStateAction[] { new TwitchyAction { startingPage = MainUIController.PageEnum.Loading, isHasBackBtn = false } },
+				Transitions = new[] { new FsmTransition("NEXT", "Dialog") } });
+			fsm.AddState(new FsmState("Dialog") {
+				Actions = new FsmStateAction[] { new TwitchyGroupedAction { startingPage = MainUIController.PageEnum.Dialog, groupStatesNames = new[] { "Dialog" } } } });
+
+			ui.MoveToAction("RESTART");
+			PlayerLoop.RunFrames(5);
+			fsm.Event("NEXT");
+			Assert.Equal("Title", ui.UIFsm.ActiveStateName);
+
+			ui.UIFsm.Fsm.GlobalTransitions = ui.UIFsm.Fsm.GlobalTransitions.Append(new FsmTransition("LOAD", "Loading")).ToArray();
+			ui.MoveToAction("LOAD");
+			PlayerLoop.RunFrames(30);
+			Assert.Equal("Loading", ui.UIFsm.ActiveStateName);
+			Assert.True(View(MainUIController.PanelViewID.Loading).IsPanelShown);
+
+			ui.MoveToAction("NEXT");
+			PlayerLoop.RunFrames(30);
+			Assert.Equal("Dialog", ui.UIFsm.ActiveStateName);
+			Assert.Null(View(MainUIController.PanelViewID.Loading));
+			Assert.True(View(MainUIController.PanelViewID.Dialog).IsPanelShown);
+		}
+
+		[Fact]
+		public void TheLoadingAndDialogPanelsShowTheirWorkAndClose()
+		{
+			StartUI();
+			bool loaderShown = false, loaderGone = false;
+			ui.AddLoaderPage(null, () => loaderShown = true);
+			PlayerLoop.RunFrames(10);
+			Assert.True(loaderShown);
+			ui.RemoveLoaderPage(() => loaderGone = true);
+			PlayerLoop.RunFrames(10);
+			Assert.True(loaderGone);
+			Assert.Null(View(MainUIController.PanelViewID.Loader));
+
+			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.Loading);
+			PlayerLoop.RunFrames(10);
+			var loading = (LoadingPanelView)View(MainUIController.PanelViewID.Loading);
+			loading.SetLoadingText("DATA");
+			loading.SetLoadingPercentage(0.5f);
+			Assert.Equal("DATA", loading.txt_loading.text);
+			Assert.Equal(0.5f, loading.slr_loading.value);
+
+			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.Dialog);
+			PlayerLoop.RunFrames(10);
+			var dialog = (DialogPanel)View(MainUIController.PanelViewID.Dialog);
+			bool ended = false;
+			dialog.SetDialog(new List<object> {
+				new Dictionary<string, object> { { "SPEAK", "FIRST_LINE" } },
+				new Dictionary<string, object> { { "SPEAK", "SECOND_LINE" } } });
+			dialog.PlayDialog(() => { ended = true; ChangePanelSubmission.NewLeavePanelSubmission(MainUIController.PageEnum.Dialog); });
+			PlayerLoop.RunFrames(60);
+			Assert.Equal("FIRST_LINE", dialog.transform.Find("Speak").GetComponent<Text>().text);
+			Tap(dialog, "Next");
+			PlayerLoop.RunFrames(60);
+			Assert.Equal("SECOND_LINE", dialog.transform.Find("Speak").GetComponent<Text>().text);
+			Tap(dialog, "Next");
+			PlayerLoop.RunFrames(30);
+			Assert.True(ended);
+			Assert.Null(View(MainUIController.PanelViewID.Dialog));
+		}
+	
+		[Fact]
+		public void TheInfoBarAndTopMenuShowThePlayersValuesAndFollowTheirChanges()
+		{
+			StartUI();
+			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.MenuPair);
+			PlayerLoop.RunFrames(2);
+			var bar = (PlayerInfoBar)View(MainUIController.PanelViewID.PlayerInfo);
+			MainUIController.MenuPair.SetPlayerInfo(bar);
+			ui.SetMenuShortcut((MenuShortcut)View(MainUIController.PanelViewID.ShortcutMenu));
+			bar.UpdatePlayerName("RACER");
+			bar.UpdataPlayerCurrency(1200, 35);
+			bar.UpdataPlayerExp(3, 40, 100);
+
+			// the tickets as the server sends them: counted a minute ago, refilling one every ten minutes
+			string Time(double seconds) { return System.DateTime.UtcNow.AddSeconds(seconds).ToString("yyyy-MM-dd HH:mm:ss.fff"); }
+			Dictionary<string, object> Ticket(int qty) { return new Dictionary<string, object> { { "qty", qty }, { "max", 10 }, { "interval", 600 }, { "lastUpdate", Time(-60) }, { "serverTime", Time(0) } }; }
+			TicketTimer.SetAllTimerStartingStates(new Dictionary<string, object> { { "Stamina", Ticket(3) }, { "EventKey", Ticket(1) }, { "PVCTicket", Ticket(2) } });
+			ui.CurrentDisplayedRaceGroup = RaceMode.TOUR;
+			ui.SetMenuTitle("SHOP");
+			PlayerLoop.RunFrames(30);
+
+			string Value(string path) { return bar.transform.Find(path).GetComponent<Text>().text; }
+			Assert.Equal("RACER", Value("Full/PlayerName"));
+			Assert.Equal("1200", Value("Full/Coin"));
+			Assert.Equal("LV.3", Value("Mini/Level"));
+			Assert.Equal(0.4f, bar.expBar.value, 3);
+			Assert.Equal("3/10", Value("Full/Energy"));
+			Assert.Equal("SHOP", ui.TitleBoxString);
+
+			StaminaTimer.Instance.SetState(Ticket(10));
+			PlayerLoop.RunFrames(5);
+			Assert.Equal("10/10", Value("Full/Energy"));
+		}
+	}
+}
