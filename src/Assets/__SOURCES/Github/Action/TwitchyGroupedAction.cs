@@ -252,3 +252,9 @@ public class TwitchyGroupedAction : TwitchyAction
         base.OnExit();
     }
 }
+
+// The game's grouped page actions derive from WDGroupedAction, the same action under its Twitchy name.
+[ActionCategory("GameUI")]
+public class WDGroupedAction : TwitchyGroupedAction
+{
+}
