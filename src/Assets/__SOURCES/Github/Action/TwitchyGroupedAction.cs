@@ -253,7 +253,7 @@ public class TwitchyGroupedAction : TwitchyAction
     }
 }
 
-// The game's grouped page actions derive from WDGroupedAction, the same action under its Twitchy name.
+// The game's grouped page actions derive from WDGroupedAction: TwitchyGroupedAction under the game's (WD) name.
 [ActionCategory("GameUI")]
 public class WDGroupedAction : TwitchyGroupedAction
 {
