@@ -14,6 +14,10 @@
 // component of it; { "asset": "Resources/path" } is a Resources.Load; { "sprite": "name" } is a blank sprite;
 // { "clip": "name", "length": seconds } is a blank audio clip.
 // A ScriptableObject asset (<path>.asset) is { "type": "ClassName", "fields": { "field": value, ... } }.
+// An ISerializationCallbackReceiver (e.g. a pseudo-serializable dictionary of keys and values lists) gets
+// OnAfterDeserialize once its fields are read, and on Instantiate, as in Unity. A component's serialized array,
+// list or string that the prefab leaves out is empty, not null, as in Unity. A dictionary (e.g. a SerializableDictionary)
+// is an object of its entries: { "key": value }, a key being a string, number or enum name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -119,12 +123,25 @@ namespace UnityEngine
 				{
 					var component = go.AddComponentInternal(FindType((string)c["type"]));
 					if (c["enabled"] != null && component is Behaviour b) b.SetEnabledSilently((bool)c["enabled"]);
+					EmptySerializedFields(component);
 					if (c["fields"] is JObject fields) pending.Add((component, fields));
 				}
 			if (json["children"] is JArray children)
 				foreach (JObject child in children) Build(child, go.transform, pending);
 			if (json["active"] != null && !(bool)json["active"]) go.SetActive(false);
 			return go;
+		}
+
+		// As after Unity's deserialization: a serialized array, list or string that the prefab leaves out is empty, not null.
+		static void EmptySerializedFields(Component component)
+		{
+			foreach (var f in Cloner.SerializedFields(component.GetType()))
+			{
+				if (f.GetValue(component) != null) continue;
+				if (f.FieldType.IsArray) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				else if (f.FieldType == typeof(string)) f.SetValue(component, "");
+				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(component, Activator.CreateInstance(f.FieldType));
+			}
 		}
 
 		internal static void SetMember(object target, string name, JToken value, GameObject root)
@@ -170,11 +187,19 @@ namespace UnityEngine
 				foreach (var x in items) list.Add(x);
 				return list;
 			}
+			if (value is JObject entries && typeof(IDictionary).IsAssignableFrom(type))
+			{
+				var kv = type.GetInterfaces().First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IDictionary<,>)).GetGenericArguments();
+				var dict = (IDictionary)Activator.CreateInstance(type, true);
+				foreach (var p in entries.Properties()) dict[Convert(new JValue(p.Name), kv[0], root)] = Convert(p.Value, kv[1], root);
+				return dict;
+			}
 			if (value is JObject obj && !type.IsPrimitive)
 			{
 				if (type.IsAbstract && obj["type"] != null) { type = FindType((string)obj["type"]); obj = obj["fields"] as JObject ?? new JObject(); }
-				var target = Activator.CreateInstance(type, true);
+				var target = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
 				foreach (var p in obj.Properties()) SetMember(target, p.Name, p.Value, root);
+				if (target is ISerializationCallbackReceiver receiver) receiver.OnAfterDeserialize();
 				return target;
 			}
 			return value.ToObject(type);

@@ -223,7 +223,7 @@ public class MenuPair : MonoBehaviour
         };    
     }
 
-    public void ShowMenuPair(Action _callback)
+    public void ShowMenuPair(Action _callback = null)
     {
         int check = 2;
 
@@ -248,7 +248,7 @@ public class MenuPair : MonoBehaviour
     }
 
 
-    public void HideMenuPair(Action _callback)
+    public void HideMenuPair(Action _callback = null)
     {
         int check = 2;
 
