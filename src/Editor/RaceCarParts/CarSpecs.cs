@@ -210,7 +210,7 @@ public class CarSpecs
         // Position SetUp
         switch (posSetUp)
         {
-            case RollerPosSetUp.None:
+            case RollerPosSetUp.Unable:
                 break;
             case RollerPosSetUp.Side:
                 straightResistance -= (tFrontRollerResistanceless + tMidRollerResistanceless) / 2f;
@@ -234,7 +234,7 @@ public class CarSpecs
         // WidthSetUp
         switch (widthSetUp)
         {
-            case RollerWidthSetUp.None:
+            case RollerWidthSetUp.Unable:
                 break;
             case RollerWidthSetUp.Narrow:
                 cornerResistance *= 1.05f;

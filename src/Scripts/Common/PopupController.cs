@@ -493,7 +493,7 @@ public class PopupController : TwitchySingleton<PopupController>
                 item.Type = Util.ParseTo<PartItemCell.ItemType>(tt);
                 int g = Convert.ToInt32(pdata["grade"]);
                 item.rank = UIResourceManager.GetGradeIcon((GradeStar)g);
-                if(ty == PartsType.car)
+                if(ty == PartsType.body)
                 {
                     string s = pdata["sticker"].ToString();
                     int c = Convert.ToInt32(pdata["color"]);

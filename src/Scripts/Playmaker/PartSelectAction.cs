@@ -283,10 +283,10 @@ public class PartSelectAction : CarEditGroupAction {
 
     private int NextEditablePartTypeEnum(int current, int delta) {
         int idx = Twitchy.Math.MathGeneral.IndexLoop(Enum.GetValues(typeof(EditablePartTypeEnum)).Length, current, delta);
-        if (idx == (int)EditablePartTypeEnum.interior && delta > 0) {
+        if (idx == (int)EditablePartTypeEnum.battery && delta > 0) {
             idx = (int)EditablePartTypeEnum.body;
-        } else if (idx == (int)EditablePartTypeEnum.interior && delta < 0) {
-            idx = (int)EditablePartTypeEnum.driver;
+        } else if (idx == (int)EditablePartTypeEnum.battery && delta < 0) {
+            idx = (int)EditablePartTypeEnum.rearroller;
         }
         return idx;
     }

@@ -179,7 +179,7 @@ public class DailyBonusPanel : UIPanelView {
 
         UIResourceManager.SetPartIcon(modelId, item.IconImage, _partType, true);
 
-        if ((int)_partType == (int)PartsType.SKIN) {
+        if ((int)_partType == (int)PartsType.body) {
           string iconCoverKey = partsDict["sticker"].ToString();
           int colorInt = Convert.ToInt32(partsDict["color"]);
           item.IconImage.color = (Color)Util.IntToColor(colorInt);

@@ -30,7 +30,7 @@ public class FragmentCreateConfirmPopPanel : ConfirmPopPanel
         }
         UIResourceManager.SetPartIcon(resId, this.Interfaces[0].imgs[0], type, true);
 
-        if (type == PartsType.Body)
+        if (type == PartsType.body)
         {
             int colorInt = Convert.ToInt32(this._partData["color"]);
             Color targetColor = Util.IntToColor(colorInt);

@@ -155,7 +155,7 @@ public class StageResultContent : MonoBehaviour
                             int grade = Convert.ToInt32(part["grade"]);
                             partItemCell.rank = UIResourceManager.GetGradeIcon((GradeStar)grade);
 
-                            if (type == PartsType.Body)
+                            if (type == PartsType.body)
                             {
                                 string stickerId = part["sticker"].ToString();
                                 int partColor = Convert.ToInt32(part["color"]);

@@ -471,7 +471,7 @@ public class ModelCar : MonoBehaviour {
         UpdateConnectedPartsTrans(id);
         UnmountUnableParts(id);
 
-        if(type == PartsType.engine) HideEngine();
+        if(type == PartsType.motor) HideEngine();
     }
 
     public void SetSticker(Texture tex) {

@@ -171,7 +171,7 @@ public class PartsSelectAction : CarEditGroupAction
 						modIdx += 3;
 					partCell.SetMod(i, modIdx);
 				}else
-					partCell.SetMod(i, (int)ModSlotData.ModType.Nothing);
+					partCell.SetMod(i, (int)ModSlotsDetail.TypeEnum.None);
 			}
 		}
 

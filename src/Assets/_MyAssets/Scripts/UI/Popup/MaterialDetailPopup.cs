@@ -261,7 +261,7 @@ public class MaterialDetailPopup : MessagePopup
             int partGrade = System.Convert.ToInt32(partDict["grade"]);
             partCell.rank = UIResourceManager.GetGradeIcon((GradeStar)partGrade);
 
-            if (partType == PartsType.BODY)
+            if (partType == PartsType.body)
             {
                 string stickerId = partDict["sticker"].ToString();
                 

@@ -26,7 +26,7 @@ public class PartDataPopup : AdvancePopup
             itemCell.Type = PartItemCell.ItemType.part;
             itemCell.rank = UIResourceManager.GetGradeIcon((GradeStar)pd.grade);
 
-            if (pd.type == EditablePartTypeEnum.Body) {
+            if (pd.type == PartsType.body) {
                 string stickerId = ((BodyData)pd).sticker;
                 itemCell.IconImage.color = ((BodyData)pd).color;
                 UIResourceManager.SetPartIcon(stickerId, itemCell.IconCoverImg, pd.type, true);

@@ -39,7 +39,7 @@ public class PartPreviewPopup : AdvancePopup
         MainUIController.Instance.MainCameraSwinger.gameObject.SetActive (false);
 
         Action<Parts3DRes> _SetPart = delegate(Parts3DRes partRes) {
-            if (_partData.type == EditablePartTypeEnum.Body) {
+            if (_partData.type == PartsType.body) {
                 partRes.color = ((BodyData)_partData).color;
             }
 
@@ -48,7 +48,7 @@ public class PartPreviewPopup : AdvancePopup
             PartDisplay.ShowPart(() => {});
         };
 
-        if (_partData.type == EditablePartTypeEnum.Body) {
+        if (_partData.type == PartsType.body) {
             ResourcesManager.LoadPartsResource(_partData.resId, ((BodyData)_partData).sticker, _SetPart);
         } else {
             ResourcesManager.LoadPartsResource(_partData.resId, _SetPart);

@@ -481,7 +481,7 @@ public class ShopItemsPanelView : UIPanelView
             packageItemCell.Type = Util.ParseTo<PartItemCell.ItemType>(itemType);
             packageItemCell.rank = UIResourceManager.GetGradeIcon((GradeStar) part.grade);
 
-            if (part.type == PartsType.BODY)
+            if (part.type == PartsType.body)
             {
                 string stickerId = ((BodyData) part).sticker;
                 packageItemCell.IconImage.color = ((BodyData) part).color;

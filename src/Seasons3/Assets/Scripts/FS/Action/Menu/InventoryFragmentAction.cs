@@ -138,7 +138,7 @@ public class InventoryFragmentAction : InventoryGroupAction
             item.Text = string.Empty;
             item.rank = UIResourceManager.GetGradeIcon((GradeStar)_grade);
             UIResourceManager.SetPartIcon(_modelId, item.IconImage,_PType, true);
-            if (_PType == PartsType.Shell)
+            if (_PType == PartsType.body)
             {
                 int color = System.Convert.ToInt32(partData["color"]);
                 UnityEngine.Color shellColor = Twitchy.Util.IntToColor(color);

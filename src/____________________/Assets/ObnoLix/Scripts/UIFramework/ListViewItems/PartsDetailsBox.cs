@@ -97,7 +97,7 @@ public class PartsDetailsBox : MonoBehaviour
     {
         if (disableModButton)
             return;
-        if (partData.modSlots[idx].type == ModSlotType.non)
+        if (partData.modSlots[idx].type == ModSlotType.none)
         {
             if (onClickMenuButton != null)
                 onClickMenuButton(1);
@@ -231,7 +231,7 @@ public class PartsDetailsBox : MonoBehaviour
                     indexButton.TargetButton.interactable = false;
                 else 
                     indexButton.onClickButton = HandleOnClickModSlot;
-                if (modSlots[i].type == ModSlotType.non)
+                if (modSlots[i].type == ModSlotType.none)
                 {
                     indexButton.ButtonName.text = TwitchyDynamicLocalizer.Get("NOT_MODIFIED");
                     indexButton.ButtonBG.color = Color.white;
