@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using DarkTonic.MasterAudio;
 using DG.Tweening;
 using Facebook.Unity;
 using Google.Protobuf;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using Newtonsoft.Json;
-using Stores;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SPSCommon;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using UnityEngine;

@@ -1,7 +1,5 @@
-using PowerUI;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
-using SPSCommon;
 using UnityEngine;
 
 [ActionCategory("GameUI")]

@@ -3,23 +3,8 @@ using System;
 using TouchScript.Gestures;
 using DG.Tweening;
 using UnityEngine.EventSystems;
-using Car3DWorldAPI;
-using GameDataAPI;
-using PlayerAPI;
-using NodeJS;
-using DeckAPI;
-using CarSetting;
-using Pellatro.Core;
-using Car.CarView;
-using CarData;
-using Car.Progress;
-using Race;
 using UnityEngine.UI;
 using Twitchy.UI;
-using apimessages.socketapi;
-using PlayerAPI.isSeranAPI;
-using CarModelAPI.SchemaAPI;
-using ArenaAPI;
 
 public class CarSelect3DWorldPanel : UIPanelView {
     #region ===event properties===

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ins;
 using UnityEngine;
 using UnityEngine.UI;
 using Twitchy;
@@ -8,7 +7,6 @@ using ObjHandler=Twitchy.ObjHandler.ObjHandler;
 using TwitchyUI = Twitchy.UI.TwitchyImageColorDynamic;
 using GDM = GameDataManager;
 using PDM = PartsDataManager;
-using DM = DictionaryMain;
 using TwitchyGOEnablerChanger = Twitchy.UI.TwitchyGOEnableChanger;
 
 public class SelectCarPanelView : UIPanelView

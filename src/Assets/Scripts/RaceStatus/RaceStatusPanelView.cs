@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Twitchy;
-using DoozyUI;
 using System.Collections;
 
 public class RaceStatusPanelView : UIPanelView

@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using DeckAPI;
-using CarSetting;
-using CarModelAPI.SchemaAPI;
-using CarModelAPI;
 
 public class CarPartsBox : MonoBehaviour {
 

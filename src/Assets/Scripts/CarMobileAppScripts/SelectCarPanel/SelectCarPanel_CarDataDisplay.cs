@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Ins;
 using UnityEngine.UI;
 
 public class SelectCarPanel_CarDataDisplay : MonoBehaviour

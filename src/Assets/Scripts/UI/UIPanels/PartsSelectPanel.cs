@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using DragonSoundSpace;
 using Twitchy;
 using Twitchy.Localization;
 using Twitchy.UI;
@@ -124,7 +123,7 @@ public class PartsSelectPanel : UIPanelView
 			}
 			if (idx != -1)
 			{
-				((PartSelectCell)partCellSetter.GetItem(idx))?.SetHighligh(idx == usedIdx, normal: true);
+				((PartSelectCell)partCellSetter.GetItem(idx))?.SetHighligh(idx == usedIdx, isFocus: true);
 			}
 			lastSelect = idx;
 			SetInUse(lastSelect == usedIdx);
@@ -137,13 +136,13 @@ public class PartsSelectPanel : UIPanelView
 		{
 			if (usedIdx != -1)
 			{
-				((PartSelectCell)partCellSetter.GetItem(usedIdx))?.SetHighligh(_highlight: false);
+				((PartSelectCell)partCellSetter.GetItem(usedIdx))?.SetHighligh(isCurrent: false);
 			}
 			if (idx != -1)
 			{
 				PartSelectCell partSelectCell = (PartSelectCell)partCellSetter.GetItem(idx);
-				partSelectCell?.SetHighligh(_highlight: true, normal: true);
-				partSelectCell?.SetInUse(inUse: false);
+				partSelectCell?.SetHighligh(isCurrent: true, isFocus: true);
+				partSelectCell?.SetInUse(isInUse: false);
 			}
 			usedIdx = idx;
 			SetInUse(_inUse: true);

@@ -1,10 +1,8 @@
 using UnityEngine;
-using CartBaseRace;
 
 using Com.Dorvivo.Minilegend;
 using Newtonsoft.Json.Linq;
 using Ralmero;
-using UI.Bus;
 
 public enum PowerupsTypeEnum
 {

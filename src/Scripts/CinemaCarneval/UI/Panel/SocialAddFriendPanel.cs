@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CompareAndTest.Scripts;
-using TriInspectorMVP;
 using Twitchy;
 using Twitchy.Localization;
 using Twitchy.Localization.Extension;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CompareAndTest.Scripts;
 using DG.Tweening.Plugins;
-using TriInspectorMVP;
 using Twitchy;
 using Twitchy.Localization;
 using Twitchy.Localization.Extension;

@@ -1,7 +1,5 @@
 using System;
-using EnumData;
 using Twitchy.Localization.Extension;
-using TriInspectorMVP;
 using Twitchy.Localization;
 
 public class SocialGroupPanel : UIPanelView

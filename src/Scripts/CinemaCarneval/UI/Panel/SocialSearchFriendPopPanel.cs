@@ -1,4 +1,3 @@
-using TriInspectorMVP;
 using System;
 using Twitchy;
 using Twitchy.Localization.Extension;

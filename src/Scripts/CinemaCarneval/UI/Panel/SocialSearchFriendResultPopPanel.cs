@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TriInspectorMVP;
 using Twitchy.Localization.Extension;
 using UnityEngine;
 using Util;

@@ -1,7 +1,5 @@
-using TriInspectorMVP;
 using UnityEngine.UI;
 using UnityEngine;
-using EnumData;
 using Twitchy.Localization.Extension;
 using Twitchy;
 

@@ -1,14 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using VehicleAPI;
-using Pellatro.Core;
-using Car3DWorldAPI;
-using NodeJS;
-using CarModelAPI;
-using CarData;
-using PlayerAPI;
-using DeckAPI;
 using UnityEngine.UI;
 
 public class CarSelectList : MonoBehaviour {

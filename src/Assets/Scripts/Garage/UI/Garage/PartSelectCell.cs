@@ -69,7 +69,7 @@ public class PartSelectCell : PartItemCell
     /// </summary>
     /// <param name="isCurrent">If the part is equipped, bring current hightlights</param>
     /// <param name="isFocus">If the part is focused, bring the focused highlights</param>
-    public void SetHighligh(bool isCurrent, bool isFocus)
+    public void SetHighligh(bool isCurrent, bool isFocus = false)
     {
         if (isCurrent)
         {

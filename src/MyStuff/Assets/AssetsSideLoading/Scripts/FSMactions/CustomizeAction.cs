@@ -7,9 +7,7 @@ using DG.Tweening;
 using Twitchy;
 using Twitchy.Localization;
 using Twitchy.Iterators;
-using Orienteering;
 
-using UnitySocialGifts.Requests;
 
 [ActionCategory("GameUI")]
 public class CarEditGroupAction : WDGroupedAction

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using HutongGames.PlayMaker;
+using Twitchy;
 using Twitchy.Localization;
 
 [HutongGames.PlayMaker.ActionCategory("GameUI")]
@@ -63,7 +64,7 @@ public class PartUpgradeAction : CarEditGroupAction
 			partCell.level = "Lv." + currPartData.level;
 		}
 		
-		partCell.rank = UIResourceManager.GetGradeIcon(currPartData.grade);
+		partCell.rank = UIResourceManager.GetGradeIcon((GradeStar)currPartData.grade);
 
 		if (GameDataManager.PlayerDataManager.IsPartInUse(currPartData.id))
 		{

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
 
 [HutongGames.PlayMaker.ActionCategory("GameUI")]
 public class ShellColorEditorAction : ShellEditorMiniGroupAction
