@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using Facebook.Unity;
 using Google.Protobuf;
 using HutongGames.PlayMaker;

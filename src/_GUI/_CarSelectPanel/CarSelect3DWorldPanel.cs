@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using TouchScript.Gestures;
-using DG.Tweening;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Twitchy.UI;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using Twitchy;
 using Twitchy.Localization;
 using Twitchy.UI;

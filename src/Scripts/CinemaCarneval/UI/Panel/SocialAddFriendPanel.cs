@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Twitchy;
 using Twitchy.Localization;
-using Twitchy.Localization.Extension;
 using UnityEngine;
 using UnityEngine.UI;
 

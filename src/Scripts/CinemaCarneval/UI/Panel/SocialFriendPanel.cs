@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening.Plugins;
 using Twitchy;
 using Twitchy.Localization;
-using Twitchy.Localization.Extension;
 using UnityEngine;
 using UnityEngine.UI;
 

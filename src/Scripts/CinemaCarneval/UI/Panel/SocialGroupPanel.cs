@@ -1,5 +1,4 @@
 using System;
-using Twitchy.Localization.Extension;
 using Twitchy.Localization;
 
 public class SocialGroupPanel : UIPanelView

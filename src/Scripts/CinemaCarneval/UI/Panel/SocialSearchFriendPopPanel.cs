@@ -1,6 +1,5 @@
 using System;
 using Twitchy;
-using Twitchy.Localization.Extension;
 using Twitchy.Localization;
 using UnityEngine.UI;
 using UnityEngine;

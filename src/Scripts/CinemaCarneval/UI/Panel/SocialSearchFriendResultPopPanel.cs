@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Twitchy.Localization.Extension;
 using UnityEngine;
-using Util;
 
 public class SocialSearchFriendResultPopPanel : UIPanelView
 {

@@ -1,6 +1,5 @@
 using UnityEngine.UI;
 using UnityEngine;
-using Twitchy.Localization.Extension;
 using Twitchy;
 
 public class SocietyPanelView : UIPanelView

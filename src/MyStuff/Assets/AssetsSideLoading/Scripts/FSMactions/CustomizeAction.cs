@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using HutongGames.PlayMaker;
-using DG.Tweening;
 using Twitchy;
 using Twitchy.Localization;
 using Twitchy.Iterators;

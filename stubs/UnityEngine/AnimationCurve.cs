@@ -1,0 +1,114 @@
+// Stand-in for UnityEngine's AnimationCurve and Keyframe: a curve of keys evaluated by cubic Hermite
+// interpolation from each key's tangents, held at the first and last key's value outside them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Keyframe
+	{
+		[SerializeField] float m_Time, m_Value, m_InTangent, m_OutTangent;
+		// A key added by AddKey(time, value): its tangents follow its neighbours (smooth).
+		[SerializeField] internal bool autoTangents;
+
+		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+		public Keyframe(float time, float value, float inTangent, float outTangent)
+		{
+			m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent; autoTangents = false;
+		}
+		public float time { get { return m_Time; } set { m_Time = value; } }
+		public float value { get { return m_Value; } set { m_Value = value; } }
+		public float inTangent { get { return m_InTangent; } set { m_InTangent = value; autoTangents = false; } }
+		public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; autoTangents = false; } }
+	}
+
+	[Serializable]
+	public partial class AnimationCurve
+	{
+		[SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
+
+		public AnimationCurve() { }
+		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+		{
+			float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
+			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
+		}
+
+		// The keys in time order; setting them replaces the curve.
+		public Keyframe[] keys
+		{
+			get { return m_Keys.ToArray(); }
+			set { m_Keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToList(); }
+		}
+		public int length { get { return m_Keys.Count; } }
+		public Keyframe this[int index] { get { return m_Keys[index]; } }
+
+		// Adds a key with smooth tangents; -1 when a key already stands at that time.
+		public int AddKey(float time, float value)
+		{
+			int index = AddKey(new Keyframe(time, value) { autoTangents = true });
+			if (index >= 0) UpdateAutoTangents(index);
+			return index;
+		}
+		public int AddKey(Keyframe key)
+		{
+			if (m_Keys.Any(k => k.time == key.time)) return -1;
+			int index = m_Keys.FindIndex(k => k.time > key.time);
+			if (index < 0) index = m_Keys.Count;
+			m_Keys.Insert(index, key);
+			return index;
+		}
+		// Replaces the key at the index; the result is the key's index in the re-sorted curve (-1 if another key has its time).
+		public int MoveKey(int index, Keyframe key)
+		{
+			if (m_Keys.Where((k, i) => i != index).Any(k => k.time == key.time)) return -1;
+			m_Keys.RemoveAt(index);
+			return AddKey(key);
+		}
+		// Gives the key smooth tangents: the slope between its neighbours (a flat end at the first and last key).
+		void SmoothTangents(int index)
+		{
+			if (index < 0 || index >= m_Keys.Count) return;
+			var k = m_Keys[index];
+			float slope = 0f;
+			if (index > 0 && index < m_Keys.Count - 1)
+			{
+				var a = m_Keys[index - 1]; var b = m_Keys[index + 1];
+				slope = b.time != a.time ? (b.value - a.value) / (b.time - a.time) : 0f;
+			}
+			bool auto = k.autoTangents;
+			k.inTangent = slope; k.outTangent = slope; k.autoTangents = auto;
+			m_Keys[index] = k;
+		}
+
+		void UpdateAutoTangents(int around)
+		{
+			for (int i = around - 1; i <= around + 1; i++)
+				if (i >= 0 && i < m_Keys.Count && m_Keys[i].autoTangents) SmoothTangents(i);
+		}
+
+		public float Evaluate(float time)
+		{
+			if (m_Keys.Count == 0) return 0f;
+			if (m_Keys.Count == 1) return m_Keys[0].value;
+			var first = m_Keys[0]; var last = m_Keys[m_Keys.Count - 1];
+			if (time <= first.time) return first.value;
+			if (time >= last.time) return last.value;
+			int i = m_Keys.FindIndex(k => k.time > time);
+			return Hermite(m_Keys[i - 1], m_Keys[i], time);
+		}
+
+		static float Hermite(Keyframe a, Keyframe b, float time)
+		{
+			float dt = b.time - a.time;
+			if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
+			float s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
+			float h00 = 2f * s3 - 3f * s2 + 1f, h10 = s3 - 2f * s2 + s, h01 = -2f * s3 + 3f * s2, h11 = s3 - s2;
+			return h00 * a.value + h10 * dt * a.outTangent + h01 * b.value + h11 * dt * b.inTangent;
+		}
+	}
+}
