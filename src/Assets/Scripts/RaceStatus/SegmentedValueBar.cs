@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// A bar of the race HUD (stability, jump, battery). Its segments split the bar in parts
-/// (the car's segment fractions, which add up to 1), and the fill takes the colour of the segment it reaches.
+/// (the car's segment fractions, which add up to 1); the fill spans the bar up to the value and takes the colour of the segment it reaches.
 /// </summary>
 public class SegmentedValueBar : MonoBehaviour
 {
@@ -47,7 +47,7 @@ public class SegmentedValueBar : MonoBehaviour
 	public void SetValue(float val)
 	{
 		value = Mathf.Clamp01(val);
-		fill.fillAmount = value;
+		fill.rectTransform.anchorMax = new Vector2(value, 1f);
 
 		for (int i = 0; i < segmentEnds.Length && i < segmentColors.Length; i++)
 		{
