@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PartsData;
 using TwitchyConst;
 using Twitchy.Localization;
 
@@ -12,7 +11,7 @@ public class PartSelectableCell : SelectableCell
     [SerializeField]
     protected float mediumPartIconScale;
 
-    public void SetPartIcon(Sprite _partThumbnail, PartsData.PartsData _partData)
+    public void SetPartIcon(Sprite _partThumbnail, PartsData _partData)
     {
         thumbnailImgs[0].sprite = _partThumbnail;
 
