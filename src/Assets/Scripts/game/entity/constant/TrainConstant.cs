@@ -23,7 +23,8 @@ public enum RollerWidthSetUp
     Narrow,
     Wide,
     Corner,
-    Stable
+    Stable,
+    Normal
 }
 
 public enum RollerHeight
