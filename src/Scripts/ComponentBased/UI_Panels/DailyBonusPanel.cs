@@ -69,7 +69,7 @@ public class DailyBonusPanel : UIPanelView {
         interfaces[1].Imgs[i].sprite = UIResourceManager.GetCurrencyIcon(StoreDataManager.Currency.giftpoints);
         interfaces[1].Txts[i].text = "x" + value;
       }
-      else if (type == "stamina") {
+      else if (type == "Stamina") {
         interfaces[1].Imgs[i].sprite = staminaIcons[0];
         interfaces[1].Txts[i].text = "x" + value;
       }
