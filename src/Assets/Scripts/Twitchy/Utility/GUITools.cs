@@ -2,34 +2,39 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Draws data with GUILayout for the debug windows.
+/// Immediate-mode drawing helpers for the debug window.
 /// </summary>
 public static class GUITools {
 
     /// <summary>
-    /// the title, then one line for each entry; dictionaries and lists inside are drawn indented below their key
+    /// Draws a dictionary as a titled list of "key: value" lines. Nested dictionaries and lists are drawn
+    /// indented when expandChildren is set, else as their item count.
     /// </summary>
-    public static void DrawDictionary(string title, IDictionary dictionary, bool isIndented) {
-        GUILayout.Label((isIndented ? "    " : string.Empty) + title);
-        if (dictionary == null) {
-            return;
-        }
-        foreach (DictionaryEntry entry in dictionary) {
-            DrawValue(entry.Key.ToString(), entry.Value);
-        }
+    public static void DrawDictionary(string title, IDictionary dictionary, bool expandChildren) {
+        GUILayout.Label(title + " (" + dictionary.Count + ")");
+        DrawEntries(dictionary, expandChildren, 1);
     }
 
-    private static void DrawValue(string key, object value) {
-        if (value is IDictionary) {
-            DrawDictionary(key, (IDictionary)value, true);
-        } else if (value is IList && !(value is string)) {
-            GUILayout.Label("    " + key);
-            IList list = (IList)value;
-            for (int i = 0; i < list.Count; i++) {
-                DrawValue(key + "[" + i + "]", list[i]);
+    static void DrawEntries(IDictionary dictionary, bool expandChildren, int depth) {
+        string indent = new string(' ', depth * 4);
+        foreach (DictionaryEntry entry in dictionary) {
+            IDictionary childDict = entry.Value as IDictionary;
+            IList childList = entry.Value as IList;
+            if (childDict != null) {
+                GUILayout.Label(indent + entry.Key + ": {" + childDict.Count + "}");
+                if (expandChildren) {
+                    DrawEntries(childDict, true, depth + 1);
+                }
+            } else if (childList != null) {
+                GUILayout.Label(indent + entry.Key + ": [" + childList.Count + "]");
+                if (expandChildren) {
+                    for (int i = 0; i < childList.Count; i++) {
+                        GUILayout.Label(indent + "    " + i + ": " + childList[i]);
+                    }
+                }
+            } else {
+                GUILayout.Label(indent + entry.Key + ": " + (entry.Value == null ? "null" : entry.Value.ToString()));
             }
-        } else {
-            GUILayout.Label("    " + key + " : " + (value == null ? "null" : value.ToString()));
         }
     }
 }
