@@ -155,7 +155,7 @@ public class CarSelect3DWorldAction : WDGroupedAction
             }))), ChangePanelSubmission.ChangeActionFlag.IgnoreTitle);
         }
         else
-            PopupController.AddMessagePopup(" ", Twitchy.Localization.TwitchyDynamicLocalizer.Get("MAIN_CAR_MUST_RACEABLE"), string.Empty, PopupController.PopupActionEnum.Queue, (Action) null);
+            PopupController.AddMessagePopup(" ", Twitchy.Localization.TwitchyDynamicLocalizer.Get("MAIN_CAR_MUST_RACEABLE"), string.Empty, PopupController.PopupActionEnum.Queue, (Action<PopupPanel.ResponseEnum>) null);
     }
 
     private void atEditeCar()
@@ -170,7 +170,7 @@ public class CarSelect3DWorldAction : WDGroupedAction
             return;
         if (this.numOfCar >= this.carNumLimit)
         {
-            PopupController.AddMessagePopup(" ", Twitchy.Localization.TwitchyDynamicLocalizer.Get("CAR_SLOT_INVLIMIT"), string.Empty, PopupController.PopupActionEnum.Queue, (Action) null);
+            PopupController.AddMessagePopup(" ", Twitchy.Localization.TwitchyDynamicLocalizer.Get("CAR_SLOT_INVLIMIT"), string.Empty, PopupController.PopupActionEnum.Queue, (Action<PopupPanel.ResponseEnum>) null);
         }
         else
         {
@@ -230,7 +230,7 @@ public class CarSelect3DWorldAction : WDGroupedAction
                 return;
             this.panel.SetWorldTouchable(false);
             RaceCarData raceCarData = GameDataManager.PlayerDataManager.GetRaceCarData(this.selectedCarID.Value);
-            PopupController.AddConfirmPopup(string.Empty, string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("DELETE_CAR_CONFIRM_MSG"), (object) raceCarData.Name), Twitchy.Localization.TwitchyDynamicLocalizer.Get("YES"), Twitchy.Localization.TwitchyDynamicLocalizer.Get("NO"), PopupController.PopupActionEnum.Queue, (Action) null).onResponded = (Action<PopupPanel.ResponseEnum>) (_response => {
+            PopupController.AddConfirmPopup(string.Empty, string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("DELETE_CAR_CONFIRM_MSG"), (object) raceCarData.Name), Twitchy.Localization.TwitchyDynamicLocalizer.Get("YES"), Twitchy.Localization.TwitchyDynamicLocalizer.Get("NO"), PopupController.PopupActionEnum.Queue, (Action<PopupPanel.ResponseEnum>) null).onResponded = (Action<PopupPanel.ResponseEnum>) (_response => {
                 if (_response == PopupPanel.ResponseEnum.Yes)
                     this.DeleteCar();
                 else

@@ -51,7 +51,7 @@ namespace HutongGames.PlayMaker.Actions
 
                 this.onCarReady = () =>
                 {
-                    CarRoomController.Instance.SelectAndLookAtCarPart(this.editablePartType, this.timeToLookAtPartType, this.typeDisplayAreaCenterPixelPos);
+                    CarRoomController.Instance.SelectAndLookAtCarPart(editablePartType, this.timeToLookAtPartType, this.typeDisplayAreaCenterPixelPos);
                 };
 
                 if (editPanel != null && !editPanel.gameObject.activeSelf)
@@ -78,8 +78,8 @@ namespace HutongGames.PlayMaker.Actions
         private void atTypeSelected(int _selectedTypeIdx)
         {
             EditablePartTypeEnum[] editablePartTypes = GameDataManager.PartsDataManager.GetEditablePartTypes();
-            this.editablePartType = editablePartTypes[_selectedTypeIdx];
-            this.partsType = CarRoomController.ConvertEditablePartTypeNameToPartType(this.editablePartType);
+            editablePartType = editablePartTypes[_selectedTypeIdx];
+            partsType = CarRoomController.ConvertEditablePartTypeNameToPartType(editablePartType);
             changeGroupAction(0, ChangePanelSubmission.ChangeActionFlag.Default);
         }
 

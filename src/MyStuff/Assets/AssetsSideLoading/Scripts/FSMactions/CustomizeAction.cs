@@ -252,7 +252,7 @@ public class CarEditGroupAction : WDGroupedAction
 					_popup.onResponded = (response) => {
 						if (response == PopupPanel.ResponseEnum.Yes) {
 							RevertCarDetail();
-							ChangePanelSubmission.RemoveSubmissionBlocker(stateGroupName, unblockInParentContext: false);
+							ChangePanelSubmission.RemoveSubmissionBlocker(stateGroupName, isPlayCurrentLeave: false);
 							changeAction(submissionEvent);
 						}
 					};
@@ -260,7 +260,7 @@ public class CarEditGroupAction : WDGroupedAction
 				else
 				{
 					saveCar(delegate(bool success) {
-						ChangePanelSubmission.RemoveSubmissionBlocker(stateGroupName, unblockInParentContext: false);
+						ChangePanelSubmission.RemoveSubmissionBlocker(stateGroupName, isPlayCurrentLeave: false);
 						changeAction(submissionEvent);
 					});
 				}
@@ -307,7 +307,7 @@ public class CarEditGroupAction : WDGroupedAction
 			CarRoomController.Instance.CustomModelCarUIInterface.CarShadow.transform.localEulerAngles = Vector3.zero;
 			CarRoomController.Instance.HideCar();
 
-			ChangePanelSubmission.RemoveSubmissionBlocker (stateGroupName, popPageFlag: false);
+			ChangePanelSubmission.RemoveSubmissionBlocker (stateGroupName, isRemoveCurrentSubmssion: false);
 		}
 
 		base.OnExit();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using HutongGames.PlayMaker;
 using Twitchy.Localization;
 using UnityEngine;
-using Util = Twitchy.Util;
 using UnityEngine.Events;
 
 [ActionCategory("GameUI")]
