@@ -69,7 +69,7 @@ public class DailyBonusPanel : UIPanelView {
         interfaces[1].Imgs[i].sprite = UIResourceManager.GetCurrencyIcon(StoreDataManager.Currency.giftpoints);
         interfaces[1].Txts[i].text = "x" + value;
       }
-      else if (type == "stamina") {
+      else if (type == "Stamina") {
         interfaces[1].Imgs[i].sprite = staminaIcons[0];
         interfaces[1].Txts[i].text = "x" + value;
       }
@@ -179,7 +179,7 @@ public class DailyBonusPanel : UIPanelView {
 
         UIResourceManager.SetPartIcon(modelId, item.IconImage, _partType, true);
 
-        if ((int)_partType == (int)PartsType.SKIN) {
+        if ((int)_partType == (int)PartsType.body) {
           string iconCoverKey = partsDict["sticker"].ToString();
           int colorInt = Convert.ToInt32(partsDict["color"]);
           item.IconImage.color = (Color)Util.IntToColor(colorInt);

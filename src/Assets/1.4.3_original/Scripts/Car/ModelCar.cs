@@ -469,7 +469,7 @@ public class ModelCar : MonoBehaviour {
         UpdateConnectedPartsTrans(id);
         UnmountUnableParts(id);
 
-        if(type == PartsType.engine) HideEngine();
+        if(type == PartsType.motor) HideEngine();
     }
 
     public void SetSticker(Texture tex) {
