@@ -1,5 +1,4 @@
 using MiniJSON;
-using play.place.proto;
 using Com.Dorvivo.Minilegend;
 
 namespace Aether {

@@ -1,7 +1,6 @@
 using System;
 using MiniJSON;
 using Aether;
-using play.place.proto;
 using Com.Dorvivo.Minilegend;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using MiniJSON;
 using Aether;
-using play.place.proto;
 
 namespace Aether
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MiniJSON;
 using Aether;
-using play.place.proto;
 
 namespace Aether
 {
