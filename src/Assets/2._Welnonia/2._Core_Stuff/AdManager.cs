@@ -62,6 +62,7 @@ public class AdManager : MonoBehaviour
             Instance.UpdateAetherIdentity();
 
         }
+        if (callback != null) callback(Instance != null);
     }
 
     Aether.AetherAccount mAetherAccount;
