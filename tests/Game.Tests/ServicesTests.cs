@@ -1,4 +1,6 @@
 // The SDK services (#12): the Aether SDK and its services, ads, analytics, notifications, options, audio, tutorial, debug.
+using System.Collections.Generic;
+using System.Reflection;
 using AetherAndroid;
 using UnityEngine;
 using Xunit;
@@ -7,6 +9,12 @@ namespace Game.Tests
 {
 	public class ServicesTests : EngineTest
 	{
+		public ServicesTests()
+		{
+			// A new start of the program: the SDK's and AdManager's statics as a fresh process has them.
+			typeof(AdManager).GetField("mediationReady", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		}
+
 		static T Service<T>(string name) where T : class { return Aether.SDK.getService(name) as T; }
 
 		[Fact]
@@ -28,6 +36,34 @@ namespace Game.Tests
 			Assert.Equal(new[] { "mediation" }, AetherNative.AuthorizedServices);
 			Assert.Contains(AetherNative.Account.Identities, i => i.IdType == "device" && i.Id == AetherNative.DeviceId);
 			Assert.Equal("en", Service<Aether.LocaleService>("locale").getCurrentLocale());
+		}
+
+		[Fact]
+		public void AdsPreloadAfterSignInAndAReadyAdRewards()
+		{
+			var ads = new GameObject("AdManager").AddComponent<AdManager>();
+			new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
+			PlayerLoop.Frame();
+			AdManager.RequestAd("homepagevideo");	// before the SDK is up: kept until it is
+			PlayerLoop.RunFrames(3);
+
+			// Sign-in hands the player's id on (PlayerAPIHandler's login), and its callback asks for the home screen ad.
+			AdManager.Initialize("player-1", ok => { if (ok) AdManager.RequestAd("homescreen"); });
+			PlayerLoop.RunFrames(3);
+			Assert.Contains(AetherNative.Account.Identities, i => i.IdType == "custom" && i.Id == "player-1");
+			Assert.Equal(new[] { "homepagevideo", "homescreen" }, AetherNative.Preloads);
+			Assert.True(AdManager.IsAdReady("homepagevideo"));
+
+			// An ad never asked for is not ready, so the callers don't show it.
+			Assert.False(AdManager.IsAdReady("finishrace"));
+
+			var rewarded = new List<string>();
+			ads.AdRewardReceived += id => rewarded.Add(id);
+			AdManager.ShowAd("homepagevideo");
+			PlayerLoop.RunFrames(3);
+			Assert.Equal(new[] { "homepagevideo" }, rewarded);
+			Assert.Equal(new[] { "homepagevideo" }, AetherNative.Rewards);
+			Assert.False(AdManager.IsAdReady("homepagevideo"));
 		}
 	}
 }
