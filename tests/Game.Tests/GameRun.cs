@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 namespace Game.Tests
@@ -21,6 +22,9 @@ namespace Game.Tests
 			Directory.CreateDirectory(DataPath);
 			Application.persistentDataPath = DataPath;
 			PlayerPrefs.Reload();
+			// A new start of the program: AdManager's static state as a fresh process has it.
+			typeof(AdManager).GetField("mediationReady", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			typeof(AdManager).GetField("UID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Application.logMessageReceived += OnLog;
 		}
 

@@ -13,6 +13,7 @@ namespace Game.Tests
 		{
 			// A new start of the program: the SDK's and AdManager's statics as a fresh process has them.
 			typeof(AdManager).GetField("mediationReady", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			typeof(AdManager).GetField("UID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
 		static T Service<T>(string name) where T : class { return Aether.SDK.getService(name) as T; }
@@ -23,8 +24,8 @@ namespace Game.Tests
 			bool initialized = false;
 			System.Action onInit = () => initialized = true;
 			Aether.SDK.OnSDKInitialized += onInit;
-			var integration = new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
-			PlayerLoop.RunFrames(3);
+			new GameObject("StartUp").AddComponent<StartUp>();
+			PlayerLoop.RunFrames(4);
 			Aether.SDK.OnSDKInitialized -= onInit;
 
 			Assert.True(initialized);
@@ -32,7 +33,7 @@ namespace Game.Tests
 			Assert.NotNull(Service<Aether.AnalyticsService>("analytics"));
 			Assert.NotNull(Service<Aether.LocaleService>("locale"));
 			Assert.NotNull(Service<Aether.MediationService>("mediation"));
-			Assert.Equal(integration.PRODUCTION_URL, AetherNative.Endpoint);
+			Assert.Equal(Object.FindObjectOfType<AetherSDKIntegration>().PRODUCTION_URL, AetherNative.Endpoint);
 			Assert.Equal(new[] { "mediation" }, AetherNative.AuthorizedServices);
 			Assert.Contains(AetherNative.Account.Identities, i => i.IdType == "device" && i.Id == AetherNative.DeviceId);
 			Assert.Equal("en", Service<Aether.LocaleService>("locale").getCurrentLocale());
@@ -41,9 +42,8 @@ namespace Game.Tests
 		[Fact]
 		public void AdsPreloadAfterSignInAndAReadyAdRewards()
 		{
-			var ads = new GameObject("AdManager").AddComponent<AdManager>();
-			new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
-			PlayerLoop.Frame();
+			new GameObject("StartUp").AddComponent<StartUp>();
+			PlayerLoop.RunFrames(2);
 			AdManager.RequestAd("homepagevideo");	// before the SDK is up: kept until it is
 			PlayerLoop.RunFrames(3);
 
@@ -58,7 +58,7 @@ namespace Game.Tests
 			Assert.False(AdManager.IsAdReady("finishrace"));
 
 			var rewarded = new List<string>();
-			ads.AdRewardReceived += id => rewarded.Add(id);
+			AdManager.Instance.AdRewardReceived += id => rewarded.Add(id);
 			AdManager.ShowAd("homepagevideo");
 			PlayerLoop.RunFrames(3);
 			Assert.Equal(new[] { "homepagevideo" }, rewarded);
