@@ -11,7 +11,7 @@ namespace Game.Tests
 	{
 		public ServicesTests()
 		{
-			// A new start of the program: the SDK's and AdManager's statics as a fresh process has them.
+			// A new start of the program: AdManager's statics as a fresh process has them.
 			typeof(AdManager).GetField("mediationReady", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			typeof(AdManager).GetField("UID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
