@@ -59,7 +59,7 @@ public class TutorialController : TwitchySingleton<TutorialController>
 
 	protected void Awake()
 	{
-		TutorialController.EstablishTwitchySingleton (this);
+		EstablishTwitchySingleton (this);
 	}
 
 
@@ -192,7 +192,7 @@ public class TutorialController : TwitchySingleton<TutorialController>
 
 			} else if (actionValue == "UpgradePart") {
 				PartDetailPanel partsPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartDetail) as PartDetailPanel;
-				partsPanel.ForceMenuBtnsClicked (PartsDetailsBox.MenuBtnIdx.Upgrade);
+				partsPanel.ForceMenuBtnsClicked ((int)PartsDetailsBox.MenuBtnIdx.Upgrade);
 
 			} else if (actionValue == "LastNewUpgrade") {
 				PartUpgradePanel partsUpgradePanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartUpgrade) as PartUpgradePanel;
@@ -213,11 +213,11 @@ public class TutorialController : TwitchySingleton<TutorialController>
 
 			} else if (actionValue == "Decompose") {
 				PartDetailPanel partsPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartDetail) as PartDetailPanel;
-				partsPanel.ForceMenuBtnsClicked (PartsDetailsBox.MenuBtnIdx.Decompose);
+				partsPanel.ForceMenuBtnsClicked ((int)PartsDetailsBox.MenuBtnIdx.Decompose);
 
 			} else if (actionValue == "Mod") {
 				PartDetailPanel partsPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartDetail) as PartDetailPanel;
-				partsPanel.ForceMenuBtnsClicked (PartsDetailsBox.MenuBtnIdx.Mod);
+				partsPanel.ForceMenuBtnsClicked ((int)PartsDetailsBox.MenuBtnIdx.Mod);
 
 			} else if (actionValue == "ModSlot01") {
 				PartModPanel partsModPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartMod) as PartModPanel;
@@ -350,7 +350,7 @@ public class TutorialController : TwitchySingleton<TutorialController>
 			ShowDimPanel ();
 
 			UIPanelView menu = MainUIController.Instance.GetPanelView( MainUIController.PanelViewID.ShortcutMenu ) ;
-			tutPopup.RunButtonTutorial( menu.ButtonList[ MenuShortcut.MenuBtnIdx.RACE] );
+			tutPopup.RunButtonTutorial( menu.ButtonList[ (int)MenuShortcut.MenuBtnIdx.RACE] );
 
 		} else if( actionValue == "TutAct" ){
 
@@ -412,7 +412,7 @@ public class TutorialController : TwitchySingleton<TutorialController>
 			ShowDimPanel ();
 
 			UIPanelView menu = MainUIController.Instance.GetPanelView( MainUIController.PanelViewID.ShortcutMenu ) ;
-			tutPopup.RunButtonTutorial( menu.ButtonList[ MenuShortcut.MenuBtnIdx.CUSTOMIZE ] );
+			tutPopup.RunButtonTutorial( menu.ButtonList[ (int)MenuShortcut.MenuBtnIdx.CUSTOMIZE ] );
 
 		} else if (actionValue == "EditCar") {
 			ShowDimPanel ();
@@ -556,7 +556,7 @@ public class TutorialController : TwitchySingleton<TutorialController>
 			ShowDimPanel ();
 
 			UIPanelView menu = MainUIController.Instance.GetPanelView( MainUIController.PanelViewID.ShortcutMenu ) ;
-			tutPopup.RunButtonTutorial( menu.ButtonList[ MenuShortcut.MenuBtnIdx.SHOP ] );
+			tutPopup.RunButtonTutorial( menu.ButtonList[ (int)MenuShortcut.MenuBtnIdx.SHOP ] );
 
 		} else if (actionValue == "Draw") {
 			ShowDimPanel ();
@@ -564,10 +564,10 @@ public class TutorialController : TwitchySingleton<TutorialController>
 			var shopPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.Shop) as ShopPanelView;
 				
 			if (shopPanel.IsPanelShown) {
-				tutPopup.RunButtonTutorial (shopPanel.ButtonList [ShopPanelView.ButtonIdx.Draw]);
+				tutPopup.RunButtonTutorial (shopPanel.ButtonList [(int)ShopPanelView.ButtonIdx.Draw]);
 			} else {
 				shopPanel.OnEnterAnimComplete += () => {
-					tutPopup.RunButtonTutorial (shopPanel.ButtonList [ShopPanelView.ButtonIdx.Draw]);
+					tutPopup.RunButtonTutorial (shopPanel.ButtonList [(int)ShopPanelView.ButtonIdx.Draw]);
 				};
 			}
 
