@@ -4,6 +4,7 @@ public enum WinType
 {
     win_opponent = 0,
 	time_attack,
+	order = win_opponent,
 }
 
 public enum RaceMode

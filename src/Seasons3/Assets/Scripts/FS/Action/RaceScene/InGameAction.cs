@@ -127,11 +127,11 @@ public class InGameAction : RaceGroupAction
         {
             if (RaceManager.Instance.RaceMode == RaceMode.STORY)
             {
-                AdManager.RequestAd(storyAdPlacementId, raceId: raceID.Value);
+                AdManager.RequestAd(storyAdPlacementId, extra: raceID.Value);
             }
             else if (RaceManager.Instance.RaceMode == RaceMode.ACTIVITY)
             {
-                AdManager.RequestAd(eventAdPlacementId, raceId: raceID.Value);
+                AdManager.RequestAd(eventAdPlacementId, extra: raceID.Value);
             }
         }
 
