@@ -4,6 +4,7 @@ using ListScrollerCollections;
 using Newtonsoft.Json.Linq;
 using Twitchy;
 using Twitchy.Animation;
+using Twitchy.Localization;
 using Twitchy.UI;
 using Twitchy.Utility;
 using UnityEngine;
@@ -396,6 +397,42 @@ namespace Game.Tests
 			Assert.Equal(1, scroller.GetClosestItemIdx());
 			scroller.AcceptMoveItemsInLocalSpace(new Vector3(500f, 0f, 0f)); // no further than the first item
 			Near(Vector3.zero, scroller.Items[0].transform.localPosition);
+		}
+	}
+
+	public class KitLocalizationTests : EngineTest
+	{
+		[Fact]
+		public void LanguageChangeRelocalizesTheTextsAndImagesThatHoldKeys()
+		{
+			PlayerPrefs.SetString("Language", "EN");
+			var localization = new GameObject("Localization");
+			localization.AddComponent<TwitchyLocalizeBase>(); // reads Resources Localization/languages and the language's CSV
+			localization.AddComponent<DynamicLocalizer>();
+			var page = Object.Instantiate(Prefab.Read(JObject.Parse(@"{ ""name"": ""Page"", ""children"": [
+				{ ""name"": ""Label"", ""rect"": true, ""components"": [ { ""type"": ""Text"" }, { ""type"": ""UITextLocalizer"", ""fields"": { ""key"": ""ok"", ""handelLanguageChange"": true } } ] },
+				{ ""name"": ""Flag"", ""rect"": true, ""components"": [ { ""type"": ""Image"" }, { ""type"": ""UIImageLocalizer"", ""fields"": { ""handelLanguageChange"": true,
+					""sprites"": [ { ""sprite"": ""flag_en"" }, { ""sprite"": ""flag_zh"" } ] } } ] } ] }")));
+			PlayerLoop.Frame();
+			var label = page.transform.Find("Label").GetComponent<Text>();
+			var flag = page.transform.Find("Flag").GetComponent<Image>();
+			Assert.Equal(new[] { "EN", "ZH-HK" }, DynamicLocalizer.KnownLanguages);
+			Assert.Equal("OK", label.text);
+			Assert.Equal("flag_en", flag.sprite.name);
+			Assert.Equal("Yes", "YES".Localize());
+
+			DynamicLocalizer.Language = "ZH-HK";
+			Assert.Equal("確定", label.text);
+			Assert.Equal("flag_zh", flag.sprite.name);
+			Assert.Equal("是", "YES".Get());
+			Assert.Equal("取消!", DynamicLocalizer.Get("CANCEL|!")); // keys and plain text joined by |
+			Assert.Equal("ZH-HK", PlayerPrefs.GetString("Language"));
+
+			// An unknown key: the dynamic localizer gives the key back, the table gives nothing.
+			Assert.Equal("NO_SUCH_KEY", DynamicLocalizer.Get("no_such_key"));
+			Assert.Equal(string.Empty, TwitchyLocalizeBase.Get("no_such_key"));
+			DynamicLocalizer.Language = "FR"; // not a known language: the default one
+			Assert.Equal("ZH-HK", DynamicLocalizer.Language);
 		}
 	}
 }
