@@ -435,4 +435,69 @@ namespace Game.Tests
 			Assert.Equal("ZH-HK", DynamicLocalizer.Language);
 		}
 	}
+
+	public class KitColourPickerTests : EngineTest
+	{
+		static void Near(Color expected, Color actual) { Assert.True(Mathf.Abs(expected.r - actual.r) + Mathf.Abs(expected.g - actual.g) + Mathf.Abs(expected.b - actual.b) < 1e-3f, expected + " != " + actual); }
+
+		[Fact]
+		public void ColourPickersTurnAPickIntoItsHsbColourAndBack()
+		{
+			// The pickers sit on the UI root's front canvas, whose camera turns the pointer into a point on the pane.
+			GameManager.InstantiateGameManager();
+			Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+			PlayerLoop.RunFrames(2);
+			var canvas = MainUIController.Instance.FrontUICanvas;
+			var picker = Object.Instantiate(Prefab.Read(JObject.Parse(@"{ ""name"": ""Picker"", ""rect"": true, ""components"": [ { ""type"": ""ColorPicker"", ""fields"": {
+					""huePicker"": { ""ref"": ""Hue"", ""component"": ""Slider"" }, ""colorDisplay"": { ""ref"": ""Swatch"", ""component"": ""Image"" },
+					""saturationBrightnessPicker"": { ""ref"": ""Pane"", ""component"": ""ColorSaturationBrightnessPickerUUI"" } } } ],
+				""children"": [ { ""name"": ""Hue"", ""rect"": true, ""components"": [ { ""type"": ""Slider"" } ] }, { ""name"": ""Swatch"", ""rect"": true, ""components"": [ { ""type"": ""Image"" } ] },
+					{ ""name"": ""Pane"", ""rect"": true, ""transform"": { ""sizeDelta"": [200, 200] }, ""components"": [ { ""type"": ""Image"" },
+						{ ""type"": ""RatioSensor2D"", ""fields"": { ""rectTransform"": { ""ref"": ""Pane"", ""component"": ""RectTransform"" } } },
+						{ ""type"": ""ColorSaturationBrightnessPickerUUI"", ""fields"": { ""saturationBrightnessDisplay"": { ""ref"": ""Pane"", ""component"": ""Image"" },
+							""pointer"": { ""ref"": ""Pane/Pointer"", ""component"": ""ColorPicker_Pointer"" }, ""ratioSensor2D"": { ""ref"": ""Pane"", ""component"": ""RatioSensor2D"" },
+							""rectTransform"": { ""ref"": ""Pane"", ""component"": ""RectTransform"" } } } ],
+						""children"": [ { ""name"": ""Pointer"", ""rect"": true, ""components"": [ { ""type"": ""ColorPicker_Pointer"", ""fields"": {
+							""rectTransform"": { ""ref"": ""Pane/Pointer"", ""component"": ""RectTransform"" } } } ] } ] } ] }")), canvas.transform, false).GetComponent<ColorPicker>();
+			picker.transform.localPosition = new Vector3(0f, 0f, 10f); // in front of the canvas camera
+			var picked = new List<Color>();
+			picker.onColorPicked = picked.Add;
+
+			// ColorPicker with ColorSaturationBrightnessPickerUUI: the hue slider, then a tap on the pane at 3/4 across and half way up.
+			picker.transform.Find("Hue").GetComponent<Slider>().value = 0.5f;
+			var pane = (RectTransform)picker.transform.Find("Pane");
+			Input.mousePosition = canvas.worldCamera.WorldToScreenPoint(pane.TransformPoint(new Vector3(50f, 0f, 0f)));
+			pane.GetComponent<PointerEventListener>().OnPointerClick(new PointerEventData(null));
+			Near(new Color(0.125f, 0.5f, 0.5f), picked[picked.Count - 1]); // hue 0.5, saturation 0.75, brightness 0.5
+			Near(picked[picked.Count - 1], picker.transform.Find("Swatch").GetComponent<Image>().color);
+
+			// ...and back: a colour sets the hue slider and moves the pane's pointer to its saturation and brightness.
+			picker.SetColor(new Color(1f, 0.5f, 0f));
+			Assert.Equal(1f / 12f, picker.transform.Find("Hue").GetComponent<Slider>().value, 3);
+			Assert.Equal(new Vector2(200f, 200f), ((RectTransform)pane.Find("Pointer")).anchoredPosition);
+			Near(new Color(1f, 0.5f, 0f), picked[picked.Count - 1]);
+
+			// TwitchyColorPicker in slider mode: a starting colour sets its three sliders; moving one picks a colour and recolours the others' gradients.
+			var sliders = Object.Instantiate(Prefab.Read(JObject.Parse(@"{ ""name"": ""Sliders"", ""rect"": true, ""components"": [ { ""type"": ""TwitchyColorPicker"", ""fields"": {
+					""sliderMode"": true, ""useGradient"": true, ""colorSlider"": { ""ref"": ""Hue"", ""component"": ""Slider"" },
+					""intensitySlider"": { ""ref"": ""Saturation"", ""component"": ""Slider"" }, ""intensityGradient"": { ""ref"": ""Saturation"", ""component"": ""UIGradient"" },
+					""brightnessSlider"": { ""ref"": ""Brightness"", ""component"": ""Slider"" }, ""brightnessGradient"": { ""ref"": ""Brightness"", ""component"": ""UIGradient"" } } } ],
+				""children"": [ { ""name"": ""Hue"", ""rect"": true, ""components"": [ { ""type"": ""Slider"" } ] },
+					{ ""name"": ""Saturation"", ""rect"": true, ""components"": [ { ""type"": ""Slider"" }, { ""type"": ""UIGradient"" } ] },
+					{ ""name"": ""Brightness"", ""rect"": true, ""components"": [ { ""type"": ""Slider"" }, { ""type"": ""UIGradient"" } ] } ] }")), canvas.transform, false)
+				.GetComponent<TwitchyColorPicker>();
+			var slided = new List<Color>();
+			sliders.OnColorPicked = slided.Add;
+			sliders.SetStartingColor(Color.blue);
+			Assert.Equal(2f / 3f, sliders.transform.Find("Hue").GetComponent<Slider>().value, 3);
+			Assert.Equal(1f, sliders.transform.Find("Saturation").GetComponent<Slider>().value, 3);
+			Assert.Equal(1f, sliders.transform.Find("Brightness").GetComponent<Slider>().value, 3);
+			Near(Color.blue, slided[slided.Count - 1]);
+			sliders.transform.Find("Brightness").GetComponent<Slider>().value = 0.5f;
+			Near(new Color(0f, 0f, 0.5f), slided[slided.Count - 1]);
+			var saturationGradient = sliders.transform.Find("Saturation").GetComponent<UIGradient>();
+			Near(new Color(0.5f, 0.5f, 0.5f), saturationGradient.Color1); // no saturation at this brightness
+			Near(new Color(0f, 0f, 0.5f), saturationGradient.Color2);
+		}
+	}
 }
