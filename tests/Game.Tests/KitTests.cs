@@ -402,6 +402,8 @@ namespace Game.Tests
 
 	public class KitLocalizationTests : EngineTest
 	{
+		public override void Dispose() { PlayerPrefs.DeleteKey("Language"); base.Dispose(); } // the language chosen here is not the next test's
+
 		[Fact]
 		public void LanguageChangeRelocalizesTheTextsAndImagesThatHoldKeys()
 		{
