@@ -23,10 +23,17 @@ static class Program
 			var arg = args[0];
 			frames = arg.EndsWith("s") ? (int)Math.Ceiling(float.Parse(arg.TrimEnd('s')) / Time.fixedDeltaTime) : int.Parse(arg);
 		}
+		// The game's server stand-in, on 127.0.0.1, as ServerCommManager's setting names it.
+		using var server = new GameServer.Server().Start();
 		if (scene != null)
 			UnityEngine.Object.Instantiate(Resources.Load<GameObject>(scene));
 		else
-			new GameObject("StartUp").AddComponent<StartUp>();
+		{
+			var first = new GameObject("StartUp");
+			first.AddComponent<ServerCommManager>();
+			ServerCommManager.SetServerURL(server.Url);
+			first.AddComponent<StartUp>();
+		}
 		var clock = Stopwatch.StartNew();
 		for (int i = 0; i < frames && !Application.quitting; i++)
 		{

@@ -387,8 +387,9 @@ namespace UnityEngine
 
 		object Invoke(MethodInfo m, object[] args)
 		{
+			// As in Unity, an exception in a message is logged and the game goes on.
 			try { return m.Invoke(this, args); }
-			catch (TargetInvocationException ex) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); return null; }
+			catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); return null; }
 		}
 
 		public Coroutine StartCoroutine(IEnumerator routine)

@@ -219,7 +219,9 @@ namespace UnityEngine
 				while (!Done)
 				{
 					var top = stack.Peek();
-					bool more = top.MoveNext();
+					bool more;
+					try { more = top.MoveNext(); }
+					catch (Exception ex) { Debug.LogException(ex); Stop(); return; }
 					if (Done) return;
 					if (!more)
 					{

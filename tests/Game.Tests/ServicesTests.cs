@@ -24,7 +24,8 @@ namespace Game.Tests
 			bool initialized = false;
 			System.Action onInit = () => initialized = true;
 			Aether.SDK.OnSDKInitialized += onInit;
-			new GameObject("StartUp").AddComponent<StartUp>();
+			using var run = new GameRun();
+			run.Start();
 			PlayerLoop.RunFrames(4);
 			Aether.SDK.OnSDKInitialized -= onInit;
 
@@ -42,7 +43,8 @@ namespace Game.Tests
 		[Fact]
 		public void AdsPreloadAfterSignInAndAReadyAdRewards()
 		{
-			new GameObject("StartUp").AddComponent<StartUp>();
+			using var run = new GameRun();
+			run.Start();
 			PlayerLoop.RunFrames(2);
 			AdManager.RequestAd("homepagevideo");	// before the SDK is up: kept until it is
 			PlayerLoop.RunFrames(3);

@@ -4,6 +4,13 @@ public class StartUp : MonoBehaviour {
         // The first scene's services: the Aether SDK and the ads it mediates.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
+        GameManager.InstantiateGameManager();
+        Instantiate(Resources.Load<GameObject>("GameDataManager"));
+        DLCManager.AddErrorCallback((task, error) => Debug.Log("DLC failed: " + error));
+        DLCManager.AddCompleteCallback(() => GameDataManager.Initialize(
+            (success, error) => Debug.Log(success ? "Game data loaded" : "Game data failed: " + error),
+            step => Debug.Log("Loading " + step)));
+        DLCManager.CheckAndDownloadAsset();
     }
     private void Update()
     {
