@@ -77,6 +77,28 @@ namespace UnityEngine
 				&& t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && !typeof(Transform).IsAssignableFrom(t);
 		}
 
+		// As Unity's serialization does, a new component's serialized strings, arrays, lists and [Serializable]
+		// objects are empty rather than null (to a depth of 7, as in Unity).
+		internal static void FillSerialized(object target, int depth)
+		{
+			if (depth > 7) return;
+			foreach (var f in SerializedFields(target.GetType()))
+			{
+				if (f.GetValue(target) != null) continue;
+				var t = f.FieldType;
+				object value = null;
+				if (t == typeof(string)) value = "";
+				else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+				else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
+				else if (t.IsClass && !typeof(Object).IsAssignableFrom(t) && t.IsSerializable && !t.IsAbstract && !t.IsGenericTypeDefinition && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				{
+					value = Activator.CreateInstance(t, true);
+					FillSerialized(value, depth + 1);
+				}
+				if (value != null) f.SetValue(target, value);
+			}
+		}
+
 		static void CopyFields(object from, object to, Dictionary<Object, Object> map)
 		{
 			foreach (var f in SerializedFields(from.GetType()))

@@ -168,6 +168,7 @@ namespace UnityEngine
 				return replaced;
 			}
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloner.FillSerialized(c, 0);
 			c.gameObject = this;
 			components.Add(c);
 			if (c is Transform t) transform = t;

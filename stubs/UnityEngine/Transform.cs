@@ -150,7 +150,17 @@ namespace UnityEngine
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+		Vector2 sizeDeltaValue = new Vector2(100f, 100f);
+		public Vector2 sizeDelta
+		{
+			get { return sizeDeltaValue; }
+			set
+			{
+				if (sizeDeltaValue == value) return;
+				sizeDeltaValue = value;
+				if (gameObject != null) foreach (var c in gameObject.components.ToArray()) if (c is MonoBehaviour mb && mb.awoken) mb.Message("OnRectTransformDimensionsChange");
+			}
+		}
 
 		internal override void CopyPlacement(Transform other)
 		{
