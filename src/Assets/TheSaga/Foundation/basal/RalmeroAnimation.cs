@@ -17,7 +17,8 @@ namespace Ralmero
             ReverseAnimate,//5
             AtReverseAnimationStart,//6
             AtReverseAnimationMiddle,//7
-            AtReverseAnimationEnd//8
+            AtReverseAnimationEnd,//8
+            None//9
         }
 
         [SerializeField]
@@ -25,13 +26,13 @@ namespace Ralmero
 
         [Tooltip("Animators that will animate after this animator has completed its animation.")]
         [SerializeField]
-        protected RalmeroChanger[] AfterAnimChangerAry;
+        protected Twitchy.TwitchyChanger[] AfterAnimChangerAry;
 
 
 
         protected int requestedStateIndex;
 
-        public int RequestedStateIndex
+        public override int RequestedStateIndex
         {
             get { return requestedStateIndex; }
             set
