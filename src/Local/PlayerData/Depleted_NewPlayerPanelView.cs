@@ -166,7 +166,7 @@ public class Depleted_NewPlayerPanelView : UIPanelView
 						ShowConfirmUI();
 						break;
 					case NewPlayerMode.Confirm:
-						MainUIController.Instance.BackgroundController.SetAvatarVisible(visible: false);
+						MainUIController.Instance.BackgroundController.SetAvatarVisible(false);
 						if (onPlayerConfirm != null)
 						{
 							onPlayerConfirm();
@@ -191,7 +191,7 @@ public class Depleted_NewPlayerPanelView : UIPanelView
 				ShowConfirmUI();
 				break;
 			case NewPlayerMode.Confirm:
-				MainUIController.Instance.BackgroundController.SetAvatarVisible(visible: false);
+				MainUIController.Instance.BackgroundController.SetAvatarVisible(false);
 				if (onPlayerConfirm != null)
 				{
 					onPlayerConfirm();
@@ -328,7 +328,7 @@ public class Depleted_NewPlayerPanelView : UIPanelView
 		main3dCam.transform.eulerAngles = obj_carBoxs.cameraPoint[0].eulerAngles;
 		obj_carBoxs.gameObject.SetActive(value: true);
 		obj_selectedCarPack.gameObject.SetActive(value: false);
-		MainUIController.Instance.BackgroundController.SetAvatarVisible(visible: false);
+		MainUIController.Instance.BackgroundController.SetAvatarVisible(false);
 		titleBox.ShowText("SELECT YOUR CAR", string.Empty);
 		animationController.CurrentStateIndex = 0;
 		animationController.RequestedStateIndex = 1;
@@ -369,7 +369,7 @@ public class Depleted_NewPlayerPanelView : UIPanelView
 		main3dCam.transform.position = obj_selectedCarPack.cameraPoint[0].position;
 		main3dCam.transform.eulerAngles = obj_selectedCarPack.cameraPoint[0].eulerAngles;
 		obj_selectedCarPack.gameObject.SetActive(value: true);
-		MainUIController.Instance.BackgroundController.SetAvatar(selectedCharIdx, delete_existing_avatar: true);
+		MainUIController.Instance.BackgroundController.SetAvatar(selectedCharIdx, true);
 		MainUIController.Instance.BackgroundController.AvatarEnterAnim.CurrentStateIndex = 0;
 		MainUIController.Instance.BackgroundController.AvatarEnterAnim.RequestedStateIndex = 1;
 		TwitchyCustomLinearAnimation carAnim = obj_selectedCarPack.targetObject.GetComponent<TwitchyCustomLinearAnimation>();
