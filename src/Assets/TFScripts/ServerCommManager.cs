@@ -220,7 +220,7 @@ public class ServerCommManager : TwitchySingleton<ServerCommManager> {
 			//established a session
 			if (_isSuccess) {
 					Dictionary<string, object> _playerData = (Dictionary<string, object>)_returnData["data"];
-					instance.sessionSecret = (string)_playerData["sessionId"]; //update session string use to access player data. Received only after signup
+					instance.sessionSecret = (string)_playerData["session"]; //update session string use to access player data. Received only after signup
 
 					instance.isSessionEstablished = true;
 					callback(_isSuccess, _playerData);
@@ -246,7 +246,7 @@ public class ServerCommManager : TwitchySingleton<ServerCommManager> {
 			//established a session
 			if (_isSuccess) {
 				Dictionary<string, object> _playerData = (Dictionary<string, object>)_returnData["data"];
-				instance.sessionSecret = (string)_playerData["sessionId"]; //update session string use to access player data. Received only after signup
+				instance.sessionSecret = (string)_playerData["session"]; //update session string use to access player data. Received only after signup
 
 				instance.isSessionEstablished = true;
 				Dictionary<string,object> ret = new Dictionary<string, object>();
