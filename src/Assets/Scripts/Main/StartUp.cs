@@ -8,7 +8,10 @@ public class StartUp : MonoBehaviour {
         Instantiate(Resources.Load<GameObject>("GameDataManager"));
         DLCManager.AddErrorCallback((task, error) => Debug.Log("DLC failed: " + error));
         DLCManager.AddCompleteCallback(() => GameDataManager.Initialize(
-            (success, error) => Debug.Log(success ? "Game data loaded" : "Game data failed: " + error),
+            (success, error) => {
+                Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
+                if (success) Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+            },
             step => Debug.Log("Loading " + step)));
         DLCManager.CheckAndDownloadAsset();
     }
