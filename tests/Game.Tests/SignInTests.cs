@@ -34,7 +34,6 @@ namespace Game.Tests
 		{
 			run = new GameRun();
 			Assert.True(run.Boot());
-			if (UI == null) Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
 			Until(() => UI != null && UI.UIFsm != null && State == "Title" && Shown(MainUIController.PanelViewID.Title));
 		}
 
@@ -67,6 +66,81 @@ namespace Game.Tests
 			Assert.IsType<SelectionPopup>(Popup);
 			Choose(0);   // NEW_GAME
 			Until(() => State == "NewPlayerChooseName");
+		}
+
+		[Fact]
+		public void TitleStartWithAStoredCredentialLogsIn()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			Until(() => State != "Title");
+			Assert.Equal("PreMainLoading", State);
+			Assert.Equal("Kai", GameDataManager.PlayerDataManager.PlayerName);
+			Assert.Equal(player.FriendCode, GameLocalSaveManager.LoadFriendCode());
+			Assert.Equal(player.Id, ServerCommManager.GetSessionSecret() == "" ? null : run.Server.Sessions[ServerCommManager.GetSessionSecret()]);
+		}
+
+		// The account code: player id and the 10-character secret, typed in the login popup.
+		void EnterAccountCode(string playerId, string secret)
+		{
+			TapPanel(MainUIController.PanelViewID.Title, 4);
+			AgreeToTerms();
+			var login = Assert.IsType<LoginPopup>(Popup);
+			login.transform.Find("PlayerId").GetComponent<InputField>().text = playerId;
+			login.transform.Find("SecretCode").GetComponent<InputField>().text = secret;
+			Tap(login, "Buttons/Yes");
+		}
+
+		[Fact]
+		public void AccountCodeLoginAcceptsTheRightPairAndRefusesAWrongOrMisSizedOne()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Mina", "av_01", "pack_b");
+			string incorrect = Twitchy.Localization.TwitchyDynamicLocalizer.Get("AC_SECRET_INCORRECT");
+
+			EnterAccountCode(player.Id, "SHORT");
+			Settle();
+			Assert.Equal(incorrect, PopupText);
+			Tap(Popup, "Buttons/Ok");     // back to the login popup
+			Settle();
+			Assert.IsType<LoginPopup>(Popup);
+			Tap(Popup, "Buttons/No");
+			Settle();
+
+			EnterAccountCode(player.Id, "WRONGWRONG");
+			Until(() => Popup is ConfirmPopup && !(Popup is LoginPopup));   // the server's refusal, with retry or cancel
+			Tap(Popup, "Buttons/No");
+			Settle();
+			Assert.Equal(incorrect, PopupText);
+			Assert.False(GameLocalSaveManager.HasPlayerCredential());
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+			Tap(Popup, "Buttons/No");
+			Settle();
+
+			EnterAccountCode(player.Id, player.Secret);
+			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RESET_AC_SUCCESS"), PopupText);
+			Assert.Equal(player.Id, (string)GameLocalSaveManager.GetPlayerCredential()["playerId"]);
+			Tap(Popup, "Buttons/Ok");
+			Until(() => State == "PreMainLoading");
+		}
+
+		[Fact]
+		public void FacebookLoginWhileFacebookIsLoggedOutStaysOnTheTitle()
+		{
+			ReachTitle();
+			TapPanel(MainUIController.PanelViewID.Title, 5);
+			AgreeToTerms();
+			Settle();
+			Assert.Equal("Title", State);
+			Assert.Null(View(MainUIController.PanelViewID.Loader));
+			Assert.False(GameLocalSaveManager.HasFacebookAccess());
+			Assert.Equal("", ServerCommManager.GetSessionSecret());
 		}
 	}
 }

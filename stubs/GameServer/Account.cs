@@ -140,6 +140,12 @@ namespace GameServer
 			return player;
 		}
 
+		// A player as a sign-up from another device makes it, with the start pack of that id.
+		public Player AddPlayer(string name, string avatarId, string packId)
+		{
+			lock (gate) return CreatePlayer(name, avatarId, ((List<object>)beginning["startPack"]).Cast<Dictionary<string, object>>().First(s => (string)s["packId"] == packId));
+		}
+
 		// Everything the game reads at sign-in (PlayerDataManager.SetStartingData).
 		Dictionary<string, object> StartingData(Player player)
 		{
