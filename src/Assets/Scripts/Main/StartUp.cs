@@ -1,16 +1,26 @@
 using UnityEngine;
 public class StartUp : MonoBehaviour {
     void Start () {
-        // The first scene's services: the Aether SDK and the ads it mediates.
+        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, the tutorial.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
+        new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
+        new GameObject("NotificationManager").AddComponent<NotificationManager>();
+        new GameObject("FacebookManager").AddComponent<FacebookManager>();
+        Instantiate(Resources.Load<GameObject>("Prefabs/TutorialController"));
         GameManager.InstantiateGameManager();
         Instantiate(Resources.Load<GameObject>("GameDataManager"));
         DLCManager.AddErrorCallback((task, error) => Debug.Log("DLC failed: " + error));
         DLCManager.AddCompleteCallback(() => GameDataManager.Initialize(
             (success, error) => {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
-                if (success) Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+                if (success) {
+                    Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+                    // the sound at the volumes the option page saved
+                    var options = GameLocalSaveManager.GetOptionData();
+                    AudioManager.SetBGMVolume(System.Convert.ToSingle(options["BGMVolume"]));
+                    AudioManager.SetSFXVolume(System.Convert.ToSingle(options["SFXVolume"]));
+                }
             },
             step => Debug.Log("Loading " + step)));
         DLCManager.CheckAndDownloadAsset();
