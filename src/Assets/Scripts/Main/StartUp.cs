@@ -7,6 +7,7 @@ public class StartUp : MonoBehaviour {
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
         new GameObject("NotificationManager").AddComponent<NotificationManager>();
         new GameObject("FacebookManager").AddComponent<FacebookManager>();
+        new GameObject("VirtualStoreManager").AddComponent<VirtualStoreManager>();
         Instantiate(Resources.Load<GameObject>("Prefabs/TutorialController"));
         GameManager.InstantiateGameManager();
         Instantiate(Resources.Load<GameObject>("GameDataManager"));
