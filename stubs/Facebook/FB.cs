@@ -99,7 +99,7 @@ namespace Facebook.Unity
 		{
 			var result = new Result();
 			if (!IsInitialized) result.Error = "Facebook SDK is not initialized";
-			else if (State.accountId == null) result.RawResult = "{\"cancelled\":true}";
+			else if (string.IsNullOrEmpty(State.accountId)) result.RawResult = "{\"cancelled\":true}";
 			else
 			{
 				AccessToken.CurrentAccessToken = new AccessToken(Guid.NewGuid().ToString("N"), State.accountId);

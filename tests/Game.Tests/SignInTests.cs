@@ -136,9 +136,8 @@ namespace Game.Tests
 			ReachTitle();
 			TapPanel(MainUIController.PanelViewID.Title, 5);
 			AgreeToTerms();
-			Settle();
+			Until(() => View(MainUIController.PanelViewID.Loader) == null);
 			Assert.Equal("Title", State);
-			Assert.Null(View(MainUIController.PanelViewID.Loader));
 			Assert.False(GameLocalSaveManager.HasFacebookAccess());
 			Assert.Equal("", ServerCommManager.GetSessionSecret());
 		}
