@@ -68,7 +68,7 @@ namespace Game.Tests
 			Assert.True(game.Boot());
 			var parts = GameDataManager.PartsDataManager;
 			Assert.Equal(PartsType.frontstay, PartsDataManager.GetPartsTypeByPartId("stf_002"));
-			Assert.Equal(PartsType.battery, PartsDataManager.GetPartsTypeByPartId("bt001"));
+			Assert.Equal(PartsType.battery, PartsDataManager.GetPartsTypeByPartId("E0001"));
 			Assert.Equal(PartsType.roller, PartsDataManager.GetPartsTypeInMountPoint(EditablePartTypeEnum.midroller));
 			Assert.Equal(new[] { "m_001", "m_002" }, parts.GetPartsList(PartsType.motor));
 			Assert.Equal(2, Convert.ToInt32(parts.GetPartsDict("sh_002")["grade"]));
@@ -124,7 +124,7 @@ namespace Game.Tests
 			Assert.Equal((12f, SizeType.S), (wheel.radius, wheel.size));
 			var tire = (TireData)Part("tr_001");
 			Assert.Equal((100f, 3f), (tire.resistance, tire.thickness));
-			var battery = (BatteryData)Part("bt001");
+			var battery = (BatteryData)Part("E0001");
 			Assert.Equal((2000, 1.45f), (battery.capacity, battery.voltage[1]));
 			var front = (FrontStayData)Part("stf_002");
 			Assert.Equal((20f, SizeType.M, 1f, 2f), (front.downForce, front.size, front.brakeLevel, front.rollerAngle));

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Issue #8: the race's rules, on the shipped parts and race data.
+	public class RaceTests : EngineTest
+	{
+		static string Data(string bundle, string file) { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "bundles", bundle, file)); }
+
+		// The parts and race tables, as GameDataManager hands them to its PartsDataManager.
+		static PartsDataManager Parts()
+		{
+			var parts = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GameDataManager")).GetComponentInChildren<PartsDataManager>();
+			parts.Initialize(Data("gameData", "PartsData.json"), Data("gameData", "RaceData.json"), Data("gameData", "ModData.json"), Data("gameData", "CarAbility.json"));
+			return parts;
+		}
+
+		static Dictionary<string, object> Item(string type, string id)
+		{
+			return new Dictionary<string, object> { { "partId", id }, { "partType", type }, { "exp", 0 }, { "locked", false }, { "itemId", id }, { "slot", new List<object>() } };
+		}
+
+		// A car as the server sends it, with the given motor, and the race's battery as RaceManager.Load adds it.
+		static CarSpecs Specs(PartsDataManager parts, string motor)
+		{
+			var car = new Dictionary<string, object> { { "name", "car" }, { "body", Item("body", "sh_001") }, { "chassis", Item("chassis", "c_001") }, { "motor", Item("motor", motor) },
+				{ "gearset", Item("gearset", "gr_001") }, { "wheel", Item("wheel", "wh_001") }, { "tire", Item("tire", "tr_001") }, { "frontstay", Item("frontstay", "stf_001") },
+				{ "rearstay", Item("rearstay", "str_001") }, { "frontroller", Item("roller", "rr_001") }, { "rearroller", Item("roller", "rr_001") } };
+			RaceCarData data = parts.GetRaceCarData(car);
+			data.partsDict.Add(EditablePartTypeEnum.battery, new BatteryData(parts.GetPartsDict("E0001")));
+			return new CarSpecs(data, parts.RaceStaticFactors);
+		}
+
+		static Mini4WD Run(PartsDataManager parts, string motor, int steps)
+		{
+			var car = new GameObject(motor).AddComponent<Mini4WD>();
+			car.Init(Specs(parts, motor), parts.engineCurves[0], parts.RaceStaticFactors);
+			car.PowerOn();
+			for (int i = 0; i < steps; i++) car.DoPhysics(0.02f);
+			return car;
+		}
+
+		[Fact]
+		public void Mini4WDPhysicsFollowTheSpecsAndTheTrack()
+		{
+			var parts = Parts();
+			// On a straight each car settles at its own top speed (the step's inertia term makes it alternate between two
+			// values): the faster motor (m_002, 15000 rpm) beats the stronger one (m_001, 12000 rpm), and draws its
+			// battery faster (1.5 against 1.2).
+			Mini4WD slow = Run(parts, "m_001", 300), fast = Run(parts, "m_002", 300);
+			float slowTop = slow.ResultSpeed, fastTop = fast.ResultSpeed;
+			slow.DoPhysics(0.02f);
+			slow.DoPhysics(0.02f);
+			Assert.Equal(slowTop, slow.ResultSpeed, 2);
+			Assert.True(fastTop > slowTop + 3f);
+			Assert.True(fast.CurrentEnergyPercent < slow.CurrentEnergyPercent && slow.CurrentEnergyPercent < 1f);
+			Assert.Equal(1f, slow.Stability);
+
+			// A corner costs stability, the sharper the faster; a straight stops the loss.
+			Mini4WD gentle = Run(parts, "m_001", 300), sharp = Run(parts, "m_001", 300);
+			gentle.Corner(0.95f);
+			sharp.Corner(0.8f);
+			gentle.DoPhysics(0.02f);
+			sharp.DoPhysics(0.02f);
+			Assert.True(sharp.Stability < gentle.Stability && gentle.Stability < 1f);
+			gentle.Straight();
+			float held = gentle.Stability;
+			gentle.DoPhysics(0.02f);
+			Assert.Equal(held, gentle.Stability);
+
+			// A jump takes the specs' jump share of the speed at once (and says so), landing a tenth more; a climb brakes by its gradient.
+			float reported = -1f;
+			slow.updateSpeedImmediately = speed => reported = speed;
+			slow.Jump();
+			Assert.Equal(slowTop * 0.5f, reported, 2);
+			slow.Landing();
+			Assert.Equal(slowTop * 0.45f, slow.ResultSpeed, 2);
+			float before = fast.ResultSpeed;
+			fast.Climb(0.2f);
+			Assert.Equal(before * 0.8f, fast.ResultSpeed, 2);
+
+			// Switched off, the car coasts down.
+			fast.Straight();
+			fast.PowerOff();
+			for (int i = 0; i < 50; i++) fast.DoPhysics(0.02f);
+			Assert.True(fast.ResultSpeed < before * 0.5f);
+		}
+	}
+}
