@@ -11,12 +11,26 @@ namespace Game.Tests
 	{
 		static string Data(string bundle, string file) { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "bundles", bundle, file)); }
 
-		// The parts and race tables, as GameDataManager hands them to its PartsDataManager.
+		// The parts, race and system tables, as GameDataManager hands them to its managers.
 		static PartsDataManager Parts()
 		{
-			var parts = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GameDataManager")).GetComponentInChildren<PartsDataManager>();
+			var manager = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("GameDataManager"));
+			manager.GetComponentInChildren<SystemSettingManager>().Initialize(Data("gameData", "SystemData.json"));
+			var parts = manager.GetComponentInChildren<PartsDataManager>();
 			parts.Initialize(Data("gameData", "PartsData.json"), Data("gameData", "RaceData.json"), Data("gameData", "ModData.json"), Data("gameData", "CarAbility.json"));
 			return parts;
+		}
+
+		// A one-lap lane, straight along z: a climb between points 10 and 20 of its 41.
+		static Track StraightTrack()
+		{
+			var points = new Vector3[41];
+			var rotations = new Quaternion[41];
+			for (int i = 0; i < points.Length; i++) { points[i] = new Vector3(0f, 0f, i * 5f); rotations[i] = Quaternion.identity; }
+			var track = new GameObject("Track").AddComponent<Track>();
+			track.lanesData = new LaneData { numOfLanes = 1, startPointIndexs = new[] { 0 }, pointsPosition = points, pointsRotation = rotations,
+				eventData = new[] { new LaneEventData(0, LaneEventType.Straight, 0f), new LaneEventData(10, LaneEventType.Uphill, 0.1f), new LaneEventData(20, LaneEventType.EndHill, 0f) } };
+			return track;
 		}
 
 		static Dictionary<string, object> Item(string type, string id)
@@ -88,6 +102,53 @@ namespace Game.Tests
 			fast.PowerOff();
 			for (int i = 0; i < 50; i++) fast.DoPhysics(0.02f);
 			Assert.True(fast.ResultSpeed < before * 0.5f);
+		}
+	
+
+		[Fact]
+		public void CarStatusControllerScoresTheRunAndWritesItsDataString()
+		{
+			var parts = Parts();
+			var car = new GameObject("CAR00").AddComponent<CarStatusController>();
+			var model = UnityEngine.Object.Instantiate(Resources.Load<ModelCar>("Prefabs/Race/ModelCar"));
+			car.Init(0, Specs(parts, "m_001"), parts.RaceStaticFactors, StraightTrack(), 0, model);
+			// Not yet moving: not failed, not at the goal, not paused, not moving, no score, lap 1, no progress.
+			Assert.Equal("0000" + "000000" + "1" + "000000000", car.GetDataString());
+
+			// Each move scores the speed and the stability by the specs' factors (0.5 and 10).
+			int expected = 0;
+			float speed = 0f;
+			var statuses = new List<CarStatus>();
+			car.OnCarSpeedChanged += (sender, value) => speed = value;
+			car.OnCarStabilityChanged += (stability, jump) => expected += (int)(speed * 0.5f + stability * 10f);
+			car.OnCarStatusChanged += (sender, status, value) => statuses.Add(status);
+			(int car, int lap, bool goal) lapEnd = (-1, 0, false);
+			car.OnEnterLapEnd += (idx, lap, goal) => lapEnd = (idx, lap, goal);
+			car.Dash(0f);
+			car.TurnOn();
+			for (int i = 0; i < 100; i++) car.UpdateCar(0.02f);
+			Assert.True(car.Score > 0 && car.Score == expected);
+			string data = car.GetDataString();
+			Assert.Equal("0001" + car.Score.ToString("000000") + "1", data.Substring(0, 11));
+			Assert.True(car.CarProgress > 0.2f && int.Parse(data.Substring(17, 3)) == Mathf.FloorToInt(car.CarProgress * 100));
+
+			// Paused, the car holds: no score, no move, and the string says so.
+			car.Pause = true;
+			int held = car.Score;
+			for (int i = 0; i < 20; i++) car.UpdateCar(0.02f);
+			Assert.Equal(held, car.Score);
+			Assert.Equal('1', car.GetDataString()[2]);
+			car.Pause = false;
+
+			// At the end of the lane the car reaches the goal: lap 2, switched off, and the string's goal flag.
+			for (int i = 0; i < 1000 && !car.Goal; i++) car.UpdateCar(0.02f);
+			Assert.Equal((0, 2, true), lapEnd);
+			Assert.False(car.IsTurnedOn);
+			Assert.Equal(1f, car.CarProgress);
+			Assert.Equal("01", car.GetDataString().Substring(0, 2));
+			Assert.Equal('2', car.GetDataString()[10]);
+			// The lane's segments on the way: the start, the climb, its end, and the start line again as the goal wraps the lane.
+			Assert.Equal(new[] { CarStatus.Steady, CarStatus.Climb, CarStatus.Steady, CarStatus.Steady }, statuses);
 		}
 	}
 }
