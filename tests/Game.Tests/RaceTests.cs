@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -21,15 +22,15 @@ namespace Game.Tests
 			return parts;
 		}
 
-		// A one-lap lane, straight along z: a climb between points 10 and 20 of its 41.
-		static Track StraightTrack()
+		// A one-lap lane of 41 points, straight along z, with the given events (by default a climb between points 10 and 20).
+		static Track StraightTrack(params LaneEventData[] events)
 		{
 			var points = new Vector3[41];
 			var rotations = new Quaternion[41];
 			for (int i = 0; i < points.Length; i++) { points[i] = new Vector3(0f, 0f, i * 5f); rotations[i] = Quaternion.identity; }
 			var track = new GameObject("Track").AddComponent<Track>();
 			track.lanesData = new LaneData { numOfLanes = 1, startPointIndexs = new[] { 0 }, pointsPosition = points, pointsRotation = rotations,
-				eventData = new[] { new LaneEventData(0, LaneEventType.Straight, 0f), new LaneEventData(10, LaneEventType.Uphill, 0.1f), new LaneEventData(20, LaneEventType.EndHill, 0f) } };
+				eventData = events.Length > 0 ? events : new[] { new LaneEventData(0, LaneEventType.Straight, 0f), new LaneEventData(10, LaneEventType.Uphill, 0.1f), new LaneEventData(20, LaneEventType.EndHill, 0f) } };
 			return track;
 		}
 
@@ -149,6 +150,35 @@ namespace Game.Tests
 			Assert.Equal('2', car.GetDataString()[10]);
 			// The lane's segments on the way: the start, the climb, its end, and the start line again as the goal wraps the lane.
 			Assert.Equal(new[] { CarStatus.Steady, CarStatus.Climb, CarStatus.Steady, CarStatus.Steady }, statuses);
+		}
+	
+
+		[Fact]
+		public void RaceSoundPlaysTheClipsOfTheRaceEvents()
+		{
+			// The UI root holds the AudioManager with the game's sound effects.
+			GameManager.InstantiateGameManager();
+			var ui = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+			PlayerLoop.RunFrames(2);
+			var parts = Parts();
+			var clips = new[] { "curve", "slow1", "slow2", "fast", "wave", "landing" }.Select(n => new AudioClip(n, 0.5f)).ToArray();
+			var car = new GameObject("CAR00").AddComponent<CarStatusController>();
+			var track = StraightTrack(new LaneEventData(0, LaneEventType.Straight, 0f), new LaneEventData(5, LaneEventType.Wave, 1f), new LaneEventData(8, LaneEventType.Straight, 0f),
+				new LaneEventData(12, LaneEventType.Corner, 0.95f), new LaneEventData(16, LaneEventType.Straight, 0f), new LaneEventData(24, LaneEventType.Jump, 20f));
+			car.Init(0, Specs(parts, "m_001"), parts.RaceStaticFactors, track, 0, UnityEngine.Object.Instantiate(Resources.Load<ModelCar>("Prefabs/Race/ModelCar")), clips, 0.8f);
+			new GameObject("RaceAudio").AddComponent<RaceAudioController>().Set(new[] { car });
+
+			car.TurnOn();
+			for (int i = 0; i < 2000 && !car.Goal; i++) car.UpdateCar(0.02f);
+			Assert.True(car.Goal);
+			// The car's own effects: the wave, the corner and the landing after the jump, at the race's effect volume.
+			AudioSource carSfx = car.GetComponent<AudioSource>();
+			Assert.Equal(new[] { "wave", "curve", "landing" }, carSfx.played.Select(c => c.name));
+			Assert.Equal(0.8f, carSfx.volume);
+			// The race's effects through the AudioManager: the motor on at the start and off at the goal.
+			var played = ui.GetComponentsInChildren<AudioSource>(true).SelectMany(s => s.played).Select(c => c.name).ToList();
+			Assert.Contains("sfx_race_car_on", played);
+			Assert.Contains("sfx_race_car_off", played);
 		}
 	}
 }
