@@ -180,5 +180,84 @@ namespace Game.Tests
 			Assert.Contains("sfx_race_car_on", played);
 			Assert.Contains("sfx_race_car_off", played);
 		}
+	
+
+		// The game's managers on a fresh data folder, with the built-in bundles installed as DLCManager does in its BUILD_IN mode.
+		string dataPath;
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			if (dataPath != null) try { Directory.Delete(dataPath, true); } catch (IOException) { }
+		}
+
+		void InstallBundles()
+		{
+			dataPath = Path.Combine(Path.GetTempPath(), "minilegend-race-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dataPath);
+			Application.persistentDataPath = dataPath;
+			PlayerPrefs.Reload();
+			GameManager.InstantiateGameManager();
+			bool installed = false;
+			GameManager.DLCManager.InstallBuildInAssets(() => installed = true);
+			Assert.True(PlayerLoop.RunUntil(() => installed));
+		}
+
+		static Track LoadTrack(string trackId)
+		{
+			AssetBundle bundle = null;
+			ResourcesManager.GetTrackData(trackId, b => bundle = b);
+			Assert.True(PlayerLoop.RunUntil(() => bundle != null));
+			return UnityEngine.Object.Instantiate(bundle.mainAsset as GameObject).GetComponent<Track>();
+		}
+
+		[Fact]
+		public void TrackBuilderLaysTheShippedTrackAndTheCameraFollowsACarOverItsJump()
+		{
+			InstallBundles();
+			var race = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Race/Race"));
+			PlayerLoop.Frame();
+			var builder = race.GetComponentInChildren<TrackBuilder>();
+			// tk_003: a straight of 5, a jump, a corner, a lane change, a corner, a straight of 5 and two corners; three laps in three lanes.
+			Track track = LoadTrack("tk_003");
+			builder.trackData = track;
+			builder.BuildTrack();
+			Assert.Equal(8, builder.partsList.Count);
+			Assert.Equal(new Vector3(0f, 0f, 50f), builder.partsList[1].transform.localPosition);
+			Assert.Equal(3, track.lanesData.numOfLanes);
+			Assert.Equal(3, track.CountLapLengths().Length);
+			RaceCameraConroller cameras = builder.cameraConroller;
+			Assert.Equal(3, cameras.NumOfCameraPoints);
+
+			// A car on the first lane; it takes off at the jump and lands further on.
+			var car = new GameObject("car").AddComponent<CarMovement>();
+			car.Init(0, track, 0, 0.2f, 9.81f);
+			var events = new List<LaneEventType>();
+			float highest = 0f;
+			car.AddTrackPointCallback((idx, e) => { events.Add(e.type); if (e.type == LaneEventType.Jump) car.StartJump(e.value); });
+			car.AddMoveCallback(p => highest = Mathf.Max(highest, car.transform.position.y));
+			car.Speed = 20f;
+			car.StartMove();
+			cameras.SetTarget(car.transform);
+			cameras.FocusStartPoint();
+			cameras.CameraOn();
+			Assert.True(cameras.targetCam.gameObject.activeSelf);
+			Assert.Equal(50f, cameras.FieldOfView);
+			cameras.ChangeCameraPoint(0);
+			for (int i = 0; i < 150; i++)
+			{
+				car.UpdateMove(0.02f);
+				cameras.UpdateCamera();
+			}
+			Assert.Equal(new[] { LaneEventType.Straight, LaneEventType.Straight, LaneEventType.Jump, LaneEventType.Landing }, events.Take(4));
+			Assert.True(highest > 0.2f);
+			// The chase camera rides behind and above the car, looking at it.
+			Transform cam = cameras.targetCam.transform;
+			Vector3 expected = car.transform.position + car.transform.rotation * new Vector3(0f, 6f, -12f);
+			Assert.True(Vector3.Distance(expected, cam.position) < 0.01f);
+			Vector3 toCar = (car.transform.position + cameras.targetOffset - cam.position).normalized;
+			Assert.True(Vector3.Dot(cam.forward, toCar) > 0.99f);
+			Assert.Equal(60f, cameras.FieldOfView);
+		}
 	}
 }
