@@ -141,6 +141,7 @@ namespace UnityEngine
 			Application.quitRequested = false;
 			Application.ResetLevels();
 			Input.Reset();
+			Handheld.playedMovies.Clear();
 		}
 
 		static IEnumerable<MonoBehaviour> Live()
