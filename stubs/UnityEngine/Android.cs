@@ -30,7 +30,7 @@ namespace UnityEngine
 
 		// Whatever the handler keeps for this Java object (a HashMap's entries, a String's text, ...).
 		public object state;
-		public readonly string className;
+		internal readonly string className;
 
 		public AndroidJavaObject(string className, params object[] args) : this(className, true, args) { }
 		internal AndroidJavaObject(string className, bool construct, object[] args)
@@ -59,12 +59,8 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args) { Dispatch(methodName, args); }
 		public T Call<T>(string methodName, params object[] args) { return Convert<T>(Dispatch(methodName, args)); }
-		public T Get<T>(string fieldName) { return Convert<T>(Dispatch("get:" + fieldName, new object[0])); }
-		public void Set<T>(string fieldName, T value) { Dispatch("set:" + fieldName, new object[] { value }); }
 		public void CallStatic(string methodName, params object[] args) { Dispatch(methodName, args); }
 		public T CallStatic<T>(string methodName, params object[] args) { return Convert<T>(Dispatch(methodName, args)); }
-		public T GetStatic<T>(string fieldName) { return Convert<T>(Dispatch("get:" + fieldName, new object[0])); }
-		public void SetStatic<T>(string fieldName, T value) { Dispatch("set:" + fieldName, new object[] { value }); }
 
 		public IntPtr GetRawObject() { return AndroidJNI.HandleOf(this); }
 		public IntPtr GetRawClass() { return AndroidJNI.HandleOf(className); }
@@ -135,6 +131,5 @@ namespace UnityEngine
 			var result = Call(obj, methodID, args);
 			return result == null ? IntPtr.Zero : HandleOf(result);
 		}
-		public static void CallVoidMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { Call(obj, methodID, args); }
 	}
 }

@@ -44,7 +44,6 @@ namespace UnityEngine
 			set { m_Keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToList(); }
 		}
 		public int length { get { return m_Keys.Count; } }
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
 
 		// Adds a key with smooth tangents; -1 when a key already stands at that time.
 		public int AddKey(float time, float value)
@@ -53,20 +52,13 @@ namespace UnityEngine
 			if (index >= 0) SmoothTangents(index);
 			return index;
 		}
-		public int AddKey(Keyframe key)
+		int AddKey(Keyframe key)
 		{
 			if (m_Keys.Any(k => k.time == key.time)) return -1;
 			int index = m_Keys.FindIndex(k => k.time > key.time);
 			if (index < 0) index = m_Keys.Count;
 			m_Keys.Insert(index, key);
 			return index;
-		}
-		// Replaces the key at the index; the result is the key's index in the re-sorted curve (-1 if another key has its time).
-		public int MoveKey(int index, Keyframe key)
-		{
-			if (m_Keys.Where((k, i) => i != index).Any(k => k.time == key.time)) return -1;
-			m_Keys.RemoveAt(index);
-			return AddKey(key);
 		}
 		// Gives the key smooth tangents: the slope to its neighbour at either end, else the mean of the slopes
 		// of the segments on its left and right.

@@ -6,10 +6,9 @@ namespace UnityEngine
 	public partial class Animator : Behaviour
 	{
 		public float speed { get; set; } = 1f;
-		// The state last asked for by Play, and the game time at which it began.
+		// The state last asked for by Play.
 		public string playingState { get; private set; }
-		public float playingSince { get; private set; }
 
-		public void Play(string stateName) { playingState = stateName; playingSince = Time.time; }
+		public void Play(string stateName) { playingState = stateName; }
 	}
 }

@@ -12,10 +12,9 @@ namespace UnityEngine
 		// The code that builds each level, by name (the host registers these).
 		public static readonly Dictionary<string, Action> levels = new Dictionary<string, Action>();
 		public static string loadedLevelName { get; private set; } = "";
-		public static int loadCount { get; private set; }
 
 		// No level loaded yet (the levels the host registered stay): a new start.
-		internal static void ResetLevels() { loadedLevelName = ""; loadCount = 0; }
+		internal static void ResetLevels() { loadedLevelName = ""; }
 
 		public static void LoadLevel(string name)
 		{
@@ -24,7 +23,6 @@ namespace UnityEngine
 				foreach (var go in GameObject.all.ToArray())
 					if (go.transform.parent == null && !go.keptOnLoad) go.DoDestroy();
 				loadedLevelName = name;
-				loadCount++;
 				if (levels.TryGetValue(name, out var build)) build();
 				else Debug.LogError("Level '" + name + "' couldn't be loaded because it has not been added to the build settings.");
 			});
