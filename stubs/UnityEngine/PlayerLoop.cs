@@ -141,6 +141,7 @@ namespace UnityEngine
 			Application.quitRequested = false;
 			Application.ResetLevels();
 			Input.Reset();
+			Handheld.playedMovies.Clear();
 		}
 
 		static IEnumerable<MonoBehaviour> Live()
@@ -219,7 +220,9 @@ namespace UnityEngine
 				while (!Done)
 				{
 					var top = stack.Peek();
-					bool more = top.MoveNext();
+					bool more;
+					try { more = top.MoveNext(); }
+					catch (Exception ex) { Debug.LogException(ex); Stop(); return; }
 					if (Done) return;
 					if (!more)
 					{
