@@ -29,10 +29,15 @@ static class Program
 			UnityEngine.Object.Instantiate(Resources.Load<GameObject>(scene));
 		else
 		{
-			var first = new GameObject("StartUp");
-			first.AddComponent<ServerCommManager>();
-			ServerCommManager.SetServerURL(server.Url);
-			first.AddComponent<StartUp>();
+			// The first scene, "init", which the game loads again to start over.
+			Application.levels["init"] = () =>
+			{
+				var first = new GameObject("StartUp");
+				first.AddComponent<ServerCommManager>();
+				ServerCommManager.SetServerURL(server.Url);
+				first.AddComponent<StartUp>();
+			};
+			Application.levels["init"]();
 		}
 		var clock = Stopwatch.StartNew();
 		for (int i = 0; i < frames && !Application.quitting; i++)

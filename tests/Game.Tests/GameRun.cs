@@ -35,10 +35,14 @@ namespace Game.Tests
 		// The first scene: the server setting, then StartUp.
 		public void Start()
 		{
-			var scene = new GameObject("StartUp");
-			scene.AddComponent<ServerCommManager>();
-			ServerCommManager.SetServerURL(Server.Url);
-			scene.AddComponent<StartUp>();
+			Application.levels["init"] = () =>
+			{
+				var scene = new GameObject("StartUp");
+				scene.AddComponent<ServerCommManager>();
+				ServerCommManager.SetServerURL(Server.Url);
+				scene.AddComponent<StartUp>();
+			};
+			Application.levels["init"]();
 		}
 
 		// Starts the game and runs it until the game data is loaded and checked ("Game data loaded"), or refused.
