@@ -89,7 +89,8 @@ namespace UnityEngine
 		{
 			Action[] posted;
 			lock (mainThreadQueue) { posted = mainThreadQueue.ToArray(); mainThreadQueue.Clear(); }
-			foreach (var a in posted) a();
+			// as in Unity, an exception in a callback is logged and the frame goes on
+			foreach (var a in posted) { try { a(); } catch (Exception ex) { Debug.LogException(ex); } }
 
 			foreach (var mb in Live())
 				if (!mb.started) { mb.started = true; mb.Message("Start"); }

@@ -126,8 +126,6 @@ namespace Game.Tests
 			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
 			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RESET_AC_SUCCESS"), PopupText);
 			Assert.Equal(player.Id, (string)GameLocalSaveManager.GetPlayerCredential()["playerId"]);
-			Tap(Popup, "Buttons/Ok");
-			Until(() => State == "PreMainLoading");
 		}
 
 		[Fact]

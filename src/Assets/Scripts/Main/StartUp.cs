@@ -17,6 +17,7 @@ public class StartUp : MonoBehaviour {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
                 if (success) {
                     Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+                    Instantiate(Resources.Load<GameObject>("Prefabs/CarRoom"));
                     // the sound at the volumes the option page saved
                     var options = GameLocalSaveManager.GetOptionData();
                     AudioManager.SetBGMVolume(System.Convert.ToSingle(options["BGMVolume"]));
