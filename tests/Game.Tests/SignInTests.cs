@@ -139,5 +139,37 @@ namespace Game.Tests
 			Assert.False(GameLocalSaveManager.HasFacebookAccess());
 			Assert.Equal("", ServerCommManager.GetSessionSecret());
 		}
+
+		[Fact]
+		public void ResetPromptsClearTheDownloadsOrTheAccountAndRestartTheMachine()
+		{
+			ReachTitle();
+			Assert.NotEmpty(GameLocalSaveManager.GetUpdateHistory());   // the boot's installed bundles
+
+			TapPanel(MainUIController.PanelViewID.Title, 3);     // reset the downloads
+			Settle();
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RESET_DLC_WARNING"), PopupText);
+			Tap(Popup, "Buttons/Yes");
+			Until(() => State == "Title" && Shown(MainUIController.PanelViewID.Title));
+			Assert.Empty(GameLocalSaveManager.GetUpdateHistory());
+
+			// the account: a stored credential is replaced by the one the player types
+			var old = run.Server.AddPlayer("Old", "av_01", "pack_a");
+			var other = run.Server.AddPlayer("Other", "av_03", "pack_b");
+			GameLocalSaveManager.SetPlayerCredential(old.Id, old.Secret);
+			GameLocalSaveManager.SaveFriendCode(old.FriendCode);
+			TapPanel(MainUIController.PanelViewID.Title, 4);
+			AgreeToTerms();
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RESET_AC_WARNING"), PopupText);
+			Tap(Popup, "Buttons/Yes");
+			Settle();
+			var login = Assert.IsType<LoginPopup>(Popup);
+			login.transform.Find("PlayerId").GetComponent<InputField>().text = other.Id;
+			login.transform.Find("SecretCode").GetComponent<InputField>().text = other.Secret;
+			Tap(login, "Buttons/Yes");
+			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
+			Assert.Equal(other.Id, (string)GameLocalSaveManager.GetPlayerCredential()["playerId"]);
+			Assert.Equal(other.FriendCode, GameLocalSaveManager.LoadFriendCode());
+		}
 	}
 }
