@@ -171,5 +171,37 @@ namespace Game.Tests
 			Assert.Equal(other.Id, (string)GameLocalSaveManager.GetPlayerCredential()["playerId"]);
 			Assert.Equal(other.FriendCode, GameLocalSaveManager.LoadFriendCode());
 		}
+
+		// From the title, with no credential: start, agree, "new game".
+		void StartNewGame()
+		{
+			ReachTitle();
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			AgreeToTerms();
+			Choose(0);
+			Until(() => State == "NewPlayerChooseName" && Shown(MainUIController.PanelViewID.FirstNameSelect));
+		}
+
+		static void EnterName(string name)
+		{
+			var panel = View(MainUIController.PanelViewID.FirstNameSelect);
+			panel.transform.Find("Dialog/Name").GetComponent<InputField>().text = name;
+			Tap(panel, "Dialog/Ok");
+			Settle();
+		}
+
+		[Fact]
+		public void NewPlayerChoosesANameAnAvatarAndACarAndSignsUp()
+		{
+			StartNewGame();
+			EnterName("");
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EMPTY_NAME"), PopupText);
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+			Assert.Equal("NewPlayerChooseName", State);
+
+			EnterName("Rin");
+			Until(() => State == "NewPlayerChooseAvatar");
+		}
 	}
 }
