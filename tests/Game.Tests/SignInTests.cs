@@ -201,7 +201,13 @@ namespace Game.Tests
 			Assert.Equal("NewPlayerChooseName", State);
 
 			EnterName("Rin");
-			Until(() => State == "NewPlayerChooseAvatar");
+			Until(() => State == "NewPlayerChooseAvatar" && Shown(MainUIController.PanelViewID.FirstAvatarSelect));
+			var avatars = (FirstAvatarSelectPanel)View(MainUIController.PanelViewID.FirstAvatarSelect);
+			var characters = avatars.transform.Find("Characters").GetComponent<ListScrollerCollections.ListScroller>();
+			characters.AcceptFocusButton(1);   // the second of the start avatars
+			PlayerLoop.RunSeconds(1f);
+			Tap(avatars.InternalButtonAry[0].Btn);
+			Until(() => State == "NewPlayerChooseCar");
 		}
 	}
 }

@@ -16,6 +16,7 @@ public class StartUp : MonoBehaviour {
             (success, error) => {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
                 if (success) {
+                    ResourcesManager.Initialize(ready => Debug.Log(ready ? "Resources loaded" : "Resources failed"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/CarRoom"));
                     // the sound at the volumes the option page saved
