@@ -26,7 +26,14 @@ namespace Game.Tests
 		static void Tap(Component c, string path) { Tap(c.transform.Find(path).GetComponent<Button>()); }
 		static PopupPanel Popup { get { return PopupController.GetCurrentTopPupup(); } }
 		static string PopupText { get { return Popup.transform.Find("Text").GetComponent<Text>().text; } }
-		static void Until(System.Func<bool> condition) { Assert.True(GameRun.RunUntil(condition)); }
+		// Runs until the condition holds; else fails with the state and the last lines the game logged.
+		void Until(System.Func<bool> condition)
+		{
+			if (GameRun.RunUntil(condition)) return;
+			string log;
+			lock (run.Log) log = string.Join("\n", run.Log.Where(l => l.Contains("Exception")).Select(l => l.Split('\n').Take(4).Aggregate((a, b) => a + "\n" + b)).Distinct());
+			Assert.Fail("Still in " + (UI != null ? State : "no UI") + "; last logged:\n" + log);
+		}
 		static void Settle() { PlayerLoop.RunFrames(30); }
 
 		// Boots from StartUp and waits for the title page.
@@ -41,13 +48,13 @@ namespace Game.Tests
 		static void TapPanel(MainUIController.PanelViewID id, int idx) { Tap(View(id).ButtonList[idx]); }
 
 		// Answers the privacy and terms prompt, if it shows, with "agree".
-		static void AgreeToTerms()
+		void AgreeToTerms()
 		{
 			Settle();
 			if (PopupController.IsShowingPopup && Popup is SelectionPopup) { Tap(Popup, "Buttons/Yes"); Settle(); }
 		}
 
-		static void Choose(int option)
+		void Choose(int option)
 		{
 			var grid = Popup.transform.Find("Options/Grid");
 			Tap(grid.GetChild(option).GetComponent<OptionCell>().CellButton);
@@ -207,7 +214,19 @@ namespace Game.Tests
 			characters.AcceptFocusButton(1);   // the second of the start avatars
 			PlayerLoop.RunSeconds(1f);
 			Tap(avatars.InternalButtonAry[0].Btn);
-			Until(() => State == "NewPlayerChooseCar");
+			Until(() => State == "NewPlayerChooseCar" && Shown(MainUIController.PanelViewID.FirstCarSelect));
+
+			Tap(View(MainUIController.PanelViewID.FirstCarSelect).InternalButtonAry[0].Btn);   // the first start pack
+			Until(() => State == "NewPlayerConfirm" && View(MainUIController.PanelViewID.PlayerConfirmation) != null);
+			Assert.False(GameLocalSaveManager.HasPlayerCredential());
+
+			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[0].Btn);
+			Until(() => State == "PreMainLoading");
+			var id = (string)GameLocalSaveManager.GetPlayerCredential()["playerId"];
+			var info = (System.Collections.Generic.Dictionary<string, object>)run.Server.PlayerStates[id]["info"];
+			Assert.Equal("Rin", info["name"]);
+			Assert.Equal("av_02", info["avatarId"]);
+			Assert.Single((System.Collections.Generic.List<object>)run.Server.PlayerStates[id]["cars"]);
 		}
 	}
 }
