@@ -200,7 +200,7 @@ namespace Game.Tests
 		{
 			Assert.True(game.Boot());
 			var store = GameDataManager.StoreDataManager;
-			Assert.Equal(2000, Convert.ToInt32(((Dictionary<string, object>)store.GetCoinsData()["coins_s"])["qty"]));
+			Assert.Equal(2000, Convert.ToInt32(((Dictionary<string, object>)store.GetCoinsData()["coins_s"])["coins"]));
 			var drawList = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(game.Server.DataPath, "bundles", "gameData", "DrawList.json")));
 			store.UpdataDarwDict(drawList);
 			Assert.Equal(new[] { "draw_normal", "draw_gold" }, store.GetActiveDrawDatas().Keys);

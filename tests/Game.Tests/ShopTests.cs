@@ -58,16 +58,17 @@ namespace Game.Tests
 			Assert.True(game.Boot());
 			var store = GameDataManager.StoreDataManager;
 			var coins = (Dictionary<string, object>)store.GetCoinsData()["coins_m"];
-			Assert.Equal(("gems", 90L, 10000L), ((string)coins["currency"], coins["cost"], coins["qty"]));
+			Assert.Equal((90L, 10000L, 1000L), (coins["gems"], coins["coins"], coins["extraCoins"]));
 			Assert.Equal(30L, ((Dictionary<string, object>)store.GetRefillStaminaData()["Stamina"])["cost"]);
-			var parts = (Dictionary<string, object>)store.GetInventoryData()["parts"];
-			Assert.Equal((50L, 10L, 200L), (parts["cost"], parts["qty"], parts["max"]));
-			Assert.Equal("com.dorvivo.minilegend.gems60", ((Dictionary<string, object>)store.GetIAPData()["gems_60"])["productId"]);
-			Assert.Equal(new[] { "starter" }, store.GetItemData().Keys);
+			var roller = (Dictionary<string, object>)store.GetInventoryData()["roller"];
+			Assert.Equal(new object[] { 40L, 60L, 80L }, (List<object>)roller["size"]);
+			Assert.Equal("gems", ((List<object>)roller["currency"])[2]);
+			Assert.Equal("com.dorvivo.minilegend.gems60", ((Dictionary<string, object>)store.GetIAPData()["gems_60"])["sku"]);
+			Assert.Equal(2, ((List<object>)store.GetItemData()["items"]).Count);
 
 			// The item shop's list from the server replaces the shipped one.
-			store.UpdateItemData(Dict("daily", Dict("currency", "coins", "cost", 100)));
-			Assert.Equal(new[] { "daily" }, store.GetItemData().Keys);
+			store.UpdateItemData(Dict("expires", "2030-01-01 00:00:00", "items", new List<object>()));
+			Assert.Empty((List<object>)store.GetItemData()["items"]);
 
 			// Fragments: each one more costs one base price more than the last (the first two base prices); a base price
 			// of 0 or less is set by the part's grade.
