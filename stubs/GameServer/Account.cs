@@ -316,17 +316,22 @@ namespace GameServer
 			return Response.Json(new Dictionary<string, object> { { "bonusDays", player.BonusDays }, { "redeemedDays", player.RedeemedDays } });
 		}
 
-		// POST player/bonus: redeems the waiting days; each day gives PlayerData's "DailyBonus" row of that day (cycling).
+		// POST player/bonus: redeems the waiting days; each day gives PlayerData's "DailyBonus" row of that day (weeks of
+		// days {type, value}, a part's value its part id; cycling). With no day waiting it is refused.
 		[Route("POST", "player/bonus")]
 		Response RedeemDailyBonus(Request request)
 		{
 			var player = Caller(request);
-			var table = ((List<object>)playerSettings["DailyBonus"]).Cast<Dictionary<string, object>>().ToList();
+			if (player.RedeemedDays >= player.BonusDays) return Response.Error("SRVERR_INVALID", "Daily bonus already redeemed today");
+			var table = ((List<object>)playerSettings["DailyBonus"]).SelectMany(week => (List<object>)week).Cast<Dictionary<string, object>>().ToList();
 			var items = new List<object>();
 			for (; player.RedeemedDays < player.BonusDays; player.RedeemedDays++)
 			{
-				var row = table[player.RedeemedDays % table.Count];
-				items.Add(Grant(player, (Dictionary<string, object>)Copy(row)));
+				var row = (Dictionary<string, object>)Copy(table[player.RedeemedDays % table.Count]);
+				bool part = (string)row["type"] == "part";
+				row["qty"] = part ? 1 : row["value"];
+				if (part) row["id"] = row["value"];
+				items.Add(Grant(player, row));
 			}
 			return Response.Json(items);
 		}
@@ -347,13 +352,13 @@ namespace GameServer
 					else mat["qty"] = Convert.ToInt32(mat["qty"]) + qty;
 					break;
 				case "part":
-					var partsData = ReadGameData("PartsData.json");
 					string partId = (string)reward["id"];
-					string partType = partsData.TryGetValue(partId, out var info) && info is Dictionary<string, object> d && d.ContainsKey("partType") ? (string)d["partType"] : "";
+					string partType = PartTypeOf(partId);
 					var part = NewPart(new Dictionary<string, object> { { "partId", partId }, { "partType", partType } });
 					player.Parts.Add(part);
 					reward["data"] = part;
 					break;
+				default: GrantMore(player, type, reward, qty); break;
 			}
 			return reward;
 		}

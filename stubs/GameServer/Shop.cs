@@ -1,5 +1,5 @@
 // Stand-in for the game server's economy routes: the store (real-money products and receipts, coin packs, the item
-// shop), ticket refills and inventory upgrades, the gashapon draws, vouchers, mail and the daily bonus. Prices, packages
+// shop), ticket refills and inventory upgrades, the gashapon draws and vouchers. Prices, packages
 // and draw lists are the shipped game data (StoreData, DrawList, PlayerData); each answer is computed from the caller's
 // player and that data.
 using System;
@@ -13,30 +13,58 @@ namespace GameServer
 	public partial class Server
 	{
 		// Receipts already paid out (order ids), single-use draw coupons (coupon -> draw id and cost), voucher codes
-		// (code -> reservation key once reserved), and each player's day of the item shop's buys and of the bonus.
+		// (code -> reservation key once reserved), each player's buys of the day in the item shop, and refills of the day.
 		readonly HashSet<string> paidOrders = new HashSet<string>();
 		readonly Dictionary<string, Dictionary<string, object>> coupons = new Dictionary<string, Dictionary<string, object>>();
 		public readonly Dictionary<string, string> Vouchers = new Dictionary<string, string>();
 		readonly Dictionary<string, Dictionary<string, int>> itemBuys = new Dictionary<string, Dictionary<string, int>>();
 		readonly Dictionary<string, int> refills = new Dictionary<string, int>();
-		readonly Dictionary<string, DateTime> bonusClaimed = new Dictionary<string, DateTime>();
-		readonly Dictionary<string, int> bonusDays = new Dictionary<string, int>();
-		readonly Random random = new Random();
-		int nextMail;
 
-		Dictionary<string, object> StoreTable(string key) { return (Dictionary<string, object>)((Dictionary<string, object>)GameTable("StoreData"))[key]; }
+		Dictionary<string, object> StoreTable(string key) { return (Dictionary<string, object>)ReadGameData("StoreData.json")[key]; }
 
-		static Response Data(object data) { return Response.Json(new Dictionary<string, object> { { "data", data } }); }
 		static Response NotFound(string what) { return Response.Error("SRVERR_NOTFOUND", what + " not found", 404); }
-		static Response NoSession() { return Response.Error("SRVERR_UNAUTHORIZED", "No player", 401); }
 		static Response Insufficient(string currency) { return Response.Error("SRVERR_NSF", "Not enough " + currency); }
 
 		// Takes a price off the player's currency; false if there is too little.
 		static bool Pay(Player player, string currency, int cost)
 		{
-			if (player.Get(currency) < cost) return false;
-			player.Add(currency, -cost);
+			if (Convert.ToInt32(player.Info[currency]) < cost) return false;
+			player.Info[currency] = Convert.ToInt32(player.Info[currency]) - cost;
 			return true;
+		}
+
+		Dictionary<string, object> Give(Player player, string type, string id, int qty)
+		{
+			var reward = new Dictionary<string, object> { { "type", type }, { "qty", qty } };
+			if (id != null) reward["id"] = id;
+			return Grant(player, reward);
+		}
+
+		// The part type of a shipped part id, from PartsData.
+		string PartTypeOf(string partId)
+		{
+			foreach (var type in ReadGameData("PartsData.json"))
+				if (((Dictionary<string, object>)type.Value).ContainsKey(partId)) return type.Key;
+			return "";
+		}
+
+		// The rewards Grant leaves to the economy: fragments ({fragId, qty} in the player's list) and tickets (Stamina,
+		// EventKey or eventTicket, PVCTicket or pvpTicket: that many more now).
+		void GrantMore(Player player, string type, Dictionary<string, object> reward, int qty)
+		{
+			if (type == "frag")
+			{
+				var frag = player.Fragments.Cast<Dictionary<string, object>>().FirstOrDefault(f => (string)f["fragId"] == (string)reward["id"]);
+				if (frag == null) player.Fragments.Add(new Dictionary<string, object> { { "fragId", reward["id"] }, { "qty", qty } });
+				else frag["qty"] = Convert.ToInt32(frag["qty"]) + qty;
+				return;
+			}
+			string kind = type == "eventTicket" ? "EventKey" : type == "pvpTicket" ? "PVCTicket" : type;
+			if (!player.Stamina.TryGetValue(kind, out var t)) return;
+			StaminaNow(player);
+			var ticket = (Dictionary<string, object>)t;
+			ticket["qty"] = Convert.ToInt32(ticket["qty"]) + qty;
+			if (Convert.ToInt32(ticket["qty"]) >= Convert.ToInt32(ticket["max"])) ticket["lastUpdate"] = ticket["serverTime"];
 		}
 
 		// ----- store -----
@@ -45,7 +73,7 @@ namespace GameServer
 		[Route("GET", "store/{storeId}")]
 		Response StoreList(Request request)
 		{
-			return Data(StoreTable("iapPackages").Values.ToList());
+			return Response.Json(StoreTable("iapPackages").Values.ToList());
 		}
 
 		// POST store/<storeId> {payload, signature}: checks the receipt (the signature is Base64 of SHA-256 of the payload),
@@ -53,8 +81,7 @@ namespace GameServer
 		[Route("POST", "store/{storeId}")]
 		Response StoreReceipt(Request request)
 		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
+			var player = Caller(request);
 			var payload = request.Json.TryGetValue("payload", out var p) ? p as string : null;
 			var signature = request.Json.TryGetValue("signature", out var s) ? s as string : null;
 			if (string.IsNullOrEmpty(payload) || string.IsNullOrEmpty(signature)) return Response.Error("SRVERR_INVALID", "Missing receipt");
@@ -71,29 +98,28 @@ namespace GameServer
 			var rewards = new List<object>();
 			foreach (Dictionary<string, object> r in (List<object>)package["rewards"])
 				rewards.Add(Give(player, (string)r["type"], r.TryGetValue("id", out var id) ? (string)id : null, Convert.ToInt32(r["qty"])));
-			return Data(new Dictionary<string, object> { { "info", player.Info }, { "rewards", rewards } });
+			return Response.Json(new Dictionary<string, object> { { "info", player.Info }, { "rewards", rewards } });
 		}
 
 		// POST store/coins/<packageId>: coins for gems.
 		[Route("POST", "store/coins/{packageId}")]
 		Response BuyCoins(Request request)
 		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
+			var player = Caller(request);
 			var packages = StoreTable("CoinsPackages");
 			if (!packages.TryGetValue(request.Params["packageId"], out var value)) return NotFound("Package " + request.Params["packageId"]);
 			var package = (Dictionary<string, object>)value;
 			if (!Pay(player, "gems", Convert.ToInt32(package["gems"]))) return Insufficient("gems");
 			var coins = Give(player, "coins", null, Convert.ToInt32(package["coins"]) + Convert.ToInt32(package["extraCoins"]));
-			return Data(new Dictionary<string, object> { { "info", player.Info }, { "rewards", new List<object> { coins } } });
+			return Response.Json(new Dictionary<string, object> { { "info", player.Info }, { "rewards", new List<object> { coins } } });
 		}
 
 		// The item shop runs for a day (UTC); its list is the shipped one, each item with the player's buys of the day.
-		DateTime ItemShopExpiry() { return Now().Date.AddDays(1); }
+		DateTime ItemShopExpiry() { return DateTime.UtcNow.Date.AddDays(1); }
 
 		Dictionary<string, int> ItemBuys(Player player)
 		{
-			string key = player.Id + "/" + Now().Date.ToString("yyyyMMdd");
+			string key = player.Id + "/" + DateTime.UtcNow.Date.ToString("yyyyMMdd");
 			if (!itemBuys.TryGetValue(key, out var buys)) itemBuys[key] = buys = new Dictionary<string, int>();
 			return buys;
 		}
@@ -102,13 +128,12 @@ namespace GameServer
 		[Route("GET", "store/itemshop")]
 		Response ItemShop(Request request)
 		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
+			var player = Caller(request);
 			var buys = ItemBuys(player);
 			var items = new List<object>();
 			foreach (Dictionary<string, object> item in (List<object>)StoreTable("itemPackages")["items"])
 				items.Add(new Dictionary<string, object>(item) { ["buyCount"] = buys.TryGetValue((string)item["sku"], out var n) ? n : 0 });
-			return Data(new Dictionary<string, object> { { "expires", Stamp(ItemShopExpiry()) }, { "items", items } });
+			return Response.Json(new Dictionary<string, object> { { "expires", ItemShopExpiry().ToString(TimeFormat, System.Globalization.CultureInfo.InvariantCulture) }, { "items", items } });
 		}
 
 		// POST store/itemshop/<sku>: one more of an item; each buy of the day costs one base price more than the last
@@ -116,8 +141,7 @@ namespace GameServer
 		[Route("POST", "store/itemshop/{sku}")]
 		Response BuyItem(Request request)
 		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
+			var player = Caller(request);
 			var sku = request.Params["sku"];
 			var item = ((List<object>)StoreTable("itemPackages")["items"]).Cast<Dictionary<string, object>>().FirstOrDefault(x => (string)x["sku"] == sku);
 			if (item == null) return NotFound("Item " + sku);
@@ -127,7 +151,7 @@ namespace GameServer
 			if (unit <= 0)
 			{
 				var partId = (string)item["itemId"];
-				var parts = (Dictionary<string, object>)((Dictionary<string, object>)GameTable("PartsData"))[PartTypeOf(partId)];
+				var parts = (Dictionary<string, object>)ReadGameData("PartsData.json")[PartTypeOf(partId)];
 				int grade = Convert.ToInt32(((Dictionary<string, object>)parts[partId])["grade"]);
 				unit = grade == 3 ? 10 : grade == 4 ? 14 : 30;
 			}
@@ -136,49 +160,38 @@ namespace GameServer
 			buys[sku] = bought + 1;
 			var type = (string)item["itemType"];
 			var reward = Give(player, type, (string)item["itemId"], Convert.ToInt32(item["qty"]));
-			return Data(new Dictionary<string, object> { { "info", player.Info }, { "stamina", player.TicketsJson(Now()) }, { "rewards", new List<object> { reward } } });
+			return Response.Json(new Dictionary<string, object> { { "info", player.Info }, { "stamina", StaminaNow(player) }, { "rewards", new List<object> { reward } } });
 		}
 
 		// ----- tickets and limits -----
-
-		// GET player/stamina: the tickets with their regeneration state and the server's time.
-		[Route("GET", "player/stamina")]
-		Response Stamina(Request request)
-		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
-			return Data(player.TicketsJson(Now()));
-		}
 
 		// POST player/stamina/<type>: a refill (a full max more) for its price, at most "repeat" times a day when set.
 		[Route("POST", "player/stamina/{type}")]
 		Response RefillStamina(Request request)
 		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
+			var player = Caller(request);
 			var type = request.Params["type"];
 			var prices = StoreTable("StaminaRefill");
-			if (!prices.TryGetValue(type, out var value) || !player.Tickets.ContainsKey(type)) return NotFound("Refill " + type);
+			if (!prices.TryGetValue(type, out var value) || !player.Stamina.ContainsKey(type)) return NotFound("Refill " + type);
 			var price = (Dictionary<string, object>)value;
-			string key = player.Id + "/" + type + "/" + Now().Date.ToString("yyyyMMdd");
+			string key = player.Id + "/" + type + "/" + DateTime.UtcNow.Date.ToString("yyyyMMdd");
 			int done = refills.TryGetValue(key, out var r) ? r : 0;
 			if (price["repeat"].ToString() != "" && done >= Convert.ToInt32(price["repeat"])) return Response.Error("SRVERR_INVLIMIT", "No refills left today");
 			if (!Pay(player, (string)price["currency"], Convert.ToInt32(price["cost"]))) return Insufficient((string)price["currency"]);
 			refills[key] = done + 1;
-			var ticket = player.Tickets[type];
-			ticket.Settle(Now());
-			ticket.Qty += ticket.Max;
-			var tickets = player.TicketsJson(Now());
-			((Dictionary<string, object>)tickets[type])["refills"] = done + 1;
-			return Data(new Dictionary<string, object> { { "info", player.Info }, { "stamina", tickets } });
+			var tickets = StaminaNow(player);
+			var ticket = (Dictionary<string, object>)tickets[type];
+			ticket["qty"] = Convert.ToInt32(ticket["qty"]) + Convert.ToInt32(ticket["max"]);
+			ticket["lastUpdate"] = ticket["serverTime"];
+			ticket["refills"] = done + 1;
+			return Response.Json(new Dictionary<string, object> { { "info", player.Info }, { "stamina", tickets } });
 		}
 
 		// POST player/limits/parts/<type>: the next size of a part type's inventory for its price; answers the limits.
 		[Route("POST", "player/limits/parts/{type}")]
 		Response UpgradeLimit(Request request)
 		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
+			var player = Caller(request);
 			var type = request.Params["type"];
 			var costs = StoreTable("LimitCost");
 			if (!costs.TryGetValue(type, out var value) || !player.Limits.ContainsKey(type)) return NotFound("Limit " + type);
@@ -189,7 +202,7 @@ namespace GameServer
 			var currency = (string)((List<object>)steps["currency"])[at + 1];
 			if (!Pay(player, currency, Convert.ToInt32(((List<object>)steps["cost"])[at + 1]))) return Insufficient(currency);
 			player.Limits[type] = sizes[at + 1];
-			return Data(player.Limits);
+			return Response.Json(player.Limits);
 		}
 
 		// ----- draws -----
@@ -198,7 +211,7 @@ namespace GameServer
 		[Route("GET", "draw/gashapons")]
 		Response Gashapons(Request request)
 		{
-			return Data(GameTable("DrawList"));
+			return Response.Json(ReadGameData("DrawList.json"));
 		}
 
 		// POST draw/gashapons/<id>[?coupon=]: pays the package's price (a coupon of the player's for it sets the price),
@@ -207,10 +220,9 @@ namespace GameServer
 		[Route("POST", "draw/gashapons/{id}")]
 		Response Draw(Request request)
 		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
+			var player = Caller(request);
 			var id = request.Params["id"];
-			if (!((Dictionary<string, object>)GameTable("DrawList")).TryGetValue(id, out var value)) return NotFound("Draw " + id);
+			if (!((Dictionary<string, object>)ReadGameData("DrawList.json")).TryGetValue(id, out var value)) return NotFound("Draw " + id);
 			var draw = (Dictionary<string, object>)value;
 			if (!Convert.ToBoolean(draw["active"])) return Response.Error("SRVERR_INVALID", "Draw not active");
 			int cost = Convert.ToInt32(draw["cost"]);
@@ -241,7 +253,7 @@ namespace GameServer
 				coupons[code] = new Dictionary<string, object> { { "player", player.Id }, { "draw", id }, { "cost", discounted } };
 				data["discountInfo"] = new Dictionary<string, object> { { "coupon", code }, { "cost", discounted } };
 			}
-			return Data(data);
+			return Response.Json(data);
 		}
 
 		// ----- vouchers -----
@@ -254,101 +266,7 @@ namespace GameServer
 			if (code == null || !Vouchers.TryGetValue(code, out var reserved)) return Response.Error("SRVERR_NOTFOUND", "Voucher code not found", 404);
 			if (reserved != null) return Response.Error("SRVERR_DUPID", "Voucher already reserved");
 			Vouchers[code] = "rsv_" + Guid.NewGuid().ToString("N").Substring(0, 12);
-			return Data(new Dictionary<string, object> { { "code", code }, { "rsvkey", Vouchers[code] } });
-		}
-
-		// ----- mail -----
-
-		// Mail flags: 0 new, 1 read, 2 redeemed.
-		// Sends a player a mail: msgType "reward" (payload {reason, rewards: [{type, id, qty}]}), "message" (payload
-		// {message}) or "offer"; returns its id.
-		public string SendMail(string playerId, string msgType, Dictionary<string, object> payload)
-		{
-			var msgId = "msg" + (++nextMail);
-			Players[playerId].Mail.Add(new Dictionary<string, object> {
-				{ "msgId", msgId }, { "msgType", msgType }, { "flags", 0 }, { "payload", payload }, { "created", Stamp(Now()) } });
-			return msgId;
-		}
-
-		// GET mail: the player's mail.
-		[Route("GET", "mail")]
-		Response Mail(Request request)
-		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
-			return Data(player.Mail.Cast<object>().ToList());
-		}
-
-		// POST mail {action: read|redeem|delete, msgIds}: redeeming gives a reward mail's rewards once.
-		[Route("POST", "mail")]
-		Response MailAction(Request request)
-		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
-			var action = request.Json.TryGetValue("action", out var a) ? a as string : null;
-			var ids = request.Json.TryGetValue("msgIds", out var m) && m is List<object> list ? list.Select(x => x.ToString()).ToList() : player.Mail.Select(x => (string)x["msgId"]).ToList();
-			var mails = player.Mail.Where(x => ids.Contains((string)x["msgId"])).ToList();
-			switch (action)
-			{
-				case "read":
-					foreach (var mail in mails) mail["flags"] = Math.Max(1, Convert.ToInt32(mail["flags"]));
-					return Data(new Dictionary<string, object> { { "msgIds", ids.Cast<object>().ToList() } });
-				case "delete":
-					player.Mail.RemoveAll(mails.Contains);
-					return Data(new Dictionary<string, object> { { "msgIds", ids.Cast<object>().ToList() } });
-				case "redeem":
-					var rewards = new List<object>();
-					foreach (var mail in mails.Where(x => (string)x["msgType"] == "reward" && Convert.ToInt32(x["flags"]) < 2))
-					{
-						var payload = (Dictionary<string, object>)mail["payload"];
-						foreach (Dictionary<string, object> r in (List<object>)payload["rewards"])
-							rewards.Add(Give(player, (string)r["type"], r.TryGetValue("id", out var id) ? (string)id : null, Convert.ToInt32(r["qty"])));
-						mail["flags"] = 2;
-					}
-					return Data(new Dictionary<string, object> { { "info", player.Info }, { "stamina", player.TicketsJson(Now()) }, { "rewards", rewards } });
-			}
-			return Response.Error("SRVERR_INVALID", "Unknown mail action " + action);
-		}
-
-		// ----- daily bonus -----
-
-		// The bonus record: bonusDays counts the days with a bonus (today's included once the player comes back on a new
-		// day), redeemedDays those claimed.
-		Dictionary<string, object> BonusRecord(Player player)
-		{
-			int redeemed = bonusDays.TryGetValue(player.Id, out var d) ? d : 0;
-			bool claimedToday = bonusClaimed.TryGetValue(player.Id, out var day) && day == Now().Date;
-			return new Dictionary<string, object> { { "bonusDays", claimedToday ? redeemed : redeemed + 1 }, { "redeemedDays", redeemed } };
-		}
-
-		// GET player/bonus: the record.
-		[Route("GET", "player/bonus")]
-		Response Bonus(Request request)
-		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
-			return Data(BonusRecord(player));
-		}
-
-		// POST player/bonus: claims the day's reward (from PlayerData's DailyBonus weeks: day n is item (n-1)%7 of week
-		// ((n-1)/7) % weeks); a second claim the same day is refused. Answers what was given.
-		[Route("POST", "player/bonus")]
-		Response ClaimBonus(Request request)
-		{
-			var player = PlayerOf(request);
-			if (player == null) return NoSession();
-			if (bonusClaimed.TryGetValue(player.Id, out var day) && day == Now().Date) return Response.Error("SRVERR_DUPID", "Daily bonus already claimed today");
-			int n = Convert.ToInt32(BonusRecord(player)["bonusDays"]);
-			var weeks = (List<object>)((Dictionary<string, object>)GameTable("PlayerData"))["DailyBonus"];
-			var week = (List<object>)weeks[((n - 1) / 7) % weeks.Count];
-			var item = (Dictionary<string, object>)week[(n - 1) % 7 % week.Count];
-			var type = (string)item["type"];
-			// a part's value is its part id; any other's is its quantity
-			var given = type == "part" ? Give(player, type, (string)item["value"], 1) : Give(player, type, null, Convert.ToInt32(item["value"]));
-			given["value"] = item["value"];
-			bonusClaimed[player.Id] = Now().Date;
-			bonusDays[player.Id] = n;
-			return Data(new List<object> { given });
+			return Response.Json(new Dictionary<string, object> { { "code", code }, { "rsvkey", Vouchers[code] } });
 		}
 	}
 }

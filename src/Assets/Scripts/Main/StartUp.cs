@@ -1,12 +1,13 @@
 using UnityEngine;
 public class StartUp : MonoBehaviour {
     void Start () {
-        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, the tutorial.
+        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, billing (Unity IAP), the tutorial.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
         new GameObject("NotificationManager").AddComponent<NotificationManager>();
         new GameObject("FacebookManager").AddComponent<FacebookManager>();
+        new GameObject("VirtualStoreManager").AddComponent<VirtualStoreManager>();
         Instantiate(Resources.Load<GameObject>("Prefabs/TutorialController"));
         GameManager.InstantiateGameManager();
         Instantiate(Resources.Load<GameObject>("GameDataManager"));
