@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -21,6 +22,108 @@ namespace Game.Tests
 		}
 
 		static string Stamp(DateTime t) { return t.ToString("yyyy-MM-dd HH:mm:ss.fff"); }
+
+		static MainUIController UI { get { return MainUIController.Instance; } }
+		static string State { get { return UI.UIFsm.ActiveStateName; } }
+		static UIPanelView View(MainUIController.PanelViewID id) { return UI.GetPanelView(id); }
+		static bool Shown(MainUIController.PanelViewID id) { var v = View(id); return v != null && v.IsPanelShown && !v.IsPlayingEnterPanelAnimation; }
+		static void Until(Func<bool> condition) { Assert.True(GameRun.RunUntil(condition)); }
+		static void Settle() { PlayerLoop.RunFrames(30); }
+		static PopupPanel Popup { get { return PopupController.GetCurrentTopPupup(); } }
+		static string PopupText { get { return Popup.transform.Find("Text").GetComponent<Text>().text; } }
+		static void Tap(Component c, string path) { c.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
+		static string Loc(string key) { return Twitchy.Localization.TwitchyDynamicLocalizer.Get(key); }
+		static string InfoBar(string path) { return View(MainUIController.PanelViewID.PlayerInfo).transform.Find(path).GetComponent<Text>().text; }
+
+		// Boots from StartUp to the title page and signs a player in with its stored credential, as the title's start does.
+		GameServer.Player SignIn()
+		{
+			Assert.True(game.Boot());
+			Until(() => UI != null && UI.UIFsm != null && State == "Title");
+			var player = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			bool? done = null;
+			PlayerAPIHandler.Login(new Dictionary<string, object> { { "playerId", player.Id }, { "secret", player.Secret } }, ok => done = ok);
+			Until(() => done != null);
+			Assert.True(done);
+			// The menu pair (info bar and shortcut menu) as the pre-main loading sets it up (that page waits for the car room).
+			var infoBar = (PlayerInfoBar)UI.AddPanelView(MainUIController.PanelViewID.PlayerInfo);
+			MainUIController.MenuPair.SetPlayerInfo(infoBar);
+			UI.SetMenuShortcut((MenuShortcut)UI.AddPanelView(MainUIController.PanelViewID.ShortcutMenu));
+			infoBar.UpdataPlayerCurrency(GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins), GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
+			return player;
+		}
+
+		// Opens a shop category from the shop page (its button's place: draw, currency, parts, stamina, inventory).
+		ShopItemsPanelView OpenCategory(StoreDataManager.PackageType category)
+		{
+			if (State != "Shop") { UI.MoveToAction("SHOP"); Until(() => State == "Shop" && Shown(MainUIController.PanelViewID.Shop)); }
+			View(MainUIController.PanelViewID.Shop).ButtonList[(int)category].onClick.Invoke();
+			Until(() => State == "ShopItems" && Shown(MainUIController.PanelViewID.ShopItems) && View(MainUIController.PanelViewID.Loader) == null);
+			return (ShopItemsPanelView)View(MainUIController.PanelViewID.ShopItems);
+		}
+
+		// The shown store cell of a list of the items page (Inventory, Refill, Currency, IAP, Items) whose name reads so.
+		static StoreCell Cell(ShopItemsPanelView page, string list, string name)
+		{
+			return page.transform.Find("Scroll/Content/" + list).GetComponentsInChildren<StoreCell>().First(x => x.gameObject.activeSelf && x.Text == name);
+		}
+
+		// Taps a cell's price and answers the confirmation "yes"; waits for the purchase to finish.
+		static void Buy(StoreCell cell)
+		{
+			cell.BuyButton.onClick.Invoke();
+			Settle();
+			Tap(Popup, "Buttons/Yes");
+			Until(() => View(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
+			Settle();
+		}
+
+		[Fact]
+		public void ShopBuysCoinsRefillsAndInventoryAndRefusesTooFewGems()
+		{
+			var player = SignIn();
+			((Dictionary<string, object>)player.Stamina["Stamina"])["qty"] = 5;    // spent on races
+			GameDataManager.PlayerDataManager.UpdateStamina(new Dictionary<string, object>(player.Stamina));
+
+			// Coins for gems: 2000 coins for 20 gems, on the server, in the player's data and on the info bar.
+			var page = OpenCategory(StoreDataManager.PackageType.CURRENCY);
+			Buy(Cell(page, "Currency", Loc("coins_s")));
+			Assert.Equal((5000, 30), (Convert.ToInt32(player.Info["coins"]), Convert.ToInt32(player.Info["gems"])));
+			Assert.Equal(5000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Equal(("5000", "30"), (InfoBar("Full/Coin"), InfoBar("Full/Gem")));
+			Assert.Equal(Loc("PURCHASE_SUCCESSFUL"), Popup.transform.Find("Text").GetComponent<Text>().text);
+			Tap(Popup, "Buttons/Yes");
+			Settle();
+
+			// A stamina refill: a full max more for 30 gems.
+			UI.MoveToAction("BACK");
+			page = OpenCategory(StoreDataManager.PackageType.STAMINA);
+			Buy(Cell(page, "Refill", string.Format(Loc("REFILL_STAMINA"), Loc("Stamina"))));
+			Assert.Equal(0, Convert.ToInt32(player.Info["gems"]));
+			Assert.Equal(5 + 21, GameDataManager.PlayerDataManager.GetStamina(StaminaType.Stamina));
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+
+			// The roller inventory from 40 to 60 for 3000 coins.
+			UI.MoveToAction("BACK");
+			page = OpenCategory(StoreDataManager.PackageType.INVENTORY);
+			Buy(Cell(page, "Inventory", string.Format(Loc("INVENTORY_LIMIT"), Loc("roller"))));
+			Assert.Equal(60, Convert.ToInt32(player.Limits["roller"]));
+			Assert.Equal(60L, GameDataManager.PlayerDataManager.InventoryData["roller"]);
+			Assert.Equal(2000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+
+			// With no gems left, coins are refused with the code's popup, and nothing is asked of the server.
+			UI.MoveToAction("BACK");
+			page = OpenCategory(StoreDataManager.PackageType.CURRENCY);
+			int calls = game.Server.Log.Count;
+			Cell(page, "Currency", Loc("coins_m")).BuyButton.onClick.Invoke();
+			Settle();
+			Assert.Equal(string.Format(Loc("CURRENCY_NOT_ENOUGH"), Loc("gems")), PopupText);
+			Assert.Equal(calls, game.Server.Log.Count);
+			Assert.Equal(2000, Convert.ToInt32(player.Info["coins"]));
+		}
 
 		[Fact]
 		public void TicketTimersRegenerateOneAtATimeUpToTheirMax()

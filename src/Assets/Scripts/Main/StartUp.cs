@@ -16,6 +16,8 @@ public class StartUp : MonoBehaviour {
             (success, error) => {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
                 if (success) {
+                    // the shared meshes, materials and icon lists the pages draw from (the shop's package icons and so on)
+                    ResourcesManager.Initialize(loaded => Debug.Log(loaded ? "Resources loaded" : "Resources not installed"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
                     // the sound at the volumes the option page saved
                     var options = GameLocalSaveManager.GetOptionData();
