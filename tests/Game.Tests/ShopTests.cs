@@ -45,6 +45,7 @@ namespace Game.Tests
 			PlayerAPIHandler.Login(new Dictionary<string, object> { { "playerId", player.Id }, { "secret", player.Secret } }, ok => done = ok);
 			Until(() => done != null);
 			Assert.True(done);
+			Until(() => VirtualStoreManager.GetStoreMetaData() != null);   // billing, which login sets going
 			// The menu pair (info bar and shortcut menu) as the pre-main loading sets it up (that page waits for the car room).
 			var infoBar = (PlayerInfoBar)UI.AddPanelView(MainUIController.PanelViewID.PlayerInfo);
 			MainUIController.MenuPair.SetPlayerInfo(infoBar);
@@ -179,6 +180,37 @@ namespace Game.Tests
 			Assert.Equal(4 * 15, StoreDataManager.FindFragCost(1, 2, 15));
 			Assert.Equal((4 + 5) * 15, StoreDataManager.FindFragCost(2, 2, 15));
 			Assert.Equal((20, 10, 14, 30), (StoreDataManager.GetFragBasePrice(20, 3), StoreDataManager.GetFragBasePrice(0, 3), StoreDataManager.GetFragBasePrice(0, 4), StoreDataManager.GetFragBasePrice(-1, 1)));
+		}
+
+		[Fact]
+		public void RealMoneyPurchaseFailsUnpaidAndPaysOutOnceWhenPaid()
+		{
+			var player = SignIn();
+			// Login fetched the product list from the server and initialised billing with it.
+			Assert.Equal(new[] { "gems_330", "gems_60" }, VirtualStoreManager.GetStoreProductData().Keys.OrderBy(k => k));
+			Assert.Equal("com.dorvivo.minilegend.gems60", ((Dictionary<string, object>)VirtualStoreManager.GetStoreMetaData()["gems_60"])["Sku"]);
+
+			// Billing answers unpaid: the purchase-failed path shows the store's reason and nothing is paid out.
+			var page = OpenCategory(StoreDataManager.PackageType.CURRENCY);
+			Cell(page, "IAP", Loc("gems_60")).BuyButton.onClick.Invoke();
+			Until(() => View(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
+			Settle();
+			Assert.Equal(Util.GetName(UnityEngine.Purchasing.PurchaseFailureReason.PaymentDeclined), PopupText);
+			Assert.DoesNotContain(game.Server.Log, l => l.StartsWith("POST /store/google"));
+			Assert.Equal(50, Convert.ToInt32(player.Info["gems"]));
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+
+			// Paid: the server checks the receipt, pays out 60 gems, and the pending purchase is confirmed.
+			UnityEngine.Purchasing.UnityPurchasing.SetPurchasesPaid(true);
+			Cell(page, "IAP", Loc("gems_60")).BuyButton.onClick.Invoke();
+			Until(() => View(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
+			Settle();
+			Assert.Contains("POST /store/google 200", game.Server.Log);
+			Assert.Equal(110, Convert.ToInt32(player.Info["gems"]));
+			Assert.Equal(110, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
+			Assert.Equal("110", InfoBar("Full/Gem"));
+			Assert.IsType<ItemListPopup>(Popup);
 		}
 	}
 }
