@@ -1,7 +1,7 @@
 using UnityEngine;
 public class StartUp : MonoBehaviour {
     void Start () {
-        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, the tutorial.
+        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, billing (Unity IAP), the tutorial.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
