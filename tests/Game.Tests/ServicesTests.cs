@@ -1,22 +1,41 @@
 // The SDK services (#12): the Aether SDK and its services, ads, analytics, notifications, options, audio, tutorial, debug.
 using System.Collections.Generic;
-using System.Reflection;
+using System;
+using System.Linq;
 using AetherAndroid;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
 	public class ServicesTests : EngineTest
 	{
-		public ServicesTests()
+		static T Service<T>(string name) where T : class { return Aether.SDK.getService(name) as T; }
+
+		// The saved options, as the option page leaves them.
+		static void SaveOptions(float bgm, float sfx, bool skipDialog)
 		{
-			// A new start of the program: AdManager's statics as a fresh process has them.
-			typeof(AdManager).GetField("mediationReady", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-			typeof(AdManager).GetField("UID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			var options = GameLocalSaveManager.GetOptionData();
+			options["BGMVolume"] = bgm;
+			options["SFXVolume"] = sfx;
+			options["SKIP_DIALOG"] = skipDialog;
+			GameLocalSaveManager.SaveOptionData();
 		}
 
-		static T Service<T>(string name) where T : class { return Aether.SDK.getService(name) as T; }
+		// Boots the game, goes to the main page and opens the option page from it.
+		static UIPanelView OpenOptions(GameRun run)
+		{
+			Assert.True(run.Boot());
+			var ui = MainUIController.Instance;
+			ui.TutorialDone = true;
+			ui.ReturnToMainPage();
+			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName == "Main"));
+			PlayerLoop.RunFrames(30);
+			ui.MoveToAction("OPTION");
+			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.Option) != null && ui.GetPanelView(MainUIController.PanelViewID.Option).IsPanelShown));
+			return ui.GetPanelView(MainUIController.PanelViewID.Option);
+		}
 
 		[Fact]
 		public void SdkStartsEveryServiceAndSignsTheDeviceIn()
@@ -34,7 +53,7 @@ namespace Game.Tests
 			Assert.NotNull(Service<Aether.AnalyticsService>("analytics"));
 			Assert.NotNull(Service<Aether.LocaleService>("locale"));
 			Assert.NotNull(Service<Aether.MediationService>("mediation"));
-			Assert.Equal(Object.FindObjectOfType<AetherSDKIntegration>().PRODUCTION_URL, AetherNative.Endpoint);
+			Assert.Equal(UnityEngine.Object.FindObjectOfType<AetherSDKIntegration>().PRODUCTION_URL, AetherNative.Endpoint);
 			Assert.Equal(new[] { "mediation" }, AetherNative.AuthorizedServices);
 			Assert.Contains(AetherNative.Account.Identities, i => i.IdType == "device" && i.Id == AetherNative.DeviceId);
 			Assert.Equal("en", Service<Aether.LocaleService>("locale").getCurrentLocale());
@@ -66,6 +85,69 @@ namespace Game.Tests
 			Assert.Equal(new[] { "homepagevideo" }, rewarded);
 			Assert.Equal(new[] { "homepagevideo" }, AetherNative.Rewards);
 			Assert.False(AdManager.IsAdReady("homepagevideo"));
+		}
+
+		[Fact]
+		public void PagesLogTheirEntryToAnalytics()
+		{
+			using var run = new GameRun();
+			OpenOptions(run);
+
+			Assert.Contains(AetherNative.Events, e => e.Name == "Game Version" && e.Params["Version"] == Application.version);
+			Assert.Contains(AetherNative.Events, e => e.Name == "Enter Page" && e.Params["page"] == "Option");
+			Assert.Contains(AetherNative.Events, e => e.Name == "Enter Option" && e.Params["subPage"] == "Main");
+		}
+
+		[Fact]
+		public void OptionsShowTheSavedSettingsAndSaveTheirChanges()
+		{
+			using var run = new GameRun();
+			SaveOptions(0.3f, 0.6f, true);
+			var page = OpenOptions(run);
+			var bgm = page.transform.Find("BGMVolume").GetComponent<Slider>();
+			var skipDialog = page.transform.Find("SkipDialog").GetComponent<Toggle>();
+			Assert.Equal(0.3f, bgm.value, 3);
+			Assert.Equal(0.6f, page.transform.Find("SFXVolume").GetComponent<Slider>().value, 3);
+			Assert.True(skipDialog.isOn);
+
+			string language = DynamicLocalizer.Language;
+			bgm.value = 0.8f;
+			skipDialog.isOn = false;
+			page.transform.Find("Buttons/Language").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(0.8f, AudioManager.GetBGMVolume(), 3);
+			Assert.NotEqual(language, DynamicLocalizer.Language);
+			DynamicLocalizer.Language = language;
+
+			MainUIController.Instance.HandleOnClickBackButton();
+			Assert.True(GameRun.RunUntil(() => MainUIController.Instance.UIFsm.ActiveStateName == "Main"));
+			PlayerPrefs.Reload();
+			var saved = GameLocalSaveManager.GetOptionData();
+			Assert.Equal(0.8f, Convert.ToSingle(saved["BGMVolume"]), 3);
+			Assert.False(Convert.ToBoolean(saved["SKIP_DIALOG"]));
+		}
+
+		[Fact]
+		public void SoundPlaysAtTheSavedVolumesAndSwitches()
+		{
+			using var run = new GameRun();
+			SaveOptions(0.3f, 0.6f, false);
+			Assert.True(run.Boot());
+			var audio = UnityEngine.Object.FindObjectOfType<AudioManager>();
+			var music = audio.GetComponent<AudioSource>();
+			Assert.Equal(0.3f, music.volume, 3);
+
+			// a tap on a page's button, then the race's music after the menu's
+			AudioManager.PlaySFX(AudioManager.SFXEnum.GeneralBtnClick);
+			var sfx = audio.GetComponentsInChildren<AudioSource>().Where(s => s != music && s.isPlaying).ToList();
+			Assert.Equal("sfx_generalbtnclick", Assert.Single(sfx).clip.name);
+			Assert.Equal(0.6f, sfx[0].volume, 3);
+
+			AudioManager.ChangeBGM(AudioManager.BGMEnum.Menu);
+			AudioManager.ChangeBGM(AudioManager.BGMEnum.RacingStory);
+			PlayerLoop.RunSeconds(1.5f);
+			Assert.Equal(AudioManager.BGMEnum.RacingStory, AudioManager.CurrentBGMEnum);
+			Assert.True(music.isPlaying);
+			Assert.Equal(0.3f, music.volume, 3);
 		}
 	}
 }
