@@ -26,7 +26,7 @@ namespace Game.Tests
 		// Boots the game, goes to the main page and opens the option page from it.
 		static UIPanelView OpenOptions(GameRun run)
 		{
-			Assert.True(run.Boot());
+			Assert.True(run.Boot(), "the game data loads");
 			var ui = MainUIController.Instance;
 			ui.TutorialDone = true;
 			ui.ReturnToMainPage();
@@ -93,9 +93,9 @@ namespace Game.Tests
 			using var run = new GameRun();
 			OpenOptions(run);
 
-			Assert.Contains(AetherNative.Events, e => e.Name == "Game Version" && e.Params["Version"] == Application.version);
-			Assert.Contains(AetherNative.Events, e => e.Name == "Enter Page" && e.Params["page"] == "Option");
-			Assert.Contains(AetherNative.Events, e => e.Name == "Enter Option" && e.Params["subPage"] == "Main");
+			Assert.Contains(AetherNative.Events, e => e.Name == "Game Version" && e.Params != null && e.Params["Version"] == Application.version);
+			Assert.Contains(AetherNative.Events, e => e.Name == "Enter Page" && e.Params != null && e.Params["page"] == "Option");
+			Assert.Contains(AetherNative.Events, e => e.Name == "Enter Option" && e.Params != null && e.Params["subPage"] == "Main");
 		}
 
 		[Fact]
