@@ -1,0 +1,277 @@
+// Issue #7: the garage. The rules the jobs rest on (CarRoomController's part rules, CarSpecs' stats, ModelCar's
+// linked parts) on the shipped data, and the garage's work through CustomizationAPIHandler and the server stand-in.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class GarageTests : EngineTest
+	{
+		readonly GameRun game = new GameRun();
+
+		public override void Dispose() { base.Dispose(); game.Dispose(); }
+
+		static PlayerDataManager Player { get { return GameDataManager.PlayerDataManager; } }
+
+		// Boots the game and signs a new player in with the start pack's car and the extra parts named. Until the
+		// sign-up routes land (issue #6's sign-in), the server makes the player and the client takes the session and
+		// the starting data as its sign-up answer hands them over.
+		void SignIn(string pack, params string[] extraParts) { SignIn(pack, null, extraParts); }
+
+		void SignIn(string pack, Action<GameServer.Server> more, params string[] extraParts)
+		{
+			Assert.True(game.Boot());
+			var state = game.Server.NewPlayerState("p1", "Tester", "av_01", pack);
+			foreach (var partId in extraParts) game.Server.GivePart("p1", partId);
+			if (more != null) more(game.Server);
+			game.Server.Sessions["secret-p1"] = "p1";
+			var comm = (ServerCommManager)typeof(ServerCommManager).BaseType.GetProperty("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			typeof(ServerCommManager).GetField("sessionSecret", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(comm, "secret-p1");
+			Player.SetStartingData((Dictionary<string, object>)MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(state)));
+		}
+
+		// The UI root with its player bar (as PreMainLoading sets it), which the player's coins and gems are shown on.
+		static PlayerInfoBar StartUI()
+		{
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+			PlayerLoop.RunFrames(2);
+			var bar = (PlayerInfoBar)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.PlayerInfo);
+			MainUIController.MenuPair.SetPlayerInfo(bar);
+			PlayerLoop.RunFrames(2);
+			return bar;
+		}
+
+		static string ItemOf(string partId) { return Player.GetPartsList().First(id => Player.GetPartsData(id).partsId == partId); }
+		static List<string> ItemsOf(string partId) { return Player.GetPartsList().Where(id => Player.GetPartsData(id).partsId == partId).ToList(); }
+		static Dictionary<string, string> MainCar() { return Player.CarDataDict[Player.MainCarId]; }
+
+		static bool Wait(Func<bool> done) { return GameRun.RunUntil(done); }
+
+		[Fact]
+		public void CarRoomControllerRulesSayWhichPartsFitAndWhatIsMissing()
+		{
+			SignIn("pack_a", "m_002", "gr_002", "c_002", "str_002", "rr_002");
+			var car = MainCar();
+			Assert.True(CarRoomController.CheckIsCarRaceable(car));
+			Assert.Empty(CarRoomController.GetMissingCoreParts(car));
+			Assert.Equal(PartsType.roller, CarRoomController.ConvertEditablePartTypeNameToPartType(EditablePartTypeEnum.midroller));
+			Assert.Equal(PartsType.gearset, CarRoomController.ConvertEditablePartTypeNameToPartType(EditablePartTypeEnum.gearset));
+			Assert.Equal(PartsID.FLWheel, CarRoomController.ConvertEditablePartTypeNameToLookablePartID(EditablePartTypeEnum.wheel));
+			Assert.Equal(PartsID.RLRoller, CarRoomController.ConvertEditablePartTypeNameToLookablePartID(EditablePartTypeEnum.rearroller));
+
+			// The start car's chassis (c_001) is single-shaft, without a rear bumper.
+			string hint;
+			Assert.True(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("m_001")), car, out hint));
+			Assert.False(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("m_002")), car, out hint));
+			Assert.Contains("DOUBLESHAFT_SUPPORT_NOT_SAME", hint);
+			Assert.False(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("gr_002")), car, out hint));
+			Assert.False(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("str_002")), car, out hint));
+			Assert.Contains("DOES_NOT_SUPPORT", hint);
+			Assert.True(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("rr_002")), car, out hint));
+			Dictionary<int, string> locked;
+			CarRoomController.RetrieveUneditablePartType(car, out locked);
+			Assert.Equal(new[] { (int)EditablePartTypeEnum.rearstay, (int)EditablePartTypeEnum.rearroller }, locked.Keys.OrderBy(k => k));
+
+			// A double-shaft chassis with a rear bumper takes the double-shaft motor and the rear stay.
+			var other = new Dictionary<string, string>(car);
+			other["chassis"] = ItemOf("c_002");
+			Assert.True(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("m_002")), other, out hint));
+			Assert.True(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("str_002")), other, out hint));
+			CarRoomController.RetrieveUneditablePartType(other, out locked);
+			Assert.Empty(locked);
+
+			// Taking the chassis off takes the motor and gearset with it; the missing parts are named.
+			var ripple = new List<EditablePartTypeEnum>();
+			CarRoomController.TypeUnmountRippleResult(car, EditablePartTypeEnum.chassis, ref ripple);
+			Assert.Equal(new[] { EditablePartTypeEnum.chassis, EditablePartTypeEnum.motor, EditablePartTypeEnum.gearset }, ripple);
+			ripple.Clear();
+			CarRoomController.TypeUnmountRippleResult(car, EditablePartTypeEnum.midstay, ref ripple);
+			Assert.Equal(new[] { EditablePartTypeEnum.midstay, EditablePartTypeEnum.midroller }, ripple);
+			var stripped = new Dictionary<string, string>(car);
+			CarRoomController.UnmountCarDataParts(stripped, EditablePartTypeEnum.chassis);
+			Assert.True(stripped["chassis"] == null && stripped["motor"] == null && stripped["gearset"] == null && stripped["body"] != null);
+			Assert.False(CarRoomController.CheckIsCarRaceable(stripped));
+			Assert.Equal(4, CarRoomController.GetMissingCoreParts(stripped).Count);
+			Assert.Contains(CarRoomController.GetMissingCoreParts(stripped), m => m.Contains("OR"));
+			CarRoomController.RetrieveUneditablePartType(stripped, out locked);
+			Assert.Contains((int)EditablePartTypeEnum.motor, locked.Keys);
+			// Without a rear bumper, the mid roller is a core part.
+			var noMid = new Dictionary<string, string>(car);
+			noMid["midroller"] = null;
+			Assert.Single(CarRoomController.GetMissingCoreParts(noMid));
+
+			// A new car takes the first free part of each type that fits; with a part type missing, none.
+			var fresh = CarRoomController.CreateNewCarRandomData(true);
+			Assert.Null(fresh["body"]);
+			Assert.True(CarRoomController.CreateNewCarWithNoParts().All(p => p.Value == string.Empty));
+			var partial = CarRoomController.CreateNewCarRandomData(false);
+			Assert.Equal(ItemOf("m_002"), partial["motor"]);
+			Assert.Equal(ItemOf("rr_002"), partial["frontroller"]);
+		}
+
+		[Fact]
+		public void CarSpecsComeFromThePartsAndTheirMods()
+		{
+			SignIn("pack_a");
+			var factors = GameDataManager.PartsDataManager.RaceStaticFactors;
+			var data = Player.GetRaceCarData(Player.MainCarId);
+			var specs = new CarSpecs(data, factors);
+
+			// m_001: 200 torque, 12000 rpm; gr_001: ratio 4.2; wheel radius (wheel + tire thickness) in metres.
+			var wheel = (WheelData)data.partsDict[EditablePartTypeEnum.wheel];
+			var tire = (TireData)data.partsDict[EditablePartTypeEnum.tire];
+			Assert.Equal(200f, specs.engineTorque);
+			Assert.Equal(1.2f, specs.engineRpm, 4);
+			Assert.Equal(4.2f, specs.gearRatio);
+			Assert.Equal((wheel.radius + tire.thickness) / 1000f, specs.wheelRadius, 5);
+			float weight = data.partsDict.Values.Sum(p => p.weight);
+			Assert.Equal(weight, specs.CarWeight(), 3);
+			Assert.Equal(Mathf.Round(specs.wheelRadius * 1.2f * 10000f / 4.2f * 0.10472f * 3.6f * 100f) / 100f, specs.CarSpeed());
+			var body = (BodyData)data.partsDict[EditablePartTypeEnum.body];
+			Assert.Equal(0.5f * body.shapeCoefficient * body.frontalArea / 10000f, specs.airFactor, 6);
+
+			// A speed mod on the body adds its torque percent; a best roll adds the mod's full value.
+			var bodyPart = Player.GetPlayerPart(MainCar()["body"]);
+			bodyPart["slot"] = new List<object> { new Dictionary<string, object> { { "type", "spd" }, { "count", 1 }, { "subType", "SPD_TORQUE" }, { "value", 0.5 } } };
+			data.partsDict[EditablePartTypeEnum.body] = GameDataManager.PartsDataManager.CreatePartsData(bodyPart);
+			Assert.Equal(200f * 1.04f, new CarSpecs(data, factors).engineTorque, 3);
+			bodyPart["slot"] = new List<object> { new Dictionary<string, object> { { "type", "spd" }, { "count", 1 }, { "subType", "SPD_TORQUE" }, { "value", 2 } } };
+			data.partsDict[EditablePartTypeEnum.body] = GameDataManager.PartsDataManager.CreatePartsData(bodyPart);
+			Assert.Equal(200f * 1.08f, new CarSpecs(data, factors).engineTorque, 3);
+
+			// A higher-level motor is stronger; a car without gears doesn't move.
+			var motorPart = Player.GetPlayerPart(MainCar()["motor"]);
+			motorPart["exp"] = 2250;
+			data.partsDict[EditablePartTypeEnum.motor] = GameDataManager.PartsDataManager.CreatePartsData(motorPart);
+			Assert.True(new CarSpecs(data, factors).CarDriveForce() > specs.CarDriveForce());
+			data.partsDict.Remove(EditablePartTypeEnum.gearset);
+			Assert.Equal(0f, new CarSpecs(data, factors).CarSpeed());
+		}
+
+		[Fact]
+		public void ModelCarLinksThePartsThatComeOffTogether()
+		{
+			Assert.Equal(new[] { EditablePartTypeEnum.motor, EditablePartTypeEnum.gearset }, ModelCar.GetLinkedPartsType(EditablePartTypeEnum.chassis));
+			Assert.Equal(new[] { EditablePartTypeEnum.midroller }, ModelCar.GetLinkedPartsType(EditablePartTypeEnum.midstay));
+			Assert.Empty(ModelCar.GetLinkedPartsType(EditablePartTypeEnum.body));
+			Assert.Empty(ModelCar.GetLinkedPartsType(EditablePartTypeEnum.rearstay));
+		}
+
+		[Fact]
+		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
+		{
+			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
+			StartUI();
+			var firstCar = Player.MainCarId;
+			Assert.Single(Player.CarList);
+
+			// A new car from the free parts.
+			var parts = CarRoomController.CreateNewCarRandomData(true);
+			Assert.Equal(ItemOf("sh_002"), parts["body"]);
+			parts["name"] = "Second";
+			bool? created = null;
+			CustomizationAPIHandler.CreateCar(parts, ok => created = ok);
+			Assert.True(Wait(() => created != null));
+			Assert.True(created);
+			Assert.Equal(2, Player.CarList.Count);
+			var secondCar = Player.CarList.First(c => c != firstCar);
+			Assert.Equal(secondCar, Player.GetPartCarId(ItemOf("sh_002")));
+			Assert.Equal(2, game.Server.PlayerStates["p1"]["cars"].As<List<object>>().Count);
+
+			// Saving a car with another body moves that body over; the server keeps it.
+			var edit = new Dictionary<string, string>(Player.CarDataDict[secondCar]);
+			edit["body"] = MainCar()["body"];
+			bool? saved = null;
+			CustomizationAPIHandler.UpdateCar(secondCar, edit, ok => saved = ok);
+			Assert.True(Wait(() => saved != null) && saved == true);
+			Assert.Equal(secondCar, Player.GetPartsData(edit["body"]).carId);
+			var serverCar = game.Server.PlayerStates["p1"]["cars"].As<List<object>>().Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == secondCar);
+			Assert.Equal(edit["body"], ((Dictionary<string, object>)serverCar["body"])["itemId"]);
+
+			bool? main = null;
+			CustomizationAPIHandler.SetMainCar(secondCar, ok => main = ok);
+			Assert.True(Wait(() => main != null) && main == true);
+			Assert.Equal(secondCar, game.Server.PlayerStates["p1"]["info"].As<Dictionary<string, object>>()["carId"]);
+
+			bool? deleted = null;
+			CustomizationAPIHandler.DeleteCar(firstCar, ok => deleted = ok);
+			Assert.True(Wait(() => deleted != null) && deleted == true);
+			Assert.Equal(new[] { secondCar }, Player.CarList);
+			Assert.Contains("DELETE /player/cars/" + firstCar + " 200", game.Server.Log);
+		}
+
+		[Fact]
+		public void PartsAreUpgradedModdedPaintedSoldDecomposedAndMadeFromFragmentsOnTheServer()
+		{
+			SignIn("pack_a", server => { server.GiveMaterials("p1", "mat_02", 1); server.GiveFragments("p1", "m_002", 25); }, "m_001", "m_001", "sh_002", "rr_002");
+			StartUI();
+			var motor = MainCar()["motor"];
+			var fodder = ItemsOf("m_001").Where(id => id != motor).ToList();
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+
+			// Upgrade: two level-1 motors fed, for the level's 100 coins each, give their fodder exp.
+			bool? done = null;
+			CustomizationAPIHandler.UpgradePart(motor, fodder, ok => done = ok);
+			Assert.True(Wait(() => done != null) && done == true);
+			Assert.Equal(40, Convert.ToInt32(Player.GetPlayerPart(motor)["exp"]));
+			Assert.Equal(coins -= 200, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Single(ItemsOf("m_001"));
+
+			// Mod the body's speed slot: ModCost's 100 coins and its materials (mat_01 x3 with the body's own, mat_02 x1).
+			var body = MainCar()["body"];
+			done = null;
+			CustomizationAPIHandler.ModPart(body, 0, ok => done = ok);
+			Assert.True(Wait(() => done != null) && done == true);
+			var slot = Player.GetPartsData(body).modSlots[0];
+			Assert.Equal((ModSlotType.spd, 1), (slot.type, slot.count));
+			Assert.StartsWith("SPD_", slot.subType);
+			Assert.Equal((2, 0), (Player.GetMaterialQty("mat_01"), Player.GetMaterialQty("mat_02")));
+			Assert.Equal(coins -= 100, Player.GetCurrency(StoreDataManager.Currency.coins));
+
+			// Paint and sticker: a new sticker costs BodyEditCost's 1000 coins.
+			done = null;
+			CustomizationAPIHandler.UpdateBodySticker(body, "st_002", new Color32(0, 255, 0, 255), ok => done = ok);
+			Assert.True(Wait(() => done != null) && done == true);
+			var painted = (BodyData)Player.GetPartsData(body);
+			Assert.Equal("st_002", painted.sticker);
+			Assert.Equal((Color)new Color32(0, 255, 0, 255), painted.color);
+			Assert.Equal(coins -= 1000, Player.GetCurrency(StoreDataManager.Currency.coins));
+
+			// Sell a free roller for its price; decompose a free body into its material.
+			done = null;
+			CustomizationAPIHandler.SellParts(new List<string> { ItemOf("rr_002") }, ok => done = ok);
+			Assert.True(Wait(() => done != null) && done == true);
+			Assert.Equal(coins += 100, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Empty(ItemsOf("rr_002"));
+			Dictionary<string, int> gained = null;
+			CustomizationAPIHandler.DecomposeParts(new List<string> { ItemOf("sh_002") }, (ok, got) => gained = got);
+			Assert.True(Wait(() => gained != null));
+			Assert.Equal(1, gained["mat_01"]);
+			Assert.Equal(3, Player.GetMaterialQty("mat_01"));
+			Assert.Empty(ItemsOf("sh_002"));
+
+			// 20 of the 25 motor fragments make a new motor, marked new.
+			int left = -1;
+			CustomizationAPIHandler.RedeemFragments("m_002", (ok, qty) => left = qty);
+			Assert.True(Wait(() => left >= 0));
+			Assert.Equal(5, left);
+			Assert.Equal(5, Player.GetFragmentsCount("m_002"));
+			Assert.True(GameLocalSaveManager.IsNewPart(ItemOf("m_002")));
+
+			// Selling the materials: mat_01 sells for 20 coins each.
+			done = null;
+			CustomizationAPIHandler.SellMaterial("mat_01", 2, ok => done = ok);
+			Assert.True(Wait(() => done != null) && done == true);
+			Assert.Equal((1, coins + 40), (Player.GetMaterialQty("mat_01"), Player.GetCurrency(StoreDataManager.Currency.coins)));
+		}
+	}
+
+	static class Cast
+	{
+		public static T As<T>(this object value) { return (T)value; }
+	}
+}
