@@ -96,6 +96,7 @@ namespace GameServer
 			part["carId"] = "";
 			if (!part.ContainsKey("exp")) part["exp"] = 0;
 			if (!part.ContainsKey("slot")) part["slot"] = new List<object>();
+			TypeSlots(part);
 			return part;
 		}
 

@@ -17,28 +17,29 @@ namespace Game.Tests
 
 		static PlayerDataManager Player { get { return GameDataManager.PlayerDataManager; } }
 
-		// Boots the game and signs a new player in with the start pack's car and the extra parts named. Until the
-		// sign-up routes land (issue #6's sign-in), the server makes the player and the client takes the session and
-		// the starting data as its sign-up answer hands them over.
+		// Boots the game to its title page and signs in a player of the server's with the start pack's car, the extra
+		// parts named and what "more" gives them, by the stored credential (PlayerAPIHandler.Login, as the title's start does).
 		void SignIn(string pack, params string[] extraParts) { SignIn(pack, null, extraParts); }
 
-		void SignIn(string pack, Action<GameServer.Server> more, params string[] extraParts)
+		void SignIn(string pack, Action<GameServer.Server, GameServer.Player> more, params string[] extraParts)
 		{
 			Assert.True(game.Boot());
-			var state = game.Server.NewPlayerState("p1", "Tester", "av_01", pack);
-			foreach (var partId in extraParts) game.Server.GivePart("p1", partId);
-			if (more != null) more(game.Server);
-			game.Server.Sessions["secret-p1"] = "p1";
-			var comm = (ServerCommManager)typeof(ServerCommManager).BaseType.GetProperty("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			typeof(ServerCommManager).GetField("sessionSecret", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(comm, "secret-p1");
-			Player.SetStartingData((Dictionary<string, object>)MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(state)));
+			Assert.True(Wait(() => MainUIController.Instance != null && MainUIController.Instance.UIFsm != null && MainUIController.Instance.UIFsm.ActiveStateName == "Title"));
+			var player = game.Server.AddPlayer("Tester", "av_01", pack);
+			foreach (var partId in extraParts) game.Server.GivePart(player, partId);
+			if (more != null) more(game.Server, player);
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			bool? signedIn = null;
+			PlayerAPIHandler.Login(ok => signedIn = ok);
+			Assert.True(Wait(() => signedIn != null) && signedIn == true);
+			server = player;
 		}
 
-		// The UI root with its player bar (as PreMainLoading sets it), which the player's coins and gems are shown on.
+		GameServer.Player server;
+
+		// The player bar as PreMainLoading sets it, which the player's coins and gems are shown on.
 		static PlayerInfoBar StartUI()
 		{
-			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
-			PlayerLoop.RunFrames(2);
 			var bar = (PlayerInfoBar)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.PlayerInfo);
 			MainUIController.MenuPair.SetPlayerInfo(bar);
 			PlayerLoop.RunFrames(2);
@@ -180,7 +181,7 @@ namespace Game.Tests
 			Assert.Equal(2, Player.CarList.Count);
 			var secondCar = Player.CarList.First(c => c != firstCar);
 			Assert.Equal(secondCar, Player.GetPartCarId(ItemOf("sh_002")));
-			Assert.Equal(2, game.Server.PlayerStates["p1"]["cars"].As<List<object>>().Count);
+			Assert.Equal(2, server.Cars.Count);
 
 			// Saving a car with another body moves that body over; the server keeps it.
 			var edit = new Dictionary<string, string>(Player.CarDataDict[secondCar]);
@@ -189,13 +190,13 @@ namespace Game.Tests
 			CustomizationAPIHandler.UpdateCar(secondCar, edit, ok => saved = ok);
 			Assert.True(Wait(() => saved != null) && saved == true);
 			Assert.Equal(secondCar, Player.GetPartsData(edit["body"]).carId);
-			var serverCar = game.Server.PlayerStates["p1"]["cars"].As<List<object>>().Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == secondCar);
+			var serverCar = server.Cars.Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == secondCar);
 			Assert.Equal(edit["body"], ((Dictionary<string, object>)serverCar["body"])["itemId"]);
 
 			bool? main = null;
 			CustomizationAPIHandler.SetMainCar(secondCar, ok => main = ok);
 			Assert.True(Wait(() => main != null) && main == true);
-			Assert.Equal(secondCar, game.Server.PlayerStates["p1"]["info"].As<Dictionary<string, object>>()["carId"]);
+			Assert.Equal(secondCar, server.Info["carId"]);
 
 			bool? deleted = null;
 			CustomizationAPIHandler.DeleteCar(firstCar, ok => deleted = ok);
@@ -207,7 +208,7 @@ namespace Game.Tests
 		[Fact]
 		public void PartsAreUpgradedModdedPaintedSoldDecomposedAndMadeFromFragmentsOnTheServer()
 		{
-			SignIn("pack_a", server => { server.GiveMaterials("p1", "mat_02", 1); server.GiveFragments("p1", "m_002", 25); }, "m_001", "m_001", "sh_002", "rr_002");
+			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 1); srv.GiveFragments(p, "m_002", 25); }, "m_001", "m_001", "sh_002", "rr_002");
 			StartUI();
 			var motor = MainCar()["motor"];
 			var fodder = ItemsOf("m_001").Where(id => id != motor).ToList();
@@ -268,10 +269,5 @@ namespace Game.Tests
 			Assert.True(Wait(() => done != null) && done == true);
 			Assert.Equal((1, coins + 40), (Player.GetMaterialQty("mat_01"), Player.GetCurrency(StoreDataManager.Currency.coins)));
 		}
-	}
-
-	static class Cast
-	{
-		public static T As<T>(this object value) { return (T)value; }
 	}
 }
