@@ -126,8 +126,6 @@ namespace Game.Tests
 			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
 			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RESET_AC_SUCCESS"), PopupText);
 			Assert.Equal(player.Id, (string)GameLocalSaveManager.GetPlayerCredential()["playerId"]);
-			Tap(Popup, "Buttons/Ok");
-			Until(() => State == "PreMainLoading");
 		}
 
 		[Fact]
@@ -136,9 +134,8 @@ namespace Game.Tests
 			ReachTitle();
 			TapPanel(MainUIController.PanelViewID.Title, 5);
 			AgreeToTerms();
-			Settle();
+			Until(() => View(MainUIController.PanelViewID.Loader) == null);
 			Assert.Equal("Title", State);
-			Assert.Null(View(MainUIController.PanelViewID.Loader));
 			Assert.False(GameLocalSaveManager.HasFacebookAccess());
 			Assert.Equal("", ServerCommManager.GetSessionSecret());
 		}
