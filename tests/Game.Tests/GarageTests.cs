@@ -21,21 +21,22 @@ namespace Game.Tests
 		// parts named and what "more" gives them, by the stored credential (PlayerAPIHandler.Login, as the title's start does).
 		void SignIn(string pack, params string[] extraParts) { SignIn(pack, null, extraParts); }
 
-		void SignIn(string pack, Action<GameServer.Server, GameServer.Player> more, params string[] extraParts)
+		void SignIn(string pack, Action<GameServer.Server, string> more, params string[] extraParts)
 		{
 			Assert.True(game.Boot());
 			Assert.True(Wait(() => MainUIController.Instance != null && MainUIController.Instance.UIFsm != null && MainUIController.Instance.UIFsm.ActiveStateName == "Title"));
 			var player = game.Server.AddPlayer("Tester", "av_01", pack);
-			foreach (var partId in extraParts) game.Server.GivePart(player, partId);
-			if (more != null) more(game.Server, player);
+			foreach (var partId in extraParts) game.Server.GivePart(player.Id, partId);
+			if (more != null) more(game.Server, player.Id);
 			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
 			bool? signedIn = null;
 			PlayerAPIHandler.Login(ok => signedIn = ok);
 			Assert.True(Wait(() => signedIn != null) && signedIn == true);
-			server = player;
+			state = game.Server.PlayerStates[player.Id];
 		}
 
-		GameServer.Player server;
+		// The signed-in player's state on the server.
+		Dictionary<string, object> state;
 
 		// The player bar as PreMainLoading sets it, which the player's coins and gems are shown on.
 		static PlayerInfoBar StartUI()
@@ -181,7 +182,7 @@ namespace Game.Tests
 			Assert.Equal(2, Player.CarList.Count);
 			var secondCar = Player.CarList.First(c => c != firstCar);
 			Assert.Equal(secondCar, Player.GetPartCarId(ItemOf("sh_002")));
-			Assert.Equal(2, server.Cars.Count);
+			Assert.Equal(2, ((List<object>)state["cars"]).Count);
 
 			// Saving a car with another body moves that body over; the server keeps it.
 			var edit = new Dictionary<string, string>(Player.CarDataDict[secondCar]);
@@ -190,13 +191,13 @@ namespace Game.Tests
 			CustomizationAPIHandler.UpdateCar(secondCar, edit, ok => saved = ok);
 			Assert.True(Wait(() => saved != null) && saved == true);
 			Assert.Equal(secondCar, Player.GetPartsData(edit["body"]).carId);
-			var serverCar = server.Cars.Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == secondCar);
+			var serverCar = ((List<object>)state["cars"]).Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == secondCar);
 			Assert.Equal(edit["body"], ((Dictionary<string, object>)serverCar["body"])["itemId"]);
 
 			bool? main = null;
 			CustomizationAPIHandler.SetMainCar(secondCar, ok => main = ok);
 			Assert.True(Wait(() => main != null) && main == true);
-			Assert.Equal(secondCar, server.Info["carId"]);
+			Assert.Equal(secondCar, ((Dictionary<string, object>)state["info"])["carId"]);
 
 			bool? deleted = null;
 			CustomizationAPIHandler.DeleteCar(firstCar, ok => deleted = ok);
