@@ -1,0 +1,347 @@
+// Stand-in for the game server's social service: players' public profiles (search by friend code, random players),
+// friend requests (send, accept, refuse or withdraw), friend lists (gift points, remove), the PvP leaderboard
+// (race/ranked/{event}/board) and the teams' REST views (team/{id}, its ranking, the ranking table).
+// A friendship and a request are stored once and show on both players' lists. A player's friend limit is the
+// friendLimit of their level in the game data's PlayerLevel table (data/bundles/gameData/PlayerData.json).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+
+namespace GameServer
+{
+	// A player as others see them. Until the players' own store (sign-up) holds these, the host or a test adds them.
+	public sealed class Profile
+	{
+		public string Id = "";
+		public string FriendCode = "";
+		public string Name = "";
+		public string AvatarId = "";
+		public int Exp;
+		public DateTime LastLogin = DateTime.UtcNow;
+		// The main car as the game's car record (id, parts, ...).
+		public Dictionary<string, object> Car = new Dictionary<string, object>();
+		// The PvP record: ranking points and the number of races.
+		public int RankingPts;
+		public int Total;
+		public int GiftPoints;
+		public string TeamId = "";
+	}
+
+	public partial class Server
+	{
+		sealed class Friendship
+		{
+			public string A, B;
+			public DateTime AddTime;
+			// When each side last sent the other a gift, by the sender's id.
+			public readonly Dictionary<string, DateTime> GiftTime = new Dictionary<string, DateTime>();
+			public string Other(string id) { return A == id ? B : A; }
+		}
+
+		sealed class FriendRequest
+		{
+			public string Id, From, To;
+		}
+
+		// Players' profiles by player id.
+		public readonly Dictionary<string, Profile> Profiles = new Dictionary<string, Profile>();
+		readonly List<Friendship> friendships = new List<Friendship>();
+		readonly List<FriendRequest> friendRequests = new List<FriendRequest>();
+		int nextRequestId = 1;
+		// The PlayerLevel table: level -> (exp needed, friend limit).
+		readonly SortedDictionary<int, int[]> playerLevels = new SortedDictionary<int, int[]>();
+		// The most players social/random lists.
+		public int RandomPlayerCount = 10;
+		// The gift points a gift gives its receiver.
+		public int GiftPointsPerGift = 1;
+
+		static readonly string TimeFormat = "yyyy-MM-dd HH:mm:ss";
+
+		void InitSocial()
+		{
+			var file = Path.Combine(DataPath, "bundles", "gameData", "PlayerData.json");
+			if (!File.Exists(file)) return;
+			var table = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
+			if (!table.ContainsKey("PlayerLevel")) return;
+			foreach (var row in (Dictionary<string, object>)table["PlayerLevel"])
+			{
+				var fields = (Dictionary<string, object>)row.Value;
+				playerLevels[int.Parse(row.Key)] = new[] { Convert.ToInt32(fields["exp"]), Convert.ToInt32(fields["friendLimit"]) };
+			}
+		}
+
+		// Adds (or replaces) a player's profile and, with a secret, a live session for them.
+		public Profile AddProfile(Profile profile, string secret = null)
+		{
+			lock (gate)
+			{
+				Profiles[profile.Id] = profile;
+				if (secret != null) Sessions[secret] = profile.Id;
+			}
+			return profile;
+		}
+
+		public int FriendLimit(Profile p)
+		{
+			int limit = 0;
+			foreach (var level in playerLevels.Values)
+				if (p.Exp >= level[0]) limit = level[1];
+			return limit;
+		}
+
+		public int Level(Profile p)
+		{
+			int found = 1;
+			foreach (var level in playerLevels)
+				if (p.Exp >= level.Value[0]) found = level.Key;
+			return found;
+		}
+
+		// The players that are friends of a player, by id.
+		public List<string> FriendsOf(string id)
+		{
+			lock (gate) return friendships.Where(f => f.A == id || f.B == id).Select(f => f.Other(id)).ToList();
+		}
+
+		Profile ByFriendCode(string code) { return Profiles.Values.FirstOrDefault(p => p.FriendCode == code); }
+
+		Profile Me(Request request)
+		{
+			Profile p;
+			return Profiles.TryGetValue(request.PlayerId, out p) ? p : null;
+		}
+
+		static string Time(DateTime t) { return t.ToString(TimeFormat, CultureInfo.InvariantCulture); }
+
+		Dictionary<string, object> PublicProfile(Profile p)
+		{
+			return new Dictionary<string, object> {
+				{ "id", p.Id }, { "friendCode", p.FriendCode }, { "name", p.Name }, { "avatarId", p.AvatarId }, { "exp", p.Exp },
+				{ "level", Level(p) }, { "lastLogin", Time(p.LastLogin) }, { "car", new Dictionary<string, object>(p.Car) },
+				{ "rankingPts", p.RankingPts }, { "total", p.Total }, { "teamId", p.TeamId } };
+		}
+
+		static Response NoProfile() { return Response.Error("SRVERR_NOTFOUND", "No profile for this session", 404); }
+
+		// GET players/{friendCode}: another player's profile.
+		[Route("GET", "players/{friendCode}")]
+		Response PlayerInfo(Request request)
+		{
+			var p = ByFriendCode(request.Params["friendCode"]);
+			if (p == null) return Response.Error("SRVERR_IDNOTFOUND", "No player with friend code " + request.Params["friendCode"], 404);
+			return Response.Json(PublicProfile(p));
+		}
+
+		// GET social/random: players who are neither the caller, their friends, nor in a request with them.
+		[Route("GET", "social/random")]
+		Response RandomPlayers(Request request)
+		{
+			var me = request.PlayerId;
+			var taken = new HashSet<string>(FriendsOf(me)) { me };
+			foreach (var r in friendRequests.Where(r => r.From == me || r.To == me)) { taken.Add(r.From); taken.Add(r.To); }
+			var others = Profiles.Values.Where(p => !taken.Contains(p.Id)).OrderByDescending(p => p.LastLogin).Take(RandomPlayerCount);
+			return Response.Json(others.Select(p => (object)PublicProfile(p)).ToList());
+		}
+
+		// GET social/friends: the caller's friends, each with when they became friends and when the caller last gifted them.
+		[Route("GET", "social/friends")]
+		Response ListFriends(Request request)
+		{
+			var me = request.PlayerId;
+			var list = new List<object>();
+			foreach (var f in friendships.Where(f => f.A == me || f.B == me))
+			{
+				Profile other;
+				if (!Profiles.TryGetValue(f.Other(me), out other)) continue;
+				DateTime gift;
+				list.Add(new Dictionary<string, object> {
+					{ "friendId", other.Id }, { "profile", PublicProfile(other) }, { "addTime", Time(f.AddTime) },
+					{ "giftTime", Time(f.GiftTime.TryGetValue(me, out gift) ? gift : DateTime.MinValue) } });
+			}
+			return Response.Json(list);
+		}
+
+		Friendship FriendshipOf(string me, string other)
+		{
+			return friendships.FirstOrDefault(f => (f.A == me && f.B == other) || (f.A == other && f.B == me));
+		}
+
+		// POST social/friends/{friendId}: sends a friend gift points, once a day.
+		[Route("POST", "social/friends/{friendId}")]
+		Response SendGift(Request request)
+		{
+			var f = FriendshipOf(request.PlayerId, request.Params["friendId"]);
+			if (f == null) return Response.Error("SRVERR_NOTFOUND", "Not a friend: " + request.Params["friendId"], 404);
+			DateTime last;
+			if (f.GiftTime.TryGetValue(request.PlayerId, out last) && DateTime.UtcNow < last.AddDays(1))
+				return Response.Error("SRVERR_INVALID", "Not eligible for a gift until " + Time(last.AddDays(1)));
+			f.GiftTime[request.PlayerId] = DateTime.UtcNow;
+			Profiles[request.Params["friendId"]].GiftPoints += GiftPointsPerGift;
+			return Response.Json(new Dictionary<string, object> { { "friendId", request.Params["friendId"] }, { "giftTime", Time(f.GiftTime[request.PlayerId]) } });
+		}
+
+		// DELETE social/friends/{friendId}: ends the friendship, for both players.
+		[Route("DELETE", "social/friends/{friendId}")]
+		Response DeleteFriend(Request request)
+		{
+			var f = FriendshipOf(request.PlayerId, request.Params["friendId"]);
+			if (f == null) return Response.Error("SRVERR_NOTFOUND", "Not a friend: " + request.Params["friendId"], 404);
+			friendships.Remove(f);
+			return Response.Json(new Dictionary<string, object> { { "friendId", request.Params["friendId"] }, { "friends", FriendsOf(request.PlayerId).Count } });
+		}
+
+		// GET social/requests: {sent: [...], received: [...]}, each {requestId, profile} with the other player's profile.
+		[Route("GET", "social/requests")]
+		Response ListRequests(Request request)
+		{
+			var me = request.PlayerId;
+			Func<FriendRequest, string, object> item = (r, other) => new Dictionary<string, object> {
+				{ "requestId", r.Id }, { "profile", PublicProfile(Profiles[other]) } };
+			return Response.Json(new Dictionary<string, object> {
+				{ "sent", friendRequests.Where(r => r.From == me && Profiles.ContainsKey(r.To)).Select(r => item(r, r.To)).ToList() },
+				{ "received", friendRequests.Where(r => r.To == me && Profiles.ContainsKey(r.From)).Select(r => item(r, r.From)).ToList() } });
+		}
+
+		Response FriendLimitReached(Profile p)
+		{
+			return Response.Error("SRVERR_FRIENDLIMIT", p.Name + "'s friend list is full (" + FriendLimit(p) + ")");
+		}
+
+		// POST social/requests {friendCode}: asks that player to be friends. A request they already sent the caller
+		// is accepted instead.
+		[Route("POST", "social/requests")]
+		Response SendFriendRequest(Request request)
+		{
+			var me = Me(request);
+			if (me == null) return NoProfile();
+			object code;
+			request.Json.TryGetValue("friendCode", out code);
+			var other = ByFriendCode(code as string ?? "");
+			if (other == null) return Response.Error("SRVERR_IDNOTFOUND", "No player with friend code " + code, 404);
+			if (other.Id == me.Id) return Response.Error("SRVERR_INVALID", "Cannot befriend oneself");
+			if (FriendshipOf(me.Id, other.Id) != null) return Response.Error("SRVERR_DUPID", "Already friends");
+			if (friendRequests.Any(r => r.From == me.Id && r.To == other.Id)) return Response.Error("SRVERR_DUPID", "Request already sent");
+			var theirs = friendRequests.FirstOrDefault(r => r.From == other.Id && r.To == me.Id);
+			if (theirs != null) return Accept(theirs);
+			if (FriendsOf(me.Id).Count >= FriendLimit(me)) return FriendLimitReached(me);
+			var made = new FriendRequest { Id = (nextRequestId++).ToString(), From = me.Id, To = other.Id };
+			friendRequests.Add(made);
+			return Response.Json(new Dictionary<string, object> { { "requestId", made.Id }, { "profile", PublicProfile(other) } });
+		}
+
+		FriendRequest RequestFor(Request request)
+		{
+			return friendRequests.FirstOrDefault(r => r.Id == request.Params["requestId"] && (r.From == request.PlayerId || r.To == request.PlayerId));
+		}
+
+		Response Accept(FriendRequest r)
+		{
+			foreach (var side in new[] { Profiles[r.To], Profiles[r.From] })
+				if (FriendsOf(side.Id).Count >= FriendLimit(side)) return FriendLimitReached(side);
+			friendRequests.RemoveAll(x => (x.From == r.From && x.To == r.To) || (x.From == r.To && x.To == r.From));
+			var f = new Friendship { A = r.From, B = r.To, AddTime = DateTime.UtcNow };
+			friendships.Add(f);
+			return Response.Json(new Dictionary<string, object> { { "requestId", r.Id }, { "addTime", Time(f.AddTime) } });
+		}
+
+		// POST social/requests/{requestId}: the receiver accepts; both players become friends if both lists have room.
+		[Route("POST", "social/requests/{requestId}")]
+		Response AcceptFriendRequest(Request request)
+		{
+			var r = RequestFor(request);
+			if (r == null || r.To != request.PlayerId) return Response.Error("SRVERR_NOTFOUND", "No such request: " + request.Params["requestId"], 404);
+			return Accept(r);
+		}
+
+		// DELETE social/requests/{requestId}: the receiver refuses it, or the sender withdraws it.
+		[Route("DELETE", "social/requests/{requestId}")]
+		Response RejectFriendRequest(Request request)
+		{
+			var r = RequestFor(request);
+			if (r == null) return Response.Error("SRVERR_NOTFOUND", "No such request: " + request.Params["requestId"], 404);
+			friendRequests.Remove(r);
+			return Response.Json(new Dictionary<string, object> { { "requestId", r.Id } });
+		}
+
+		// The PvP leaderboard: every player with races, by ranking points (then fewer races), ranked from 1.
+		List<Dictionary<string, object>> Leaderboard()
+		{
+			int rank = 0;
+			return Profiles.Values.Where(p => p.Total > 0).OrderByDescending(p => p.RankingPts).ThenBy(p => p.Total).ThenBy(p => p.Id)
+				.Select(p => {
+					var row = PublicProfile(p);
+					row["playerId"] = p.Id;
+					row["rank"] = ++rank;
+					return row;
+				}).ToList();
+		}
+
+		// GET race/ranked/{eventId}/board: the leaderboard.
+		[Route("GET", "race/ranked/{eventId}/board")]
+		Response RankedBoard(Request request)
+		{
+			return Response.Json(Leaderboard().Cast<object>().ToList());
+		}
+
+		// POST race/ranked/{eventId}/board [ids]: the records of the players named (friend codes or ids), with their ranks.
+		[Route("POST", "race/ranked/{eventId}/board")]
+		Response RankRecords(Request request)
+		{
+			var asked = MiniJSON.Json.Deserialize(request.Body) as List<object> ?? new List<object>();
+			var names = new HashSet<string>(asked.Select(a => a as string));
+			return Response.Json(Leaderboard().Where(r => names.Contains((string)r["playerId"]) || names.Contains((string)r["friendCode"])).Cast<object>().ToList());
+		}
+
+		// ----- teams -----
+
+		// The teams' RPC server stand-in, whose state the team routes show; the host or a test starts it (TeamServerFor).
+		public RpcServer.TeamServer Teams;
+
+		// A team server whose sessions are this server's: a session secret names a player, seen through their profile.
+		public RpcServer.TeamServer TeamServerFor()
+		{
+			Teams = new RpcServer.TeamServer(TeamPlayer);
+			return Teams;
+		}
+
+		RpcServer.Player TeamPlayer(string secret)
+		{
+			lock (gate)
+			{
+				string id;
+				Profile p;
+				if (!Sessions.TryGetValue(secret, out id) || !Profiles.TryGetValue(id, out p)) return null;
+				return new RpcServer.Player { Id = p.Id, Name = p.Name, AvatarId = p.AvatarId, Exp = p.Exp, RankingPts = p.RankingPts, Total = p.Total,
+					Rank = Leaderboard().Where(r => (string)r["playerId"] == p.Id).Select(r => (int)r["rank"]).FirstOrDefault(),
+					Car = MiniJSON.Json.Serialize(p.Car) };
+			}
+		}
+
+		// GET team/{teamId}: the team's record with its members.
+		[Route("GET", "team/{teamId}")]
+		Response TeamInfo(Request request)
+		{
+			var team = Teams == null ? null : Teams.TeamView(request.Params["teamId"]);
+			if (team == null) return Response.Error("SRVERR_NOTFOUND", "No team " + request.Params["teamId"], 404);
+			return Response.Json(team);
+		}
+
+		// GET team/{teamId}/ranking: the team's row of the ranking table.
+		[Route("GET", "team/{teamId}/ranking")]
+		Response TeamRanking(Request request)
+		{
+			var row = Teams == null ? null : Teams.RankingView(request.Params["teamId"]).FirstOrDefault();
+			if (row == null) return Response.Error("SRVERR_NOTFOUND", "No team " + request.Params["teamId"], 404);
+			return Response.Json(row);
+		}
+
+		// GET team/rankings: every team by its members' ranking points.
+		[Route("GET", "team/rankings")]
+		Response TeamRankingTable(Request request)
+		{
+			return Response.Json(Teams == null ? new List<object>() : Teams.RankingView().Cast<object>().ToList());
+		}
+	}
+}
