@@ -83,6 +83,12 @@ namespace GameServer
 			return profile;
 		}
 
+		// Makes two players friends since the time given, as if one had accepted the other's request then.
+		public void Befriend(string a, string b, DateTime since)
+		{
+			lock (gate) friendships.Add(new Friendship { A = a, B = b, AddTime = since });
+		}
+
 		public int FriendLimit(Profile p)
 		{
 			int limit = 0;

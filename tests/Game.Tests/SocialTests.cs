@@ -28,6 +28,11 @@ namespace Game.Tests
 			GameDataManager.PlayerDataManager.SetFriendCode(me.FriendCode);
 			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
 			PlayerLoop.RunFrames(2);
+			// the player info bar and the title bar, as the loading before the main page sets them
+			var ui = MainUIController.Instance;
+			MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)ui.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
+			ui.SetMenuShortcut((MenuShortcut)ui.AddPanelView(MainUIController.PanelViewID.ShortcutMenu));
+			PlayerLoop.RunFrames(2);
 		}
 
 		// Another player's call, as their own client makes it.
@@ -63,6 +68,27 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(5);
 			var popup = PopupController.GetCurrentTopPupup();
 			return string.Join("|", popup.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text));
+		}
+
+		static List<FriendInfoCell> Cells(SocialFriendPanel panel)
+		{
+			return panel.GetComponentsInChildren<FriendInfoCell>(true).Where(c => c.gameObject.activeSelf).ToList();
+		}
+
+		[Fact]
+		public void TheFriendPageShowsTheFriendsFromTheServer()
+		{
+			Boot();
+			game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2));
+			As("me-secret", "POST", "social/requests", "{\"friendCode\": \"CARL03\"}");
+			var ui = MainUIController.Instance;
+			ui.MoveToAction("FRIEND");
+			SocialFriendPanel panel = null;
+			Assert.True(GameRun.RunUntil(() => (panel = (SocialFriendPanel)ui.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady));
+			PlayerLoop.RunFrames(5);
+			Assert.Equal("Friends", ui.UIFsm.ActiveStateName);
+			Assert.Equal(new[] { "Carl", "Bob" }, Cells(panel).Select(c => c.PlayerName));
+			Assert.Equal("1/11", panel.transform.Find("Body/FriendCount").GetComponent<UnityEngine.UI.Text>().text);
 		}
 
 		[Fact]
