@@ -1,32 +1,20 @@
 // Stand-in for the game server's social service: players' public profiles (search by friend code, random players),
 // friend requests (send, accept, refuse or withdraw), friend lists (gift points, remove), the PvP leaderboard
 // (race/ranked/{event}/board) and the teams' REST views (team/{id}, its ranking, the ranking table).
-// A friendship and a request are stored once and show on both players' lists. A player's friend limit is the
-// friendLimit of their level in the game data's PlayerLevel table (data/bundles/gameData/PlayerData.json).
+// Players are the server's signed-up players (Players); a friendship and a request are stored once and show on both
+// players' lists. A player's friend limit is their info's friendLimit (their level's, from PlayerData's PlayerLevel table).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 
 namespace GameServer
 {
-	// A player as others see them. Until the players' own store (sign-up) holds these, the host or a test adds them.
-	public sealed class Profile
+	// A player's PvP record: ranking points and the number of ranked races run.
+	public sealed class PvpRecord
 	{
-		public string Id = "";
-		public string FriendCode = "";
-		public string Name = "";
-		public string AvatarId = "";
-		public int Exp;
-		public DateTime LastLogin = DateTime.UtcNow;
-		// The main car as the game's car record (id, parts, ...).
-		public Dictionary<string, object> Car = new Dictionary<string, object>();
-		// The PvP record: ranking points and the number of races.
 		public int RankingPts;
 		public int Total;
-		public int GiftPoints;
-		public string TeamId = "";
 	}
 
 	public partial class Server
@@ -45,43 +33,19 @@ namespace GameServer
 			public string Id, From, To;
 		}
 
-		// Players' profiles by player id.
-		public readonly Dictionary<string, Profile> Profiles = new Dictionary<string, Profile>();
 		readonly List<Friendship> friendships = new List<Friendship>();
 		readonly List<FriendRequest> friendRequests = new List<FriendRequest>();
 		int nextRequestId = 1;
-		// The PlayerLevel table: level -> (exp needed, friend limit).
-		readonly SortedDictionary<int, int[]> playerLevels = new SortedDictionary<int, int[]>();
+		// Players' PvP records by player id (none: no ranked race yet).
+		public readonly Dictionary<string, PvpRecord> PvpRecords = new Dictionary<string, PvpRecord>();
+		// When each player was last seen calling the server's social side, by player id.
+		readonly Dictionary<string, DateTime> lastSeen = new Dictionary<string, DateTime>();
 		// The most players social/random lists.
 		public int RandomPlayerCount = 10;
 		// The gift points a gift gives its receiver.
 		public int GiftPointsPerGift = 1;
 
-		static readonly string TimeFormat = "yyyy-MM-dd HH:mm:ss";
-
-		void InitSocial()
-		{
-			var file = Path.Combine(DataPath, "bundles", "gameData", "PlayerData.json");
-			if (!File.Exists(file)) return;
-			var table = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(file));
-			if (!table.ContainsKey("PlayerLevel")) return;
-			foreach (var row in (Dictionary<string, object>)table["PlayerLevel"])
-			{
-				var fields = (Dictionary<string, object>)row.Value;
-				playerLevels[int.Parse(row.Key)] = new[] { Convert.ToInt32(fields["exp"]), Convert.ToInt32(fields["friendLimit"]) };
-			}
-		}
-
-		// Adds (or replaces) a player's profile and, with a secret, a live session for them.
-		public Profile AddProfile(Profile profile, string secret = null)
-		{
-			lock (gate)
-			{
-				Profiles[profile.Id] = profile;
-				if (secret != null) Sessions[secret] = profile.Id;
-			}
-			return profile;
-		}
+		static string SocialTime(DateTime t) { return t.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); }
 
 		// Makes two players friends since the time given, as if one had accepted the other's request then.
 		public void Befriend(string a, string b, DateTime since)
@@ -89,21 +53,7 @@ namespace GameServer
 			lock (gate) friendships.Add(new Friendship { A = a, B = b, AddTime = since });
 		}
 
-		public int FriendLimit(Profile p)
-		{
-			int limit = 0;
-			foreach (var level in playerLevels.Values)
-				if (p.Exp >= level[0]) limit = level[1];
-			return limit;
-		}
-
-		public int Level(Profile p)
-		{
-			int found = 1;
-			foreach (var level in playerLevels)
-				if (p.Exp >= level.Value[0]) found = level.Key;
-			return found;
-		}
+		static int FriendLimit(Player p) { return Convert.ToInt32(p.Info["friendLimit"]); }
 
 		// The players that are friends of a player, by id.
 		public List<string> FriendsOf(string id)
@@ -111,30 +61,53 @@ namespace GameServer
 			lock (gate) return friendships.Where(f => f.A == id || f.B == id).Select(f => f.Other(id)).ToList();
 		}
 
-		Profile ByFriendCode(string code) { return Profiles.Values.FirstOrDefault(p => p.FriendCode == code); }
+		Player ByFriendCode(string code) { return Players.Values.FirstOrDefault(p => p.FriendCode == code); }
 
-		Profile Me(Request request)
+		PvpRecord Pvp(Player p)
 		{
-			Profile p;
-			return Profiles.TryGetValue(request.PlayerId, out p) ? p : null;
+			PvpRecord record;
+			return PvpRecords.TryGetValue(p.Id, out record) ? record : new PvpRecord();
 		}
 
-		static string Time(DateTime t) { return t.ToString(TimeFormat, CultureInfo.InvariantCulture); }
-
-		Dictionary<string, object> PublicProfile(Profile p)
+		DateTime LastSeen(Player p)
 		{
-			return new Dictionary<string, object> {
-				{ "id", p.Id }, { "friendCode", p.FriendCode }, { "name", p.Name }, { "avatarId", p.AvatarId }, { "exp", p.Exp },
-				{ "level", Level(p) }, { "lastLogin", Time(p.LastLogin) }, { "car", new Dictionary<string, object>(p.Car) },
-				{ "rankingPts", p.RankingPts }, { "total", p.Total }, { "teamId", p.TeamId } };
+			DateTime seen;
+			return lastSeen.TryGetValue(p.Id, out seen) ? seen : p.LastPlayDay;
 		}
 
-		static Response NoProfile() { return Response.Error("SRVERR_NOTFOUND", "No profile for this session", 404); }
+		// The caller, seen now.
+		Player Seen(Request request)
+		{
+			lastSeen[request.PlayerId] = DateTime.UtcNow;
+			return Players[request.PlayerId];
+		}
+
+		// The player's main car, as the garage holds it.
+		static Dictionary<string, object> MainCar(Player p)
+		{
+			var car = p.Cars.Cast<Dictionary<string, object>>().FirstOrDefault(c => Equals(c["carId"], p.Info["carId"]));
+			return car != null ? new Dictionary<string, object>(car) : new Dictionary<string, object>();
+		}
+
+		// A player as others see them.
+		Dictionary<string, object> PublicProfile(Player p)
+		{
+			int exp = Convert.ToInt32(p.Info["exp"]);
+			var pvp = Pvp(p);
+			var profile = new Dictionary<string, object> {
+				{ "id", p.Id }, { "playerId", p.Id }, { "friendCode", p.FriendCode }, { "name", p.Info["name"] }, { "avatarId", p.Info["avatarId"] },
+				{ "exp", exp }, { "level", LevelOf(exp) }, { "lastLogin", SocialTime(LastSeen(p)) }, { "car", MainCar(p) },
+				{ "rankingPts", pvp.RankingPts }, { "total", pvp.Total } };
+			if (p.Info.ContainsKey("teamId")) profile["teamId"] = p.Info["teamId"];
+			if (p.FacebookId != null) profile["otherIds"] = new List<object> { new Dictionary<string, object> { { "identity", p.FacebookId } } };
+			return profile;
+		}
 
 		// GET players/{friendCode}: another player's profile.
 		[Route("GET", "players/{friendCode}")]
 		Response PlayerInfo(Request request)
 		{
+			Seen(request);
 			var p = ByFriendCode(request.Params["friendCode"]);
 			if (p == null) return Response.Error("SRVERR_IDNOTFOUND", "No player with friend code " + request.Params["friendCode"], 404);
 			return Response.Json(PublicProfile(p));
@@ -144,10 +117,10 @@ namespace GameServer
 		[Route("GET", "social/random")]
 		Response RandomPlayers(Request request)
 		{
-			var me = request.PlayerId;
+			var me = Seen(request).Id;
 			var taken = new HashSet<string>(FriendsOf(me)) { me };
 			foreach (var r in friendRequests.Where(r => r.From == me || r.To == me)) { taken.Add(r.From); taken.Add(r.To); }
-			var others = Profiles.Values.Where(p => !taken.Contains(p.Id)).OrderByDescending(p => p.LastLogin).Take(RandomPlayerCount);
+			var others = Players.Values.Where(p => !taken.Contains(p.Id)).OrderByDescending(LastSeen).Take(RandomPlayerCount);
 			return Response.Json(others.Select(p => (object)PublicProfile(p)).ToList());
 		}
 
@@ -155,16 +128,16 @@ namespace GameServer
 		[Route("GET", "social/friends")]
 		Response ListFriends(Request request)
 		{
-			var me = request.PlayerId;
+			var me = Seen(request).Id;
 			var list = new List<object>();
 			foreach (var f in friendships.Where(f => f.A == me || f.B == me))
 			{
-				Profile other;
-				if (!Profiles.TryGetValue(f.Other(me), out other)) continue;
+				Player other;
+				if (!Players.TryGetValue(f.Other(me), out other)) continue;
 				DateTime gift;
 				list.Add(new Dictionary<string, object> {
-					{ "friendId", other.Id }, { "profile", PublicProfile(other) }, { "addTime", Time(f.AddTime) },
-					{ "giftTime", Time(f.GiftTime.TryGetValue(me, out gift) ? gift : DateTime.MinValue) } });
+					{ "friendId", other.Id }, { "profile", PublicProfile(other) }, { "addTime", SocialTime(f.AddTime) },
+					{ "giftTime", SocialTime(f.GiftTime.TryGetValue(me, out gift) ? gift : DateTime.MinValue) } });
 			}
 			return Response.Json(list);
 		}
@@ -182,10 +155,11 @@ namespace GameServer
 			if (f == null) return Response.Error("SRVERR_NOTFOUND", "Not a friend: " + request.Params["friendId"], 404);
 			DateTime last;
 			if (f.GiftTime.TryGetValue(request.PlayerId, out last) && DateTime.UtcNow < last.AddDays(1))
-				return Response.Error("SRVERR_INVALID", "Not eligible for a gift until " + Time(last.AddDays(1)));
+				return Response.Error("SRVERR_INVALID", "Not eligible for a gift until " + SocialTime(last.AddDays(1)));
 			f.GiftTime[request.PlayerId] = DateTime.UtcNow;
-			Profiles[request.Params["friendId"]].GiftPoints += GiftPointsPerGift;
-			return Response.Json(new Dictionary<string, object> { { "friendId", request.Params["friendId"] }, { "giftTime", Time(f.GiftTime[request.PlayerId]) } });
+			var friend = Players[request.Params["friendId"]];
+			friend.Info["giftPoints"] = Convert.ToInt32(friend.Info["giftPoints"]) + GiftPointsPerGift;
+			return Response.Json(new Dictionary<string, object> { { "friendId", request.Params["friendId"] }, { "giftTime", SocialTime(f.GiftTime[request.PlayerId]) } });
 		}
 
 		// DELETE social/friends/{friendId}: ends the friendship, for both players.
@@ -202,17 +176,17 @@ namespace GameServer
 		[Route("GET", "social/requests")]
 		Response ListRequests(Request request)
 		{
-			var me = request.PlayerId;
+			var me = Seen(request).Id;
 			Func<FriendRequest, string, object> item = (r, other) => new Dictionary<string, object> {
-				{ "requestId", r.Id }, { "profile", PublicProfile(Profiles[other]) } };
+				{ "requestId", r.Id }, { "profile", PublicProfile(Players[other]) } };
 			return Response.Json(new Dictionary<string, object> {
-				{ "sent", friendRequests.Where(r => r.From == me && Profiles.ContainsKey(r.To)).Select(r => item(r, r.To)).ToList() },
-				{ "received", friendRequests.Where(r => r.To == me && Profiles.ContainsKey(r.From)).Select(r => item(r, r.From)).ToList() } });
+				{ "sent", friendRequests.Where(r => r.From == me && Players.ContainsKey(r.To)).Select(r => item(r, r.To)).ToList() },
+				{ "received", friendRequests.Where(r => r.To == me && Players.ContainsKey(r.From)).Select(r => item(r, r.From)).ToList() } });
 		}
 
-		Response FriendLimitReached(Profile p)
+		Response FriendLimitReached(Player p)
 		{
-			return Response.Error("SRVERR_FRIENDLIMIT", p.Name + "'s friend list is full (" + FriendLimit(p) + ")");
+			return Response.Error("SRVERR_FRIENDLIMIT", p.Info["name"] + "'s friend list is full (" + FriendLimit(p) + ")");
 		}
 
 		// POST social/requests {friendCode}: asks that player to be friends. A request they already sent the caller
@@ -220,8 +194,7 @@ namespace GameServer
 		[Route("POST", "social/requests")]
 		Response SendFriendRequest(Request request)
 		{
-			var me = Me(request);
-			if (me == null) return NoProfile();
+			var me = Seen(request);
 			object code;
 			request.Json.TryGetValue("friendCode", out code);
 			var other = ByFriendCode(code as string ?? "");
@@ -244,12 +217,12 @@ namespace GameServer
 
 		Response Accept(FriendRequest r)
 		{
-			foreach (var side in new[] { Profiles[r.To], Profiles[r.From] })
+			foreach (var side in new[] { Players[r.To], Players[r.From] })
 				if (FriendsOf(side.Id).Count >= FriendLimit(side)) return FriendLimitReached(side);
 			friendRequests.RemoveAll(x => (x.From == r.From && x.To == r.To) || (x.From == r.To && x.To == r.From));
 			var f = new Friendship { A = r.From, B = r.To, AddTime = DateTime.UtcNow };
 			friendships.Add(f);
-			return Response.Json(new Dictionary<string, object> { { "requestId", r.Id }, { "addTime", Time(f.AddTime) } });
+			return Response.Json(new Dictionary<string, object> { { "requestId", r.Id }, { "addTime", SocialTime(f.AddTime) } });
 		}
 
 		// POST social/requests/{requestId}: the receiver accepts; both players become friends if both lists have room.
@@ -275,7 +248,7 @@ namespace GameServer
 		List<Dictionary<string, object>> Leaderboard()
 		{
 			int rank = 0;
-			return Profiles.Values.Where(p => p.Total > 0).OrderByDescending(p => p.RankingPts).ThenBy(p => p.Total).ThenBy(p => p.Id)
+			return Players.Values.Where(p => Pvp(p).Total > 0).OrderByDescending(p => Pvp(p).RankingPts).ThenBy(p => Pvp(p).Total).ThenBy(p => p.Id)
 				.Select(p => {
 					var row = PublicProfile(p);
 					row["playerId"] = p.Id;
@@ -317,11 +290,13 @@ namespace GameServer
 			lock (gate)
 			{
 				string id;
-				Profile p;
-				if (!Sessions.TryGetValue(secret, out id) || !Profiles.TryGetValue(id, out p)) return null;
-				return new RpcServer.Player { Id = p.Id, Name = p.Name, AvatarId = p.AvatarId, Exp = p.Exp, RankingPts = p.RankingPts, Total = p.Total,
+				Player p;
+				if (!Sessions.TryGetValue(secret, out id) || !Players.TryGetValue(id, out p)) return null;
+				var pvp = Pvp(p);
+				return new RpcServer.Player { Id = p.Id, Name = (string)p.Info["name"], AvatarId = (string)p.Info["avatarId"], FbId = p.FacebookId ?? "",
+					Exp = Convert.ToInt32(p.Info["exp"]), RankingPts = pvp.RankingPts, Total = pvp.Total,
 					Rank = Leaderboard().Where(r => (string)r["playerId"] == p.Id).Select(r => (int)r["rank"]).FirstOrDefault(),
-					Car = MiniJSON.Json.Serialize(p.Car) };
+					Car = MiniJSON.Json.Serialize(MainCar(p)) };
 			}
 		}
 

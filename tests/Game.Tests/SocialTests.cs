@@ -12,28 +12,44 @@ namespace Game.Tests
 	public class SocialTests : EngineTest
 	{
 		readonly GameRun game = new GameRun();
-		GameServer.Profile me, bob, carl;
+		GameServer.Player me, bob, carl;
 
 		public override void Dispose() { base.Dispose(); game.Dispose(); }
 
-		// Boots the game and signs Me in (the session the sign-in would have set), with Bob and Carl on the server.
-		void Boot(int myExp = 0)
+		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		// Another player, signed in on their own device with that session secret.
+		GameServer.Player Other(string name, string secret)
+		{
+			var p = game.Server.AddPlayer(name, "av_01", "pack_b");
+			lock (game.Server.Sessions) game.Server.Sessions[secret] = p.Id;
+			return p;
+		}
+
+		// Boots the game to its title page and signs Me in with the stored credential; Bob and Carl play elsewhere.
+		void Boot()
 		{
 			Assert.True(game.Boot());
-			me = game.Server.AddProfile(new GameServer.Profile { Id = "P-ME", FriendCode = "ME0001", Name = "Me", Exp = myExp, RankingPts = 120, Total = 4 }, "me-secret");
-			bob = game.Server.AddProfile(new GameServer.Profile { Id = "P-BOB", FriendCode = "BOB002", Name = "Bob", Exp = 1000, RankingPts = 300, Total = 9,
-				Car = new Dictionary<string, object> { { "id", "CAR002" } } }, "bob-secret");
-			carl = game.Server.AddProfile(new GameServer.Profile { Id = "P-CARL", FriendCode = "CARL03", Name = "Carl", Exp = 100, RankingPts = 0, Total = 0 }, "carl-secret");
-			typeof(ServerCommManager).GetField("sessionSecret", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(UnityEngine.Object.FindObjectOfType<ServerCommManager>(), "me-secret");
-			GameDataManager.PlayerDataManager.SetFriendCode(me.FriendCode);
-			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
-			PlayerLoop.RunFrames(2);
-			// the player info bar and the title bar, as the loading before the main page sets them
-			var ui = MainUIController.Instance;
-			MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)ui.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
-			ui.SetMenuShortcut((MenuShortcut)ui.AddPanelView(MainUIController.PanelViewID.ShortcutMenu));
+			Assert.True(GameRun.RunUntil(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title"));
+			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
+			bob = Other("Bob", "bob-secret");
+			carl = Other("Carl", "carl-secret");
+			game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Total = 4 };
+			game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Total = 9 };
+			GameLocalSaveManager.SetPlayerCredential(me.Id, me.Secret);
+			Assert.True(Await<bool>(done => PlayerAPIHandler.Login(done)));
+			Assert.Equal("Me", GameDataManager.PlayerDataManager.PlayerName);
+		}
+
+		// The player info and title bars, as the loading before the main page sets them up.
+		static void ShowMenuPair()
+		{
+			MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)UI.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
+			UI.SetMenuShortcut((MenuShortcut)UI.AddPanelView(MainUIController.PanelViewID.ShortcutMenu));
 			PlayerLoop.RunFrames(2);
 		}
+
+		string MySecret { get { return ServerCommManager.GetSessionSecret(); } }
 
 		// Another player's call, as their own client makes it.
 		Dictionary<string, object> As(string secret, string method, string path, string body = "")
@@ -79,10 +95,11 @@ namespace Game.Tests
 		public void TheFriendPageShowsTheFriendsFromTheServer()
 		{
 			Boot();
+			ShowMenuPair();
 			game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2));
-			As("me-secret", "POST", "social/requests", "{\"friendCode\": \"CARL03\"}");
+			As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + carl.FriendCode + "\"}");
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("FRIEND");
+			ui.UIFsm.SendEvent("FRIEND"); // the main page's social button sends it once its page has left
 			SocialFriendPanel panel = null;
 			Assert.True(GameRun.RunUntil(() => (panel = (SocialFriendPanel)ui.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady));
 			PlayerLoop.RunFrames(5);
@@ -96,59 +113,61 @@ namespace Game.Tests
 		{
 			Boot();
 			var social = GameDataManager.SocialManager;
-			var found = Await<Dictionary<string, object>>(done => social.SearchPlayerByFriendCode("BOB002", (ok, data) => done(data)));
+			var found = Await<Dictionary<string, object>>(done => social.SearchPlayerByFriendCode(bob.FriendCode, (ok, data) => done(data)));
 			Assert.Equal("Bob", found["name"]);
 
 			Assert.True(Await<bool>(done => social.UpdateFirendList(done)));
-			Assert.True(Await<bool>(done => social.SendFriendRequest("BOB002", done)));
-			Assert.True(social.IsRequestSent("BOB002"));
+			Assert.True(Await<bool>(done => social.SendFriendRequest(bob.FriendCode, done)));
+			Assert.True(social.IsRequestSent(bob.FriendCode));
 			var bobsRequests = (List<object>)As("bob-secret", "GET", "social/requests")["received"];
 			var fromMe = (Dictionary<string, object>)bobsRequests.Single();
 			Assert.Equal("Me", ((Dictionary<string, object>)fromMe["profile"])["name"]);
 
 			// Bob accepts; Carl asks Me, and Me accepts through the game
 			As("bob-secret", "POST", "social/requests/" + fromMe["requestId"]);
-			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"ME0001\"}");
+			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
 			Assert.True(Await<bool>(done => social.GetFriendRequests(done)));
-			Assert.True(social.IsRequestReceived("CARL03"));
-			Assert.True(Await<bool>(done => social.AcceptFriendRequest("CARL03", done)));
+			Assert.True(social.IsRequestReceived(carl.FriendCode));
+			Assert.True(Await<bool>(done => social.AcceptFriendRequest(carl.FriendCode, done)));
 			Assert.True(Await<bool>(done => social.GetFriendList(done)));
-			Assert.Equal(new[] { "BOB002", "CARL03" }, social.FriendList.Keys.OrderBy(k => k));
-			Assert.Equal("CAR002", ((Dictionary<string, object>)((Dictionary<string, object>)social.GetFriendData("BOB002")["profile"])["car"])["id"]);
+			Assert.Equal(new[] { bob.FriendCode, carl.FriendCode }, social.FriendList.Keys.OrderBy(k => k));
+			Assert.Equal(bob.Info["carId"], ((Dictionary<string, object>)((Dictionary<string, object>)social.GetFriendData(bob.FriendCode)["profile"])["car"])["carId"]);
 			Assert.Equal(new[] { "Me" }, FriendNamesOf("bob-secret"));
 			Assert.Equal(new[] { "Me" }, FriendNamesOf("carl-secret"));
 
-			Assert.True(Await<bool>(done => social.RemoveFriend("BOB002", string.Empty, done)));
-			Assert.False(social.HasFriendData("BOB002"));
+			Assert.True(Await<bool>(done => social.RemoveFriend(bob.FriendCode, string.Empty, done)));
+			Assert.False(social.HasFriendData(bob.FriendCode));
 			Assert.Empty(FriendNamesOf("bob-secret"));
 			Assert.True(Await<bool>(done => social.GetFriendList(done)));
-			Assert.Equal(new[] { "CARL03" }, social.FriendList.Keys);
+			Assert.Equal(new[] { carl.FriendCode }, social.FriendList.Keys);
 		}
 
 		[Fact]
 		public void AnUnknownCodeAndAFullFriendListGetTheirMessages()
 		{
-			Boot(myExp: 0); // level 1: 11 friends at most
+			Boot(); // a new player is level 1: 11 friends at most
 			var social = GameDataManager.SocialManager;
 			Assert.True(Await<bool>(done => social.UpdateFirendList(done)));
-			var unknown = As("me-secret", "GET", "players/NOBODY");
+			var unknown = As(MySecret, "GET", "players/NOBODY");
 			Assert.Equal("SRVERR_IDNOTFOUND", unknown["error"]);
 			bool? searched = null;
 			social.SearchPlayerByFriendCode("NOBODY", (ok, data) => searched = ok);
 			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
 
 			PopupController.RemoveAllPopup();
+			var codes = new List<string>();
 			for (int i = 0; i < 11; i++)
 			{
-				var other = game.Server.AddProfile(new GameServer.Profile { Id = "P-" + i, FriendCode = "F" + i, Name = "Friend " + i }, "s" + i);
-				As("s" + i, "POST", "social/requests", "{\"friendCode\": \"ME0001\"}");
+				var other = Other("Friend " + i, "s" + i);
+				codes.Add(other.FriendCode);
+				As("s" + i, "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
 			}
 			Assert.True(Await<bool>(done => social.GetFriendRequests(done)));
-			for (int i = 0; i < 11; i++)
-				Assert.True(Await<bool>(done => social.AcceptFriendRequest("F" + i, done)));
-			var full = As("me-secret", "POST", "social/requests", "{\"friendCode\": \"BOB002\"}");
+			foreach (var code in codes)
+				Assert.True(Await<bool>(done => social.AcceptFriendRequest(code, done)));
+			var full = As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + bob.FriendCode + "\"}");
 			Assert.Equal("SRVERR_FRIENDLIMIT", full["error"]);
-			social.SendFriendRequest("BOB002", ok => { });
+			social.SendFriendRequest(bob.FriendCode, ok => { });
 			Assert.Contains("SEND_REQUESTS_FAIL", TopPopupText());
 		}
 
@@ -159,34 +178,34 @@ namespace Game.Tests
 		{
 			Boot();
 			var social = GameDataManager.SocialManager;
-			var dave = game.Server.AddProfile(new GameServer.Profile { Id = "P-DAVE", FriendCode = "DAVE04", Name = "Dave" }, "dave-secret");
-			As("bob-secret", "POST", "social/requests", "{\"friendCode\": \"ME0001\"}");
-			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"ME0001\"}");
-			As("me-secret", "POST", "social/requests/" + ((Dictionary<string, object>)((List<object>)As("me-secret", "GET", "social/requests")["received"]).Last())["requestId"]);
-			As("me-secret", "POST", "social/requests", "{\"friendCode\": \"DAVE04\"}");
+			var dave = Other("Dave", "dave-secret");
+			As("bob-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			As(MySecret, "POST", "social/requests/" + ((Dictionary<string, object>)((List<object>)As(MySecret, "GET", "social/requests")["received"]).Last())["requestId"]);
+			As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + dave.FriendCode + "\"}");
 
-			Assert.Equal(new[] { "Carl" }, FriendNamesOf("me-secret"));
+			Assert.Equal(new[] { "Carl" }, FriendNamesOf(MySecret));
 			Func<string, string> mode = code => Await<string>(done => social.CheckFirendMode(code, done));
-			Assert.Equal("SELF", mode("ME0001"));
+			Assert.Equal("SELF", mode(me.FriendCode));
 			Assert.Equal("SELF", mode(""));
-			Assert.Equal("FRIEND", mode("CARL03"));
-			Assert.Equal("PENDING", mode("BOB002"));
-			Assert.Equal("SENT", mode("DAVE04"));
+			Assert.Equal("FRIEND", mode(carl.FriendCode));
+			Assert.Equal("PENDING", mode(bob.FriendCode));
+			Assert.Equal("SENT", mode(dave.FriendCode));
 			Assert.Equal("PLAYER", mode("NOBODY"));
 
 			// random players leave out the player, friends and both kinds of request
-			var eve = game.Server.AddProfile(new GameServer.Profile { Id = "P-EVE", FriendCode = "EVE005", Name = "Eve" });
-			social.DeserializeRandomPlayerList(new List<object> { "ME0001", "CARL03", "BOB002", "DAVE04", "EVE005" }
+			var eve = Other("Eve", "eve-secret");
+			social.DeserializeRandomPlayerList(new List<object> { me.FriendCode, carl.FriendCode, bob.FriendCode, dave.FriendCode, eve.FriendCode }
 				.Select(c => (object)new Dictionary<string, object> { { "friendCode", c } }).ToList());
-			Assert.Equal(new[] { "EVE005" }, social.RandomPlayerList.Keys);
+			Assert.Equal(new[] { eve.FriendCode }, social.RandomPlayerList.Keys);
 
 			// "add" accepts a pending request; "remove" withdraws a sent one
-			Assert.True(Await<bool>(done => social.SendRequestOrAcceptFriend("BOB002", done)));
+			Assert.True(Await<bool>(done => social.SendRequestOrAcceptFriend(bob.FriendCode, done)));
 			Assert.True(Await<bool>(done => social.GetFriendList(done))); // the list is kept for 20 s; the friend page fetches it anew
-			Assert.Equal("FRIEND", mode("BOB002"));
-			Assert.True(Await<bool>(done => social.RejectRequesOrRemoveFriend("DAVE04", done)));
+			Assert.Equal("FRIEND", mode(bob.FriendCode));
+			Assert.True(Await<bool>(done => social.RejectRequesOrRemoveFriend(dave.FriendCode, done)));
 			Assert.Empty((List<object>)As("dave-secret", "GET", "social/requests")["received"]);
-			Assert.Equal("PLAYER", mode("DAVE04"));
+			Assert.Equal("PLAYER", mode(dave.FriendCode));
 		}
 
 		[Fact]
