@@ -1,7 +1,7 @@
 // Stand-in for the game server's social service: players' public profiles (search by friend code, random players),
 // friend requests (send, accept, refuse or withdraw), friend lists (gift points, remove), the PvP leaderboard
 // (race/ranked/{event}/board) and the teams' REST views (team/{id}, its ranking, the ranking table).
-// Players are the server's signed-up players (Players); a friendship and a request are stored once and show on both
+// Accounts are the server's signed-up players (Accounts); a friendship and a request are stored once and show on both
 // players' lists. A player's friend limit is their info's friendLimit (their level's, from PlayerData's PlayerLevel table).
 using System;
 using System.Collections.Generic;
@@ -36,7 +36,7 @@ namespace GameServer
 		readonly List<Friendship> friendships = new List<Friendship>();
 		readonly List<FriendRequest> friendRequests = new List<FriendRequest>();
 		int nextRequestId = 1;
-		// Players' PvP records by player id (none: no ranked race yet).
+		// Accounts' PvP records by player id (none: no ranked race yet).
 		public readonly Dictionary<string, PvpRecord> PvpRecords = new Dictionary<string, PvpRecord>();
 		// When each player was last seen calling the server's social side, by player id.
 		readonly Dictionary<string, DateTime> lastSeen = new Dictionary<string, DateTime>();
@@ -53,7 +53,9 @@ namespace GameServer
 			lock (gate) friendships.Add(new Friendship { A = a, B = b, AddTime = since });
 		}
 
-		static int FriendLimit(Player p) { return Convert.ToInt32(p.Info["friendLimit"]); }
+		Dictionary<string, object> InfoOf(Account a) { return Info(PlayerStates[a.Id]); }
+
+		int FriendLimit(Account p) { return Convert.ToInt32(InfoOf(p)["friendLimit"]); }
 
 		// The players that are friends of a player, by id.
 		public List<string> FriendsOf(string id)
@@ -61,44 +63,44 @@ namespace GameServer
 			lock (gate) return friendships.Where(f => f.A == id || f.B == id).Select(f => f.Other(id)).ToList();
 		}
 
-		Player ByFriendCode(string code) { return Players.Values.FirstOrDefault(p => p.FriendCode == code); }
+		Account ByFriendCode(string code) { return Accounts.Values.FirstOrDefault(p => p.FriendCode == code); }
 
-		PvpRecord Pvp(Player p)
+		PvpRecord Pvp(Account p)
 		{
 			PvpRecord record;
 			return PvpRecords.TryGetValue(p.Id, out record) ? record : new PvpRecord();
 		}
 
-		DateTime LastSeen(Player p)
+		DateTime LastSeen(Account p)
 		{
 			DateTime seen;
 			return lastSeen.TryGetValue(p.Id, out seen) ? seen : p.LastPlayDay;
 		}
 
 		// The caller, seen now.
-		Player Seen(Request request)
+		Account Seen(Request request)
 		{
 			lastSeen[request.PlayerId] = DateTime.UtcNow;
-			return Players[request.PlayerId];
+			return Accounts[request.PlayerId];
 		}
 
 		// The player's main car, as the garage holds it.
-		static Dictionary<string, object> MainCar(Player p)
+		Dictionary<string, object> MainCar(Account p)
 		{
-			var car = p.Cars.Cast<Dictionary<string, object>>().FirstOrDefault(c => Equals(c["carId"], p.Info["carId"]));
+			var car = Cars(PlayerStates[p.Id]).Cast<Dictionary<string, object>>().FirstOrDefault(c => Equals(c["carId"], InfoOf(p)["carId"]));
 			return car != null ? new Dictionary<string, object>(car) : new Dictionary<string, object>();
 		}
 
 		// A player as others see them.
-		Dictionary<string, object> PublicProfile(Player p)
+		Dictionary<string, object> PublicProfile(Account p)
 		{
-			int exp = Convert.ToInt32(p.Info["exp"]);
+			int exp = Convert.ToInt32(InfoOf(p)["exp"]);
 			var pvp = Pvp(p);
 			var profile = new Dictionary<string, object> {
-				{ "id", p.Id }, { "playerId", p.Id }, { "friendCode", p.FriendCode }, { "name", p.Info["name"] }, { "avatarId", p.Info["avatarId"] },
-				{ "exp", exp }, { "level", LevelOf(exp) }, { "lastLogin", SocialTime(LastSeen(p)) }, { "car", MainCar(p) },
+				{ "id", p.Id }, { "playerId", p.Id }, { "friendCode", p.FriendCode }, { "name", InfoOf(p)["name"] }, { "avatarId", InfoOf(p)["avatarId"] },
+				{ "exp", exp }, { "level", LevelOfExp(exp) }, { "lastLogin", SocialTime(LastSeen(p)) }, { "car", MainCar(p) },
 				{ "rankingPts", pvp.RankingPts }, { "total", pvp.Total } };
-			if (p.Info.ContainsKey("teamId")) profile["teamId"] = p.Info["teamId"];
+			if (InfoOf(p).ContainsKey("teamId")) profile["teamId"] = InfoOf(p)["teamId"];
 			if (p.FacebookId != null) profile["otherIds"] = new List<object> { new Dictionary<string, object> { { "identity", p.FacebookId } } };
 			return profile;
 		}
@@ -120,7 +122,7 @@ namespace GameServer
 			var me = Seen(request).Id;
 			var taken = new HashSet<string>(FriendsOf(me)) { me };
 			foreach (var r in friendRequests.Where(r => r.From == me || r.To == me)) { taken.Add(r.From); taken.Add(r.To); }
-			var others = Players.Values.Where(p => !taken.Contains(p.Id)).OrderByDescending(LastSeen).Take(RandomPlayerCount);
+			var others = Accounts.Values.Where(p => !taken.Contains(p.Id)).OrderByDescending(LastSeen).Take(RandomPlayerCount);
 			return Response.Json(others.Select(p => (object)PublicProfile(p)).ToList());
 		}
 
@@ -132,8 +134,8 @@ namespace GameServer
 			var list = new List<object>();
 			foreach (var f in friendships.Where(f => f.A == me || f.B == me))
 			{
-				Player other;
-				if (!Players.TryGetValue(f.Other(me), out other)) continue;
+				Account other;
+				if (!Accounts.TryGetValue(f.Other(me), out other)) continue;
 				DateTime gift;
 				list.Add(new Dictionary<string, object> {
 					{ "friendId", other.Id }, { "profile", PublicProfile(other) }, { "addTime", SocialTime(f.AddTime) },
@@ -157,8 +159,8 @@ namespace GameServer
 			if (f.GiftTime.TryGetValue(request.PlayerId, out last) && DateTime.UtcNow < last.AddDays(1))
 				return Response.Error("SRVERR_INVALID", "Not eligible for a gift until " + SocialTime(last.AddDays(1)));
 			f.GiftTime[request.PlayerId] = DateTime.UtcNow;
-			var friend = Players[request.Params["friendId"]];
-			friend.Info["giftPoints"] = Convert.ToInt32(friend.Info["giftPoints"]) + GiftPointsPerGift;
+			var friend = Accounts[request.Params["friendId"]];
+			InfoOf(friend)["giftPoints"] = Convert.ToInt32(InfoOf(friend)["giftPoints"]) + GiftPointsPerGift;
 			return Response.Json(new Dictionary<string, object> { { "friendId", request.Params["friendId"] }, { "giftTime", SocialTime(f.GiftTime[request.PlayerId]) } });
 		}
 
@@ -178,15 +180,15 @@ namespace GameServer
 		{
 			var me = Seen(request).Id;
 			Func<FriendRequest, string, object> item = (r, other) => new Dictionary<string, object> {
-				{ "requestId", r.Id }, { "profile", PublicProfile(Players[other]) } };
+				{ "requestId", r.Id }, { "profile", PublicProfile(Accounts[other]) } };
 			return Response.Json(new Dictionary<string, object> {
-				{ "sent", friendRequests.Where(r => r.From == me && Players.ContainsKey(r.To)).Select(r => item(r, r.To)).ToList() },
-				{ "received", friendRequests.Where(r => r.To == me && Players.ContainsKey(r.From)).Select(r => item(r, r.From)).ToList() } });
+				{ "sent", friendRequests.Where(r => r.From == me && Accounts.ContainsKey(r.To)).Select(r => item(r, r.To)).ToList() },
+				{ "received", friendRequests.Where(r => r.To == me && Accounts.ContainsKey(r.From)).Select(r => item(r, r.From)).ToList() } });
 		}
 
-		Response FriendLimitReached(Player p)
+		Response FriendLimitReached(Account p)
 		{
-			return Response.Error("SRVERR_FRIENDLIMIT", p.Info["name"] + "'s friend list is full (" + FriendLimit(p) + ")");
+			return Response.Error("SRVERR_FRIENDLIMIT", InfoOf(p)["name"] + "'s friend list is full (" + FriendLimit(p) + ")");
 		}
 
 		// POST social/requests {friendCode}: asks that player to be friends. A request they already sent the caller
@@ -217,7 +219,7 @@ namespace GameServer
 
 		Response Accept(FriendRequest r)
 		{
-			foreach (var side in new[] { Players[r.To], Players[r.From] })
+			foreach (var side in new[] { Accounts[r.To], Accounts[r.From] })
 				if (FriendsOf(side.Id).Count >= FriendLimit(side)) return FriendLimitReached(side);
 			friendRequests.RemoveAll(x => (x.From == r.From && x.To == r.To) || (x.From == r.To && x.To == r.From));
 			var f = new Friendship { A = r.From, B = r.To, AddTime = DateTime.UtcNow };
@@ -248,7 +250,7 @@ namespace GameServer
 		List<Dictionary<string, object>> Leaderboard()
 		{
 			int rank = 0;
-			return Players.Values.Where(p => Pvp(p).Total > 0).OrderByDescending(p => Pvp(p).RankingPts).ThenBy(p => Pvp(p).Total).ThenBy(p => p.Id)
+			return Accounts.Values.Where(p => Pvp(p).Total > 0).OrderByDescending(p => Pvp(p).RankingPts).ThenBy(p => Pvp(p).Total).ThenBy(p => p.Id)
 				.Select(p => {
 					var row = PublicProfile(p);
 					row["playerId"] = p.Id;
@@ -290,11 +292,11 @@ namespace GameServer
 			lock (gate)
 			{
 				string id;
-				Player p;
-				if (!Sessions.TryGetValue(secret, out id) || !Players.TryGetValue(id, out p)) return null;
+				Account p;
+				if (!Sessions.TryGetValue(secret, out id) || !Accounts.TryGetValue(id, out p)) return null;
 				var pvp = Pvp(p);
-				return new RpcServer.Player { Id = p.Id, Name = (string)p.Info["name"], AvatarId = (string)p.Info["avatarId"], FbId = p.FacebookId ?? "",
-					Exp = Convert.ToInt32(p.Info["exp"]), RankingPts = pvp.RankingPts, Total = pvp.Total,
+				return new RpcServer.Player { Id = p.Id, Name = (string)InfoOf(p)["name"], AvatarId = (string)InfoOf(p)["avatarId"], FbId = p.FacebookId ?? "",
+					Exp = Convert.ToInt32(InfoOf(p)["exp"]), RankingPts = pvp.RankingPts, Total = pvp.Total,
 					Rank = Leaderboard().Where(r => (string)r["playerId"] == p.Id).Select(r => (int)r["rank"]).FirstOrDefault(),
 					Car = MiniJSON.Json.Serialize(MainCar(p)) };
 			}

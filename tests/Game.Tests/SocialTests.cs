@@ -12,14 +12,14 @@ namespace Game.Tests
 	public class SocialTests : EngineTest
 	{
 		readonly GameRun game = new GameRun();
-		GameServer.Player me, bob, carl;
+		GameServer.Account me, bob, carl;
 
 		public override void Dispose() { base.Dispose(); game.Dispose(); }
 
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
 		// Another player, signed in on their own device with that session secret.
-		GameServer.Player Other(string name, string secret)
+		GameServer.Account Other(string name, string secret)
 		{
 			var p = game.Server.AddPlayer(name, "av_01", "pack_b");
 			lock (game.Server.Sessions) game.Server.Sessions[secret] = p.Id;
@@ -131,7 +131,7 @@ namespace Game.Tests
 			Assert.True(Await<bool>(done => social.AcceptFriendRequest(carl.FriendCode, done)));
 			Assert.True(Await<bool>(done => social.GetFriendList(done)));
 			Assert.Equal(new[] { bob.FriendCode, carl.FriendCode }, social.FriendList.Keys.OrderBy(k => k));
-			Assert.Equal(bob.Info["carId"], ((Dictionary<string, object>)((Dictionary<string, object>)social.GetFriendData(bob.FriendCode)["profile"])["car"])["carId"]);
+			Assert.Equal(((Dictionary<string, object>)game.Server.PlayerStates[bob.Id]["info"])["carId"], ((Dictionary<string, object>)((Dictionary<string, object>)social.GetFriendData(bob.FriendCode)["profile"])["car"])["carId"]);
 			Assert.Equal(new[] { "Me" }, FriendNamesOf("bob-secret"));
 			Assert.Equal(new[] { "Me" }, FriendNamesOf("carl-secret"));
 
