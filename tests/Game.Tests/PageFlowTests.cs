@@ -12,15 +12,13 @@ namespace Game.Tests
 	{
 		static MainUIController ui;
 
-		// What StartUp does for the UI: the game's managers, then the UI root from its prefab, whose page machine
-		// starts on the next frame.
-		static MainUIController StartUI()
+		// The game as the player starts it: StartUp loads the game data, then brings up the UI root from its prefab,
+		// whose page machine starts on the next frame, on the title page.
+		static MainUIController Boot(GameRun run)
 		{
-			GameManager.InstantiateGameManager();
-			Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+			Assert.True(run.Boot());
 			PlayerLoop.RunFrames(2);
-			ui = MainUIController.Instance;
-			return ui;
+			return ui = MainUIController.Instance;
 		}
 
 		static UIPanelView View(MainUIController.PanelViewID id) { return ui.GetPanelView(id); }
@@ -29,7 +27,8 @@ namespace Game.Tests
 		[Fact]
 		public void PagesEnterLeaveAndGoBackAlongTheViewSequence()
 		{
-			StartUI();
+			using var run = new GameRun();
+			Boot(run);
 			Assert.Equal("Title", ui.UIFsm.ActiveStateName);
 
 			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.MenuPair);
@@ -64,7 +63,8 @@ namespace Game.Tests
 		[Fact]
 		public void PopupsAnswerQueueAndCloseWithTheBackButton()
 		{
-			StartUI();
+			using var run = new GameRun();
+			Boot(run);
 			var answers = new List<PopupPanel.ResponseEnum>();
 			var message = PopupController.AddMessagePopup("TITLE", "HELLO", "", PopupController.PopupActionEnum.Queue, r => answers.Add(r));
 			var confirm = PopupController.AddConfirmPopup("TITLE", "SURE", "YES", "NO", PopupController.PopupActionEnum.Queue, r => answers.Add(r));
@@ -93,7 +93,8 @@ namespace Game.Tests
 		[Fact]
 		public void APageActionEntersItsPageAndItsEventMovesTheMachine()
 		{
-			StartUI();
+			using var run = new GameRun();
+			Boot(run);
 			var fsm = ui.UIFsm.Fsm;
 			fsm.AddState(new FsmState("Loading") {
 				Actions = new FsmStateAction[] { new TwitchyAction { startingPage = MainUIController.PageEnum.Loading, isHasBackBtn = false } },
@@ -122,7 +123,8 @@ namespace Game.Tests
 		[Fact]
 		public void TheLoadingAndDialogPanelsShowTheirWorkAndClose()
 		{
-			StartUI();
+			using var run = new GameRun();
+			Boot(run);
 			bool loaderShown = false, loaderGone = false;
 			ui.AddLoaderPage(null, () => loaderShown = true);
 			PlayerLoop.RunFrames(10);
@@ -162,7 +164,8 @@ namespace Game.Tests
 		[Fact]
 		public void TheInfoBarAndTopMenuShowThePlayersValuesAndFollowTheirChanges()
 		{
-			StartUI();
+			using var run = new GameRun();
+			Boot(run);
 			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.MenuPair);
 			PlayerLoop.RunFrames(2);
 			var bar = (PlayerInfoBar)View(MainUIController.PanelViewID.PlayerInfo);
