@@ -88,6 +88,34 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(10);
 			Assert.False(PopupController.IsShowingPopup);
 			Assert.Null(PopupController.GetDimBackground());
+
+			// a reward list (an advance popup) answers Ok with its one button
+			ItemListPopup rewards = null;
+			PopupController.AddItemPopup(new List<object> { new Dictionary<string, object> { { "type", "coins" }, { "qty", 300 } } }, "REWARD", p => rewards = p);
+			rewards.onResponded += r => answers.Add(r);
+			PlayerLoop.RunFrames(10);
+			Assert.Same(rewards, PopupController.GetCurrentTopPupup());
+			Assert.Equal("x300", rewards.GetComponentsInChildren<PartItemCell>().Single().Text);
+			Tap(rewards, "Buttons/No");
+
+			// a page's ChangeImageColor opens the colour picker on the image's colour, and paints it with the picked one
+			var swatch = new GameObject("Swatch").AddComponent<Image>();
+			swatch.color = Color.red;
+			ui.UIFsm.Fsm.AddState(new FsmState("Paint") {
+				Actions = new FsmStateAction[] { new ChangeImageColor { targetImage = swatch } },
+				Transitions = new[] { new FsmTransition("FINISHED", "Title") } });
+			ui.UIFsm.Fsm.GlobalTransitions = ui.UIFsm.Fsm.GlobalTransitions.Append(new FsmTransition("PAINT", "Paint")).ToArray();
+			ui.UIFsm.Fsm.Event("PAINT");
+			PlayerLoop.RunFrames(10);
+			var picker = (ColorPickerPopup)PopupController.GetCurrentTopPupup();
+			Assert.Equal(Color.red, picker.transform.Find("Original").GetComponent<Image>().color);
+			picker.transform.Find("Picker/Hue").GetComponent<Slider>().value = 1f / 3f;
+			Tap(picker, "Buttons/Yes");
+			PlayerLoop.RunFrames(10);
+			Assert.Equal(new[] { PopupPanel.ResponseEnum.Ok, PopupPanel.ResponseEnum.No, PopupPanel.ResponseEnum.Ok }, answers);
+			Assert.True(swatch.color.g > 0.99f && swatch.color.r < 0.01f && swatch.color.b < 0.01f);
+			Assert.Equal("Title", ui.UIFsm.ActiveStateName);
+			Assert.False(PopupController.IsShowingPopup);
 		}
 
 		[Fact]
