@@ -194,19 +194,26 @@ namespace Game.Tests
 		{
 			using var run = new GameRun();
 			Boot(run);
+			// the player as the server's sign-in sends it; tickets counted a minute ago, refilling one every ten minutes
+			string Time(double seconds) { return System.DateTime.UtcNow.AddSeconds(seconds).ToString("yyyy-MM-dd HH:mm:ss.fff"); }
+			Dictionary<string, object> Ticket(int qty) { return new Dictionary<string, object> { { "qty", qty }, { "max", 10 }, { "interval", 600 }, { "lastUpdate", Time(-60) }, { "serverTime", Time(0) } }; }
+			Dictionary<string, object> Tickets(int stamina) { return new Dictionary<string, object> { { "Stamina", Ticket(stamina) }, { "EventKey", Ticket(1) }, { "PVCTicket", Ticket(2) } }; }
+			Dictionary<string, object> Info(int coins, int exp) { return new Dictionary<string, object> { { "playerId", "P1" }, { "name", "RACER" }, { "avatarId", "a01" }, { "carId", "" },
+				{ "coins", coins }, { "gems", 35 }, { "giftPoints", 0 }, { "exp", exp }, { "tutorialDone", true }, { "friendLimit", 20 }, { "playDays", 1 } }; }
+			var player = GameDataManager.PlayerDataManager;
+			player.SetStartingData(new Dictionary<string, object> { { "info", Info(1200, 40) }, { "stamina", Tickets(3) }, { "limits", new Dictionary<string, object>() },
+				{ "materials", new List<object>() }, { "fragments", new List<object>() }, { "parts", new List<object>() }, { "cars", new List<object>() } });
+
+			// the menu pair, filled from the player's data as the loading before the main page fills it
 			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.MenuPair);
 			PlayerLoop.RunFrames(2);
 			var bar = (PlayerInfoBar)View(MainUIController.PanelViewID.PlayerInfo);
 			MainUIController.MenuPair.SetPlayerInfo(bar);
 			ui.SetMenuShortcut((MenuShortcut)View(MainUIController.PanelViewID.ShortcutMenu));
-			bar.UpdatePlayerName("RACER");
-			bar.UpdataPlayerCurrency(1200, 35);
-			bar.UpdataPlayerExp(3, 40, 100);
-
-			// the tickets as the server sends them: counted a minute ago, refilling one every ten minutes
-			string Time(double seconds) { return System.DateTime.UtcNow.AddSeconds(seconds).ToString("yyyy-MM-dd HH:mm:ss.fff"); }
-			Dictionary<string, object> Ticket(int qty) { return new Dictionary<string, object> { { "qty", qty }, { "max", 10 }, { "interval", 600 }, { "lastUpdate", Time(-60) }, { "serverTime", Time(0) } }; }
-			TicketTimer.SetAllTimerStartingStates(new Dictionary<string, object> { { "Stamina", Ticket(3) }, { "EventKey", Ticket(1) }, { "PVCTicket", Ticket(2) } });
+			bar.UpdatePlayerName(player.PlayerName);
+			bar.UpdataPlayerCurrency(player.GetCurrency(StoreDataManager.Currency.coins), player.GetCurrency(StoreDataManager.Currency.gems));
+			player.ExpToLevelData(player.TotalExp, out int level, out int exp, out int maxExp);
+			bar.UpdataPlayerExp(level, exp, maxExp);
 			ui.CurrentDisplayedRaceGroup = RaceMode.TOUR;
 			ui.SetMenuTitle("SHOP");
 			PlayerLoop.RunFrames(30);
@@ -214,13 +221,19 @@ namespace Game.Tests
 			string Value(string path) { return bar.transform.Find(path).GetComponent<Text>().text; }
 			Assert.Equal("RACER", Value("Full/PlayerName"));
 			Assert.Equal("1200", Value("Full/Coin"));
-			Assert.Equal("LV.3", Value("Mini/Level"));
-			Assert.Equal(0.4f, bar.expBar.value, 3);
+			Assert.Equal("LV.1", Value("Mini/Level"));
 			Assert.Equal("3/10", Value("Full/Energy"));
 			Assert.Equal("SHOP", ui.TitleBoxString);
 
-			StaminaTimer.Instance.SetState(Ticket(10));
+			// a race's reward, as the server reports it, and a purchase of gems
+			player.UpdateInfo(Info(1500, 375));
+			player.AddCurrency(StoreDataManager.Currency.gems, 5);
+			player.UpdateStamina(Tickets(10));
 			PlayerLoop.RunFrames(5);
+			Assert.Equal("1500", Value("Full/Coin"));
+			Assert.Equal("40", Value("Full/Gem"));
+			Assert.Equal("LV.3", Value("Mini/Level"));
+			Assert.Equal(0.25f, bar.expBar.value, 3);
 			Assert.Equal("10/10", Value("Full/Energy"));
 		}
 	}
