@@ -23,6 +23,8 @@ namespace Game.Tests
 
 		static UIPanelView View(MainUIController.PanelViewID id) { return ui.GetPanelView(id); }
 		static void Tap(Component c, string path) { c.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
+		// the device's back key, which the menu pair hands to MainUIController.HandleOnClickBackButton
+		static void Back() { Input.Press(KeyCode.Escape); PlayerLoop.Frame(); Input.Release(KeyCode.Escape); }
 
 		[Fact]
 		public void PagesEnterLeaveAndGoBackAlongTheViewSequence()
@@ -48,12 +50,17 @@ namespace Game.Tests
 			bool backed = false;
 			View(MainUIController.PanelViewID.NumberPopPanel).OnClickBackButton = () => backed = true;
 			ui.TutorialDone = true;
-			ui.HandleOnClickBackButton();
+			Back();
 			PlayerLoop.RunFrames(30);
 			Assert.True(backed);
 
-			ui.ReturnToMainPage();
+			// a view that leaves on the back button: back leaves all but the static views, and returns to the main page
+			new ChangePanelSubmission(MainUIController.PageEnum.Loader, MainUIController.PageEnum.NumberPopPanel);
 			PlayerLoop.RunFrames(30);
+			Assert.True(View(MainUIController.PanelViewID.Loader).IsPanelShown);
+			Back();
+			PlayerLoop.RunFrames(30);
+			Assert.Null(View(MainUIController.PanelViewID.Loader));
 			Assert.Null(View(MainUIController.PanelViewID.NumberPopPanel));
 			Assert.Null(View(MainUIController.PanelViewID.PopPanelDimBackground));
 			Assert.NotNull(View(MainUIController.PanelViewID.PlayerInfo));
@@ -84,7 +91,7 @@ namespace Game.Tests
 			PopupController.AddTextInputPopup("TITLE", "NAME", "YES", "NO");
 			PlayerLoop.RunFrames(10);
 			ui.TutorialDone = true;
-			ui.HandleOnClickBackButton();
+			Back();
 			PlayerLoop.RunFrames(10);
 			Assert.False(PopupController.IsShowingPopup);
 			Assert.Null(PopupController.GetDimBackground());
