@@ -125,34 +125,60 @@ namespace Game.Tests
 			Assert.False(PopupController.IsShowingPopup);
 		}
 
+		// A grouped page action written as the game's are (CustomizeAction, NewPlayerChooseNameAction): the group's first
+		// state adds the page the group shares, the page's view hands its back button to pageBacked, and the action
+		// moves on with changeGroupAction (inside the group) or changeAction (out of it).
+		class GroupPageAction : TwitchyGroupedAction
+		{
+			public MainUIController.PageEnum sharedPage;
+			protected override void groupFirstPageEntering() { addGroupPage(sharedPage); base.groupFirstPageEntering(); }
+			protected override void firstPageEntering() { base.firstPageEntering(); MainUIController.Instance.GetPanelView(MainUIController.Instance.PageDetails[startingPage].Last()).OnClickBackButton = pageBacked; }
+			public void Next() { changeGroupAction(0); }
+			public void Leave(string eventName) { changeAction(eventName); }
+		}
+
 		[Fact]
-		public void APageActionEntersItsPageAndItsEventMovesTheMachine()
+		public void PageActionsEnterTheirPagesAndMoveTheMachineInsideAndOutOfTheirGroup()
 		{
 			using var run = new GameRun();
 			Boot(run);
+			var group = new[] { "Loading", "Count" };
+			var events = new[] { new FsmEvent("NEXT"), new FsmEvent("BACK") };
+			var loading = new GroupPageAction { startingPage = MainUIController.PageEnum.Loading, sharedPage = MainUIController.PageEnum.Loader, groupStatesNames = group, groupInternalEvents = events };
+			var count = new GroupPageAction { startingPage = MainUIController.PageEnum.NumberPopPanel, sharedPage = MainUIController.PageEnum.Loader, groupStatesNames = group, groupInternalEvents = events, back = events[1] };
 			var fsm = ui.UIFsm.Fsm;
-			fsm.AddState(new FsmState("Loading") {
-				Actions = new FsmStateAction[] { new TwitchyAction { startingPage = MainUIController.PageEnum.Loading, isHasBackBtn = false } },
-				Transitions = new[] { new FsmTransition("NEXT", "Dialog") } });
-			fsm.AddState(new FsmState("Dialog") {
-				Actions = new FsmStateAction[] { new TwitchyGroupedAction { startingPage = MainUIController.PageEnum.Dialog, groupStatesNames = new[] { "Dialog" } } } });
+			fsm.AddState(new FsmState("Loading") { Actions = new FsmStateAction[] { loading }, Transitions = new[] { new FsmTransition("NEXT", "Count") } });
+			fsm.AddState(new FsmState("Count") { Actions = new FsmStateAction[] { count }, Transitions = new[] { new FsmTransition("BACK", "Loading") } });
+			fsm.GlobalTransitions = fsm.GlobalTransitions.Append(new FsmTransition("LOAD", "Loading")).ToArray();
 
-			ui.MoveToAction("RESTART");
-			PlayerLoop.RunFrames(5);
-			fsm.Event("NEXT");
-			Assert.Equal("Title", ui.UIFsm.ActiveStateName);
-
-			ui.UIFsm.Fsm.GlobalTransitions = ui.UIFsm.Fsm.GlobalTransitions.Append(new FsmTransition("LOAD", "Loading")).ToArray();
+			// entering the group from the title page: its first page and the group's shared page
 			ui.MoveToAction("LOAD");
 			PlayerLoop.RunFrames(30);
 			Assert.Equal("Loading", ui.UIFsm.ActiveStateName);
 			Assert.True(View(MainUIController.PanelViewID.Loading).IsPanelShown);
+			var shared = View(MainUIController.PanelViewID.Loader);
+			Assert.True(shared.IsPanelShown);
 
-			ui.MoveToAction("NEXT");
+			// inside the group the action's own page leaves and the shared one stays, forth and back
+			loading.Next();
 			PlayerLoop.RunFrames(30);
-			Assert.Equal("Dialog", ui.UIFsm.ActiveStateName);
+			Assert.Equal("Count", ui.UIFsm.ActiveStateName);
 			Assert.Null(View(MainUIController.PanelViewID.Loading));
-			Assert.True(View(MainUIController.PanelViewID.Dialog).IsPanelShown);
+			Assert.True(View(MainUIController.PanelViewID.NumberPopPanel).IsPanelShown);
+			ui.TutorialDone = true;
+			Back();
+			PlayerLoop.RunFrames(30);
+			Assert.Equal("Loading", ui.UIFsm.ActiveStateName);
+			Assert.Null(View(MainUIController.PanelViewID.NumberPopPanel));
+			Assert.True(View(MainUIController.PanelViewID.Loading).IsPanelShown);
+			Assert.Same(shared, View(MainUIController.PanelViewID.Loader));
+
+			// out of the group, the shared page leaves with the action's own
+			loading.Leave("MAIN_PAGE");
+			PlayerLoop.RunFrames(30);
+			Assert.Equal("Main", ui.UIFsm.ActiveStateName);
+			Assert.Null(View(MainUIController.PanelViewID.Loading));
+			Assert.Null(View(MainUIController.PanelViewID.Loader));
 		}
 
 		[Fact]
