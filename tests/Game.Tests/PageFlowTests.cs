@@ -23,7 +23,8 @@ namespace Game.Tests
 
 		static UIPanelView View(MainUIController.PanelViewID id) { return ui.GetPanelView(id); }
 		static void Tap(Component c, string path) { c.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
-		// the device's back key, which the menu pair hands to MainUIController.HandleOnClickBackButton
+		// the device's back key, which the menu pair hands to MainUIController.HandleOnClickBackButton; it acts once the
+		// tutorial is done (ui.TutorialDone, which the tutorial's end sets)
 		static void Back() { Input.Press(KeyCode.Escape); PlayerLoop.Frame(); Input.Release(KeyCode.Escape); }
 
 		[Fact]
