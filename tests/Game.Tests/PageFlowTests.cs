@@ -123,6 +123,16 @@ namespace Game.Tests
 			Assert.Equal(new[] { PopupPanel.ResponseEnum.Ok, PopupPanel.ResponseEnum.No, PopupPanel.ResponseEnum.Ok }, answers);
 			Assert.True(swatch.color.g > 0.99f && swatch.color.r < 0.01f && swatch.color.b < 0.01f);
 			Assert.Equal("Title", ui.UIFsm.ActiveStateName);
+
+			// a selection answers with the option tapped, and stays until closed
+			var selection = (SelectionPopup)PopupController.AddPopup(new Dictionary<string, object> { { "TYPE", "Selection" }, { "TITLE", "SORT" }, { "OPTIONS", new List<string> { "RPM", "POWER" } } });
+			int picked = -1;
+			selection.onSelected = i => picked = i;
+			PlayerLoop.RunFrames(10);
+			selection.GetComponentsInChildren<OptionCell>()[1].GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(1, picked);
+			Back();
+			PlayerLoop.RunFrames(10);
 			Assert.False(PopupController.IsShowingPopup);
 		}
 
