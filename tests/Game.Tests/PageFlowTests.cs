@@ -267,6 +267,7 @@ namespace Game.Tests
 			Assert.Equal("1200", Value("Full/Coin"));
 			Assert.Equal("LV.1", Value("Mini/Level"));
 			Assert.Equal("3/10", Value("Full/Energy"));
+			Assert.Matches(@"^09:\d\d$", Value("Full/ReplenishTime"));
 			Assert.Equal("SHOP", ui.TitleBoxString);
 
 			// a race's reward, as the server reports it, and a purchase of gems
@@ -279,6 +280,7 @@ namespace Game.Tests
 			Assert.Equal("LV.3", Value("Mini/Level"));
 			Assert.Equal(0.25f, bar.expBar.value, 3);
 			Assert.Equal("10/10", Value("Full/Energy"));
+			Assert.Equal("", Value("Full/ReplenishTime"));
 		}
 	}
 }
