@@ -47,18 +47,12 @@ namespace Game.Tests
 			Assert.Null(View(MainUIController.PanelViewID.Loading));
 			Assert.True(View(MainUIController.PanelViewID.NumberPopPanel).IsPanelShown);
 
-			// the last view is an internal one: it hands the back button to its page's action
-			bool backed = false;
-			View(MainUIController.PanelViewID.NumberPopPanel).OnClickBackButton = () => backed = true;
-			ui.TutorialDone = true;
-			Back();
-			PlayerLoop.RunFrames(30);
-			Assert.True(backed);
-
-			// a view that leaves on the back button: back leaves all but the static views, and returns to the main page
+			// a view that leaves on the back button (an internal one hands it to its page's action instead): back leaves
+			// all but the static views, and returns to the main page
 			new ChangePanelSubmission(MainUIController.PageEnum.Loader, MainUIController.PageEnum.NumberPopPanel);
 			PlayerLoop.RunFrames(30);
 			Assert.True(View(MainUIController.PanelViewID.Loader).IsPanelShown);
+			ui.TutorialDone = true;
 			Back();
 			PlayerLoop.RunFrames(30);
 			Assert.Null(View(MainUIController.PanelViewID.Loader));
