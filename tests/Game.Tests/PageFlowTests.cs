@@ -86,7 +86,7 @@ namespace Game.Tests
 			PopupController.AddTextInputPopup("TITLE", "NAME", "YES", "NO");
 			PlayerLoop.RunFrames(10);
 			ui.TutorialDone = true;
-			Back();
+			ui.HandleOnClickBackButton();	// the top menu's back button (on the title page the device key is the title's own)
 			PlayerLoop.RunFrames(10);
 			Assert.False(PopupController.IsShowingPopup);
 			Assert.Null(PopupController.GetDimBackground());
@@ -125,7 +125,7 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(10);
 			selection.GetComponentsInChildren<OptionCell>()[1].GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(1, picked);
-			Back();
+			ui.HandleOnClickBackButton();
 			PlayerLoop.RunFrames(10);
 			Assert.False(PopupController.IsShowingPopup);
 		}
