@@ -164,6 +164,55 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ModelCarMountsOnlyThePartsItsChassisAndStaysTake()
+		{
+			Assert.True(game.Boot());
+			var table = GameDataManager.PartsDataManager;
+			var car = UnityEngine.Object.Instantiate(Resources.Load<ModelCar>("Prefabs/Race/ModelCar"));
+			PlayerLoop.Frame();
+			var unmounted = new List<EditablePartTypeEnum>();
+			car.onPartsUnmounted += t => unmounted.Add(t);
+			// A part's 3D resource as ResourcesManager hands it over: its material and its mount points.
+			void Fit(PartsType type, PartsID id, string partId) =>
+				car.SetParts(type, id, new Parts3DRes { mat = new Material(Shader.Find("Standard")), color = Color.white, refPos = new Vector3[23], refRot = new Vector3[23] }, table.GetPartsDict(partId));
+
+			Fit(PartsType.motor, PartsID.Motor, "m_001");
+			Assert.False(car.IsPartsMounted(PartsID.Motor));   // no chassis yet
+			Fit(PartsType.chassis, PartsID.Chassis, "c_001");  // single shaft, no rear bumper: the rear stay and its rollers come off
+			Assert.Equal(new[] { EditablePartTypeEnum.rearroller, EditablePartTypeEnum.rearstay }, unmounted);
+			Fit(PartsType.motor, PartsID.Motor, "m_001");
+			Fit(PartsType.gearset, PartsID.Gearset, "gr_001");
+			Assert.True(car.IsPartsMounted(PartsID.Motor) && car.IsPartsMounted(PartsID.Gearset));
+			Fit(PartsType.motor, PartsID.Motor, "m_002");      // double shaft
+			Assert.False(car.IsPartsMounted(PartsID.Motor));
+			Fit(PartsType.rearstay, PartsID.RearStay, "str_001");
+			Assert.False(car.IsPartsMounted(PartsID.RearStay));
+			Fit(PartsType.roller, PartsID.MLRoller, "rr_001");
+			Assert.False(car.IsPartsMounted(PartsID.MLRoller));  // no mid stay yet
+			Fit(PartsType.midstay, PartsID.MidStay, "stm_001");
+			Fit(PartsType.roller, PartsID.MLRoller, "rr_001");
+			Assert.True(car.IsPartsMounted(PartsID.MLRoller));
+			Assert.False(car.CheckIfPartsCanMount(EditablePartTypeEnum.rearstay));
+
+			// A double-shaft chassis with a rear bumper takes the single-shaft gearset off, and the rear stay then fits.
+			unmounted.Clear();
+			Fit(PartsType.chassis, PartsID.Chassis, "c_002");
+			Assert.Equal(new[] { EditablePartTypeEnum.gearset }, unmounted);
+			Assert.True(car.CheckIfPartsCanMount(EditablePartTypeEnum.rearstay));
+			Fit(PartsType.rearstay, PartsID.RearStay, "str_002");
+			Fit(PartsType.motor, PartsID.Motor, "m_002");
+			Assert.True(car.IsPartsMounted(PartsID.RearStay) && car.IsPartsMounted(PartsID.Motor));
+
+			// Taking the chassis or the mid stay off takes their linked parts with them.
+			unmounted.Clear();
+			car.UnmountParts(EditablePartTypeEnum.midstay);
+			car.UnmountParts(EditablePartTypeEnum.chassis);
+			Assert.Equal(new[] { EditablePartTypeEnum.midroller, EditablePartTypeEnum.midstay, EditablePartTypeEnum.motor, EditablePartTypeEnum.gearset, EditablePartTypeEnum.chassis }, unmounted);
+			Assert.False(car.IsPartsMounted(PartsID.MLRoller) || car.IsPartsMounted(PartsID.Motor) || car.IsPartsMounted(PartsID.Chassis));
+			Assert.True(car.IsPartsMounted(PartsID.RearStay));
+		}
+
+		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
