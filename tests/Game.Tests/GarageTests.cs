@@ -259,7 +259,8 @@ namespace Game.Tests
 		public void PartsAreUpgradedModdedPaintedSoldDecomposedAndMadeFromFragmentsOnTheServer()
 		{
 			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 1); srv.GiveFragments(p, "m_002", 25); }, "m_001", "m_001", "sh_002", "rr_002");
-			StartUI();
+			var bar = StartUI();
+			string BarCoins() => bar.transform.Find("Full/Coin").GetComponent<UnityEngine.UI.Text>().text;
 			var motor = MainCar()["motor"];
 			var fodder = ItemsOf("m_001").Where(id => id != motor).ToList();
 			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
@@ -270,6 +271,7 @@ namespace Game.Tests
 			Assert.True(Wait(() => done != null) && done == true);
 			Assert.Equal(40, Convert.ToInt32(Player.GetPlayerPart(motor)["exp"]));
 			Assert.Equal(coins -= 200, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Equal(coins.ToString(), BarCoins());
 			Assert.Single(ItemsOf("m_001"));
 
 			// Mod the body's speed slot: ModCost's 100 coins and its materials (mat_01 x3 with the body's own, mat_02 x1).
@@ -318,6 +320,8 @@ namespace Game.Tests
 			CustomizationAPIHandler.SellMaterial("mat_01", 2, ok => done = ok);
 			Assert.True(Wait(() => done != null) && done == true);
 			Assert.Equal((1, coins + 40), (Player.GetMaterialQty("mat_01"), Player.GetCurrency(StoreDataManager.Currency.coins)));
+			Assert.Equal((coins + 40).ToString(), BarCoins());
+			Assert.Equal(coins + 40, Convert.ToInt32(((Dictionary<string, object>)state["info"])["coins"]));
 		}
 	}
 }
