@@ -92,9 +92,9 @@ namespace GameServer
 		}
 
 		// Gives a player a new part, materials or fragments, as a reward, a draw or a purchase does.
-		public Dictionary<string, object> GivePart(string playerId, string partId) { return NewPart(PlayerStates[playerId], partId); }
-		public void GiveMaterials(string playerId, string matId, int qty) { AddQuantity((List<object>)PlayerStates[playerId]["materials"], "matId", matId, qty); }
-		public void GiveFragments(string playerId, string fragId, int qty) { AddQuantity((List<object>)PlayerStates[playerId]["fragments"], "fragId", fragId, qty); }
+		public Dictionary<string, object> GivePart(string playerId, string partId) { lock (gate) return NewPart(PlayerStates[playerId], partId); }
+		public void GiveMaterials(string playerId, string matId, int qty) { lock (gate) AddQuantity((List<object>)PlayerStates[playerId]["materials"], "matId", matId, qty); }
+		public void GiveFragments(string playerId, string fragId, int qty) { lock (gate) AddQuantity((List<object>)PlayerStates[playerId]["fragments"], "fragId", fragId, qty); }
 
 		static Dictionary<string, object> Info(Dictionary<string, object> state) { return (Dictionary<string, object>)state["info"]; }
 		static List<object> Parts(Dictionary<string, object> state) { return (List<object>)state["parts"]; }
