@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -258,6 +259,66 @@ namespace Game.Tests
 			Vector3 toCar = (car.transform.position + cameras.targetOffset - cam.position).normalized;
 			Assert.True(Vector3.Dot(cam.forward, toCar) > 0.99f);
 			Assert.Equal(60f, cameras.FieldOfView);
+		}
+	
+
+		[Fact]
+		public void RaceHudCountsDownAndShowsTheRace()
+		{
+			// The UI root, and the race HUD as InGameAction finds it among the panels.
+			GameManager.InstantiateGameManager();
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Race/Race"));
+			PlayerLoop.RunFrames(2);
+			var hud = (RaceStatusPanelView)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.RaceStatus);
+			Assert.Same(hud, MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.RaceStatus));
+			Text Label(string path) { return hud.transform.Find(path).GetComponent<Text>(); }
+
+			hud.Setup("TEST_TA", 3, new[] { 0.5f, 0.3f, 0.2f, 0f }, new[] { 1f, 0.98f, 0.95f, 0.9f, 0.8f }, new[] { 240f, 250f, 260f });
+			hud.SetupCarProgress(2, 0);
+			hud.InitTaResult(-1, 3);
+			Assert.Equal("03", Label("Top/TotalLap").text);
+			Assert.Equal(3, hud.transform.Find("Bottom/LapRecord/Holder").childCount);
+
+			// The count down: the player holds the start button, the lights go out one by one, the race starts; letting go releases the car.
+			bool ready = false, started = false;
+			float released = -1f;
+			hud.ShowCarControl(() => ready = true);
+			Assert.True(ready);
+			hud.ReadyToCountDown(false, () => started = true, over => released = over);
+			var lights = new List<string>();
+			Image[] lamps = hud.transform.Find("Top/CountDown").GetComponentsInChildren<Image>();
+			string Lamps() { return string.Join(" ", lamps.Select(l => l.sprite == null ? "-" : l.sprite.name.Replace("race_light_", ""))); }
+			hud.HandleOnPressHoldBtn();
+			PlayerLoop.RunUntil(() => { if (lights.Count == 0 || lights[lights.Count - 1] != Lamps()) lights.Add(Lamps()); return started; });
+			Assert.Equal(new[] { "red off off off", "red red off off", "red red red off", "green green green green" }, lights);
+			Assert.True(Time.time > 3f);
+			hud.HandleOnReleaseHoldBtn();
+			Assert.True(released >= 0f && released < 0.1f);
+
+			// What the race reports shows: speed, lap, lap times, score, time, the bars and the cars' places.
+			hud.Speed = 19.52f;
+			hud.Lap = 2;
+			hud.AddLapRecord(1, 6540);
+			hud.Score = 1234;
+			hud.TimePass = 65432;
+			hud.Stability = 0.6f;
+			hud.UpdateCarProgress(0, 0.5f);
+			hud.UpdateCarProgress(1, 0.25f);
+			Assert.Equal("19.5", Label("Top/Speed").text);
+			Assert.Equal("02", Label("Top/Lap").text);
+			Assert.Equal("00:06.540", hud.transform.Find("Bottom/LapRecord/Holder").GetChild(0).Find("Time").GetComponent<Text>().text);
+			Assert.Equal("001234", Label("Top/Score/Value").text);
+			Assert.Equal("01:05.432", Label("Top/TimePass/Value").text);
+			Assert.Equal(new Vector2(0.6f, 1f), hud.transform.Find("Bottom/Stability/Fill").GetComponent<RectTransform>().anchorMax);
+			Assert.Equal(new Vector2(300f, 0f), hud.transform.Find("Top/Progress/Car0").GetComponent<RectTransform>().anchoredPosition);
+			Assert.Equal("001234" + "065432" + "000000" + "2" + "2" + "050" + "025" + "000" + "060" + "3" + "006540" + "000000" + "000000", hud.GetDataString());
+
+			// The pause button asks the race's page to pause, telling it whether the race is paused now.
+			var asked = new List<bool>();
+			hud.OnPaused = paused => asked.Add(paused);
+			hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(new[] { false }, asked);
 		}
 	}
 }
