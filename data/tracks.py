@@ -90,8 +90,9 @@ def track(track_id, row):
 
 
 def environment(envir_id):
-    return {"name": envir_id, "components": [{"type": "MeshFilter"}, {"type": "MeshRenderer"}],
-            "children": [{"name": "Ground", "components": [{"type": "MeshFilter"}, {"type": "MeshRenderer"}]}]}
+    material = {"material": envir_id, "shader": "Standard"}
+    return {"name": envir_id, "components": [{"type": "MeshFilter"}, {"type": "MeshRenderer", "fields": {"sharedMaterial": material}}],
+            "children": [{"name": "Ground", "components": [{"type": "MeshFilter"}, {"type": "MeshRenderer", "fields": {"sharedMaterial": material}}]}]}
 
 
 def write(folder, name, prefab):

@@ -12,7 +12,7 @@
 // where the field's type is abstract, e.g. a PlayMaker action). A reference to an object of the same
 // prefab is { "ref": "Child/Path" } (the empty path is the root), with "component": "ClassName" for a
 // component of it; { "asset": "Resources/path" } is a Resources.Load; { "sprite": "name" } is a blank sprite;
-// { "clip": "name", "length": seconds } is a blank audio clip.
+// { "clip": "name", "length": seconds } is a blank audio clip; { "material": "name", "shader": "name" } a blank material.
 // A ScriptableObject asset (<path>.asset) is { "type": "ClassName", "fields": { "field": value, ... } }.
 // An ISerializationCallbackReceiver (e.g. a pseudo-serializable dictionary of keys and values lists) gets
 // OnAfterDeserialize once its fields are read, and on Instantiate, as in Unity. A component's serialized array,
@@ -211,6 +211,7 @@ namespace UnityEngine
 			if (obj["asset"] != null) return Resources.Load((string)obj["asset"], type);
 			if (obj["sprite"] != null) return Sprite.Create(new Texture2D(0, 0) { name = (string)obj["sprite"] }, Rect.zero, Vector2.zero);
 			if (obj["clip"] != null) return new AudioClip((string)obj["clip"], (float?)obj["length"] ?? 0f);
+			if (obj["material"] != null) return new Material(Shader.Find((string)obj["shader"] ?? "Standard")) { name = (string)obj["material"] };
 			var path = (string)obj["ref"];
 			var t = string.IsNullOrEmpty(path) ? root.transform : root.transform.Find(path);
 			if (t == null) throw new ArgumentException("Prefab: no object " + path + " under " + root.name);

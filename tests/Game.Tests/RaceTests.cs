@@ -320,5 +320,37 @@ namespace Game.Tests
 			hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(new[] { false }, asked);
 		}
+	
+
+		[Fact]
+		public void RaceManagerLoadsTheStagesEnvironmentAndTrackFromTheirBundles()
+		{
+			using (var game = new GameRun())
+			{
+				// StartUp brings up the race's world with the UI once the game data has loaded.
+				Assert.True(game.Boot());
+				Assert.True(PlayerLoop.RunUntil(() => RaceManager.Instance != null));
+				GameObject race = RaceManager.Instance.gameObject;
+				PlayerLoop.Frame();
+				Dictionary<string, object> Car(string motor) => new Dictionary<string, object> { { "name", motor }, { "body", Item("body", "sh_001") }, { "chassis", Item("chassis", "c_001") },
+					{ "motor", Item("motor", motor) }, { "gearset", Item("gearset", "gr_001") }, { "wheel", Item("wheel", "wh_001") }, { "tire", Item("tire", "tr_001") } };
+				var racers = new List<Dictionary<string, object>> { new Dictionary<string, object> { { "player", true }, { "car", Car("m_001") } }, new Dictionary<string, object> { { "car", Car("m_002") } } };
+				// Story stage a1s1: track tk_001 in the environment env_001.
+				RaceManager.Instance.SetupData(RaceMode.TEST_TA, racers, GameDataManager.StageDataManager.GetStoryStage("a1s1"), false);
+				var steps = new List<string>();
+				RaceManager.Instance.Load((progress, step) => steps.Add(step));
+				Assert.True(PlayerLoop.RunUntil(() => steps.Contains("LOADING_CARS") || steps.Any(x => x.Contains("ERROR"))));
+				Assert.Equal(new[] { "LOADING_ENVIRONMENT", "LOADING_TRACK", "LOADING_CARS" }, steps.Take(3));
+				// The environment stands in its holder, the track (its length checked against the track table) is laid by the builder.
+				Transform holder = race.transform.Find("Environment");
+				Assert.Equal(1, holder.childCount);
+				Assert.Equal("env_001", holder.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial.name.Replace(" (Instance)", ""));
+				Track track = race.GetComponentInChildren<Track>();
+				Assert.Equal(Convert.ToInt32(GameDataManager.StageDataManager.GetTrack("tk_001")["length"]), track.lanesData.pointsPosition.Length);
+				Assert.Same(race.transform, track.transform.parent);
+				Assert.Equal(8, race.GetComponentInChildren<TrackBuilder>().partsList.Count);
+				Assert.Equal(3, race.GetComponentInChildren<RaceCameraConroller>().NumOfCameraPoints);
+			}
+		}
 	}
 }

@@ -10,7 +10,11 @@ public class StartUp : MonoBehaviour {
         DLCManager.AddCompleteCallback(() => GameDataManager.Initialize(
             (success, error) => {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
-                if (success) Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+                if (success) {
+                    Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+                    // The race's world: RaceManager with its track builder, cameras and environment holder.
+                    Instantiate(Resources.Load<GameObject>("Prefabs/Race/Race"));
+                }
             },
             step => Debug.Log("Loading " + step)));
         DLCManager.CheckAndDownloadAsset();
