@@ -352,5 +352,36 @@ namespace Game.Tests
 				Assert.Equal(3, race.GetComponentInChildren<RaceCameraConroller>().NumOfCameraPoints);
 			}
 		}
+	
+
+		[Fact]
+		public void CameraHelpersFollowTiltAndFaceOverFrames()
+		{
+			// Follower: a camera eases to 5 above and 10 behind its target, looking at it.
+			var target = new GameObject("car").transform;
+			target.position = new Vector3(10f, 0f, 20f);
+			target.eulerAngles = new Vector3(0f, 90f, 0f);
+			var follower = new GameObject("follower").AddComponent<Follower>();
+			follower.target = target;
+			follower.transform.position = new Vector3(0f, 30f, -50f);
+			PlayerLoop.RunFrames(2);
+			float firstGap = Vector3.Distance(follower.transform.position, target.TransformPoint(new Vector3(0f, 5f, -10f)));
+			PlayerLoop.RunSeconds(3f);
+			Assert.True(Vector3.Distance(follower.transform.position, target.TransformPoint(new Vector3(0f, 5f, -10f))) < firstGap * 0.05f);
+			Assert.True(Vector3.Dot(follower.transform.forward, (target.position - follower.transform.position).normalized) > 0.999f);
+
+			// TiltWindow: a panel leans toward the pointer, up to its range.
+			var window = new GameObject("window").AddComponent<TiltWindow>();
+			Input.mousePosition = new Vector3(Screen.width, Screen.height, 0f);
+			PlayerLoop.RunSeconds(3f);
+			Assert.True(Quaternion.Angle(Quaternion.Euler(-3f, 5f, 0f), window.transform.localRotation) < 0.1f);
+
+			// Billboard: a label turns to the main camera.
+			var cam = new GameObject("camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			cam.transform.position = new Vector3(0f, 10f, -10f);
+			var label = new GameObject("label").AddComponent<Billboard>();
+			PlayerLoop.Frame();
+			Assert.True(Vector3.Dot(label.transform.forward, cam.transform.position.normalized) > 0.999f);
+		}
 	}
 }
