@@ -355,7 +355,7 @@ namespace Game.Tests
 	
 
 		[Fact]
-		public void CameraHelpersFollowTiltAndFaceOverFrames()
+		public void PrototypeHelpersFollowTiltFaceAndPlayOverFrames()
 		{
 			// Follower: a camera eases to 5 above and 10 behind its target, looking at it.
 			var target = new GameObject("car").transform;
@@ -382,6 +382,11 @@ namespace Game.Tests
 			var label = new GameObject("label").AddComponent<Billboard>();
 			PlayerLoop.Frame();
 			Assert.True(Vector3.Dot(label.transform.forward, cam.transform.position.normalized) > 0.999f);
+
+			// TestPlayVideo: the steering prototype's film plays full screen once it starts.
+			new GameObject("video").AddComponent<TestPlayVideo>();
+			PlayerLoop.Frame();
+			Assert.Equal(new[] { "test3.mp4" }, Handheld.playedMovies);
 		}
 	}
 }
