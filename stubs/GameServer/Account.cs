@@ -1,0 +1,378 @@
+// Stand-in for the game server's account service: the server list, sign-up, sessions (login by credential or Facebook),
+// Facebook link and unlink, the player's info, all data, stamina, avatar and name, the daily bonus, mail, and the events
+// list with the player's progress. A player's game state is the garage's (PlayerStates, made by NewPlayerState from the
+// shipped PlayerData and BeginningData); an account adds the player's id, secret, friend code and Facebook id.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+
+namespace GameServer
+{
+	public sealed class Account
+	{
+		public string Id, Secret, FriendCode, FacebookId;
+		// Mail: {msgId, msgType, payload, flags (0 new, 1 read, 2 redeemed), created, expires}.
+		public List<object> Mail = new List<object>();
+		// The stage records by event: eventId -> stageId -> {rank}.
+		public Dictionary<string, object> Progress = new Dictionary<string, object>();
+		// Daily bonus: the days the player has earned (one a UTC day played) and redeemed.
+		public int BonusDays = 1, RedeemedDays;
+		public DateTime LastPlayDay = DateTime.UtcNow.Date;
+	}
+
+	public partial class Server
+	{
+		const string StampFormat = "yyyy-MM-dd HH:mm:ss.fff";
+
+		public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
+		int nextAccountNumber = 100001, nextMessageNumber = 1;
+		readonly Random secrets = new Random();
+
+		static string Stamp(DateTime time) { return time.ToString(StampFormat, CultureInfo.InvariantCulture); }
+
+		string NewSecret(int length)
+		{
+			const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+			var chars = new char[length];
+			for (int i = 0; i < length; i++) chars[i] = letters[secrets.Next(letters.Length)];
+			return new string(chars);
+		}
+
+		string OpenSession(Account account)
+		{
+			var session = Guid.NewGuid().ToString("N");
+			Sessions[session] = account.Id;
+			return session;
+		}
+
+		Account CallerAccount(Request request) { return Accounts[request.PlayerId]; }
+		Dictionary<string, object> CallerState(Request request) { return PlayerStates[request.PlayerId]; }
+
+		static object DeepCopy(object value) { return MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(value)); }
+
+		// A player signs up: a new account and its state with the start pack's car.
+		public Account AddPlayer(string name, string avatarId, string packId)
+		{
+			lock (gate)
+			{
+				var account = new Account { Id = (nextAccountNumber++).ToString(), Secret = NewSecret(10) };
+				account.FriendCode = "F" + account.Id;
+				Accounts[account.Id] = account;
+				Info(NewPlayerState(account.Id, name, avatarId, packId))["friendCode"] = account.FriendCode;
+				return account;
+			}
+		}
+
+		// The level a total of exp reaches, by PlayerData's "PlayerLevel" table.
+		int LevelOfExp(int exp)
+		{
+			int level = 1;
+			foreach (var row in (Dictionary<string, object>)playerTable["PlayerLevel"])
+				if (exp >= Convert.ToInt32(((Dictionary<string, object>)row.Value)["exp"])) level = Math.Max(level, Convert.ToInt32(row.Key));
+			return level;
+		}
+
+		// The tickets as of now: each kind comes back one an interval up to its max, counted from its last update.
+		Dictionary<string, object> StaminaNow(Dictionary<string, object> state)
+		{
+			var now = DateTime.UtcNow;
+			foreach (var ticket in ((Dictionary<string, object>)state["stamina"]).Values.Cast<Dictionary<string, object>>())
+			{
+				var last = DateTime.ParseExact((string)ticket["lastUpdate"], StampFormat, CultureInfo.InvariantCulture);
+				int interval = Convert.ToInt32(ticket["interval"]), qty = Convert.ToInt32(ticket["qty"]), max = Convert.ToInt32(ticket["max"]);
+				int back = (int)((now - last).TotalSeconds / interval);
+				if (qty >= max) ticket["lastUpdate"] = Stamp(now);
+				else if (back > 0)
+				{
+					ticket["qty"] = Math.Min(max, qty + back);
+					ticket["lastUpdate"] = Stamp(qty + back >= max ? now : last.AddSeconds(back * interval));
+				}
+				ticket["serverTime"] = Stamp(now);
+			}
+			return (Dictionary<string, object>)state["stamina"];
+		}
+
+		// Everything the game reads at sign-in (PlayerDataManager.SetStartingData).
+		Dictionary<string, object> StartingData(Account account)
+		{
+			var state = PlayerStates[account.Id];
+			StaminaNow(state);
+			return state;
+		}
+
+		// A day played: one more daily bonus day and play day, once a UTC day.
+		static void CountPlayDay(Account account, Dictionary<string, object> state)
+		{
+			var today = DateTime.UtcNow.Date;
+			if (account.LastPlayDay >= today) return;
+			account.LastPlayDay = today;
+			account.BonusDays++;
+			Info(state)["playDays"] = Convert.ToInt32(Info(state)["playDays"]) + 1;
+		}
+
+		static string Text(Request request, string key) { return request.Json.TryGetValue(key, out var v) && v != null ? Convert.ToString(v, CultureInfo.InvariantCulture) : null; }
+
+		// ----- sign-up and sign-in -----
+
+		// POST servers {platform, packageId, version}: the servers this client may use (this one).
+		[Route("POST", "servers", Access = Access.Open)]
+		Response Servers(Request request)
+		{
+			if (Text(request, "packageId") == null) return Response.Error("SRVERR_INVALID", "Missing packageId");
+			return Response.Json(new List<object> { new Dictionary<string, object> { { "id", "LOCAL" }, { "name", "127.0.0.1" }, { "url", Url } } });
+		}
+
+		// POST player {name, avatarId, startPack[, fbid, fbtoken][, betaKey, rsvKey]}: sign-up. Answers the session, the
+		// player's id, secret (not for a Facebook sign-up) and friend code, and the starting data.
+		[Route("POST", "player", Access = Access.Client)]
+		Response SignUp(Request request)
+		{
+			string name = Text(request, "name"), avatarId = Text(request, "avatarId"), packId = Text(request, "startPack"), fbid = Text(request, "fbid");
+			if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(avatarId)) return Response.Error("SRVERR_INVALID", "Missing name or avatarId");
+			if (!((List<object>)beginningTable["startPack"]).Cast<Dictionary<string, object>>().Any(p => (string)p["packId"] == packId))
+				return Response.Error("SRVERR_INVALID", "Unknown startPack " + packId);
+			if (!((List<object>)beginningTable["avatar"]).Contains(avatarId)) return Response.Error("SRVERR_INVALID", "Unknown avatarId " + avatarId);
+			if (request.Json.ContainsKey("betaKey")) return Response.Error("SRVERR_NOTFOUND", "Voucher code not found");
+			if (fbid != null && Accounts.Values.Any(a => a.FacebookId == fbid)) return Response.Error("SRVERR_DUPID", "Facebook id already in use");
+			var account = AddPlayer(name, avatarId, packId);
+			account.FacebookId = fbid;
+			var answer = new Dictionary<string, object> {
+				{ "session", OpenSession(account) }, { "playerId", account.Id }, { "friendCode", account.FriendCode }, { "startingData", StartingData(account) } };
+			if (fbid == null) answer["secret"] = account.Secret;
+			return Response.Json(answer);
+		}
+
+		// POST sessions {playerId, secret} or {fbid, secret: fbtoken}: login. Answers the session, the player's credential
+		// (id and secret), friend code and starting data.
+		[Route("POST", "sessions", Access = Access.Client)]
+		Response Login(Request request)
+		{
+			Account account;
+			string fbid = Text(request, "fbid");
+			if (fbid != null)
+			{
+				account = Accounts.Values.FirstOrDefault(a => a.FacebookId == fbid);
+				if (account == null) return Response.Error("SRVERR_IDNOTFOUND", "Facebook id not found");
+			}
+			else
+			{
+				string id = Text(request, "playerId");
+				if (id == null || !Accounts.TryGetValue(id, out account) || account.Secret != Text(request, "secret"))
+					return Response.Error("SRVERR_UNAUTHORIZED", "Invalid Credentials", 401);
+			}
+			CountPlayDay(account, PlayerStates[account.Id]);
+			// the credential comes back with the session, for the device to keep
+			return Response.Json(new Dictionary<string, object> {
+				{ "session", OpenSession(account) }, { "playerId", account.Id }, { "secret", account.Secret }, { "friendCode", account.FriendCode },
+				{ "startingData", StartingData(account) } });
+		}
+
+		// PUT player {fbid, fbtoken, action: link|force|unlink}: Facebook connect and disconnect.
+		[Route("PUT", "player")]
+		Response LinkFacebook(Request request)
+		{
+			var account = CallerAccount(request);
+			string fbid = Text(request, "fbid"), action = Text(request, "action");
+			if (string.IsNullOrEmpty(fbid)) return Response.Error("SRVERR_INVALID", "Missing fbid");
+			var other = Accounts.Values.FirstOrDefault(a => a != account && a.FacebookId == fbid);
+			switch (action)
+			{
+				case "link":
+					if (other != null) return Response.Error("SRVERR_DUPID", "Facebook id already in use");
+					account.FacebookId = fbid;
+					return Response.Json(Info(CallerState(request)));
+				case "force":
+					if (other != null) other.FacebookId = null;
+					account.FacebookId = fbid;
+					return Response.Json(Info(CallerState(request)));
+				case "unlink":
+					if (account.FacebookId != fbid) return Response.Error("SRVERR_IDNOTFOUND", "Facebook id not linked");
+					account.FacebookId = null;
+					return Response.Json(new Dictionary<string, object> { { "playerId", account.Id }, { "secret", account.Secret } });
+			}
+			return Response.Error("SRVERR_INVALID", "Unknown action " + action);
+		}
+
+		// ----- the player's data -----
+
+		[Route("GET", "player")]
+		Response BasicData(Request request) { return Response.Json(Info(CallerState(request))); }
+
+		[Route("GET", "player/all")]
+		Response AllData(Request request) { return Response.Json(StartingData(CallerAccount(request))); }
+
+		[Route("GET", "player/stamina")]
+		Response StaminaData(Request request) { return Response.Json(StaminaNow(CallerState(request))); }
+
+		// POST player/avatar {avatarId}: one the player has unlocked (AvatarData's "unlock": default, or a level reached).
+		[Route("POST", "player/avatar")]
+		Response SetAvatar(Request request)
+		{
+			var info = Info(CallerState(request));
+			string avatarId = Text(request, "avatarId");
+			var path = Path.Combine(DataPath, "bundles", "gameData", "AvatarData.json");
+			var avatars = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(path));
+			if (avatarId == null || !avatars.TryGetValue(avatarId, out var row)) return Response.Error("SRVERR_INVALID", "Unknown avatarId " + avatarId);
+			var avatar = (Dictionary<string, object>)row;
+			if ((string)avatar["unlock"] == "level" && LevelOfExp(Convert.ToInt32(info["exp"])) < Convert.ToInt32(avatar["level"]))
+				return Response.Error("SRVERR_INVALID", "Avatar locked");
+			info["avatarId"] = avatarId;
+			return Response.Json(info);
+		}
+
+		// POST player/name {name}: renames the player.
+		[Route("POST", "player/name")]
+		Response Rename(Request request)
+		{
+			var info = Info(CallerState(request));
+			string name = Text(request, "name");
+			if (string.IsNullOrWhiteSpace(name)) return Response.Error("SRVERR_INVALID", "Missing name");
+			info["name"] = name;
+			return Response.Json(info);
+		}
+
+		// ----- daily bonus -----
+
+		// GET player/bonus: the daily bonus record when days wait to be redeemed, else an empty answer.
+		[Route("GET", "player/bonus")]
+		Response DailyBonus(Request request)
+		{
+			var account = CallerAccount(request);
+			if (account.RedeemedDays >= account.BonusDays) return Response.Text("\"\"");
+			return Response.Json(new Dictionary<string, object> { { "bonusDays", account.BonusDays }, { "redeemedDays", account.RedeemedDays } });
+		}
+
+		// POST player/bonus: redeems the waiting days; a day gives PlayerData's "DailyBonus" row of that day (cycling).
+		[Route("POST", "player/bonus")]
+		Response RedeemDailyBonus(Request request)
+		{
+			var account = CallerAccount(request);
+			var table = ((List<object>)playerTable["DailyBonus"]).Cast<Dictionary<string, object>>().ToList();
+			var items = new List<object>();
+			for (; account.RedeemedDays < account.BonusDays; account.RedeemedDays++)
+				items.Add(GiveReward(CallerState(request), (Dictionary<string, object>)DeepCopy(table[account.RedeemedDays % table.Count])));
+			return Response.Json(items);
+		}
+
+		// Gives a reward ({type, qty[, id]}) and answers it as the game reads it (a part's new item in "data").
+		Dictionary<string, object> GiveReward(Dictionary<string, object> state, Dictionary<string, object> reward)
+		{
+			string type = (string)reward["type"];
+			int qty = Convert.ToInt32(reward["qty"]);
+			switch (type)
+			{
+				case "coins": case "gems": case "giftPoints": case "exp":
+					Info(state)[type] = Convert.ToInt32(Info(state)[type]) + qty;
+					break;
+				case "mat":
+					AddQuantity((List<object>)state["materials"], "matId", (string)reward["id"], qty);
+					break;
+				case "frag":
+					AddQuantity((List<object>)state["fragments"], "fragId", (string)reward["id"], qty);
+					break;
+				case "part":
+					reward["data"] = NewPart(state, (string)reward["id"]);
+					break;
+			}
+			return reward;
+		}
+
+		// ----- mail -----
+
+		// Puts a message ({msgType, payload}) in a player's mailbox.
+		public Dictionary<string, object> MailTo(Account account, string msgType, Dictionary<string, object> payload, TimeSpan lifetime)
+		{
+			lock (gate)
+			{
+				var mail = new Dictionary<string, object> {
+					{ "msgId", "msg" + (nextMessageNumber++).ToString("D6") }, { "msgType", msgType }, { "payload", payload }, { "flags", 0 },
+					{ "created", Stamp(DateTime.UtcNow) }, { "expires", DateTime.UtcNow.Add(lifetime).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) } };
+				account.Mail.Add(mail);
+				return mail;
+			}
+		}
+
+		// GET mail: the player's messages that have not expired.
+		[Route("GET", "mail")]
+		Response MailList(Request request)
+		{
+			var account = CallerAccount(request);
+			account.Mail.RemoveAll(m => DateTime.Parse((string)((Dictionary<string, object>)m)["expires"], CultureInfo.InvariantCulture) < DateTime.UtcNow);
+			return Response.Json(account.Mail);
+		}
+
+		// POST mail {action: read|delete|redeem, msgIds}: redeem gives the rewards in the messages' payloads.
+		[Route("POST", "mail")]
+		Response MailAction(Request request)
+		{
+			var account = CallerAccount(request);
+			var state = CallerState(request);
+			string action = Text(request, "action");
+			var ids = request.Json.TryGetValue("msgIds", out var l) && l is List<object> list ? list.Select(Convert.ToString).ToList() : new List<string>();
+			var mails = account.Mail.Cast<Dictionary<string, object>>().Where(m => ids.Contains((string)m["msgId"])).ToList();
+			if (mails.Count != ids.Count) return Response.Error("SRVERR_NOTFOUND", "Message not found");
+			switch (action)
+			{
+				case "read":
+					foreach (var m in mails) m["flags"] = Convert.ToInt32(m["flags"]) | 1;
+					return Response.Json(new Dictionary<string, object> { { "msgIds", ids } });
+				case "delete":
+					foreach (var m in mails) account.Mail.Remove(m);
+					return Response.Json(new Dictionary<string, object> { { "msgIds", ids } });
+				case "redeem":
+					if (mails.Any(m => (Convert.ToInt32(m["flags"]) & 2) != 0)) return Response.Error("SRVERR_INVALID", "Message already redeemed");
+					var rewards = new List<object>();
+					foreach (var m in mails)
+					{
+						var payload = (Dictionary<string, object>)m["payload"];
+						if (payload.TryGetValue("rewards", out var r) && r is List<object> items)
+							foreach (Dictionary<string, object> item in items) rewards.Add(GiveReward(state, (Dictionary<string, object>)DeepCopy(item)));
+						m["flags"] = Convert.ToInt32(m["flags"]) | 3;
+					}
+					return Response.Json(new Dictionary<string, object> { { "info", Info(state) }, { "stamina", StaminaNow(state) }, { "rewards", rewards } });
+			}
+			return Response.Error("SRVERR_INVALID", "Unknown action " + action);
+		}
+
+		// ----- events -----
+
+		// GET events[/story|/race]: the running events, each with its stages in order: the story is ActData's acts,
+		// the race events EventData's acts.
+		[Route("GET", "events")]
+		Response Events(Request request) { return Response.Json(EventList(null)); }
+
+		[Route("GET", "events/{type}")]
+		Response EventsOfType(Request request) { return Response.Json(EventList(request.Params["type"])); }
+
+		List<object> EventList(string type)
+		{
+			var events = new List<object>();
+			foreach (var source in new[] { new[] { "story", "ActData.json" }, new[] { "race", "EventData.json" } })
+			{
+				if (type != null && type != source[0]) continue;
+				var path = Path.Combine(DataPath, "bundles", "stageData", source[1]);
+				if (!File.Exists(path)) continue;
+				var stages = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(path));
+				foreach (var act in stages.Values.Cast<Dictionary<string, object>>().GroupBy(s => (string)s["act_id"]))
+					events.Add(new Dictionary<string, object> {
+						{ "eventId", act.Key }, { "type", source[0] },
+						{ "stages", act.Select(s => (object)new Dictionary<string, object> { { "stageId", s["stage_id"] } }).ToList() } });
+			}
+			return events;
+		}
+
+		// GET player/events?q=id,id: the player's records in those events: eventId -> stageId -> {rank}.
+		[Route("GET", "player/events")]
+		Response EventProgress(Request request)
+		{
+			var account = CallerAccount(request);
+			var answer = new Dictionary<string, object>();
+			string q = request.Query.TryGetValue("q", out var v) ? v : "";
+			foreach (var id in q.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+				answer[id] = account.Progress.TryGetValue(id, out var records) ? records : new Dictionary<string, object>();
+			return Response.Json(answer);
+		}
+	}
+}

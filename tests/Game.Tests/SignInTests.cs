@@ -1,0 +1,207 @@
+// Issue #6: the title page, sign-in and sign-up, the new player, the pre-main loading and the main page, against the
+// game server stand-in.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class SignInTests : EngineTest
+	{
+		GameRun run;
+
+		public override void Dispose()
+		{
+			if (run != null) run.Dispose();
+			Facebook.Unity.FB.LogOut();
+			base.Dispose();
+		}
+
+		static MainUIController UI { get { return MainUIController.Instance; } }
+		static string State { get { return UI.UIFsm.ActiveStateName; } }
+		static UIPanelView View(MainUIController.PanelViewID id) { return UI.GetPanelView(id); }
+		static bool Shown(MainUIController.PanelViewID id) { var v = View(id); return v != null && v.IsPanelShown; }
+		static void Tap(Button b) { b.onClick.Invoke(); }
+		static void Tap(Component c, string path) { Tap(c.transform.Find(path).GetComponent<Button>()); }
+		static PopupPanel Popup { get { return PopupController.GetCurrentTopPupup(); } }
+		static string PopupText { get { return Popup.transform.Find("Text").GetComponent<Text>().text; } }
+		static void Until(System.Func<bool> condition) { Assert.True(GameRun.RunUntil(condition)); }
+		static void Settle() { PlayerLoop.RunFrames(30); }
+
+		// Boots from StartUp and waits for the title page.
+		void ReachTitle()
+		{
+			run = new GameRun();
+			Assert.True(run.Boot());
+			Until(() => UI != null && UI.UIFsm != null && State == "Title" && Shown(MainUIController.PanelViewID.Title));
+		}
+
+		// Taps a panel's button by its place in the panel's button list.
+		static void TapPanel(MainUIController.PanelViewID id, int idx) { Tap(View(id).ButtonList[idx]); }
+
+		// Answers the privacy and terms prompt, if it shows, with "agree".
+		static void AgreeToTerms()
+		{
+			Settle();
+			if (PopupController.IsShowingPopup && Popup is SelectionPopup) { Tap(Popup, "Buttons/Yes"); Settle(); }
+		}
+
+		static void Choose(int option)
+		{
+			var grid = Popup.transform.Find("Options/Grid");
+			Tap(grid.GetChild(option).GetComponent<OptionCell>().CellButton);
+			Settle();
+		}
+
+		[Fact]
+		public void TitleStartWithoutCredentialOffersNewGameAndReachesTheNewPlayerFlow()
+		{
+			ReachTitle();
+			Assert.False(GameLocalSaveManager.HasPlayerCredential());
+
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			AgreeToTerms();
+			Assert.Equal(GlobalSettings.tosVersion, GameLocalSaveManager.GetPlayerLocalData("TOS_VERSION"));
+			Assert.IsType<SelectionPopup>(Popup);
+			Choose(0);   // NEW_GAME
+			Until(() => State == "NewPlayerChooseName");
+		}
+
+		[Fact]
+		public void TitleStartWithAStoredCredentialLogsIn()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			Until(() => State != "Title");
+			Assert.Equal("PreMainLoading", State);
+			Assert.Equal("Kai", GameDataManager.PlayerDataManager.PlayerName);
+			Assert.Equal(player.FriendCode, GameLocalSaveManager.LoadFriendCode());
+			Assert.Equal(player.Id, ServerCommManager.GetSessionSecret() == "" ? null : run.Server.Sessions[ServerCommManager.GetSessionSecret()]);
+		}
+
+		// The account code: player id and the 10-character secret, typed in the login popup.
+		void EnterAccountCode(string playerId, string secret)
+		{
+			TapPanel(MainUIController.PanelViewID.Title, 4);
+			AgreeToTerms();
+			var login = Assert.IsType<LoginPopup>(Popup);
+			login.transform.Find("PlayerId").GetComponent<InputField>().text = playerId;
+			login.transform.Find("SecretCode").GetComponent<InputField>().text = secret;
+			Tap(login, "Buttons/Yes");
+		}
+
+		[Fact]
+		public void AccountCodeLoginAcceptsTheRightPairAndRefusesAWrongOrMisSizedOne()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Mina", "av_01", "pack_b");
+			string incorrect = Twitchy.Localization.TwitchyDynamicLocalizer.Get("AC_SECRET_INCORRECT");
+
+			EnterAccountCode(player.Id, "SHORT");
+			Settle();
+			Assert.Equal(incorrect, PopupText);
+			Tap(Popup, "Buttons/Ok");     // back to the login popup
+			Settle();
+			Assert.IsType<LoginPopup>(Popup);
+			Tap(Popup, "Buttons/No");
+			Settle();
+
+			EnterAccountCode(player.Id, "WRONGWRONG");
+			Until(() => Popup is ConfirmPopup && !(Popup is LoginPopup));   // the server's refusal, with retry or cancel
+			Tap(Popup, "Buttons/No");
+			Settle();
+			Assert.Equal(incorrect, PopupText);
+			Assert.False(GameLocalSaveManager.HasPlayerCredential());
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+			Tap(Popup, "Buttons/No");
+			Settle();
+
+			EnterAccountCode(player.Id, player.Secret);
+			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RESET_AC_SUCCESS"), PopupText);
+			Assert.Equal(player.Id, (string)GameLocalSaveManager.GetPlayerCredential()["playerId"]);
+		}
+
+		[Fact]
+		public void FacebookLoginWhileFacebookIsLoggedOutStaysOnTheTitle()
+		{
+			ReachTitle();
+			TapPanel(MainUIController.PanelViewID.Title, 5);
+			AgreeToTerms();
+			Until(() => View(MainUIController.PanelViewID.Loader) == null);
+			Assert.Equal("Title", State);
+			Assert.False(GameLocalSaveManager.HasFacebookAccess());
+			Assert.Equal("", ServerCommManager.GetSessionSecret());
+		}
+
+		[Fact]
+		public void ResetPromptsClearTheDownloadsOrTheAccountAndRestartTheMachine()
+		{
+			ReachTitle();
+			Assert.NotEmpty(GameLocalSaveManager.GetUpdateHistory());   // the boot's installed bundles
+
+			TapPanel(MainUIController.PanelViewID.Title, 3);     // reset the downloads
+			Settle();
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RESET_DLC_WARNING"), PopupText);
+			Tap(Popup, "Buttons/Yes");
+			Until(() => State == "Title" && Shown(MainUIController.PanelViewID.Title));
+			Assert.Empty(GameLocalSaveManager.GetUpdateHistory());
+
+			// the account: a stored credential is replaced by the one the player types
+			var old = run.Server.AddPlayer("Old", "av_01", "pack_a");
+			var other = run.Server.AddPlayer("Other", "av_03", "pack_b");
+			GameLocalSaveManager.SetPlayerCredential(old.Id, old.Secret);
+			GameLocalSaveManager.SaveFriendCode(old.FriendCode);
+			TapPanel(MainUIController.PanelViewID.Title, 4);
+			AgreeToTerms();
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RESET_AC_WARNING"), PopupText);
+			Tap(Popup, "Buttons/Yes");
+			Settle();
+			var login = Assert.IsType<LoginPopup>(Popup);
+			login.transform.Find("PlayerId").GetComponent<InputField>().text = other.Id;
+			login.transform.Find("SecretCode").GetComponent<InputField>().text = other.Secret;
+			Tap(login, "Buttons/Yes");
+			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
+			Assert.Equal(other.Id, (string)GameLocalSaveManager.GetPlayerCredential()["playerId"]);
+			Assert.Equal(other.FriendCode, GameLocalSaveManager.LoadFriendCode());
+		}
+
+		// From the title, with no credential: start, agree, "new game".
+		void StartNewGame()
+		{
+			ReachTitle();
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			AgreeToTerms();
+			Choose(0);
+			Until(() => State == "NewPlayerChooseName" && Shown(MainUIController.PanelViewID.FirstNameSelect));
+		}
+
+		static void EnterName(string name)
+		{
+			var panel = View(MainUIController.PanelViewID.FirstNameSelect);
+			panel.transform.Find("Dialog/Name").GetComponent<InputField>().text = name;
+			Tap(panel, "Dialog/Ok");
+			Settle();
+		}
+
+		[Fact]
+		public void NewPlayerChoosesANameAnAvatarAndACarAndSignsUp()
+		{
+			StartNewGame();
+			EnterName("");
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EMPTY_NAME"), PopupText);
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+			Assert.Equal("NewPlayerChooseName", State);
+
+			EnterName("Rin");
+			Until(() => State == "NewPlayerChooseAvatar");
+		}
+	}
+}

@@ -1,0 +1,228 @@
+// Issue #11: friends, teams' REST side and rankings, from the booted game against the server stand-in.
+// The game's player is "Me"; Bob and Carl are other players, who act on the server directly (their own clients).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class SocialTests : EngineTest
+	{
+		readonly GameRun game = new GameRun();
+		GameServer.Account me, bob, carl;
+
+		public override void Dispose() { base.Dispose(); game.Dispose(); }
+
+		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		// Another player, signed in on their own device with that session secret.
+		GameServer.Account Other(string name, string secret)
+		{
+			var p = game.Server.AddPlayer(name, "av_01", "pack_b");
+			lock (game.Server.Sessions) game.Server.Sessions[secret] = p.Id;
+			return p;
+		}
+
+		// Boots the game to its title page and signs Me in with the stored credential; Bob and Carl play elsewhere.
+		void Boot()
+		{
+			Assert.True(game.Boot());
+			Assert.True(GameRun.RunUntil(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title"));
+			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
+			bob = Other("Bob", "bob-secret");
+			carl = Other("Carl", "carl-secret");
+			game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Total = 4 };
+			game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Total = 9 };
+			GameLocalSaveManager.SetPlayerCredential(me.Id, me.Secret);
+			Assert.True(Await<bool>(done => PlayerAPIHandler.Login(done)));
+			Assert.Equal("Me", GameDataManager.PlayerDataManager.PlayerName);
+		}
+
+		// The player info and title bars, as the loading before the main page sets them up.
+		static void ShowMenuPair()
+		{
+			MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)UI.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
+			UI.SetMenuShortcut((MenuShortcut)UI.AddPanelView(MainUIController.PanelViewID.ShortcutMenu));
+			PlayerLoop.RunFrames(2);
+		}
+
+		string MySecret { get { return ServerCommManager.GetSessionSecret(); } }
+
+		// Another player's call, as their own client makes it.
+		Dictionary<string, object> As(string secret, string method, string path, string body = "")
+		{
+			var request = new GameServer.Request { Method = method, Path = path, Body = body };
+			request.Headers["Authorization"] = "TFTK " + secret + ":1";
+			if (body.Length > 0) request.Json = (Dictionary<string, object>)MiniJSON.Json.Deserialize(body);
+			var response = game.Server.Dispatch(request);
+			var text = System.Text.Encoding.UTF8.GetString(response.Body);
+			var value = MiniJSON.Json.Deserialize(text);
+			return value as Dictionary<string, object> ?? new Dictionary<string, object> { { "list", value } };
+		}
+
+		List<string> FriendNamesOf(string secret)
+		{
+			return ((List<object>)As(secret, "GET", "social/friends")["list"]).Select(f => (string)((Dictionary<string, object>)((Dictionary<string, object>)f)["profile"])["name"]).ToList();
+		}
+
+		// Waits for a callback's answer from the server.
+		static T Await<T>(Action<Action<T>> call)
+		{
+			bool done = false;
+			T answer = default(T);
+			call(a => { answer = a; done = true; });
+			Assert.True(GameRun.RunUntil(() => done), "No answer from the server");
+			return answer;
+		}
+
+		string TopPopupText()
+		{
+			GameRun.RunUntil(() => PopupController.IsShowingPopup);
+			PlayerLoop.RunFrames(5);
+			var popup = PopupController.GetCurrentTopPupup();
+			return string.Join("|", popup.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text));
+		}
+
+		static List<FriendInfoCell> Cells(SocialFriendPanel panel)
+		{
+			return panel.GetComponentsInChildren<FriendInfoCell>(true).Where(c => c.gameObject.activeSelf).ToList();
+		}
+
+		[Fact]
+		public void TheFriendPageShowsTheFriendsFromTheServer()
+		{
+			Boot();
+			ShowMenuPair();
+			game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2));
+			As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + carl.FriendCode + "\"}");
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("FRIEND"); // the main page's social button sends it once its page has left
+			SocialFriendPanel panel = null;
+			Assert.True(GameRun.RunUntil(() => (panel = (SocialFriendPanel)ui.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady));
+			PlayerLoop.RunFrames(5);
+			Assert.Equal("Friends", ui.UIFsm.ActiveStateName);
+			Assert.Equal(new[] { "Carl", "Bob" }, Cells(panel).Select(c => c.PlayerName));
+			Assert.Equal("1/11", panel.transform.Find("Body/FriendCount").GetComponent<UnityEngine.UI.Text>().text);
+		}
+
+		[Fact]
+		public void FriendsAreFoundAskedAcceptedAndRemovedOnBothLists()
+		{
+			Boot();
+			var social = GameDataManager.SocialManager;
+			var found = Await<Dictionary<string, object>>(done => social.SearchPlayerByFriendCode(bob.FriendCode, (ok, data) => done(data)));
+			Assert.Equal("Bob", found["name"]);
+
+			Assert.True(Await<bool>(done => social.UpdateFirendList(done)));
+			Assert.True(Await<bool>(done => social.SendFriendRequest(bob.FriendCode, done)));
+			Assert.True(social.IsRequestSent(bob.FriendCode));
+			var bobsRequests = (List<object>)As("bob-secret", "GET", "social/requests")["received"];
+			var fromMe = (Dictionary<string, object>)bobsRequests.Single();
+			Assert.Equal("Me", ((Dictionary<string, object>)fromMe["profile"])["name"]);
+
+			// Bob accepts; Carl asks Me, and Me accepts through the game
+			As("bob-secret", "POST", "social/requests/" + fromMe["requestId"]);
+			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			Assert.True(Await<bool>(done => social.GetFriendRequests(done)));
+			Assert.True(social.IsRequestReceived(carl.FriendCode));
+			Assert.True(Await<bool>(done => social.AcceptFriendRequest(carl.FriendCode, done)));
+			Assert.True(Await<bool>(done => social.GetFriendList(done)));
+			Assert.Equal(new[] { bob.FriendCode, carl.FriendCode }, social.FriendList.Keys.OrderBy(k => k));
+			Assert.Equal(((Dictionary<string, object>)game.Server.PlayerStates[bob.Id]["info"])["carId"], ((Dictionary<string, object>)((Dictionary<string, object>)social.GetFriendData(bob.FriendCode)["profile"])["car"])["carId"]);
+			Assert.Equal(new[] { "Me" }, FriendNamesOf("bob-secret"));
+			Assert.Equal(new[] { "Me" }, FriendNamesOf("carl-secret"));
+
+			Assert.True(Await<bool>(done => social.RemoveFriend(bob.FriendCode, string.Empty, done)));
+			Assert.False(social.HasFriendData(bob.FriendCode));
+			Assert.Empty(FriendNamesOf("bob-secret"));
+			Assert.True(Await<bool>(done => social.GetFriendList(done)));
+			Assert.Equal(new[] { carl.FriendCode }, social.FriendList.Keys);
+		}
+
+		[Fact]
+		public void AnUnknownCodeAndAFullFriendListGetTheirMessages()
+		{
+			Boot(); // a new player is level 1: 11 friends at most
+			var social = GameDataManager.SocialManager;
+			Assert.True(Await<bool>(done => social.UpdateFirendList(done)));
+			var unknown = As(MySecret, "GET", "players/NOBODY");
+			Assert.Equal("SRVERR_IDNOTFOUND", unknown["error"]);
+			bool? searched = null;
+			social.SearchPlayerByFriendCode("NOBODY", (ok, data) => searched = ok);
+			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
+
+			PopupController.RemoveAllPopup();
+			var codes = new List<string>();
+			for (int i = 0; i < 11; i++)
+			{
+				var other = Other("Friend " + i, "s" + i);
+				codes.Add(other.FriendCode);
+				As("s" + i, "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			}
+			Assert.True(Await<bool>(done => social.GetFriendRequests(done)));
+			foreach (var code in codes)
+				Assert.True(Await<bool>(done => social.AcceptFriendRequest(code, done)));
+			var full = As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + bob.FriendCode + "\"}");
+			Assert.Equal("SRVERR_FRIENDLIMIT", full["error"]);
+			social.SendFriendRequest(bob.FriendCode, ok => { });
+			Assert.Contains("SEND_REQUESTS_FAIL", TopPopupText());
+		}
+
+		// SocialManager's rules for where a player stands with the player: self, friend, pending (they asked), sent
+		// (the player asked) or a stranger; and which call a tap on "add" or "remove" makes in each case.
+		[Fact]
+		public void SocialManagerSortsPlayersByTheirFriendState()
+		{
+			Boot();
+			var social = GameDataManager.SocialManager;
+			var dave = Other("Dave", "dave-secret");
+			As("bob-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			As(MySecret, "POST", "social/requests/" + ((Dictionary<string, object>)((List<object>)As(MySecret, "GET", "social/requests")["received"]).Last())["requestId"]);
+			As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + dave.FriendCode + "\"}");
+
+			Assert.Equal(new[] { "Carl" }, FriendNamesOf(MySecret));
+			Func<string, string> mode = code => Await<string>(done => social.CheckFirendMode(code, done));
+			Assert.Equal("SELF", mode(me.FriendCode));
+			Assert.Equal("SELF", mode(""));
+			Assert.Equal("FRIEND", mode(carl.FriendCode));
+			Assert.Equal("PENDING", mode(bob.FriendCode));
+			Assert.Equal("SENT", mode(dave.FriendCode));
+			Assert.Equal("PLAYER", mode("NOBODY"));
+
+			// random players leave out the player, friends and both kinds of request
+			var eve = Other("Eve", "eve-secret");
+			social.DeserializeRandomPlayerList(new List<object> { me.FriendCode, carl.FriendCode, bob.FriendCode, dave.FriendCode, eve.FriendCode }
+				.Select(c => (object)new Dictionary<string, object> { { "friendCode", c } }).ToList());
+			Assert.Equal(new[] { eve.FriendCode }, social.RandomPlayerList.Keys);
+
+			// "add" accepts a pending request; "remove" withdraws a sent one
+			Assert.True(Await<bool>(done => social.SendRequestOrAcceptFriend(bob.FriendCode, done)));
+			Assert.True(Await<bool>(done => social.GetFriendList(done))); // the list is kept for 20 s; the friend page fetches it anew
+			Assert.Equal("FRIEND", mode(bob.FriendCode));
+			Assert.True(Await<bool>(done => social.RejectRequesOrRemoveFriend(dave.FriendCode, done)));
+			Assert.Empty((List<object>)As("dave-secret", "GET", "social/requests")["received"]);
+			Assert.Equal("PLAYER", mode(dave.FriendCode));
+		}
+
+		[Fact]
+		public void TheLeaderboardRanksPlayersByTheirPoints()
+		{
+			Boot();
+			var board = Await<List<object>>(done => GameDataManager.PvpDataManager.GetLeaderboard("PVP01", (ok, list) => done(list)));
+			var rows = board.Select(r => new PlayerData((Dictionary<string, object>)r)).ToList();
+			Assert.Equal(new[] { "Bob", "Me" }, rows.Select(r => r.Name));
+			Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Rank));
+			Assert.Equal(120, rows[1].RankingPoint);
+
+			var cell = new GameObject("RankCell").AddComponent<RankCell>();
+			foreach (var field in new[] { "nameText", "levelText", "rankingPointText" })
+				typeof(RankCell).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cell, new GameObject(field).AddComponent<UnityEngine.UI.Text>());
+			cell.AcceptSetData(rows[0]);
+			Assert.Equal("300", ((UnityEngine.UI.Text)typeof(RankCell).GetField("rankingPointText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell)).text);
+		}
+	}
+}
