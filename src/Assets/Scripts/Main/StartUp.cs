@@ -23,6 +23,8 @@ public class StartUp : MonoBehaviour {
                     var options = GameLocalSaveManager.GetOptionData();
                     AudioManager.SetBGMVolume(System.Convert.ToSingle(options["BGMVolume"]));
                     AudioManager.SetSFXVolume(System.Convert.ToSingle(options["SFXVolume"]));
+                    // The race's world: RaceManager with its track builder, cameras and environment holder.
+                    Instantiate(Resources.Load<GameObject>("Prefabs/Race/Race"));
                 }
             },
             step => Debug.Log("Loading " + step)));
