@@ -10,7 +10,8 @@ using System.Linq;
 
 namespace GameServer
 {
-	public sealed class Player
+	// A signed-up player: an account of the server.
+	public class Account
 	{
 		public string Id, Secret, FriendCode, FacebookId;
 		// The game state, in the garage's PlayerStates, and its parts in the game's keys.
@@ -31,11 +32,16 @@ namespace GameServer
 		public DateTime LastPlayDay = DateTime.UtcNow.Date;
 	}
 
+	// The name the economy routes give an account.
+	public sealed class Player : Account { }
+
 	public partial class Server
 	{
 		const string TimeFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
+		// The accounts by player id, under both names the routes use.
 		public readonly Dictionary<string, Player> Players = new Dictionary<string, Player>();
+		public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
 		int nextAccountNumber = 100001, nextMessageNumber = 1;
 		readonly Random random = new Random();
 
@@ -80,6 +86,7 @@ namespace GameServer
 				var level = ((Dictionary<string, object>)playerTable["PlayerLevel"])[LevelOfExp(Convert.ToInt32(player.Info["exp"])).ToString()];
 				((Dictionary<string, object>)player.Stamina["Stamina"])["max"] = Convert.ToInt32(((Dictionary<string, object>)level)["stamina"]);
 				Players[player.Id] = player;
+				Accounts[player.Id] = player;
 				return player;
 			}
 		}
