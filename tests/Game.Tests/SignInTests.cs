@@ -89,6 +89,13 @@ namespace Game.Tests
 			Assert.Equal("Kai", GameDataManager.PlayerDataManager.PlayerName);
 			Assert.Equal(player.FriendCode, GameLocalSaveManager.LoadFriendCode());
 			Assert.Equal(player.Id, ServerCommManager.GetSessionSecret() == "" ? null : run.Server.Sessions[ServerCommManager.GetSessionSecret()]);
+
+			// the pre-main loading starts from the player's data: the page machine's variables
+			var variables = UI.UIFsm.FsmVariables;
+			Assert.Equal("Kai", variables.StringVariables.First(v => v.Name == "playerName").Value);
+			Assert.Equal("av_02", variables.StringVariables.First(v => v.Name == "avatarId").Value);
+			Assert.Equal(System.Convert.ToInt32(player.Info["coins"]), variables.IntVariables.First(v => v.Name == "playerCoins").Value);
+			Assert.Equal(System.Convert.ToInt32(player.Info["gems"]), variables.IntVariables.First(v => v.Name == "playerGems").Value);
 		}
 
 		// The account code: player id and the 10-character secret, typed in the login popup.
