@@ -1,7 +1,9 @@
 #!/usr/bin/env python3
 # Writes bundles/resData: the car parts' resource table that ResourcesManager reads (PartsResData: for each part of
 # PartsData, its mesh, material and texture names and its colour; for each body, its stickers) and the sprite table
-# (SpriteResData, an empty object: ResourcesManager reads nothing from it). Run it after changing PartsData.
+# (SpriteResData, an empty object: ResourcesManager reads nothing from it); and bundles/avataricon, the avatars'
+# icons (one SpriteDataList asset: AvatarData's ids and blank sprites), which LoadAvatarIcon installs for GetIcon.
+# Both ship in the built-in assets. Run it after changing PartsData or AvatarData.
 import json, os
 here = os.path.dirname(os.path.abspath(__file__))
 parts = json.load(open(os.path.join(here, "bundles", "gameData", "PartsData.json"), encoding="utf-8-sig"))
@@ -17,3 +19,10 @@ with open(os.path.join(out, "PartsResData.txt"), "w", encoding="utf-8", newline=
     f.write(json.dumps({"parts": res, "stickers": stickers}, indent=1) + "\n")
 with open(os.path.join(out, "SpriteResData.txt"), "w", encoding="utf-8", newline="\n") as f:
     f.write("{}\n")
+
+avatars = json.load(open(os.path.join(here, "bundles", "gameData", "AvatarData.json"), encoding="utf-8-sig"))
+icons = os.path.join(here, "bundles", "avataricon")
+os.makedirs(icons, exist_ok=True)
+keys = list(avatars.keys())
+with open(os.path.join(icons, "avataricon.asset"), "w", encoding="utf-8", newline="\n") as f:
+    f.write(json.dumps({"type": "SpriteDataList", "fields": {"keys": keys, "sprites": [{"sprite": k} for k in keys]}}, indent=1) + "\n")
