@@ -26,7 +26,7 @@ namespace Game.Tests
 		static void Tap(Component c, string path) { Tap(c.transform.Find(path).GetComponent<Button>()); }
 		static PopupPanel Popup { get { return PopupController.GetCurrentTopPupup(); } }
 		static string PopupText { get { return Popup.transform.Find("Text").GetComponent<Text>().text; } }
-		// Runs until the condition holds; else fails with the state and the last lines the game logged.
+		// Runs until the condition holds; else fails with the page state and the exceptions the game logged.
 		void Until(System.Func<bool> condition)
 		{
 			if (GameRun.RunUntil(condition)) return;
