@@ -149,5 +149,23 @@ namespace Game.Tests
 			Assert.True(music.isPlaying);
 			Assert.Equal(0.3f, music.volume, 3);
 		}
+
+		[Fact]
+		public void TheDebugConsoleKeepsTheLogAndTheDictionaries()
+		{
+			using var run = new GameRun();
+			Assert.True(run.Boot());
+			PlayerLoop.RunFrames(5);
+
+			// the localiser logs the language it loads; the log window shows the newest line first
+			var console = TwitchyDebug.Instance;
+			var logWindow = typeof(TwitchyDebug).GetField("debugText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			Assert.Contains("GetLanguageCSV:EN", (string)logWindow.GetValue(console));
+			TwitchyDebug.Log("after boot");
+			Assert.StartsWith("<color=#FFFFFF>after boot</color>", (string)logWindow.GetValue(console));
+
+			TwitchyDebug.UpdateDictionary("GetGashaponInfo", new Dictionary<string, object> { { "packageId", "draw_1" } });
+			Assert.Equal("draw_1", console.GetComponent<DictionaryDisplayer>().DictionaryCollection["GetGashaponInfo"]["packageId"]);
+		}
 	}
 }

@@ -1,13 +1,14 @@
 using UnityEngine;
 public class StartUp : MonoBehaviour {
     void Start () {
-        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, the tutorial.
+        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, the tutorial, the debug console.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
         new GameObject("NotificationManager").AddComponent<NotificationManager>();
         new GameObject("FacebookManager").AddComponent<FacebookManager>();
         Instantiate(Resources.Load<GameObject>("Prefabs/TutorialController"));
+        Instantiate(Resources.Load<GameObject>("Prefabs/TwitchyDebug"));
         GameManager.InstantiateGameManager();
         Instantiate(Resources.Load<GameObject>("GameDataManager"));
         DLCManager.AddErrorCallback((task, error) => Debug.Log("DLC failed: " + error));
