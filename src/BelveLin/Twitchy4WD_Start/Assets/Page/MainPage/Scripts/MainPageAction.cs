@@ -463,6 +463,10 @@ public class MainPageAction : TwitchyAction
 				GameDataManager.PlayerDataManager.CheckAndRedeemRewardMail();
 			}
 		}
+		else
+		{
+			TutorialController.Instance.StartTutorial();
+		}
 	}
 
 	private void handleOnClickBackButton()
