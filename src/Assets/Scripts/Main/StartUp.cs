@@ -7,6 +7,7 @@ public class StartUp : MonoBehaviour {
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
         new GameObject("NotificationManager").AddComponent<NotificationManager>();
         new GameObject("FacebookManager").AddComponent<FacebookManager>();
+        new GameObject("VirtualStoreManager").AddComponent<VirtualStoreManager>();
         Instantiate(Resources.Load<GameObject>("Prefabs/TutorialController"));
         Instantiate(Resources.Load<GameObject>("Prefabs/TwitchyDebug"));
         GameManager.InstantiateGameManager();
@@ -17,6 +18,7 @@ public class StartUp : MonoBehaviour {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
                 if (success) {
                     Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+                    Instantiate(Resources.Load<GameObject>("Prefabs/CarRoom"));
                     // the sound at the volumes the option page saved
                     var options = GameLocalSaveManager.GetOptionData();
                     AudioManager.SetBGMVolume(System.Convert.ToSingle(options["BGMVolume"]));
