@@ -1,8 +1,9 @@
 // The SDK services (#12): the Aether SDK and its services, ads, analytics, notifications, options, audio, tutorial, debug.
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using AetherAndroid;
+using Twitchy.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -166,6 +167,25 @@ namespace Game.Tests
 
 			TwitchyDebug.UpdateDictionary("GetGashaponInfo", new Dictionary<string, object> { { "packageId", "draw_1" } });
 			Assert.Equal("draw_1", console.GetComponent<DictionaryDisplayer>().DictionaryCollection["GetGashaponInfo"]["packageId"]);
+		}
+
+		[Fact]
+		public void NotificationsWaitWhileTheGameIsAwayAndGoWhenItComesBack()
+		{
+			using var run = new GameRun();
+			Assert.True(run.Boot());
+			// the debug page's function test switches the locked functions on (LOCAL_NOTIF among them)
+			GameDataManager.SystemSettingManager.FunctionTest = true;
+			GameDataManager.SystemSettingManager.TestValue = true;
+			var data = UnityEngine.Object.FindObjectOfType<GameDataManager>().gameObject;
+
+			data.SendMessage("OnApplicationPause", true);
+			var comeBack = Assert.Single(TwitchyNotification.NotificationPlugin.Pending, n => n.Number == 4);
+			Assert.Equal(172800, comeBack.SecondsFromNow);
+			Assert.Equal(TwitchyDynamicLocalizer.Get("NOTIF_BACK_TO_MINI"), comeBack.Message);
+
+			data.SendMessage("OnApplicationPause", false);
+			Assert.Empty(TwitchyNotification.NotificationPlugin.Pending);
 		}
 	}
 }
