@@ -388,5 +388,52 @@ namespace Game.Tests
 			PlayerLoop.Frame();
 			Assert.Equal(new[] { "test3.mp4" }, Handheld.playedMovies);
 		}
+	
+
+		[Fact]
+		public void AStoryRaceCostsStaminaAndAWinPaysTheStagesRewards()
+		{
+			using (var game = new GameRun())
+			{
+				// A player of the server's, signed in by the stored credential as the title's start does.
+				Assert.True(game.Boot());
+				var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+				bool? signedIn = null;
+				PlayerAPIHandler.Login(ok => signedIn = ok);
+				Assert.True(PlayerLoop.RunUntil(() => signedIn != null) && signedIn == true);
+				// the player bar, as the main page's loading sets it
+				Assert.True(PlayerLoop.RunUntil(() => MainUIController.Instance != null && MainUIController.Instance.UIFsm != null));
+				MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
+				var player = GameDataManager.PlayerDataManager;
+				int stamina = player.GetStamina(StaminaType.Stamina), exp = player.TotalExp;
+
+				// a1s2 costs 3 stamina; the race starts on the server with its id.
+				string raceId = null;
+				RaceAPIHandler.StartStoryRace("a1s2", new Dictionary<string, object>(), (ok, id) => raceId = ok ? id : "");
+				Assert.True(PlayerLoop.RunUntil(() => raceId != null) && raceId != "");
+				Assert.Equal(stamina - 3, Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["Stamina"])["qty"]));
+
+				// Won with two stars: the stage's 40 exp and 200 coins, and its record.
+				Dictionary<string, object> result = null;
+				RaceAPIHandler.FinishStoryRace("a1s2", raceId, 2, new Dictionary<string, object> { { "stars", 2 } }, (ok, r) => result = r);
+				Assert.True(PlayerLoop.RunUntil(() => result != null));
+				Assert.Equal(exp + 40, player.TotalExp);
+				Assert.Equal(2, player.GetStageRank("a1s2"));
+				Assert.Equal("STORY", result["mode"]);
+				Assert.Equal(2, ((List<object>)result["rewards"]).Count);
+				Assert.Equal(2, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)account.Progress["a1"])["a1s2"])["rank"]));
+
+				// Too little stamina left: the server refuses the race and the game shows the error.
+				var ticket = (Dictionary<string, object>)((Dictionary<string, object>)game.Server.PlayerStates[account.Id]["stamina"])["Stamina"];
+				ticket["qty"] = 2;
+				bool? started = null;
+				RaceAPIHandler.StartStoryRace("a1s2", new Dictionary<string, object>(), (ok, id) => started = ok);
+				Assert.True(PlayerLoop.RunUntil(() => game.Server.Log.Any(l => l.Contains("race/story") && l.Contains("400"))));
+				PlayerLoop.RunFrames(5);
+				Assert.Null(started);
+				Assert.Equal(2, Convert.ToInt32(ticket["qty"]));
+			}
+		}
 	}
 }
