@@ -391,7 +391,7 @@ namespace Game.Tests
 	
 
 		[Fact]
-		public void AStoryRaceCostsStaminaAndAWinPaysTheStagesRewards()
+		public void StoryAndEventRacesCostTheirTicketsAndAWinPaysTheStagesRewards()
 		{
 			using (var game = new GameRun())
 			{
@@ -423,6 +423,18 @@ namespace Game.Tests
 				Assert.Equal("STORY", result["mode"]);
 				Assert.Equal(2, ((List<object>)result["rewards"]).Count);
 				Assert.Equal(2, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)account.Progress["a1"])["a1s2"])["rank"]));
+
+				// An event race costs an event key and pays its stage's rewards the same way.
+				int keys = Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["EventKey"])["qty"]);
+				string eventRaceId = null;
+				RaceAPIHandler.StartActivityRace("e1", "e1s1", 1, new Dictionary<string, object>(), (ok, id) => eventRaceId = ok ? id : "");
+				Assert.True(PlayerLoop.RunUntil(() => eventRaceId != null) && eventRaceId != "");
+				Assert.Equal(keys - 1, Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["EventKey"])["qty"]));
+				result = null;
+				RaceAPIHandler.FinishActivityRace("e1", "e1s1", eventRaceId, 1, new Dictionary<string, object>(), (ok, r) => result = r);
+				Assert.True(PlayerLoop.RunUntil(() => result != null));
+				Assert.Equal(exp + 40 + 30, player.TotalExp);
+				Assert.Equal("ACTIVITY", result["mode"]);
 
 				// Too little stamina left: the server refuses the race and the game shows the error.
 				var ticket = (Dictionary<string, object>)((Dictionary<string, object>)game.Server.PlayerStates[account.Id]["stamina"])["Stamina"];
