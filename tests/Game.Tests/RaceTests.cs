@@ -314,6 +314,17 @@ namespace Game.Tests
 			Assert.Equal(new Vector2(300f, 0f), hud.transform.Find("Top/Progress/Car0").GetComponent<RectTransform>().anchoredPosition);
 			Assert.Equal("001234" + "065432" + "000000" + "2" + "2" + "050" + "025" + "000" + "060" + "3" + "006540" + "000000" + "000000", hud.GetDataString());
 
+			// The time-attack result: the time counts up to the race's, a new best record shows, then ok leaves.
+			bool left = false;
+			hud.ShowTaResultBox(true, 65432, () => left = true);
+			Transform result = hud.transform.Find("Result");
+			Assert.True(result.Find("TimeAttack").gameObject.activeSelf && result.Find("Skip").gameObject.activeSelf);
+			Assert.True(PlayerLoop.RunUntil(() => result.Find("Ok").gameObject.activeSelf, 600));
+			Assert.Equal("01:05.432", result.Find("TimeAttack/Time/Value").GetComponent<Text>().text);
+			Assert.Equal("01:05.432", result.Find("TimeAttack/BestTime/Value").GetComponent<Text>().text);
+			result.Find("Ok").GetComponent<Button>().onClick.Invoke();
+			Assert.True(left);
+
 			// The pause button asks the race's page to pause, telling it whether the race is paused now.
 			var asked = new List<bool>();
 			hud.OnPaused = paused => asked.Add(paused);
