@@ -1,7 +1,7 @@
 using UnityEngine;
 public class StartUp : MonoBehaviour {
     void Start () {
-        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, billing (Unity IAP), the tutorial.
+        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, billing (Unity IAP), the tutorial, the debug console.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
@@ -9,6 +9,7 @@ public class StartUp : MonoBehaviour {
         new GameObject("FacebookManager").AddComponent<FacebookManager>();
         new GameObject("VirtualStoreManager").AddComponent<VirtualStoreManager>();
         Instantiate(Resources.Load<GameObject>("Prefabs/TutorialController"));
+        Instantiate(Resources.Load<GameObject>("Prefabs/TwitchyDebug"));
         GameManager.InstantiateGameManager();
         Instantiate(Resources.Load<GameObject>("GameDataManager"));
         DLCManager.AddErrorCallback((task, error) => Debug.Log("DLC failed: " + error));
