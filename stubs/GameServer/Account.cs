@@ -63,6 +63,7 @@ namespace GameServer
 		}
 
 		Player Caller(Request request) { return Players[request.PlayerId]; }
+		Account CallerAccount(Request request) { return Accounts[request.PlayerId]; }
 		Dictionary<string, object> CallerState(Request request) { return PlayerStates[request.PlayerId]; }
 
 		// A table of the shipped game data (bundles/gameData/<file>).
