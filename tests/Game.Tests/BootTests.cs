@@ -50,7 +50,7 @@ namespace Game.Tests
 			var parts = Path.Combine(altered, "bundles", "gameData", "PartsData.json");
 			File.WriteAllText(parts, File.ReadAllText(parts).Replace("\"rpm\": 12000", "\"rpm\": 99000"));
 			using (var tampered = new GameServer.Server(altered))
-				foreach (var bundle in new[] { "gameData", "stageData", "localization" })
+				foreach (var bundle in tampered.DlcVersions.Keys)
 				{
 					File.WriteAllBytes(Path.Combine(game.DataPath, bundle + ".unity3d"), tampered.BuildBundle(bundle));
 					GameLocalSaveManager.AddUpdateHistory(bundle, 1);
