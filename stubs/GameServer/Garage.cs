@@ -278,7 +278,7 @@ namespace GameServer
 		}
 
 		// ?action=sell: the parts' sale prices go to the player's coins; ?action=decomp: each part gives its
-		// decomposition material, one a level. A part on a car or locked is refused. The body is a list of item ids.
+		// decomposition materials (decomp_mat1 to 4), one of each a level. A part on a car or locked is refused. The body is a list of item ids.
 		[Route("POST", "player/parts")]
 		Response SellOrDecomposeParts(Request req)
 		{
@@ -296,11 +296,14 @@ namespace GameServer
 			{
 				var row = PartRow((string)part["partId"]);
 				if (action == "sell") AddCoins(state, Convert.ToInt32(row["sell"]));
-				else if (row.ContainsKey("decomp_mat1"))
-				{
-					AddQuantity((List<object>)state["materials"], "matId", (string)row["decomp_mat1"], PartLevel(part));
-					AddQuantity(gained, "matId", (string)row["decomp_mat1"], PartLevel(part));
-				}
+				else
+					for (int i = 1; i <= 4; i++)
+					{
+						var matId = row.TryGetValue("decomp_mat" + i, out var m) ? m as string : null;
+						if (string.IsNullOrEmpty(matId)) continue;
+						AddQuantity((List<object>)state["materials"], "matId", matId, PartLevel(part));
+						AddQuantity(gained, "matId", matId, PartLevel(part));
+					}
 				Parts(state).Remove(part);
 			}
 			return action == "sell" ? Response.Json(Info(state)) : Response.Json(gained);
