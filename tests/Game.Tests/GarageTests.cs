@@ -213,6 +213,38 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CarManagerBuildsThePlayersCarFromItsParts()
+		{
+			SignIn("pack_a");
+			// The resources as the boot loads them (the parts' resource table; the meshes, textures and mount points installed).
+			if (!ResourcesManager.IsInitialized)
+			{
+				bool? ready = null;
+				ResourcesManager.Initialize(ok => ready = ok);
+				Assert.True(Wait(() => ready != null) && ready == true);
+			}
+			var car = CarRoomController.Instance.CreateModelCar();
+			string built = null;
+			CarManager.SetupPlayerCar(car, Player.MainCarId, name => built = name);
+			Assert.True(Wait(() => built != null));
+
+			Assert.Equal("Blue Comet", built);
+			var parts = MainCar();
+			foreach (var id in new[] { PartsID.Body, PartsID.Chassis, PartsID.Motor, PartsID.Gearset, PartsID.FLWheel, PartsID.BRWheel, PartsID.FLTire, PartsID.BRTire,
+				PartsID.FrontStay, PartsID.MidStay, PartsID.FLRoller, PartsID.FRRoller, PartsID.MLRoller, PartsID.MRRoller })
+				Assert.True(car.IsPartsMounted(id), id + " is mounted");
+			Assert.Equal("sh_001", car.GetPart(PartsID.Body).PartsMesh.name);
+			Assert.Equal("m_001", car.GetPart(PartsID.Motor).PartsMesh.name);
+			// The start car's chassis has no rear bumper: its rear stay and rear rollers stay off.
+			Assert.False(car.IsPartsMounted(PartsID.RearStay) || car.IsPartsMounted(PartsID.RLRoller));
+			// Wheels sit where the chassis places them; the front rollers where the front stay does.
+			Assert.Equal(new Vector3(-0.04f, 0f, 0.05f), car.GetPart(PartsID.FLWheel).CacheTransform.localPosition);
+			Assert.True(Vector3.Distance(new Vector3(0.05f, 0f, 0.09f), car.GetPart(PartsID.FRRoller).CacheTransform.localPosition) < 1e-5f);
+			Assert.Equal(Color.red, car.GetPart(PartsID.Body).GetComponent<MeshRenderer>().materials[0].color);
+			Assert.Equal(parts["body"], Player.GetRaceCarData(Player.MainCarId).partsDict[EditablePartTypeEnum.body].id);
+		}
+
+		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
