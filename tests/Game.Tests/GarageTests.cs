@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -45,6 +46,15 @@ namespace Game.Tests
 			MainUIController.MenuPair.SetPlayerInfo(bar);
 			PlayerLoop.RunFrames(2);
 			return bar;
+		}
+
+		// The resources as the boot loads them (icons, the parts' resource table, meshes and mount points).
+		static void LoadResources()
+		{
+			if (ResourcesManager.IsInitialized) return;
+			bool? ready = null;
+			ResourcesManager.Initialize(ok => ready = ok);
+			Assert.True(Wait(() => ready != null) && ready == true);
 		}
 
 		static string ItemOf(string partId) { return Player.GetPartsList().First(id => Player.GetPartsData(id).partsId == partId); }
@@ -216,13 +226,7 @@ namespace Game.Tests
 		public void CarManagerBuildsThePlayersCarFromItsParts()
 		{
 			SignIn("pack_a");
-			// The resources as the boot loads them (the parts' resource table; the meshes, textures and mount points installed).
-			if (!ResourcesManager.IsInitialized)
-			{
-				bool? ready = null;
-				ResourcesManager.Initialize(ok => ready = ok);
-				Assert.True(Wait(() => ready != null) && ready == true);
-			}
+			LoadResources();
 			var car = CarRoomController.Instance.CreateModelCar();
 			string built = null;
 			CarManager.SetupPlayerCar(car, Player.MainCarId, name => built = name);
@@ -242,6 +246,40 @@ namespace Game.Tests
 			Assert.True(Vector3.Distance(new Vector3(0.05f, 0f, 0.09f), car.GetPart(PartsID.FRRoller).CacheTransform.localPosition) < 1e-5f);
 			Assert.Equal(Color.red, car.GetPart(PartsID.Body).GetComponent<MeshRenderer>().materials[0].color);
 			Assert.Equal(parts["body"], Player.GetRaceCarData(Player.MainCarId).partsDict[EditablePartTypeEnum.body].id);
+		}
+
+		static T Shown<T>(MainUIController.PanelViewID id) where T : UIPanelView
+		{
+			T view = null;
+			Assert.True(Wait(() => (view = MainUIController.Instance.GetPanelView(id) as T) != null && view.IsPanelShown), id + " shows");
+			PlayerLoop.RunFrames(5);
+			return view;
+		}
+
+		static List<PartItemCell> Cells(UIPanelView view) { return view.GetComponentsInChildren<PartItemCell>(true).Where(c => c.gameObject.activeSelf).ToList(); }
+
+		[Fact]
+		public void InventoryListsThePartsMaterialsAndFragmentsAndMakesAPartFromFragments()
+		{
+			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 4); srv.GiveFragments(p, "m_002", 25); srv.GiveFragments(p, "sh_003", 5); }, "m_002", "rr_002");
+			LoadResources();
+			StartUI();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("INVENTORY");
+			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			Assert.Equal("InventoryParts", ui.UIFsm.ActiveStateName);
+			Assert.Equal(Player.GetPartsList().Count, Cells(parts).Count);
+
+			var group = Shown<InventoryGroupPanel>(MainUIController.PanelViewID.InventoryGroup);
+			void Tab(string name) { group.transform.Find("Body/Tabs/" + name).GetComponent<Button>().onClick.Invoke(); }
+			Tab("Material");
+			var materials = Shown<InventoryMaterialPanel>(MainUIController.PanelViewID.InventoryMaterial);
+			Assert.Equal("InventoryMaterial", ui.UIFsm.ActiveStateName);
+			Assert.Equal(new[] { "5", "4" }, Cells(materials).Select(c => c.Text));
+
+			Tab("Fragment");
+			var fragments = Shown<InventoryFragmentPanel>(MainUIController.PanelViewID.InventoryFragment);
+			Assert.Equal(new[] { "25/20", "<color=#ff0000>5</color>/30" }, Cells(fragments).Select(c => c.Text));
 		}
 
 		[Fact]
