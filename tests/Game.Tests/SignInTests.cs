@@ -89,13 +89,37 @@ namespace Game.Tests
 			Assert.Equal("Kai", GameDataManager.PlayerDataManager.PlayerName);
 			Assert.Equal(player.FriendCode, GameLocalSaveManager.LoadFriendCode());
 			Assert.Equal(player.Id, ServerCommManager.GetSessionSecret() == "" ? null : run.Server.Sessions[ServerCommManager.GetSessionSecret()]);
+		}
 
-			// the pre-main loading starts from the player's data: the page machine's variables
+		static string Text(Component c, string path) { return c.transform.Find(path).GetComponent<Text>().text; }
+
+		[Fact]
+		public void PreMainLoadingFillsThePlayerDataSetsUpTheCarLoadsEventsAndReachesTheMainPage()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_b");
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			int coins = System.Convert.ToInt32(player.Info["coins"]), gems = System.Convert.ToInt32(player.Info["gems"]);
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			Until(() => State == "PreMainLoading");
+
+			// the page machine's variables, from the player's data at sign-in
 			var variables = UI.UIFsm.FsmVariables;
 			Assert.Equal("Kai", variables.StringVariables.First(v => v.Name == "playerName").Value);
 			Assert.Equal("av_02", variables.StringVariables.First(v => v.Name == "avatarId").Value);
-			Assert.Equal(System.Convert.ToInt32(player.Info["coins"]), variables.IntVariables.First(v => v.Name == "playerCoins").Value);
-			Assert.Equal(System.Convert.ToInt32(player.Info["gems"]), variables.IntVariables.First(v => v.Name == "playerGems").Value);
+			Assert.Equal(coins, variables.IntVariables.First(v => v.Name == "playerCoins").Value);
+			Assert.Equal(gems, variables.IntVariables.First(v => v.Name == "playerGems").Value);
+
+			Until(() => State == "Main");
+			// the main car, the player info bar and the events
+			Assert.Equal("Red Arrow", CarRoomController.Instance.CustomModelCar.carName);
+			var infoBar = View(MainUIController.PanelViewID.PlayerInfo);
+			Assert.Equal("Kai", Text(infoBar, "Full/PlayerName"));
+			Assert.Contains(coins.ToString(), Text(infoBar, "Full/Coin"));
+			Assert.Contains("a1", GameDataManager.StageDataManager.GetCurrentEventIds());
+			Assert.Contains("GET /player/events 200", run.Server.Log);
+			Assert.True(GameDataManager.PlayerDataManager.HasDailyBonus());   // the day's bonus, waiting on the main page
 		}
 
 		// The account code: player id and the 10-character secret, typed in the login popup.
