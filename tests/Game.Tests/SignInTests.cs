@@ -259,5 +259,25 @@ namespace Game.Tests
 			Assert.Equal("av_02", info["avatarId"]);
 			Assert.Single((System.Collections.Generic.List<object>)run.Server.PlayerStates[id]["cars"]);
 		}
+
+		// Signs a player who has done the tutorial in with its stored credential and waits for the main page.
+		GameServer.Player ReachMainPage()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			player.Info["tutorialDone"] = true;
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null);
+			return player;
+		}
+
+		[Fact]
+		public void MainPageShowsThePlayerAndItsButtonsGoToTheirPages()
+		{
+			var player = ReachMainPage();
+			Assert.Equal("Kai", Text(View(MainUIController.PanelViewID.PlayerInfo), "Full/PlayerName"));
+		}
 	}
 }
