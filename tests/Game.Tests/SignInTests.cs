@@ -260,16 +260,20 @@ namespace Game.Tests
 			Assert.Single((System.Collections.Generic.List<object>)run.Server.PlayerStates[id]["cars"]);
 		}
 
-		// Signs a player who has done the tutorial in with its stored credential and waits for the main page.
+		// Signs a player who has done the tutorial and had the day's bonus in with its stored credential and waits for
+		// the main page.
 		GameServer.Player ReachMainPage()
 		{
 			ReachTitle();
 			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
 			player.Info["tutorialDone"] = true;
+			player.RedeemedDays = player.BonusDays;   // and has had the day's bonus
 			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
 			TapPanel(MainUIController.PanelViewID.Title, 0);
-			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null);
+			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null
+				&& !View(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation);
+			Settle();
 			return player;
 		}
 
@@ -277,7 +281,21 @@ namespace Game.Tests
 		public void MainPageShowsThePlayerAndItsButtonsGoToTheirPages()
 		{
 			var player = ReachMainPage();
-			Assert.Equal("Kai", Text(View(MainUIController.PanelViewID.PlayerInfo), "Full/PlayerName"));
+			var infoBar = View(MainUIController.PanelViewID.PlayerInfo);
+			Assert.Equal("Kai", Text(infoBar, "Full/PlayerName"));
+			Assert.Contains("3000", Text(infoBar, "Full/Coin"));
+			Assert.True(CarRoomController.Instance.CustomModelCarUIInterface.gameObject.activeSelf);   // the player's car
+
+			while (PopupController.IsShowingPopup && Popup is MessagePopup) { Tap(Popup, "Buttons/Ok"); Settle(); }   // the home screen ad's message
+			TapPanel(MainUIController.PanelViewID.Main, 4);   // the options
+			Until(() => State == "Option" && Shown(MainUIController.PanelViewID.Option) && !View(MainUIController.PanelViewID.Option).IsPlayingEnterPanelAnimation);
+			Settle();
+			TapPanel(MainUIController.PanelViewID.ShortcutMenu, (int)MenuShortcut.MenuBtnIdx.MAIN_PAGE);   // the menu's way home
+			Settle();
+			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && !View(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation);
+
+			((MainPanelView)View(MainUIController.PanelViewID.Main)).onCarTapped();   // a tap on the car: the garage
+			Until(() => State == "CarSelect");
 		}
 	}
 }
