@@ -179,9 +179,9 @@ namespace Game.Tests
 			Assert.Same(shared, View(MainUIController.PanelViewID.Loader));
 
 			// out of the group, the shared page leaves with the action's own
-			loading.Leave("MAIN_PAGE");
+			loading.Leave("RESTART");
 			PlayerLoop.RunFrames(30);
-			Assert.Equal("Main", ui.UIFsm.ActiveStateName);
+			Assert.Equal("Title", ui.UIFsm.ActiveStateName);
 			Assert.Null(View(MainUIController.PanelViewID.Loading));
 			Assert.Null(View(MainUIController.PanelViewID.Loader));
 		}

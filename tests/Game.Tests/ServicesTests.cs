@@ -24,15 +24,23 @@ namespace Game.Tests
 			GameLocalSaveManager.SaveOptionData();
 		}
 
-		// Boots the game, goes to the main page and opens the option page from it.
+		// Boots the game, signs a player in from the title to the main page and opens the option page from it.
 		static UIPanelView OpenOptions(GameRun run)
 		{
 			Assert.True(run.Boot(), "the game data loads");
 			var ui = MainUIController.Instance;
 			ui.TutorialDone = true;
-			ui.ReturnToMainPage();
-			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName == "Main"));
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			player.Info["tutorialDone"] = true;
+			player.RedeemedDays = player.BonusDays;
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.Title) != null && ui.GetPanelView(MainUIController.PanelViewID.Title).IsPanelShown));
+			ui.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.Main) != null && ui.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown
+				&& !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunFrames(30);
+			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
 			ui.MoveToAction("OPTION");
 			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.Option) != null && ui.GetPanelView(MainUIController.PanelViewID.Option).IsPanelShown));
 			return ui.GetPanelView(MainUIController.PanelViewID.Option);
