@@ -297,5 +297,33 @@ namespace Game.Tests
 			((MainPanelView)View(MainUIController.PanelViewID.Main)).onCarTapped();   // a tap on the car: the garage
 			Until(() => State == "CarSelect");
 		}
+
+		[Fact]
+		public void NewsPageOpensWithThePlayersMailAndCloses()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			player.Info["tutorialDone"] = true;
+			player.RedeemedDays = player.BonusDays;
+			run.Server.MailTo(player, "message", new System.Collections.Generic.Dictionary<string, object> { { "title", "WELCOME" } }, System.TimeSpan.FromDays(7));
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null
+				&& !View(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation);
+			Settle();
+			while (PopupController.IsShowingPopup && Popup is MessagePopup) { Tap(Popup, "Buttons/Ok"); Settle(); }
+
+			TapPanel(MainUIController.PanelViewID.Main, 0);   // the news
+			Until(() => Shown(MainUIController.PanelViewID.News) && View(MainUIController.PanelViewID.Loader) == null);
+			var news = View(MainUIController.PanelViewID.News);
+			var cells = news.GetComponentsInChildren<MailCell>().Where(c => c.gameObject.activeSelf).ToList();
+			Assert.Single(cells);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("WELCOME"), cells[0].Title);
+
+			Tap(View(MainUIController.PanelViewID.PopPanelDimBackground).InternalButtonAry[0].Btn);   // a tap beside it closes it
+			Until(() => View(MainUIController.PanelViewID.News) == null);
+			Assert.Equal("Main", State);
+		}
 	}
 }
