@@ -212,5 +212,48 @@ namespace Game.Tests
 			Assert.Equal("110", InfoBar("Full/Gem"));
 			Assert.IsType<ItemListPopup>(Popup);
 		}
+
+		[Fact]
+		public void DrawListsThePackagesDrawsAPartAndRefusesTooLittleCurrency()
+		{
+			var player = SignIn();
+			UI.MoveToAction("SHOP");
+			Until(() => State == "Shop" && Shown(MainUIController.PanelViewID.Shop));
+			View(MainUIController.PanelViewID.Shop).ButtonList[(int)StoreDataManager.PackageType.DRAW].onClick.Invoke();
+			DrawPanelView page = null;
+			Until(() => State == "DrawMenu" && (page = (DrawPanelView)View(MainUIController.PanelViewID.Draw)) != null && page.IsDrawPackageReady);
+
+			// The active packages from the server, each with its price.
+			var cells = page.transform.Find("Scroll/Content").GetComponentsInChildren<SelectableCell>();
+			Assert.Equal(new[] { Loc("draw_normal"), Loc("draw_gold") }, cells.Select(x => x.Txts[0].text));
+			Assert.Equal(new[] { "1000", "300" }, cells.Select(x => x.Txts[1].text));
+
+			// Confirm the normal draw (1000 coins): it plays, shows the part won and adds it to the player's parts.
+			int parts = GameDataManager.PlayerDataManager.GetPartsList().Count;
+			Tap(cells[0], "Draw");
+			var pop = (DrawConfirmPopPanel)null;
+			Until(() => (pop = (DrawConfirmPopPanel)View(MainUIController.PanelViewID.DrawConfirmPopPanel)) != null && pop.transform.Find("Buttons/Confirm").gameObject.activeSelf);
+			Assert.Equal("1000", pop.transform.Find("Cost").GetComponent<Text>().text);
+			Tap(pop, "Buttons/Confirm");
+			Until(() => pop.transform.Find("Buttons/Ok").gameObject.activeSelf);
+			var won = pop.transform.Find("Items").GetComponentsInChildren<PartItemCell>().Where(x => x.gameObject.activeSelf).ToList();
+			Assert.Single(won);
+			Assert.Equal(parts + 1, GameDataManager.PlayerDataManager.GetPartsList().Count);
+			Assert.Contains((string)((Dictionary<string, object>)player.Parts.Last())["partId"], new[] { "sh_001", "m_001", "gr_002" });
+			Assert.Equal(2000, Convert.ToInt32(player.Info["coins"]));
+			Assert.Equal("2000", InfoBar("Full/Coin"));
+			Tap(pop, "Buttons/Ok");
+			Until(() => View(MainUIController.PanelViewID.DrawConfirmPopPanel) == null);
+
+			// The gold draw (300 gems) is refused with 50 gems, with the code's popup, before the server is asked.
+			Tap(cells[1], "Draw");
+			Until(() => (pop = (DrawConfirmPopPanel)View(MainUIController.PanelViewID.DrawConfirmPopPanel)) != null && pop.transform.Find("Buttons/Confirm").gameObject.activeSelf);
+			int calls = game.Server.Log.Count;
+			Tap(pop, "Buttons/Confirm");
+			Settle();
+			Assert.Equal(string.Format(Loc("CURRENCY_NOT_ENOUGH"), Loc("gems")), PopupText);
+			Assert.Equal(calls, game.Server.Log.Count);
+			Assert.Equal(50, Convert.ToInt32(player.Info["gems"]));
+		}
 	}
 }
