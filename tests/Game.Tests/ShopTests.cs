@@ -36,11 +36,12 @@ namespace Game.Tests
 		static string InfoBar(string path) { return View(MainUIController.PanelViewID.PlayerInfo).transform.Find(path).GetComponent<Text>().text; }
 
 		// Boots from StartUp to the title page and signs a player in with its stored credential, as the title's start does.
-		GameServer.Player SignIn()
+		GameServer.Player SignIn(Action<GameServer.Player> before = null)
 		{
 			Assert.True(game.Boot());
 			Until(() => UI != null && UI.UIFsm != null && State == "Title");
 			var player = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			if (before != null) before(player);
 			bool? done = null;
 			PlayerAPIHandler.Login(new Dictionary<string, object> { { "playerId", player.Id }, { "secret", player.Secret } }, ok => done = ok);
 			Until(() => done != null);
@@ -254,6 +255,43 @@ namespace Game.Tests
 			Assert.Equal(string.Format(Loc("CURRENCY_NOT_ENOUGH"), Loc("gems")), PopupText);
 			Assert.Equal(calls, game.Server.Log.Count);
 			Assert.Equal(50, Convert.ToInt32(player.Info["gems"]));
+		}
+
+		[Fact]
+		public void TicketsRegenerateFromTheServersTimesAndTheInfoBarCountsDown()
+		{
+			// 3 of 21 stamina, last updated 700 s ago, one each 300 s: 5 now, the sixth in 200 s (the timer keeps 10 s behind).
+			SignIn(p =>
+			{
+				var stamina = (Dictionary<string, object>)p.Stamina["Stamina"];
+				stamina["qty"] = 3;
+				stamina["lastUpdate"] = Stamp(DateTime.UtcNow.AddSeconds(-700));
+				((Dictionary<string, object>)p.Stamina["PVCTicket"])["lastUpdate"] = Stamp(DateTime.UtcNow.AddSeconds(-60));
+			});
+			Assert.Equal((5, 21), (StaminaTimer.Value, StaminaTimer.MaxValue));
+			Assert.InRange(StaminaTimer.SecondsToFull, 200 + 15 * 300, 215 + 15 * 300);
+
+			// The story's info bar shows stamina and counts down to the next one.
+			UI.CurrentDisplayedRaceGroup = RaceMode.TOUR;
+			Settle();
+			Assert.Equal("5/21", InfoBar("Full/Energy"));
+			string first = InfoBar("Full/ReplenishTime");
+			Assert.Matches("^03:[23][0-9]$", first);
+			System.Threading.Thread.Sleep(1100);
+			Settle();
+			Assert.True(string.CompareOrdinal(InfoBar("Full/ReplenishTime"), first) < 0);
+
+			// Event keys are full: nothing to wait for beyond the timer's 10 s lag. A PvP ticket spent (full since 60 s ago)
+			// starts the count to the next one (30 min, from the last update).
+			UI.CurrentDisplayedRaceGroup = RaceMode.ACTIVITY;
+			Settle();
+			Assert.Equal("3/3", InfoBar("Full/Energy"));
+			Assert.Matches("^(|00:(0[0-9]|10))$", InfoBar("Full/ReplenishTime"));
+			UI.CurrentDisplayedRaceGroup = RaceMode.PVP;
+			GameDataManager.PlayerDataManager.UsePvcTicket();
+			Settle();
+			Assert.Equal("4/5", InfoBar("Full/Energy"));
+			Assert.Matches("^29:[01][0-9]$", InfoBar("Full/ReplenishTime"));
 		}
 	}
 }
