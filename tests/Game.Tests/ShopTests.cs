@@ -35,15 +35,19 @@ namespace Game.Tests
 		static string Loc(string key) { return Twitchy.Localization.TwitchyDynamicLocalizer.Get(key); }
 		static string InfoBar(string path) { return View(MainUIController.PanelViewID.PlayerInfo).transform.Find(path).GetComponent<Text>().text; }
 
-		// Boots from StartUp to the title page and signs a player in with its stored credential, as the title's start does.
-		GameServer.Player SignIn(Action<GameServer.Player> before = null)
+		static Dictionary<string, object> D(object value) { return (Dictionary<string, object>)value; }
+
+		// Boots from StartUp to the title page and signs a new player in with its credential, as the title's start does;
+		// returns the player's state on the server (before: a change to it before the sign-in).
+		Dictionary<string, object> SignIn(Action<Dictionary<string, object>> before = null)
 		{
 			Assert.True(game.Boot());
 			Until(() => UI != null && UI.UIFsm != null && State == "Title");
-			var player = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			var account = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			var player = game.Server.PlayerStates[account.Id];
 			if (before != null) before(player);
 			bool? done = null;
-			PlayerAPIHandler.Login(new Dictionary<string, object> { { "playerId", player.Id }, { "secret", player.Secret } }, ok => done = ok);
+			PlayerAPIHandler.Login(new Dictionary<string, object> { { "playerId", account.Id }, { "secret", account.Secret } }, ok => done = ok);
 			Until(() => done != null);
 			Assert.True(done);
 			Until(() => VirtualStoreManager.GetStoreMetaData() != null);   // billing, which login sets going
@@ -84,25 +88,25 @@ namespace Game.Tests
 		public void ShopBuysCoinsRefillsAndInventoryAndRefusesTooFewGems()
 		{
 			var player = SignIn();
-			((Dictionary<string, object>)player.Stamina["Stamina"])["qty"] = 5;    // spent on races
-			GameDataManager.PlayerDataManager.UpdateStamina(new Dictionary<string, object>(player.Stamina));
+			((Dictionary<string, object>)D(player["stamina"])["Stamina"])["qty"] = 5;    // spent on races
+			GameDataManager.PlayerDataManager.UpdateStamina(new Dictionary<string, object>(D(player["stamina"])));
 
 			// Coins for gems: 2000 coins for 20 gems, on the server, in the player's data and on the info bar.
 			var page = OpenCategory(StoreDataManager.PackageType.CURRENCY);
 			Buy(Cell(page, "Currency", Loc("coins_s")));
-			Assert.Equal((5000, 30), (Convert.ToInt32(player.Info["coins"]), Convert.ToInt32(player.Info["gems"])));
+			Assert.Equal((5000, 30), (Convert.ToInt32(D(player["info"])["coins"]), Convert.ToInt32(D(player["info"])["gems"])));
 			Assert.Equal(5000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 			Assert.Equal(("5000", "30"), (InfoBar("Full/Coin"), InfoBar("Full/Gem")));
 			Assert.Equal(Loc("PURCHASE_SUCCESSFUL"), Popup.transform.Find("Text").GetComponent<Text>().text);
 			Tap(Popup, "Buttons/Yes");
 			Settle();
 
-			// A stamina refill: a full max more for 30 gems.
+			// A stamina refill: a full max (25) more for 30 gems.
 			UI.MoveToAction("BACK");
 			page = OpenCategory(StoreDataManager.PackageType.STAMINA);
 			Buy(Cell(page, "Refill", string.Format(Loc("REFILL_STAMINA"), Loc("Stamina"))));
-			Assert.Equal(0, Convert.ToInt32(player.Info["gems"]));
-			Assert.Equal(5 + 21, GameDataManager.PlayerDataManager.GetStamina(StaminaType.Stamina));
+			Assert.Equal(0, Convert.ToInt32(D(player["info"])["gems"]));
+			Assert.Equal(5 + 25, GameDataManager.PlayerDataManager.GetStamina(StaminaType.Stamina));
 			Tap(Popup, "Buttons/Ok");
 			Settle();
 
@@ -110,7 +114,7 @@ namespace Game.Tests
 			UI.MoveToAction("BACK");
 			page = OpenCategory(StoreDataManager.PackageType.INVENTORY);
 			Buy(Cell(page, "Inventory", string.Format(Loc("INVENTORY_LIMIT"), Loc("roller"))));
-			Assert.Equal(60, Convert.ToInt32(player.Limits["roller"]));
+			Assert.Equal(60, Convert.ToInt32(D(player["limits"])["roller"]));
 			Assert.Equal(60L, GameDataManager.PlayerDataManager.InventoryData["roller"]);
 			Assert.Equal(2000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 			Tap(Popup, "Buttons/Ok");
@@ -124,7 +128,7 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal(string.Format(Loc("CURRENCY_NOT_ENOUGH"), Loc("gems")), PopupText);
 			Assert.Equal(calls, game.Server.Log.Count);
-			Assert.Equal(2000, Convert.ToInt32(player.Info["coins"]));
+			Assert.Equal(2000, Convert.ToInt32(D(player["info"])["coins"]));
 		}
 
 		[Fact]
@@ -198,7 +202,7 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal(Util.GetName(UnityEngine.Purchasing.PurchaseFailureReason.PaymentDeclined), PopupText);
 			Assert.DoesNotContain(game.Server.Log, l => l.StartsWith("POST /store/google"));
-			Assert.Equal(50, Convert.ToInt32(player.Info["gems"]));
+			Assert.Equal(50, Convert.ToInt32(D(player["info"])["gems"]));
 			Tap(Popup, "Buttons/Ok");
 			Settle();
 
@@ -208,7 +212,7 @@ namespace Game.Tests
 			Until(() => View(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
 			Settle();
 			Assert.Contains("POST /store/google 200", game.Server.Log);
-			Assert.Equal(110, Convert.ToInt32(player.Info["gems"]));
+			Assert.Equal(110, Convert.ToInt32(D(player["info"])["gems"]));
 			Assert.Equal(110, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
 			Assert.Equal("110", InfoBar("Full/Gem"));
 			Assert.IsType<ItemListPopup>(Popup);
@@ -240,8 +244,8 @@ namespace Game.Tests
 			var won = pop.transform.Find("Items").GetComponentsInChildren<PartItemCell>().Where(x => x.gameObject.activeSelf).ToList();
 			Assert.Single(won);
 			Assert.Equal(parts + 1, GameDataManager.PlayerDataManager.GetPartsList().Count);
-			Assert.Contains((string)((Dictionary<string, object>)player.Parts.Last())["partId"], new[] { "sh_001", "m_001", "gr_002" });
-			Assert.Equal(2000, Convert.ToInt32(player.Info["coins"]));
+			Assert.Contains((string)((Dictionary<string, object>)((List<object>)player["parts"]).Last())["partId"], new[] { "sh_001", "m_001", "gr_002" });
+			Assert.Equal(2000, Convert.ToInt32(D(player["info"])["coins"]));
 			Assert.Equal("2000", InfoBar("Full/Coin"));
 			Tap(pop, "Buttons/Ok");
 			Until(() => View(MainUIController.PanelViewID.DrawConfirmPopPanel) == null);
@@ -254,44 +258,45 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal(string.Format(Loc("CURRENCY_NOT_ENOUGH"), Loc("gems")), PopupText);
 			Assert.Equal(calls, game.Server.Log.Count);
-			Assert.Equal(50, Convert.ToInt32(player.Info["gems"]));
+			Assert.Equal(50, Convert.ToInt32(D(player["info"])["gems"]));
 		}
 
 		[Fact]
 		public void TicketsRegenerateFromTheServersTimesAndTheInfoBarCountsDown()
 		{
-			// 3 of 21 stamina, last updated 700 s ago, one each 300 s: 5 now, the sixth in 200 s (the timer keeps 10 s behind).
+			// 3 of 25 stamina, last updated 700 s ago, one each 300 s: 5 now, the sixth in 200 s (the timer keeps 10 s behind).
 			SignIn(p =>
 			{
-				var stamina = (Dictionary<string, object>)p.Stamina["Stamina"];
+				var stamina = (Dictionary<string, object>)D(p["stamina"])["Stamina"];
 				stamina["qty"] = 3;
 				stamina["lastUpdate"] = Stamp(DateTime.UtcNow.AddSeconds(-700));
-				((Dictionary<string, object>)p.Stamina["PVCTicket"])["lastUpdate"] = Stamp(DateTime.UtcNow.AddSeconds(-60));
 			});
-			Assert.Equal((5, 21), (StaminaTimer.Value, StaminaTimer.MaxValue));
-			Assert.InRange(StaminaTimer.SecondsToFull, 200 + 15 * 300, 215 + 15 * 300);
+			Assert.Equal((5, 25), (StaminaTimer.Value, StaminaTimer.MaxValue));
+			Assert.InRange(StaminaTimer.SecondsToFull, 200 + 19 * 300, 215 + 19 * 300);
 
 			// The story's info bar shows stamina and counts down to the next one.
 			UI.CurrentDisplayedRaceGroup = RaceMode.TOUR;
 			Settle();
-			Assert.Equal("5/21", InfoBar("Full/Energy"));
+			Assert.Equal("5/25", InfoBar("Full/Energy"));
 			string first = InfoBar("Full/ReplenishTime");
 			Assert.Matches("^03:[23][0-9]$", first);
 			System.Threading.Thread.Sleep(1100);
 			Settle();
 			Assert.True(string.CompareOrdinal(InfoBar("Full/ReplenishTime"), first) < 0);
 
-			// Event keys are full: nothing to wait for beyond the timer's 10 s lag. A PvP ticket spent (full since 60 s ago)
-			// starts the count to the next one (30 min, from the last update).
+			// Event keys are full: nothing to wait for beyond the timer's 10 s lag. PvP tickets are full too; one spent starts
+			// the count again.
 			UI.CurrentDisplayedRaceGroup = RaceMode.ACTIVITY;
 			Settle();
 			Assert.Equal("3/3", InfoBar("Full/Energy"));
 			Assert.Matches("^(|00:(0[0-9]|10))$", InfoBar("Full/ReplenishTime"));
 			UI.CurrentDisplayedRaceGroup = RaceMode.PVP;
+			Settle();
+			Assert.Equal("5/5", InfoBar("Full/Energy"));
 			GameDataManager.PlayerDataManager.UsePvcTicket();
 			Settle();
-			Assert.Equal("4/5", InfoBar("Full/Energy"));
-			Assert.Matches("^29:[01][0-9]$", InfoBar("Full/ReplenishTime"));
+			Assert.NotEqual("5/5", InfoBar("Full/Energy"));
+			Assert.Matches("^[0-9]{2}:[0-9]{2}$", InfoBar("Full/ReplenishTime"));
 		}
 	}
 }

@@ -19,6 +19,7 @@ public class StartUp : MonoBehaviour {
                     // the shared meshes, materials and icon lists the pages draw from (the shop's package icons and so on)
                     ResourcesManager.Initialize(loaded => Debug.Log(loaded ? "Resources loaded" : "Resources not installed"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+                    Instantiate(Resources.Load<GameObject>("Prefabs/CarRoom"));
                     // the sound at the volumes the option page saved
                     var options = GameLocalSaveManager.GetOptionData();
                     AudioManager.SetBGMVolume(System.Convert.ToSingle(options["BGMVolume"]));
