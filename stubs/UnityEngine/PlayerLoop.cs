@@ -78,7 +78,16 @@ namespace UnityEngine
 		static readonly List<Action> mainThreadQueue = new List<Action>();
 
 		// Runs a piece of work on the next frame, on the loop's thread (for callbacks from other threads).
-		public static void Post(Action action) { lock (mainThreadQueue) mainThreadQueue.Add(action); }
+		// Work posted before a Reset belongs to the program that ended there, and is dropped.
+		public static void Post(Action action)
+		{
+			lock (mainThreadQueue)
+			{
+				int posted = generation;
+				mainThreadQueue.Add(() => { if (posted == generation) action(); });
+			}
+		}
+		static int generation;
 
 		internal static void Register(MonoBehaviour mb) { if (!behaviours.Contains(mb)) behaviours.Add(mb); }
 		internal static void Unregister(MonoBehaviour mb) { behaviours.Remove(mb); }
@@ -137,7 +146,7 @@ namespace UnityEngine
 		{
 			foreach (var go in GameObject.all.ToArray()) if (go.transform.parent == null) go.DoDestroy();
 			behaviours.Clear(); invokes.Clear(); destroys.Clear();
-			lock (mainThreadQueue) mainThreadQueue.Clear();
+			lock (mainThreadQueue) { mainThreadQueue.Clear(); generation++; }
 			Time.time = 0f; Time.unscaledTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
 			Application.quitRequested = false;
 			Application.ResetLevels();
