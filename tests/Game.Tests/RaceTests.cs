@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -258,6 +259,204 @@ namespace Game.Tests
 			Vector3 toCar = (car.transform.position + cameras.targetOffset - cam.position).normalized;
 			Assert.True(Vector3.Dot(cam.forward, toCar) > 0.99f);
 			Assert.Equal(60f, cameras.FieldOfView);
+		}
+	
+
+		[Fact]
+		public void RaceHudCountsDownAndShowsTheRace()
+		{
+			// The UI root, and the race HUD as InGameAction finds it among the panels.
+			GameManager.InstantiateGameManager();
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Race/Race"));
+			PlayerLoop.RunFrames(2);
+			var hud = (RaceStatusPanelView)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.RaceStatus);
+			Assert.Same(hud, MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.RaceStatus));
+			Text Label(string path) { return hud.transform.Find(path).GetComponent<Text>(); }
+
+			hud.Setup("TEST_TA", 3, new[] { 0.5f, 0.3f, 0.2f, 0f }, new[] { 1f, 0.98f, 0.95f, 0.9f, 0.8f }, new[] { 240f, 250f, 260f });
+			hud.SetupCarProgress(2, 0);
+			hud.InitTaResult(-1, 3);
+			Assert.Equal("03", Label("Top/TotalLap").text);
+			Assert.Equal(3, hud.transform.Find("Bottom/LapRecord/Holder").childCount);
+
+			// The count down: the player holds the start button, the lights go out one by one, the race starts; letting go releases the car.
+			bool ready = false, started = false;
+			float released = -1f;
+			hud.ShowCarControl(() => ready = true);
+			Assert.True(ready);
+			hud.ReadyToCountDown(false, () => started = true, over => released = over);
+			var lights = new List<string>();
+			Image[] lamps = hud.transform.Find("Top/CountDown").GetComponentsInChildren<Image>();
+			string Lamps() { return string.Join(" ", lamps.Select(l => l.sprite == null ? "-" : l.sprite.name.Replace("race_light_", ""))); }
+			hud.HandleOnPressHoldBtn();
+			PlayerLoop.RunUntil(() => { if (lights.Count == 0 || lights[lights.Count - 1] != Lamps()) lights.Add(Lamps()); return started; });
+			Assert.Equal(new[] { "red off off off", "red red off off", "red red red off", "green green green green" }, lights);
+			Assert.True(Time.time > 3f);
+			hud.HandleOnReleaseHoldBtn();
+			Assert.True(released >= 0f && released < 0.1f);
+
+			// What the race reports shows: speed, lap, lap times, score, time, the bars and the cars' places.
+			hud.Speed = 19.52f;
+			hud.Lap = 2;
+			hud.AddLapRecord(1, 6540);
+			hud.Score = 1234;
+			hud.TimePass = 65432;
+			hud.Stability = 0.6f;
+			hud.UpdateCarProgress(0, 0.5f);
+			hud.UpdateCarProgress(1, 0.25f);
+			Assert.Equal("19.5", Label("Top/Speed").text);
+			Assert.Equal("02", Label("Top/Lap").text);
+			Assert.Equal("00:06.540", hud.transform.Find("Bottom/LapRecord/Holder").GetChild(0).Find("Time").GetComponent<Text>().text);
+			Assert.Equal("001234", Label("Top/Score/Value").text);
+			Assert.Equal("01:05.432", Label("Top/TimePass/Value").text);
+			Assert.Equal(new Vector2(0.6f, 1f), hud.transform.Find("Bottom/Stability/Fill").GetComponent<RectTransform>().anchorMax);
+			Assert.Equal(new Vector2(300f, 0f), hud.transform.Find("Top/Progress/Car0").GetComponent<RectTransform>().anchoredPosition);
+			Assert.Equal("001234" + "065432" + "000000" + "2" + "2" + "050" + "025" + "000" + "060" + "3" + "006540" + "000000" + "000000", hud.GetDataString());
+
+			// The time-attack result: the time counts up to the race's, a new best record shows, then ok leaves.
+			bool left = false;
+			hud.ShowTaResultBox(true, 65432, () => left = true);
+			Transform result = hud.transform.Find("Result");
+			Assert.True(result.Find("TimeAttack").gameObject.activeSelf && result.Find("Skip").gameObject.activeSelf);
+			Assert.True(PlayerLoop.RunUntil(() => result.Find("Ok").gameObject.activeSelf, 600));
+			Assert.Equal("01:05.432", result.Find("TimeAttack/Time/Value").GetComponent<Text>().text);
+			Assert.Equal("01:05.432", result.Find("TimeAttack/BestTime/Value").GetComponent<Text>().text);
+			result.Find("Ok").GetComponent<Button>().onClick.Invoke();
+			Assert.True(left);
+
+			// The pause button asks the race's page to pause, telling it whether the race is paused now.
+			var asked = new List<bool>();
+			hud.OnPaused = paused => asked.Add(paused);
+			hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(new[] { false }, asked);
+		}
+	
+
+		[Fact]
+		public void RaceManagerLoadsTheStagesEnvironmentAndTrackFromTheirBundles()
+		{
+			using (var game = new GameRun())
+			{
+				// StartUp brings up the race's world with the UI once the game data has loaded.
+				Assert.True(game.Boot());
+				Assert.True(PlayerLoop.RunUntil(() => RaceManager.Instance != null));
+				GameObject race = RaceManager.Instance.gameObject;
+				PlayerLoop.Frame();
+				Dictionary<string, object> Car(string motor) => new Dictionary<string, object> { { "name", motor }, { "body", Item("body", "sh_001") }, { "chassis", Item("chassis", "c_001") },
+					{ "motor", Item("motor", motor) }, { "gearset", Item("gearset", "gr_001") }, { "wheel", Item("wheel", "wh_001") }, { "tire", Item("tire", "tr_001") } };
+				var racers = new List<Dictionary<string, object>> { new Dictionary<string, object> { { "player", true }, { "car", Car("m_001") } }, new Dictionary<string, object> { { "car", Car("m_002") } } };
+				// Story stage a1s1: track tk_001 in the environment env_001.
+				RaceManager.Instance.SetupData(RaceMode.TEST_TA, racers, GameDataManager.StageDataManager.GetStoryStage("a1s1"), false);
+				var steps = new List<string>();
+				RaceManager.Instance.Load((progress, step) => steps.Add(step));
+				Assert.True(PlayerLoop.RunUntil(() => steps.Contains("LOADING_CARS") || steps.Any(x => x.Contains("ERROR"))));
+				Assert.Equal(new[] { "LOADING_ENVIRONMENT", "LOADING_TRACK", "LOADING_CARS" }, steps.Take(3));
+				// The environment stands in its holder, the track (its length checked against the track table) is laid by the builder.
+				Transform holder = race.transform.Find("Environment");
+				Assert.Equal(1, holder.childCount);
+				Assert.Equal("env_001", holder.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial.name.Replace(" (Instance)", ""));
+				Track track = race.GetComponentInChildren<Track>();
+				Assert.Equal(Convert.ToInt32(GameDataManager.StageDataManager.GetTrack("tk_001")["length"]), track.lanesData.pointsPosition.Length);
+				Assert.Same(race.transform, track.transform.parent);
+				Assert.Equal(8, race.GetComponentInChildren<TrackBuilder>().partsList.Count);
+				Assert.Equal(3, race.GetComponentInChildren<RaceCameraConroller>().NumOfCameraPoints);
+			}
+		}
+	
+
+		[Fact]
+		public void PrototypeHelpersFollowTiltFaceAndPlayOverFrames()
+		{
+			// Follower: a camera eases to 5 above and 10 behind its target, looking at it.
+			var target = new GameObject("car").transform;
+			target.position = new Vector3(10f, 0f, 20f);
+			target.eulerAngles = new Vector3(0f, 90f, 0f);
+			var follower = new GameObject("follower").AddComponent<Follower>();
+			follower.target = target;
+			follower.transform.position = new Vector3(0f, 30f, -50f);
+			PlayerLoop.RunFrames(2);
+			float firstGap = Vector3.Distance(follower.transform.position, target.TransformPoint(new Vector3(0f, 5f, -10f)));
+			PlayerLoop.RunSeconds(3f);
+			Assert.True(Vector3.Distance(follower.transform.position, target.TransformPoint(new Vector3(0f, 5f, -10f))) < firstGap * 0.05f);
+			Assert.True(Vector3.Dot(follower.transform.forward, (target.position - follower.transform.position).normalized) > 0.999f);
+
+			// TiltWindow: a panel leans toward the pointer, up to its range.
+			var window = new GameObject("window").AddComponent<TiltWindow>();
+			Input.mousePosition = new Vector3(Screen.width, Screen.height, 0f);
+			PlayerLoop.RunSeconds(3f);
+			Assert.True(Quaternion.Angle(Quaternion.Euler(-3f, 5f, 0f), window.transform.localRotation) < 0.1f);
+
+			// Billboard: a label turns to the main camera.
+			var cam = new GameObject("camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			cam.transform.position = new Vector3(0f, 10f, -10f);
+			var label = new GameObject("label").AddComponent<Billboard>();
+			PlayerLoop.Frame();
+			Assert.True(Vector3.Dot(label.transform.forward, cam.transform.position.normalized) > 0.999f);
+
+			// TestPlayVideo: the steering prototype's film plays full screen once it starts.
+			new GameObject("video").AddComponent<TestPlayVideo>();
+			PlayerLoop.Frame();
+			Assert.Equal(new[] { "test3.mp4" }, Handheld.playedMovies);
+		}
+	
+
+		[Fact]
+		public void StoryAndEventRacesCostTheirTicketsAndAWinPaysTheStagesRewards()
+		{
+			using (var game = new GameRun())
+			{
+				// A player of the server's, signed in by the stored credential as the title's start does.
+				Assert.True(game.Boot());
+				var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+				bool? signedIn = null;
+				PlayerAPIHandler.Login(ok => signedIn = ok);
+				Assert.True(PlayerLoop.RunUntil(() => signedIn != null) && signedIn == true);
+				// the player bar, as the main page's loading sets it
+				Assert.True(PlayerLoop.RunUntil(() => MainUIController.Instance != null && MainUIController.Instance.UIFsm != null));
+				MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
+				var player = GameDataManager.PlayerDataManager;
+				int stamina = player.GetStamina(StaminaType.Stamina), exp = player.TotalExp;
+
+				// a1s2 costs 3 stamina; the race starts on the server with its id.
+				string raceId = null;
+				RaceAPIHandler.StartStoryRace("a1s2", new Dictionary<string, object>(), (ok, id) => raceId = ok ? id : "");
+				Assert.True(PlayerLoop.RunUntil(() => raceId != null) && raceId != "");
+				Assert.Equal(stamina - 3, Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["Stamina"])["qty"]));
+
+				// Won with two stars: the stage's 40 exp and 200 coins, and its record.
+				Dictionary<string, object> result = null;
+				RaceAPIHandler.FinishStoryRace("a1s2", raceId, 2, new Dictionary<string, object> { { "stars", 2 } }, (ok, r) => result = r);
+				Assert.True(PlayerLoop.RunUntil(() => result != null));
+				Assert.Equal(exp + 40, player.TotalExp);
+				Assert.Equal(2, player.GetStageRank("a1s2"));
+				Assert.Equal("STORY", result["mode"]);
+				Assert.Equal(2, ((List<object>)result["rewards"]).Count);
+				Assert.Equal(2, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)account.Progress["a1"])["a1s2"])["rank"]));
+
+				// An event race costs an event key and pays its stage's rewards the same way.
+				int keys = Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["EventKey"])["qty"]);
+				string eventRaceId = null;
+				RaceAPIHandler.StartActivityRace("e1", "e1s1", 1, new Dictionary<string, object>(), (ok, id) => eventRaceId = ok ? id : "");
+				Assert.True(PlayerLoop.RunUntil(() => eventRaceId != null) && eventRaceId != "");
+				Assert.Equal(keys - 1, Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["EventKey"])["qty"]));
+				result = null;
+				RaceAPIHandler.FinishActivityRace("e1", "e1s1", eventRaceId, 1, new Dictionary<string, object>(), (ok, r) => result = r);
+				Assert.True(PlayerLoop.RunUntil(() => result != null));
+				Assert.Equal(exp + 40 + 30, player.TotalExp);
+				Assert.Equal("ACTIVITY", result["mode"]);
+
+				// Too little stamina left: the server refuses the race and the game shows the error.
+				var ticket = (Dictionary<string, object>)((Dictionary<string, object>)game.Server.PlayerStates[account.Id]["stamina"])["Stamina"];
+				ticket["qty"] = 2;
+				bool? started = null;
+				RaceAPIHandler.StartStoryRace("a1s2", new Dictionary<string, object>(), (ok, id) => started = ok);
+				Assert.True(PlayerLoop.RunUntil(() => game.Server.Log.Any(l => l.Contains("race/story") && l.Contains("400"))));
+				PlayerLoop.RunFrames(5);
+				Assert.Null(started);
+				Assert.Equal(2, Convert.ToInt32(ticket["qty"]));
+			}
 		}
 	}
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 public class StartUp : MonoBehaviour {
     void Start () {
-        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, billing (Unity IAP), the tutorial.
+        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, billing (Unity IAP), the tutorial, the debug console.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
@@ -9,6 +9,7 @@ public class StartUp : MonoBehaviour {
         new GameObject("FacebookManager").AddComponent<FacebookManager>();
         new GameObject("VirtualStoreManager").AddComponent<VirtualStoreManager>();
         Instantiate(Resources.Load<GameObject>("Prefabs/TutorialController"));
+        Instantiate(Resources.Load<GameObject>("Prefabs/TwitchyDebug"));
         GameManager.InstantiateGameManager();
         Instantiate(Resources.Load<GameObject>("GameDataManager"));
         DLCManager.AddErrorCallback((task, error) => Debug.Log("DLC failed: " + error));
@@ -24,6 +25,8 @@ public class StartUp : MonoBehaviour {
                     var options = GameLocalSaveManager.GetOptionData();
                     AudioManager.SetBGMVolume(System.Convert.ToSingle(options["BGMVolume"]));
                     AudioManager.SetSFXVolume(System.Convert.ToSingle(options["SFXVolume"]));
+                    // The race's world: RaceManager with its track builder, cameras and environment holder.
+                    Instantiate(Resources.Load<GameObject>("Prefabs/Race/Race"));
                 }
             },
             step => Debug.Log("Loading " + step)));
