@@ -101,12 +101,12 @@ namespace Game.Tests
 			Tap(Popup, "Buttons/Yes");
 			Settle();
 
-			// A stamina refill: a full max (25) more for 30 gems.
+			// A stamina refill: a full max more for 30 gems.
 			UI.MoveToAction("BACK");
 			page = OpenCategory(StoreDataManager.PackageType.STAMINA);
 			Buy(Cell(page, "Refill", string.Format(Loc("REFILL_STAMINA"), Loc("Stamina"))));
 			Assert.Equal(0, Convert.ToInt32(D(player["info"])["gems"]));
-			Assert.Equal(5 + 25, GameDataManager.PlayerDataManager.GetStamina(StaminaType.Stamina));
+			Assert.Equal(5 + StaminaTimer.MaxValue, GameDataManager.PlayerDataManager.GetStamina(StaminaType.Stamina));
 			Tap(Popup, "Buttons/Ok");
 			Settle();
 
@@ -264,20 +264,22 @@ namespace Game.Tests
 		[Fact]
 		public void TicketsRegenerateFromTheServersTimesAndTheInfoBarCountsDown()
 		{
-			// 3 of 25 stamina, last updated 700 s ago, one each 300 s: 5 now, the sixth in 200 s (the timer keeps 10 s behind).
-			SignIn(p =>
+			// 3 stamina, last updated 700 s ago, one each 300 s: 5 now, the sixth in 200 s (the timer keeps 10 s behind).
+			var player = SignIn(p =>
 			{
 				var stamina = (Dictionary<string, object>)D(p["stamina"])["Stamina"];
 				stamina["qty"] = 3;
+				stamina["interval"] = 300;
 				stamina["lastUpdate"] = Stamp(DateTime.UtcNow.AddSeconds(-700));
 			});
-			Assert.Equal((5, 25), (StaminaTimer.Value, StaminaTimer.MaxValue));
-			Assert.InRange(StaminaTimer.SecondsToFull, 200 + 19 * 300, 215 + 19 * 300);
+			int max = Convert.ToInt32(D(D(player["stamina"])["Stamina"])["max"]);
+			Assert.Equal((5, max), (StaminaTimer.Value, StaminaTimer.MaxValue));
+			Assert.InRange(StaminaTimer.SecondsToFull, 200 + (max - 6) * 300, 215 + (max - 6) * 300);
 
 			// The story's info bar shows stamina and counts down to the next one.
 			UI.CurrentDisplayedRaceGroup = RaceMode.TOUR;
 			Settle();
-			Assert.Equal("5/25", InfoBar("Full/Energy"));
+			Assert.Equal("5/" + max, InfoBar("Full/Energy"));
 			string first = InfoBar("Full/ReplenishTime");
 			Assert.Matches("^03:[23][0-9]$", first);
 			System.Threading.Thread.Sleep(1100);
