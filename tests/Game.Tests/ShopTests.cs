@@ -300,5 +300,40 @@ namespace Game.Tests
 			Assert.NotEqual("5/5", InfoBar("Full/Energy"));
 			Assert.Matches("^[0-9]{2}:[0-9]{2}$", InfoBar("Full/ReplenishTime"));
 		}
+
+		[Fact]
+		public void DailyBonusShowsTheDaysRewardClaimingAddsItAndASecondClaimIsRefused()
+		{
+			var player = SignIn();
+			// The pre-main loading's bonus step: the waiting day's record, then its claim.
+			bool? waiting = null, claimed = null;
+			PlayerAPIHandler.GetDailyBonusData(ok => waiting = ok);
+			Until(() => waiting != null);
+			Assert.True(waiting);
+			PlayerAPIHandler.GetDailyBonusItem(ok => claimed = ok);
+			Until(() => claimed != null);
+			Assert.Equal(3000 + 500, Convert.ToInt32(D(player["info"])["coins"]));
+
+			// The main page shows the week with the day's reward, then what was got; closing it reloads the player's info.
+			bool closed = false;
+			MainUIController.MenuPair.ShowDailyBonus(0f, () => closed = true);
+			DailyBonusPanel panel = null;
+			Until(() => (panel = (DailyBonusPanel)View(MainUIController.PanelViewID.DailyBonus)) != null && panel.IsPanelShown);
+			Assert.Equal(new[] { "x500", "x10", "x10" }, new[] { 1, 2, 3 }.Select(d => panel.transform.Find("Week/Day" + d + "/Value").GetComponent<Text>().text));
+			Assert.Equal((true, false), (panel.transform.Find("Week/Day1/Got/Mark").gameObject.activeSelf, panel.transform.Find("Week/Day2/Got/Mark").gameObject.activeSelf));
+			Until(() => PopupController.IsShowingPopup && Popup is ItemListPopup);
+			Assert.Equal(Loc("GOT_DAILYBONUS"), PopupText);
+			Tap(Popup, "Buttons/Yes");
+			Until(() => closed);
+			Assert.Equal(3500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Equal("3500", InfoBar("Full/Coin"));
+
+			// A second claim the same day is refused by the server.
+			bool? again = null;
+			ServerCommManager.GetDailyBonusItem((ok, data) => again = ok);
+			Until(() => again != null);
+			Assert.False(again);
+			Assert.Equal(3500, Convert.ToInt32(D(player["info"])["coins"]));
+		}
 	}
 }
