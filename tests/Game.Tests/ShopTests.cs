@@ -36,6 +36,7 @@ namespace Game.Tests
 		static string InfoBar(string path) { return View(MainUIController.PanelViewID.PlayerInfo).transform.Find(path).GetComponent<Text>().text; }
 
 		static Dictionary<string, object> D(object value) { return (Dictionary<string, object>)value; }
+		GameServer.Account account;
 
 		// Boots from StartUp to the title page and signs a new player in with its credential, as the title's start does;
 		// returns the player's state on the server (before: a change to it before the sign-in).
@@ -43,7 +44,7 @@ namespace Game.Tests
 		{
 			Assert.True(game.Boot());
 			Until(() => UI != null && UI.UIFsm != null && State == "Title");
-			var account = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			account = game.Server.AddPlayer("Kai", "av_02", "pack_a");
 			var player = game.Server.PlayerStates[account.Id];
 			if (before != null) before(player);
 			bool? done = null;
@@ -334,6 +335,44 @@ namespace Game.Tests
 			Until(() => again != null);
 			Assert.False(again);
 			Assert.Equal(3500, Convert.ToInt32(D(player["info"])["coins"]));
+		}
+
+		[Fact]
+		public void MailIsListedReadLocallyRedeemedOnceAndOffersAreRemembered()
+		{
+			var player = SignIn();
+			var reward = game.Server.MailTo(account, "reward", Dict("reason", "pvp", "rewards", new List<object> { Dict("type", "gems", "qty", 20) }), TimeSpan.FromDays(7));
+			var note = game.Server.MailTo(account, "message", Dict("message", "Welcome"), TimeSpan.FromDays(7));
+			var offer = game.Server.MailTo(account, "offer", Dict("offerType", "iap", "productId", "gems_60"), TimeSpan.FromDays(1));
+
+			// The list from the server; reading marks a mail read on the device only.
+			bool? listed = null;
+			PlayerAPIHandler.GetMailMessages(ok => listed = ok);
+			Until(() => listed != null);
+			Assert.Equal(new[] { reward["msgId"], note["msgId"], offer["msgId"] }, GameDataManager.PlayerDataManager.MailData.Select(m => D(m)["msgId"]));
+			GameDataManager.PlayerDataManager.ReadMail(new List<string> { (string)note["msgId"] });
+			Assert.True(GameLocalSaveManager.IsMailRead((string)note["msgId"]));
+			Assert.False(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
+			Assert.Equal(0, Convert.ToInt32(note["flags"]));
+
+			// Redeeming adds the rewards (and marks it read); a second redeem is refused.
+			List<object> got = null;
+			PlayerAPIHandler.RedeemMail(new List<string> { (string)reward["msgId"] }, (ok, rewards) => got = rewards);
+			Until(() => got != null);
+			Assert.Equal(70, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
+			Assert.Equal(70, Convert.ToInt32(D(player["info"])["gems"]));
+			Assert.True(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
+			bool? again = null;
+			ServerCommManager.MailAction("redeem", new List<string> { (string)reward["msgId"] }, (ok, data) => again = ok);
+			Until(() => again != null);
+			Assert.False(again);
+
+			// A checked offer is remembered on the device.
+			Assert.False(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
+			GameLocalSaveManager.AddCheckedOffer((string)offer["msgId"]);
+			GameLocalSaveManager.SaveCheckedOffers();
+			PlayerPrefs.Reload();
+			Assert.True(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
 		}
 	}
 }
