@@ -106,8 +106,10 @@ namespace GameServer
 			return Response.Json(new Dictionary<string, object> { { "info", Info(player) }, { "rewards", new List<object> { coins } } });
 		}
 
-		// The item shop runs for a day (UTC); its list is the shipped one, each item with the player's buys of the day.
-		DateTime ItemShopExpiry() { return DateTime.UtcNow.Date.AddDays(1); }
+		// The item shop runs for a day (UTC), or until ItemShopEnds when that is set (as an operator may end it early);
+		// its list is the shipped one, each item with the player's buys of the day.
+		public DateTime? ItemShopEnds;
+		DateTime ItemShopExpiry() { return ItemShopEnds ?? DateTime.UtcNow.Date.AddDays(1); }
 
 		Dictionary<string, int> ItemBuys(Dictionary<string, object> player)
 		{

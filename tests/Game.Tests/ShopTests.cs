@@ -98,8 +98,8 @@ namespace Game.Tests
 			Assert.Equal((5000, 30), (Convert.ToInt32(D(player["info"])["coins"]), Convert.ToInt32(D(player["info"])["gems"])));
 			Assert.Equal(5000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 			Assert.Equal(("5000", "30"), (InfoBar("Full/Coin"), InfoBar("Full/Gem")));
-			Assert.Equal(Loc("PURCHASE_SUCCESSFUL"), Popup.transform.Find("Text").GetComponent<Text>().text);
-			Tap(Popup, "Buttons/Yes");
+			Assert.Equal(Loc("PURCHASE_SUCCESSFUL"), PopupText);
+			Tap(Popup, "Buttons/No");   // its ok
 			Settle();
 
 			// A stamina refill: a full max more for 30 gems.
@@ -324,7 +324,7 @@ namespace Game.Tests
 			Assert.Equal((true, false), (panel.transform.Find("Week/Day1/Got/Mark").gameObject.activeSelf, panel.transform.Find("Week/Day2/Got/Mark").gameObject.activeSelf));
 			Until(() => PopupController.IsShowingPopup && Popup is ItemListPopup);
 			Assert.Equal(Loc("GOT_DAILYBONUS"), PopupText);
-			Tap(Popup, "Buttons/Yes");
+			Tap(Popup, "Buttons/No");   // its ok
 			Until(() => closed);
 			Assert.Equal(3500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 			Assert.Equal("3500", InfoBar("Full/Coin"));
@@ -373,6 +373,42 @@ namespace Game.Tests
 			GameLocalSaveManager.SaveCheckedOffers();
 			PlayerPrefs.Reload();
 			Assert.True(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
+		}
+
+		[Fact]
+		public void ItemShopSellsFragmentsByCountAndAnExpiredListIsToldAndRenewed()
+		{
+			var player = SignIn();
+			var page = OpenCategory(StoreDataManager.PackageType.ITEM);
+			Until(() => page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StorePartCell>().Any(x => x.gameObject.activeSelf));
+			var cell = page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StorePartCell>().First(x => x.gameObject.activeSelf && x.Currency == StoreDataManager.Currency.coins);
+			Assert.Equal(400, cell.Cost);   // the first of the day: two base prices (200)
+
+			// The fragment popup: one lot, its price; ok buys it.
+			cell.BuyButton.onClick.Invoke();
+			Settle();
+			var popup = Assert.IsType<BuyFragPopup>(Popup);
+			Assert.Equal("400", popup.transform.Find("Price").GetComponent<Text>().text);
+			Tap(popup, "Buttons/No");   // its ok
+			Until(() => View(MainUIController.PanelViewID.Loader) == null && Popup is ItemListPopup);
+			Assert.Equal(2600, Convert.ToInt32(D(player["info"])["coins"]));
+			Assert.Equal(1, GameDataManager.PlayerDataManager.GetFragmentsCount("sh_003"));
+			Assert.Equal("2600", InfoBar("Full/Coin"));
+			Tap(Popup, "Buttons/No");
+			Settle();
+			// the next one costs a base price more
+			cell = page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StorePartCell>().First(x => x.gameObject.activeSelf && x.Currency == StoreDataManager.Currency.coins);
+			Assert.Equal(600, cell.Cost);
+
+			// The list ends in a moment: the page says the time is up, and shows the list anew.
+			game.Server.ItemShopEnds = DateTime.UtcNow.AddSeconds(2);
+			UI.MoveToAction("BACK");
+			page = OpenCategory(StoreDataManager.PackageType.ITEM);
+			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
+			Assert.Equal(Loc("ITEM_TIME_EXPIRED"), PopupText);
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+			Assert.Equal(2, page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StoreCell>().Count(x => x.gameObject.activeSelf));
 		}
 	}
 }
