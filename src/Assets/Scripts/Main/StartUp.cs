@@ -1,7 +1,7 @@
 using UnityEngine;
 public class StartUp : MonoBehaviour {
     void Start () {
-        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, the tutorial, the debug console.
+        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, billing (Unity IAP), the tutorial, the debug console.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
@@ -17,6 +17,7 @@ public class StartUp : MonoBehaviour {
             (success, error) => {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
                 if (success) {
+                    ResourcesManager.Initialize(ready => Debug.Log(ready ? "Resources loaded" : "Resources failed"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/CarRoom"));
                     // the sound at the volumes the option page saved
