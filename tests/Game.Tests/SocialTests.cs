@@ -99,13 +99,16 @@ namespace Game.Tests
 			game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2));
 			As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + carl.FriendCode + "\"}");
 			var ui = MainUIController.Instance;
-			ui.UIFsm.SendEvent("FRIEND"); // the main page's social button sends it once its page has left
+			ui.MoveToAction("FRIEND");
 			SocialFriendPanel panel = null;
 			Assert.True(GameRun.RunUntil(() => (panel = (SocialFriendPanel)ui.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady));
 			PlayerLoop.RunFrames(5);
 			Assert.Equal("Friends", ui.UIFsm.ActiveStateName);
 			Assert.Equal(new[] { "Carl", "Bob" }, Cells(panel).Select(c => c.PlayerName));
 			Assert.Equal("1/11", panel.transform.Find("Body/FriendCount").GetComponent<UnityEngine.UI.Text>().text);
+
+			ui.ReturnToMainPage();
+			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "Friends"));
 		}
 
 		[Fact]
