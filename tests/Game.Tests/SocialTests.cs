@@ -14,7 +14,14 @@ namespace Game.Tests
 		readonly GameRun game = new GameRun();
 		GameServer.Account me, bob, carl;
 
-		public override void Dispose() { base.Dispose(); game.Dispose(); }
+		RpcServer.TeamServer teams;
+
+		public override void Dispose()
+		{
+			if (teams != null) { TeamManager.Disconnect(); PlayerLoop.RunFrames(3); teams.Dispose(); }
+			base.Dispose();
+			game.Dispose();
+		}
 
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
@@ -209,6 +216,44 @@ namespace Game.Tests
 			Assert.True(Await<bool>(done => social.RejectRequesOrRemoveFriend(dave.FriendCode, done)));
 			Assert.Empty((List<object>)As("dave-secret", "GET", "social/requests")["received"]);
 			Assert.Equal("PLAYER", mode(dave.FriendCode));
+		}
+
+		// The teams' RPC server, as the host starts it beside the game server, at RPCManager's port.
+		void StartTeams()
+		{
+			teams = game.Server.TeamServerFor().Start(4198);
+		}
+
+		[Fact]
+		public void ATeamMadeOverTheChannelShowsInTheTeamInfoAndRankings()
+		{
+			Boot();
+			StartTeams();
+			TeamManager.TeamInfo made = null;
+			EventHandler<TeamManager.TeamInfoEventArgs> created = (sender, e) => made = e.teams[0];
+			TeamManager.TeamCreated += created;
+			try
+			{
+				bool connected = false;
+				EventHandler onConnected = (sender, e) => connected = true;
+				TeamManager.TeamConnected += onConnected;
+				TeamManager.Connect();
+				Assert.True(GameRun.RunUntil(() => connected));
+				TeamManager.TeamConnected -= onConnected;
+				TeamManager.CreateTeam("Speed Kings", "{\"version\":1}", false, "Welcome");
+				Assert.True(GameRun.RunUntil(() => made != null));
+			}
+			finally { TeamManager.TeamCreated -= created; }
+
+			var info = Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(made.TeamID, (ok, data) => done(data)));
+			Assert.Equal("Speed Kings", info["name"]);
+			Assert.Equal("Welcome", info["motd"]);
+			Assert.Equal(1L, Convert.ToInt64(((Dictionary<string, object>)info["emblem"])["version"]));
+			Assert.Equal(me.Id, ((Dictionary<string, object>)((List<object>)info["members"]).Single())["playerId"]);
+			var table = Await<Dictionary<string, object>>(done => ServerCommManager.GetTeamRankingTable((ok, data) => done(data)));
+			var row = (Dictionary<string, object>)((List<object>)table["data"]).Single();
+			Assert.Equal(made.TeamID, row["teamId"]);
+			Assert.Equal(120L, Convert.ToInt64(row["rankingPts"]));
 		}
 
 		[Fact]
