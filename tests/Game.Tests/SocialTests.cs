@@ -93,7 +93,7 @@ namespace Game.Tests
 			return string.Join("|", popup.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text));
 		}
 
-		static List<FriendInfoCell> Cells(SocialFriendPanel panel)
+		static List<FriendInfoCell> Cells(UIPanelView panel)
 		{
 			return panel.GetComponentsInChildren<FriendInfoCell>(true).Where(c => c.gameObject.activeSelf).ToList();
 		}
@@ -116,6 +116,46 @@ namespace Game.Tests
 
 			ui.ReturnToMainPage();
 			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "Friends"));
+		}
+
+		static FriendInfoCell Cell(UIPanelView panel, string name) { return Cells(panel).Single(c => c.PlayerName == name); }
+		static void Tap(FriendInfoCell cell, FriendInfoCell.ButtonIdx button) { cell.CellButtons[(int)button].onClick.Invoke(); }
+
+		[Fact]
+		public void TheAddFriendPageAcceptsRequestsAsksPlayersAndSearchesByCode()
+		{
+			Boot();
+			ShowMenuPair();
+			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			var ui = MainUIController.Instance;
+			ui.MoveToAction("FRIEND");
+			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.SocialFriend) is SocialFriendPanel f && f.DataReady));
+			ui.MoveToAction("ADD_FRIENDS");
+			UIPanelView page = null;
+			Assert.True(GameRun.RunUntil(() => (page = ui.GetPanelView(MainUIController.PanelViewID.SocialAddFriend)) != null && Cells(page).Count == 2));
+			Assert.Equal("AddFriends", ui.UIFsm.ActiveStateName);
+			Assert.Equal(new[] { "Carl", "Bob" }, Cells(page).Select(c => c.PlayerName));   // Carl's request, then Bob among the other players
+
+			Tap(Cell(page, "Carl"), FriendInfoCell.ButtonIdx.Accept);
+			Assert.True(GameRun.RunUntil(() => FriendNamesOf("carl-secret").Contains("Me")));
+			Tap(Cell(page, "Bob"), FriendInfoCell.ButtonIdx.Add);
+			Assert.True(GameRun.RunUntil(() => ((List<object>)As("bob-secret", "GET", "social/requests")["received"]).Count == 1));
+			PlayerLoop.RunFrames(30);
+
+			// the search by friend code: an unknown code gets its message
+			page.ButtonList[0].onClick.Invoke();
+			SocialSearchFriendPopPanel search = null;
+			Assert.True(GameRun.RunUntil(() => (search = ui.GetPanelView(MainUIController.PanelViewID.SocialSearchFriendPopPanel) as SocialSearchFriendPopPanel) != null));
+			PlayerLoop.RunFrames(30);
+			search.transform.Find("Body/Input").GetComponent<UnityEngine.UI.InputField>().text = "NOBODY";
+			search.transform.Find("Body/Search").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
+			Assert.Contains("GET /players/NOBODY 404", game.Server.Log);
+			PopupController.RemoveAllPopup();
+			PlayerLoop.RunFrames(30);
+
+			ui.ReturnToMainPage();
+			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "AddFriends"));
 		}
 
 		[Fact]
