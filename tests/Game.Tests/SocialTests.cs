@@ -48,9 +48,12 @@ namespace Game.Tests
 			Assert.Equal("Me", GameDataManager.PlayerDataManager.PlayerName);
 		}
 
-		// The player info and title bars, as the loading before the main page sets them up.
+		// The car room with its model car, and the player info and title bars, as the loading before the main page sets them up
+		// (it goes on to the main page once the player's car can be built).
 		static void ShowMenuPair()
 		{
+			CarRoomController.Instance.CreateModelCarRoom();
+			CarRoomController.Instance.HideCar();
 			MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)UI.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
 			UI.SetMenuShortcut((MenuShortcut)UI.AddPanelView(MainUIController.PanelViewID.ShortcutMenu));
 			PlayerLoop.RunFrames(2);
@@ -297,7 +300,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheLeaderboardRanksPlayersByTheirPoints()
+		public void TheRanksShowTheLeaderboardFromTheServer()
 		{
 			Boot();
 			var board = Await<List<object>>(done => GameDataManager.PvpDataManager.GetLeaderboard("PVP01", (ok, list) => done(list)));
@@ -305,12 +308,9 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Bob", "Me" }, rows.Select(r => r.Name));
 			Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Rank));
 			Assert.Equal(120, rows[1].RankingPoint);
-
-			var cell = new GameObject("RankCell").AddComponent<RankCell>();
-			foreach (var field in new[] { "nameText", "levelText", "rankingPointText" })
-				typeof(RankCell).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cell, new GameObject(field).AddComponent<UnityEngine.UI.Text>());
+			var cell = UnityEngine.Object.Instantiate(Resources.Load<RankCell>("Prefabs/UI/Cell/RankCell"));
 			cell.AcceptSetData(rows[0]);
-			Assert.Equal("300", ((UnityEngine.UI.Text)typeof(RankCell).GetField("rankingPointText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell)).text);
+			Assert.Equal(new[] { "Bob", "LV 1", "300" }, cell.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
 		}
 	}
 }
