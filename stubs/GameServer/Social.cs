@@ -281,6 +281,7 @@ namespace GameServer
 		public RpcServer.TeamServer Teams;
 
 		// A team server whose sessions are this server's: a session secret names a player, seen through their profile.
+		// On the team channel a player goes by their friend code (TeamController and the popups compare ids with it).
 		public RpcServer.TeamServer TeamServerFor()
 		{
 			Teams = new RpcServer.TeamServer(TeamPlayer);
@@ -295,7 +296,7 @@ namespace GameServer
 				Account p;
 				if (!Sessions.TryGetValue(secret, out id) || !Accounts.TryGetValue(id, out p)) return null;
 				var pvp = Pvp(p);
-				return new RpcServer.Player { Id = p.Id, Name = (string)InfoOf(p)["name"], AvatarId = (string)InfoOf(p)["avatarId"], FbId = p.FacebookId ?? "",
+				return new RpcServer.Player { Id = p.FriendCode, Name = (string)InfoOf(p)["name"], AvatarId = (string)InfoOf(p)["avatarId"], FbId = p.FacebookId ?? "",
 					Exp = Convert.ToInt32(InfoOf(p)["exp"]), RankingPts = pvp.RankingPts, Total = pvp.Total,
 					Rank = Leaderboard().Where(r => (string)r["playerId"] == p.Id).Select(r => (int)r["rank"]).FirstOrDefault(),
 					Car = MiniJSON.Json.Serialize(MainCar(p)) };

@@ -117,6 +117,20 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Carl", "Bob" }, Cells(panel).Select(c => c.PlayerName));
 			Assert.Equal("1/11", panel.transform.Find("Body/FriendCount").GetComponent<UnityEngine.UI.Text>().text);
 
+			// a gift to every friend, once a day
+			int bobsPoints = Convert.ToInt32(((Dictionary<string, object>)game.Server.PlayerStates[bob.Id]["info"])["giftPoints"]);
+			panel.ButtonList[0].onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => !Cell(panel, "Bob").CellButtons[(int)FriendInfoCell.ButtonIdx.Gift].interactable));
+			Assert.Equal(bobsPoints + 1, Convert.ToInt32(((Dictionary<string, object>)game.Server.PlayerStates[bob.Id]["info"])["giftPoints"]));
+
+			// removing Bob, after the confirmation; it shows on his list too
+			Tap(Cell(panel, "Bob"), FriendInfoCell.ButtonIdx.Remove);
+			Assert.Contains("Delete friend comfirm Bob", TopPopupText());
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => !Cells(panel).Any(c => c.PlayerName == "Bob")));
+			Assert.Empty(FriendNamesOf("bob-secret"));
+			PlayerLoop.RunFrames(30);
+
 			ui.ReturnToMainPage();
 			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "Friends"));
 		}
@@ -292,7 +306,7 @@ namespace Game.Tests
 			Assert.Equal("Speed Kings", info["name"]);
 			Assert.Equal("Welcome", info["motd"]);
 			Assert.Equal(1L, Convert.ToInt64(((Dictionary<string, object>)info["emblem"])["version"]));
-			Assert.Equal(me.Id, ((Dictionary<string, object>)((List<object>)info["members"]).Single())["playerId"]);
+			Assert.Equal(me.FriendCode, ((Dictionary<string, object>)((List<object>)info["members"]).Single())["playerId"]);
 			var table = Await<Dictionary<string, object>>(done => ServerCommManager.GetTeamRankingTable((ok, data) => done(data)));
 			var row = (Dictionary<string, object>)((List<object>)table["data"]).Single();
 			Assert.Equal(made.TeamID, row["teamId"]);
