@@ -1,7 +1,7 @@
 using UnityEngine;
 public class StartUp : MonoBehaviour {
     void Start () {
-        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, the tutorial.
+        // The first scene's services: the Aether SDK and the ads it mediates, analytics, notifications, Facebook, billing (Unity IAP), the tutorial.
         new GameObject("AetherSDKIntegration").AddComponent<AetherSDKIntegration>();
         new GameObject("AdManager").AddComponent<AdManager>();
         new GameObject("FlurryTopManager").AddComponent<FlurryTopManager>();
@@ -16,12 +16,15 @@ public class StartUp : MonoBehaviour {
             (success, error) => {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
                 if (success) {
+                    ResourcesManager.Initialize(ready => Debug.Log(ready ? "Resources loaded" : "Resources failed"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/CarRoom"));
                     // the sound at the volumes the option page saved
                     var options = GameLocalSaveManager.GetOptionData();
                     AudioManager.SetBGMVolume(System.Convert.ToSingle(options["BGMVolume"]));
                     AudioManager.SetSFXVolume(System.Convert.ToSingle(options["SFXVolume"]));
+                    // The race's world: RaceManager with its track builder, cameras and environment holder.
+                    Instantiate(Resources.Load<GameObject>("Prefabs/Race/Race"));
                 }
             },
             step => Debug.Log("Loading " + step)));
