@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -217,8 +216,7 @@ namespace Game.Tests
 			Assert.True(Await<bool>(done => social.UpdateFirendList(done)));
 			var unknown = As(MySecret, "GET", "players/NOBODY");
 			Assert.Equal("SRVERR_IDNOTFOUND", unknown["error"]);
-			bool? searched = null;
-			social.SearchPlayerByFriendCode("NOBODY", (ok, data) => searched = ok);
+			social.SearchPlayerByFriendCode("NOBODY", (ok, data) => { });
 			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
 
 			PopupController.RemoveAllPopup();
