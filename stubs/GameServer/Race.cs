@@ -86,7 +86,7 @@ namespace GameServer
 				info["coins"] = Convert.ToInt32(info["coins"]) + coins;
 				rewards.Add(new Dictionary<string, object> { { "type", "exp" }, { "qty", exp } });
 				rewards.Add(new Dictionary<string, object> { { "type", "coins" }, { "qty", coins } });
-				var progress = CallerAccount(request).Progress;
+				var progress = Caller(request).Progress;
 				var actId = (string)stage["act_id"];
 				if (!progress.ContainsKey(actId)) progress[actId] = new Dictionary<string, object>();
 				var records = (Dictionary<string, object>)progress[actId];
