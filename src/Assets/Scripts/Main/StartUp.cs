@@ -12,13 +12,13 @@ public class StartUp : MonoBehaviour {
         Instantiate(Resources.Load<GameObject>("Prefabs/TwitchyDebug"));
         GameManager.InstantiateGameManager();
         Instantiate(Resources.Load<GameObject>("GameDataManager"));
+        Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
         DLCManager.AddErrorCallback((task, error) => Debug.Log("DLC failed: " + error));
         DLCManager.AddCompleteCallback(() => GameDataManager.Initialize(
             (success, error) => {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
                 if (success) {
                     ResourcesManager.Initialize(ready => Debug.Log(ready ? "Resources loaded" : "Resources failed"));
-                    Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/CarRoom"));
                     // the sound at the volumes the option page saved
                     var options = GameLocalSaveManager.GetOptionData();
