@@ -46,14 +46,20 @@ namespace GameServer
 		{
 			var reward = new Dictionary<string, object> { { "type", type }, { "qty", qty } };
 			if (id != null) reward["id"] = id;
-			return GiveReward(player, reward);
+			return Grant(Players[(string)Info(player)["playerId"]], reward);
 		}
 
-		// Tickets given as rewards (Stamina, EventKey or eventTicket, PVCTicket or pvpTicket): that many more now.
-		void GiveTickets(Dictionary<string, object> state, string type, int qty)
+		// The rewards Grant leaves to the economy: fragments ({fragId, qty} in the player's list) and tickets (Stamina,
+		// EventKey or eventTicket, PVCTicket or pvpTicket: that many more now).
+		void GrantMore(Player player, string type, Dictionary<string, object> reward, int qty)
 		{
+			if (type == "frag")
+			{
+				AddQuantity(player.Fragments, "fragId", (string)reward["id"], qty);
+				return;
+			}
 			string kind = type == "eventTicket" ? "EventKey" : type == "pvpTicket" ? "PVCTicket" : type;
-			var tickets = StaminaNow(state);
+			var tickets = StaminaNow(player.State);
 			if (!tickets.TryGetValue(kind, out var t)) return;
 			var ticket = (Dictionary<string, object>)t;
 			ticket["qty"] = Convert.ToInt32(ticket["qty"]) + qty;

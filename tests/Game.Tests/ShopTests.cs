@@ -36,7 +36,7 @@ namespace Game.Tests
 		static string InfoBar(string path) { return View(MainUIController.PanelViewID.PlayerInfo).transform.Find(path).GetComponent<Text>().text; }
 
 		static Dictionary<string, object> D(object value) { return (Dictionary<string, object>)value; }
-		GameServer.Account account;
+		GameServer.Player account;
 
 		// Boots from StartUp to the title page and signs a new player in with its credential, as the title's start does;
 		// returns the player's state on the server (before: a change to it before the sign-in).
