@@ -1,6 +1,6 @@
 // Stand-in for the game server's economy routes: the store (real-money products and receipts, coin packs, the item
 // shop), ticket refills and inventory upgrades, the gashapon draws and vouchers. Prices, packages
-// and draw lists are the shipped game data (StoreData, DrawList, PlayerData); each answer is computed from the caller's
+// and draw lists are the shipped game data (StoreData, DrawList, PartsData); each answer is computed from the caller's
 // player and that data.
 using System;
 using System.Collections.Generic;
