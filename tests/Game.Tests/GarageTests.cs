@@ -280,6 +280,26 @@ namespace Game.Tests
 			Tab("Fragment");
 			var fragments = Shown<InventoryFragmentPanel>(MainUIController.PanelViewID.InventoryFragment);
 			Assert.Equal(new[] { "25/20", "<color=#ff0000>5</color>/30" }, Cells(fragments).Select(c => c.Text));
+
+			// 20 of the 25 motor fragments make a motor: the part's popup, its Ok, the server, and the part shown got.
+			int partsBefore = Player.GetPartsList().Count;
+			Cells(fragments)[0].Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is PartDataPopup));
+			PlayerLoop.RunFrames(5);
+			var popup = PopupController.GetCurrentTopPupup();
+			Assert.True(popup.InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.interactable);
+			popup.transform.Find("Buttons/No").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ItemListPopup));
+			Assert.Equal("<color=#ff0000>5</color>/20", Cells(fragments)[0].Text);
+			Assert.Equal(partsBefore + 1, Player.GetPartsList().Count);
+			Assert.Equal(5, Player.GetFragmentsCount("m_002"));
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/No").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+
+			// 5 of the body's 30: its popup's Ok is off.
+			Cells(fragments)[1].Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is PartDataPopup));
+			Assert.False(PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.interactable);
 		}
 
 		[Fact]
