@@ -277,6 +277,29 @@ namespace Game.Tests
 			Assert.Equal("InventoryMaterial", ui.UIFsm.ActiveStateName);
 			Assert.Equal(new[] { "5", "4" }, Cells(materials).Select(c => c.Text));
 
+			// A material's detail: its quantity, sale value and the parts it comes from; two of them sold (the tutorial is done).
+			ui.TutorialDone = true;
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			Cells(materials)[0].Button.onClick.Invoke();
+			MaterialDetailPopup detail = null;
+			Assert.True(Wait(() => (detail = PopupController.GetCurrentTopPupup() as MaterialDetailPopup) != null));
+			PlayerLoop.RunFrames(5);
+			string Value(string path) => detail.transform.Find(path).GetComponent<Text>().text;
+			Assert.Equal(("5", "20"), (Value("Qty"), Value("Price")));
+			Assert.Equal(((List<object>)((Dictionary<string, object>)GameDataManager.PartsDataManager.GetMaterialData("mat_01")["source"])["parts"]).Count, detail.transform.Find("Decompositions/Content").childCount);
+			var amount = detail.transform.Find("AmountInput").GetComponent<InputField>();
+			amount.text = "2";
+			amount.onEndEdit.Invoke("2");
+			Assert.Equal("40", Value("Price"));
+			detail.transform.Find("Sell").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Player.GetMaterialQty("mat_01") == 3));
+			PlayerLoop.RunFrames(5);
+			Assert.Equal("3", Value("Qty"));
+			Assert.Equal(coins + 40, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Equal(new[] { "3", "4" }, Cells(materials).Select(c => c.Text));
+			detail.transform.Find("Buttons/Close").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+
 			Tab("Fragment");
 			var fragments = Shown<InventoryFragmentPanel>(MainUIController.PanelViewID.InventoryFragment);
 			Assert.Equal(new[] { "25/20", "<color=#ff0000>5</color>/30" }, Cells(fragments).Select(c => c.Text));
