@@ -272,13 +272,31 @@ namespace Game.Tests
 
 			var group = Shown<InventoryGroupPanel>(MainUIController.PanelViewID.InventoryGroup);
 			void Tab(string name) { group.transform.Find("Body/Tabs/" + name).GetComponent<Button>().onClick.Invoke(); }
+
+			// Sorted by type; the order button reverses it.
+			List<PartsType> Types() => Cells(parts).Select(c => PartsDataManager.GetPartsTypeByPartId(c.IconImage.sprite.name)).ToList();
+			var byType = Types();
+			Assert.Equal(byType.OrderBy(t => t).ToList(), byType);
+			group.transform.Find("Body/Filters/Order").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.Equal(byType.AsEnumerable().Reverse().ToList(), Types());
+			// Leaving the inventory (the back key) saves the order on the device; it is there on the way back.
+			ui.TutorialDone = true;
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			Assert.True(Convert.ToBoolean(GameLocalSaveManager.GetPlayerLocalUIData(GameLocalSaveManager.LocalUIDataKey.PartsFilter)["OrderReversed"]));
+			PlayerLoop.RunFrames(30);
+			ui.UIFsm.SendEvent("INVENTORY");
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "InventoryParts"));
+			parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			group = Shown<InventoryGroupPanel>(MainUIController.PanelViewID.InventoryGroup);
+			Assert.Equal(byType.AsEnumerable().Reverse().ToList(), Types());
 			Tab("Material");
 			var materials = Shown<InventoryMaterialPanel>(MainUIController.PanelViewID.InventoryMaterial);
 			Assert.Equal("InventoryMaterial", ui.UIFsm.ActiveStateName);
 			Assert.Equal(new[] { "5", "4" }, Cells(materials).Select(c => c.Text));
 
-			// A material's detail: its quantity, sale value and the parts it comes from; two of them sold (the tutorial is done).
-			ui.TutorialDone = true;
+			// A material's detail: its quantity, sale value and the parts it comes from; two of them sold.
 			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
 			Cells(materials)[0].Button.onClick.Invoke();
 			MaterialDetailPopup detail = null;
@@ -323,6 +341,7 @@ namespace Game.Tests
 			Cells(fragments)[1].Button.onClick.Invoke();
 			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is PartDataPopup));
 			Assert.False(PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.interactable);
+
 		}
 
 		[Fact]
