@@ -345,6 +345,55 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void InventoryPartsAreSoldAndDecomposedAndALockedOrFittedPartIsNotTaken()
+		{
+			SignIn("pack_a", "rr_002", "sh_002", "m_002");
+			LoadResources();
+			StartUI();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("INVENTORY");
+			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			PartItemCell CellOf(string partId) => Cells(parts).First(c => c.IconImage.sprite.name == partId);
+			Button Action(string name) => parts.transform.Find("Body/Actions/" + name).GetComponent<Button>();
+			string PopupText() => string.Join("|", PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
+
+			// A part on a car, and a part locked (as the part detail's lock keeps it on the device), are not taken.
+			CellOf("c_001").Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.IsShowingPopup));
+			Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("PARTS_IN_USE"), PopupText());
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			GameLocalSaveManager.AddLockedPart(ItemOf("m_002"));
+			CellOf("m_002").Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.IsShowingPopup && PopupText().Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("PARTS_LOCKED"))));
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			PlayerLoop.RunFrames(10);
+			Assert.False(Action("Sell").interactable);
+
+			// The free roller sold: its price in coins.
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			CellOf("rr_002").Button.onClick.Invoke();
+			Assert.True(Action("Sell").interactable);
+			Action("Sell").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ItemsOf("rr_002").Count == 0));
+			Assert.Equal(coins + 100, Player.GetCurrency(StoreDataManager.Currency.coins));
+			PlayerLoop.RunFrames(10);
+			Assert.DoesNotContain(Cells(parts), c => c.IconImage.sprite.name == "rr_002");
+
+			// The free body decomposed into its material.
+			int mats = Player.GetMaterialQty("mat_01");
+			CellOf("sh_002").Button.onClick.Invoke();
+			Action("Dismantle").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ItemsOf("sh_002").Count == 0));
+			Assert.Equal(mats + 1, Player.GetMaterialQty("mat_01"));
+		}
+
+		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
