@@ -1,8 +1,9 @@
 // The SDK services (#12): the Aether SDK and its services, ads, analytics, notifications, options, audio, tutorial, debug.
-using System.Collections.Generic;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using AetherAndroid;
+using Twitchy.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -148,6 +149,43 @@ namespace Game.Tests
 			Assert.Equal(AudioManager.BGMEnum.RacingStory, AudioManager.CurrentBGMEnum);
 			Assert.True(music.isPlaying);
 			Assert.Equal(0.3f, music.volume, 3);
+		}
+
+		[Fact]
+		public void TheDebugConsoleKeepsTheLogAndTheDictionaries()
+		{
+			using var run = new GameRun();
+			Assert.True(run.Boot());
+			PlayerLoop.RunFrames(5);
+
+			// the localiser logs the language it loads; the log window shows the newest line first
+			var console = TwitchyDebug.Instance;
+			var logWindow = typeof(TwitchyDebug).GetField("debugText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			Assert.Contains("GetLanguageCSV:EN", (string)logWindow.GetValue(console));
+			TwitchyDebug.Log("after boot");
+			Assert.StartsWith("<color=#FFFFFF>after boot</color>", (string)logWindow.GetValue(console));
+
+			TwitchyDebug.UpdateDictionary("GetGashaponInfo", new Dictionary<string, object> { { "packageId", "draw_1" } });
+			Assert.Equal("draw_1", console.GetComponent<DictionaryDisplayer>().DictionaryCollection["GetGashaponInfo"]["packageId"]);
+		}
+
+		[Fact]
+		public void NotificationsWaitWhileTheGameIsAwayAndGoWhenItComesBack()
+		{
+			using var run = new GameRun();
+			Assert.True(run.Boot());
+			// the debug page's function test switches the locked functions on (LOCAL_NOTIF among them)
+			GameDataManager.SystemSettingManager.FunctionTest = true;
+			GameDataManager.SystemSettingManager.TestValue = true;
+			var data = UnityEngine.Object.FindObjectOfType<GameDataManager>().gameObject;
+
+			data.SendMessage("OnApplicationPause", true);
+			var comeBack = Assert.Single(TwitchyNotification.NotificationPlugin.Pending, n => n.Number == 4);
+			Assert.Equal(172800, comeBack.SecondsFromNow);
+			Assert.Equal(TwitchyDynamicLocalizer.Get("NOTIF_BACK_TO_MINI"), comeBack.Message);
+
+			data.SendMessage("OnApplicationPause", false);
+			Assert.Empty(TwitchyNotification.NotificationPlugin.Pending);
 		}
 	}
 }
