@@ -48,14 +48,8 @@ namespace Game.Tests
 			return bar;
 		}
 
-		// The resources as the boot loads them (icons, the parts' resource table, meshes and mount points).
-		static void LoadResources()
-		{
-			if (ResourcesManager.IsInitialized) return;
-			bool? ready = null;
-			ResourcesManager.Initialize(ok => ready = ok);
-			Assert.True(Wait(() => ready != null) && ready == true);
-		}
+		// The resources the boot loads (the parts' resource table; icons, meshes and mount points are installed).
+		static void LoadResources() { Assert.True(Wait(() => ResourcesManager.IsInitialized)); }
 
 		static string ItemOf(string partId) { return Player.GetPartsList().First(id => Player.GetPartsData(id).partsId == partId); }
 		static List<string> ItemsOf(string partId) { return Player.GetPartsList().Where(id => Player.GetPartsData(id).partsId == partId).ToList(); }
