@@ -1,9 +1,9 @@
 // Issue #7: the garage. The rules the jobs rest on (CarRoomController's part rules, CarSpecs' stats, ModelCar's
-// linked parts) on the shipped data, and the garage's work through CustomizationAPIHandler and the server stand-in.
+// linked parts and mount rules, CarManager's car building) on the shipped data; the inventory pages through the page
+// machine; and the garage's work through CustomizationAPIHandler and the server stand-in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
