@@ -35,14 +35,20 @@ namespace Game.Tests
 		static string Loc(string key) { return Twitchy.Localization.TwitchyDynamicLocalizer.Get(key); }
 		static string InfoBar(string path) { return View(MainUIController.PanelViewID.PlayerInfo).transform.Find(path).GetComponent<Text>().text; }
 
-		// Boots from StartUp to the title page and signs a player in with its stored credential, as the title's start does.
-		GameServer.Player SignIn()
+		static Dictionary<string, object> D(object value) { return (Dictionary<string, object>)value; }
+		GameServer.Player account;
+
+		// Boots from StartUp to the title page and signs a new player in with its credential, as the title's start does;
+		// returns the player's state on the server (before: a change to it before the sign-in).
+		Dictionary<string, object> SignIn(Action<Dictionary<string, object>> before = null)
 		{
 			Assert.True(game.Boot());
 			Until(() => UI != null && UI.UIFsm != null && State == "Title");
-			var player = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			account = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			var player = game.Server.PlayerStates[account.Id];
+			if (before != null) before(player);
 			bool? done = null;
-			PlayerAPIHandler.Login(new Dictionary<string, object> { { "playerId", player.Id }, { "secret", player.Secret } }, ok => done = ok);
+			PlayerAPIHandler.Login(new Dictionary<string, object> { { "playerId", account.Id }, { "secret", account.Secret } }, ok => done = ok);
 			Until(() => done != null);
 			Assert.True(done);
 			Until(() => VirtualStoreManager.GetStoreMetaData() != null);   // billing, which login sets going
@@ -83,25 +89,25 @@ namespace Game.Tests
 		public void ShopBuysCoinsRefillsAndInventoryAndRefusesTooFewGems()
 		{
 			var player = SignIn();
-			((Dictionary<string, object>)player.Stamina["Stamina"])["qty"] = 5;    // spent on races
-			GameDataManager.PlayerDataManager.UpdateStamina(new Dictionary<string, object>(player.Stamina));
+			((Dictionary<string, object>)D(player["stamina"])["Stamina"])["qty"] = 5;    // spent on races
+			GameDataManager.PlayerDataManager.UpdateStamina(new Dictionary<string, object>(D(player["stamina"])));
 
 			// Coins for gems: 2000 coins for 20 gems, on the server, in the player's data and on the info bar.
 			var page = OpenCategory(StoreDataManager.PackageType.CURRENCY);
 			Buy(Cell(page, "Currency", Loc("coins_s")));
-			Assert.Equal((5000, 30), (Convert.ToInt32(player.Info["coins"]), Convert.ToInt32(player.Info["gems"])));
+			Assert.Equal((5000, 30), (Convert.ToInt32(D(player["info"])["coins"]), Convert.ToInt32(D(player["info"])["gems"])));
 			Assert.Equal(5000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 			Assert.Equal(("5000", "30"), (InfoBar("Full/Coin"), InfoBar("Full/Gem")));
-			Assert.Equal(Loc("PURCHASE_SUCCESSFUL"), Popup.transform.Find("Text").GetComponent<Text>().text);
-			Tap(Popup, "Buttons/Yes");
+			Assert.Equal(Loc("PURCHASE_SUCCESSFUL"), PopupText);
+			Tap(Popup, "Buttons/No");   // its ok
 			Settle();
 
 			// A stamina refill: a full max more for 30 gems.
 			UI.MoveToAction("BACK");
 			page = OpenCategory(StoreDataManager.PackageType.STAMINA);
 			Buy(Cell(page, "Refill", string.Format(Loc("REFILL_STAMINA"), Loc("Stamina"))));
-			Assert.Equal(0, Convert.ToInt32(player.Info["gems"]));
-			Assert.Equal(5 + 21, GameDataManager.PlayerDataManager.GetStamina(StaminaType.Stamina));
+			Assert.Equal(0, Convert.ToInt32(D(player["info"])["gems"]));
+			Assert.Equal(5 + StaminaTimer.MaxValue, GameDataManager.PlayerDataManager.GetStamina(StaminaType.Stamina));
 			Tap(Popup, "Buttons/Ok");
 			Settle();
 
@@ -109,7 +115,7 @@ namespace Game.Tests
 			UI.MoveToAction("BACK");
 			page = OpenCategory(StoreDataManager.PackageType.INVENTORY);
 			Buy(Cell(page, "Inventory", string.Format(Loc("INVENTORY_LIMIT"), Loc("roller"))));
-			Assert.Equal(60, Convert.ToInt32(player.Limits["roller"]));
+			Assert.Equal(60, Convert.ToInt32(D(player["limits"])["roller"]));
 			Assert.Equal(60L, GameDataManager.PlayerDataManager.InventoryData["roller"]);
 			Assert.Equal(2000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 			Tap(Popup, "Buttons/Ok");
@@ -123,7 +129,7 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal(string.Format(Loc("CURRENCY_NOT_ENOUGH"), Loc("gems")), PopupText);
 			Assert.Equal(calls, game.Server.Log.Count);
-			Assert.Equal(2000, Convert.ToInt32(player.Info["coins"]));
+			Assert.Equal(2000, Convert.ToInt32(D(player["info"])["coins"]));
 		}
 
 		[Fact]
@@ -197,7 +203,7 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal(Util.GetName(UnityEngine.Purchasing.PurchaseFailureReason.PaymentDeclined), PopupText);
 			Assert.DoesNotContain(game.Server.Log, l => l.StartsWith("POST /store/google"));
-			Assert.Equal(50, Convert.ToInt32(player.Info["gems"]));
+			Assert.Equal(50, Convert.ToInt32(D(player["info"])["gems"]));
 			Tap(Popup, "Buttons/Ok");
 			Settle();
 
@@ -207,10 +213,202 @@ namespace Game.Tests
 			Until(() => View(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
 			Settle();
 			Assert.Contains("POST /store/google 200", game.Server.Log);
-			Assert.Equal(110, Convert.ToInt32(player.Info["gems"]));
+			Assert.Equal(110, Convert.ToInt32(D(player["info"])["gems"]));
 			Assert.Equal(110, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
 			Assert.Equal("110", InfoBar("Full/Gem"));
 			Assert.IsType<ItemListPopup>(Popup);
+		}
+
+		[Fact]
+		public void DrawListsThePackagesDrawsAPartAndRefusesTooLittleCurrency()
+		{
+			var player = SignIn();
+			UI.MoveToAction("SHOP");
+			Until(() => State == "Shop" && Shown(MainUIController.PanelViewID.Shop));
+			View(MainUIController.PanelViewID.Shop).ButtonList[(int)StoreDataManager.PackageType.DRAW].onClick.Invoke();
+			DrawPanelView page = null;
+			Until(() => State == "DrawMenu" && (page = (DrawPanelView)View(MainUIController.PanelViewID.Draw)) != null && page.IsDrawPackageReady);
+
+			// The active packages from the server, each with its price.
+			var cells = page.transform.Find("Scroll/Content").GetComponentsInChildren<SelectableCell>();
+			Assert.Equal(new[] { Loc("draw_normal"), Loc("draw_gold") }, cells.Select(x => x.Txts[0].text));
+			Assert.Equal(new[] { "1000", "300" }, cells.Select(x => x.Txts[1].text));
+
+			// Confirm the normal draw (1000 coins): it plays, shows the part won and adds it to the player's parts.
+			int parts = GameDataManager.PlayerDataManager.GetPartsList().Count;
+			Tap(cells[0], "Draw");
+			var pop = (DrawConfirmPopPanel)null;
+			Until(() => (pop = (DrawConfirmPopPanel)View(MainUIController.PanelViewID.DrawConfirmPopPanel)) != null && pop.transform.Find("Buttons/Confirm").gameObject.activeSelf);
+			Assert.Equal("1000", pop.transform.Find("Cost").GetComponent<Text>().text);
+			Tap(pop, "Buttons/Confirm");
+			Until(() => pop.transform.Find("Buttons/Ok").gameObject.activeSelf);
+			var won = pop.transform.Find("Items").GetComponentsInChildren<PartItemCell>().Where(x => x.gameObject.activeSelf).ToList();
+			Assert.Single(won);
+			Assert.Equal(parts + 1, GameDataManager.PlayerDataManager.GetPartsList().Count);
+			Assert.Contains((string)((Dictionary<string, object>)((List<object>)player["parts"]).Last())["partId"], new[] { "sh_001", "m_001", "gr_002" });
+			Assert.Equal(2000, Convert.ToInt32(D(player["info"])["coins"]));
+			Assert.Equal("2000", InfoBar("Full/Coin"));
+			Tap(pop, "Buttons/Ok");
+			Until(() => View(MainUIController.PanelViewID.DrawConfirmPopPanel) == null);
+
+			// The gold draw (300 gems) is refused with 50 gems, with the code's popup, before the server is asked.
+			Tap(cells[1], "Draw");
+			Until(() => (pop = (DrawConfirmPopPanel)View(MainUIController.PanelViewID.DrawConfirmPopPanel)) != null && pop.transform.Find("Buttons/Confirm").gameObject.activeSelf);
+			int calls = game.Server.Log.Count;
+			Tap(pop, "Buttons/Confirm");
+			Settle();
+			Assert.Equal(string.Format(Loc("CURRENCY_NOT_ENOUGH"), Loc("gems")), PopupText);
+			Assert.Equal(calls, game.Server.Log.Count);
+			Assert.Equal(50, Convert.ToInt32(D(player["info"])["gems"]));
+		}
+
+		[Fact]
+		public void TicketsRegenerateFromTheServersTimesAndTheInfoBarCountsDown()
+		{
+			// 3 stamina, last updated 700 s ago, one each 300 s: 5 now, the sixth in 200 s (the timer keeps 10 s behind).
+			var player = SignIn(p =>
+			{
+				var stamina = (Dictionary<string, object>)D(p["stamina"])["Stamina"];
+				stamina["qty"] = 3;
+				stamina["interval"] = 300;
+				stamina["lastUpdate"] = Stamp(DateTime.UtcNow.AddSeconds(-700));
+			});
+			int max = Convert.ToInt32(D(D(player["stamina"])["Stamina"])["max"]);
+			Assert.Equal((5, max), (StaminaTimer.Value, StaminaTimer.MaxValue));
+			Assert.InRange(StaminaTimer.SecondsToFull, 200 + (max - 6) * 300, 215 + (max - 6) * 300);
+
+			// The story's info bar shows stamina and counts down to the next one.
+			UI.CurrentDisplayedRaceGroup = RaceMode.TOUR;
+			Settle();
+			Assert.Equal("5/" + max, InfoBar("Full/Energy"));
+			string first = InfoBar("Full/ReplenishTime");
+			Assert.Matches("^03:[23][0-9]$", first);
+			System.Threading.Thread.Sleep(1100);
+			Settle();
+			Assert.True(string.CompareOrdinal(InfoBar("Full/ReplenishTime"), first) < 0);
+
+			// Event keys are full: nothing to wait for beyond the timer's 10 s lag. PvP tickets are full too; one spent starts
+			// the count again.
+			UI.CurrentDisplayedRaceGroup = RaceMode.ACTIVITY;
+			Settle();
+			Assert.Equal("3/3", InfoBar("Full/Energy"));
+			Assert.Matches("^(|00:(0[0-9]|10))$", InfoBar("Full/ReplenishTime"));
+			UI.CurrentDisplayedRaceGroup = RaceMode.PVP;
+			Settle();
+			Assert.Equal("5/5", InfoBar("Full/Energy"));
+			GameDataManager.PlayerDataManager.UsePvcTicket();
+			Settle();
+			Assert.NotEqual("5/5", InfoBar("Full/Energy"));
+			Assert.Matches("^[0-9]{2}:[0-9]{2}$", InfoBar("Full/ReplenishTime"));
+		}
+
+		[Fact]
+		public void DailyBonusShowsTheDaysRewardClaimingAddsItAndASecondClaimIsRefused()
+		{
+			var player = SignIn();
+			// The pre-main loading's bonus step: the waiting day's record, then its claim.
+			bool? waiting = null, claimed = null;
+			PlayerAPIHandler.GetDailyBonusData(ok => waiting = ok);
+			Until(() => waiting != null);
+			Assert.True(waiting);
+			PlayerAPIHandler.GetDailyBonusItem(ok => claimed = ok);
+			Until(() => claimed != null);
+			Assert.Equal(3000 + 500, Convert.ToInt32(D(player["info"])["coins"]));
+
+			// The main page shows the week with the day's reward, then what was got; closing it reloads the player's info.
+			bool closed = false;
+			MainUIController.MenuPair.ShowDailyBonus(0f, () => closed = true);
+			DailyBonusPanel panel = null;
+			Until(() => (panel = (DailyBonusPanel)View(MainUIController.PanelViewID.DailyBonus)) != null && panel.IsPanelShown);
+			Assert.Equal(new[] { "x500", "x10", "x10" }, new[] { 1, 2, 3 }.Select(d => panel.transform.Find("Week/Day" + d + "/Value").GetComponent<Text>().text));
+			Assert.Equal((true, false), (panel.transform.Find("Week/Day1/Got/Mark").gameObject.activeSelf, panel.transform.Find("Week/Day2/Got/Mark").gameObject.activeSelf));
+			Until(() => PopupController.IsShowingPopup && Popup is ItemListPopup);
+			Assert.Equal(Loc("GOT_DAILYBONUS"), PopupText);
+			Tap(Popup, "Buttons/No");   // its ok
+			Until(() => closed);
+			Assert.Equal(3500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Equal("3500", InfoBar("Full/Coin"));
+
+			// A second claim the same day is refused by the server.
+			bool? again = null;
+			ServerCommManager.GetDailyBonusItem((ok, data) => again = ok);
+			Until(() => again != null);
+			Assert.False(again);
+			Assert.Equal(3500, Convert.ToInt32(D(player["info"])["coins"]));
+		}
+
+		[Fact]
+		public void MailIsListedReadLocallyRedeemedOnceAndOffersAreRemembered()
+		{
+			var player = SignIn();
+			var reward = game.Server.MailTo(account, "reward", Dict("reason", "pvp", "rewards", new List<object> { Dict("type", "gems", "qty", 20) }), TimeSpan.FromDays(7));
+			var note = game.Server.MailTo(account, "message", Dict("message", "Welcome"), TimeSpan.FromDays(7));
+			var offer = game.Server.MailTo(account, "offer", Dict("offerType", "iap", "productId", "gems_60"), TimeSpan.FromDays(1));
+
+			// The list from the server; reading marks a mail read on the device only.
+			bool? listed = null;
+			PlayerAPIHandler.GetMailMessages(ok => listed = ok);
+			Until(() => listed != null);
+			Assert.Equal(new[] { reward["msgId"], note["msgId"], offer["msgId"] }, GameDataManager.PlayerDataManager.MailData.Select(m => D(m)["msgId"]));
+			GameDataManager.PlayerDataManager.ReadMail(new List<string> { (string)note["msgId"] });
+			Assert.True(GameLocalSaveManager.IsMailRead((string)note["msgId"]));
+			Assert.False(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
+			Assert.Equal(0, Convert.ToInt32(note["flags"]));
+
+			// Redeeming adds the rewards (and marks it read); a second redeem is refused.
+			List<object> got = null;
+			PlayerAPIHandler.RedeemMail(new List<string> { (string)reward["msgId"] }, (ok, rewards) => got = rewards);
+			Until(() => got != null);
+			Assert.Equal(70, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
+			Assert.Equal(70, Convert.ToInt32(D(player["info"])["gems"]));
+			Assert.True(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
+			bool? again = null;
+			ServerCommManager.MailAction("redeem", new List<string> { (string)reward["msgId"] }, (ok, data) => again = ok);
+			Until(() => again != null);
+			Assert.False(again);
+
+			// A checked offer is remembered on the device.
+			Assert.False(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
+			GameLocalSaveManager.AddCheckedOffer((string)offer["msgId"]);
+			GameLocalSaveManager.SaveCheckedOffers();
+			PlayerPrefs.Reload();
+			Assert.True(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
+		}
+
+		[Fact]
+		public void ItemShopSellsFragmentsByCountAndAnExpiredListIsToldAndRenewed()
+		{
+			var player = SignIn();
+			var page = OpenCategory(StoreDataManager.PackageType.ITEM);
+			Until(() => page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StorePartCell>().Any(x => x.gameObject.activeSelf));
+			var cell = page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StorePartCell>().First(x => x.gameObject.activeSelf && x.Currency == StoreDataManager.Currency.coins);
+			Assert.Equal(400, cell.Cost);   // the first of the day: two base prices (200)
+
+			// The fragment popup: one lot, its price; ok buys it.
+			cell.BuyButton.onClick.Invoke();
+			Settle();
+			var popup = Assert.IsType<BuyFragPopup>(Popup);
+			Assert.Equal("400", popup.transform.Find("Price").GetComponent<Text>().text);
+			Tap(popup, "Buttons/No");   // its ok
+			Until(() => View(MainUIController.PanelViewID.Loader) == null && Popup is ItemListPopup);
+			Assert.Equal(2600, Convert.ToInt32(D(player["info"])["coins"]));
+			Assert.Equal(1, GameDataManager.PlayerDataManager.GetFragmentsCount("sh_003"));
+			Assert.Equal("2600", InfoBar("Full/Coin"));
+			Tap(Popup, "Buttons/No");
+			Settle();
+			// the next one costs a base price more
+			cell = page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StorePartCell>().First(x => x.gameObject.activeSelf && x.Currency == StoreDataManager.Currency.coins);
+			Assert.Equal(600, cell.Cost);
+
+			// The list ends in a moment: the page says the time is up, and shows the list anew.
+			game.Server.ItemShopEnds = DateTime.UtcNow.AddSeconds(2);
+			UI.MoveToAction("BACK");
+			page = OpenCategory(StoreDataManager.PackageType.ITEM);
+			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
+			Assert.Equal(Loc("ITEM_TIME_EXPIRED"), PopupText);
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+			Assert.Equal(2, page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StoreCell>().Count(x => x.gameObject.activeSelf));
 		}
 	}
 }

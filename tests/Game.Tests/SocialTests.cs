@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +13,14 @@ namespace Game.Tests
 		readonly GameRun game = new GameRun();
 		GameServer.Account me, bob, carl;
 
-		public override void Dispose() { base.Dispose(); game.Dispose(); }
+		RpcServer.TeamServer teams;
+
+		public override void Dispose()
+		{
+			if (teams != null) { TeamManager.Disconnect(); PlayerLoop.RunFrames(3); teams.Dispose(); }
+			base.Dispose();
+			game.Dispose();
+		}
 
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
@@ -41,9 +47,12 @@ namespace Game.Tests
 			Assert.Equal("Me", GameDataManager.PlayerDataManager.PlayerName);
 		}
 
-		// The player info and title bars, as the loading before the main page sets them up.
+		// The car room with its model car, and the player info and title bars, as the loading before the main page sets them up
+		// (it goes on to the main page once the player's car can be built).
 		static void ShowMenuPair()
 		{
+			CarRoomController.Instance.CreateModelCarRoom();
+			CarRoomController.Instance.HideCar();
 			MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)UI.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
 			UI.SetMenuShortcut((MenuShortcut)UI.AddPanelView(MainUIController.PanelViewID.ShortcutMenu));
 			PlayerLoop.RunFrames(2);
@@ -86,7 +95,7 @@ namespace Game.Tests
 			return string.Join("|", popup.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text));
 		}
 
-		static List<FriendInfoCell> Cells(SocialFriendPanel panel)
+		static List<FriendInfoCell> Cells(UIPanelView panel)
 		{
 			return panel.GetComponentsInChildren<FriendInfoCell>(true).Where(c => c.gameObject.activeSelf).ToList();
 		}
@@ -99,13 +108,70 @@ namespace Game.Tests
 			game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2));
 			As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + carl.FriendCode + "\"}");
 			var ui = MainUIController.Instance;
-			ui.UIFsm.SendEvent("FRIEND"); // the main page's social button sends it once its page has left
+			ui.MoveToAction("FRIEND");
 			SocialFriendPanel panel = null;
 			Assert.True(GameRun.RunUntil(() => (panel = (SocialFriendPanel)ui.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady));
 			PlayerLoop.RunFrames(5);
 			Assert.Equal("Friends", ui.UIFsm.ActiveStateName);
 			Assert.Equal(new[] { "Carl", "Bob" }, Cells(panel).Select(c => c.PlayerName));
 			Assert.Equal("1/11", panel.transform.Find("Body/FriendCount").GetComponent<UnityEngine.UI.Text>().text);
+
+			// a gift to every friend, once a day
+			int bobsPoints = Convert.ToInt32(((Dictionary<string, object>)game.Server.PlayerStates[bob.Id]["info"])["giftPoints"]);
+			panel.ButtonList[0].onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => !Cell(panel, "Bob").CellButtons[(int)FriendInfoCell.ButtonIdx.Gift].interactable));
+			Assert.Equal(bobsPoints + 1, Convert.ToInt32(((Dictionary<string, object>)game.Server.PlayerStates[bob.Id]["info"])["giftPoints"]));
+
+			// removing Bob, after the confirmation; it shows on his list too
+			Tap(Cell(panel, "Bob"), FriendInfoCell.ButtonIdx.Remove);
+			Assert.Contains("Delete friend comfirm Bob", TopPopupText());
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => !Cells(panel).Any(c => c.PlayerName == "Bob")));
+			Assert.Empty(FriendNamesOf("bob-secret"));
+			PlayerLoop.RunFrames(30);
+
+			ui.ReturnToMainPage();
+			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "Friends"));
+		}
+
+		static FriendInfoCell Cell(UIPanelView panel, string name) { return Cells(panel).Single(c => c.PlayerName == name); }
+		static void Tap(FriendInfoCell cell, FriendInfoCell.ButtonIdx button) { cell.CellButtons[(int)button].onClick.Invoke(); }
+
+		[Fact]
+		public void TheAddFriendPageAcceptsRequestsAsksPlayersAndSearchesByCode()
+		{
+			Boot();
+			ShowMenuPair();
+			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			var ui = MainUIController.Instance;
+			ui.MoveToAction("FRIEND");
+			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.SocialFriend) is SocialFriendPanel f && f.DataReady));
+			ui.MoveToAction("ADD_FRIENDS");
+			UIPanelView page = null;
+			Assert.True(GameRun.RunUntil(() => (page = ui.GetPanelView(MainUIController.PanelViewID.SocialAddFriend)) != null && Cells(page).Count == 2));
+			Assert.Equal("AddFriends", ui.UIFsm.ActiveStateName);
+			Assert.Equal(new[] { "Carl", "Bob" }, Cells(page).Select(c => c.PlayerName));   // Carl's request, then Bob among the other players
+
+			Tap(Cell(page, "Carl"), FriendInfoCell.ButtonIdx.Accept);
+			Assert.True(GameRun.RunUntil(() => FriendNamesOf("carl-secret").Contains("Me")));
+			Tap(Cell(page, "Bob"), FriendInfoCell.ButtonIdx.Add);
+			Assert.True(GameRun.RunUntil(() => ((List<object>)As("bob-secret", "GET", "social/requests")["received"]).Count == 1));
+			PlayerLoop.RunFrames(30);
+
+			// the search by friend code: an unknown code gets its message
+			page.ButtonList[0].onClick.Invoke();
+			SocialSearchFriendPopPanel search = null;
+			Assert.True(GameRun.RunUntil(() => (search = ui.GetPanelView(MainUIController.PanelViewID.SocialSearchFriendPopPanel) as SocialSearchFriendPopPanel) != null));
+			PlayerLoop.RunFrames(30);
+			search.transform.Find("Body/Input").GetComponent<UnityEngine.UI.InputField>().text = "NOBODY";
+			search.transform.Find("Body/Search").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
+			Assert.Contains("GET /players/NOBODY 404", game.Server.Log);
+			PopupController.RemoveAllPopup();
+			PlayerLoop.RunFrames(30);
+
+			ui.ReturnToMainPage();
+			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "AddFriends"));
 		}
 
 		[Fact]
@@ -150,8 +216,7 @@ namespace Game.Tests
 			Assert.True(Await<bool>(done => social.UpdateFirendList(done)));
 			var unknown = As(MySecret, "GET", "players/NOBODY");
 			Assert.Equal("SRVERR_IDNOTFOUND", unknown["error"]);
-			bool? searched = null;
-			social.SearchPlayerByFriendCode("NOBODY", (ok, data) => searched = ok);
+			social.SearchPlayerByFriendCode("NOBODY", (ok, data) => { });
 			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
 
 			PopupController.RemoveAllPopup();
@@ -208,8 +273,46 @@ namespace Game.Tests
 			Assert.Equal("PLAYER", mode(dave.FriendCode));
 		}
 
+		// The teams' RPC server, as the host starts it beside the game server, at RPCManager's port.
+		void StartTeams()
+		{
+			teams = game.Server.TeamServerFor().Start(4198);
+		}
+
 		[Fact]
-		public void TheLeaderboardRanksPlayersByTheirPoints()
+		public void ATeamMadeOverTheChannelShowsInTheTeamInfoAndRankings()
+		{
+			Boot();
+			StartTeams();
+			TeamManager.TeamInfo made = null;
+			EventHandler<TeamManager.TeamInfoEventArgs> created = (sender, e) => made = e.teams[0];
+			TeamManager.TeamCreated += created;
+			try
+			{
+				bool connected = false;
+				EventHandler onConnected = (sender, e) => connected = true;
+				TeamManager.TeamConnected += onConnected;
+				TeamManager.Connect();
+				Assert.True(GameRun.RunUntil(() => connected));
+				TeamManager.TeamConnected -= onConnected;
+				TeamManager.CreateTeam("Speed Kings", "{\"version\":1}", false, "Welcome");
+				Assert.True(GameRun.RunUntil(() => made != null));
+			}
+			finally { TeamManager.TeamCreated -= created; }
+
+			var info = Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(made.TeamID, (ok, data) => done(data)));
+			Assert.Equal("Speed Kings", info["name"]);
+			Assert.Equal("Welcome", info["motd"]);
+			Assert.Equal(1L, Convert.ToInt64(((Dictionary<string, object>)info["emblem"])["version"]));
+			Assert.Equal(me.FriendCode, ((Dictionary<string, object>)((List<object>)info["members"]).Single())["playerId"]);
+			var table = Await<Dictionary<string, object>>(done => ServerCommManager.GetTeamRankingTable((ok, data) => done(data)));
+			var row = (Dictionary<string, object>)((List<object>)table["data"]).Single();
+			Assert.Equal(made.TeamID, row["teamId"]);
+			Assert.Equal(120L, Convert.ToInt64(row["rankingPts"]));
+		}
+
+		[Fact]
+		public void TheRanksShowTheLeaderboardFromTheServer()
 		{
 			Boot();
 			var board = Await<List<object>>(done => GameDataManager.PvpDataManager.GetLeaderboard("PVP01", (ok, list) => done(list)));
@@ -217,12 +320,9 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Bob", "Me" }, rows.Select(r => r.Name));
 			Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Rank));
 			Assert.Equal(120, rows[1].RankingPoint);
-
-			var cell = new GameObject("RankCell").AddComponent<RankCell>();
-			foreach (var field in new[] { "nameText", "levelText", "rankingPointText" })
-				typeof(RankCell).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(cell, new GameObject(field).AddComponent<UnityEngine.UI.Text>());
+			var cell = UnityEngine.Object.Instantiate(Resources.Load<RankCell>("Prefabs/UI/Cell/RankCell"));
 			cell.AcceptSetData(rows[0]);
-			Assert.Equal("300", ((UnityEngine.UI.Text)typeof(RankCell).GetField("rankingPointText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cell)).text);
+			Assert.Equal(new[] { "Bob", "LV 1", "300" }, cell.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
 		}
 	}
 }
