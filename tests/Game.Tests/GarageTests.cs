@@ -255,10 +255,17 @@ namespace Game.Tests
 		[Fact]
 		public void InventoryListsThePartsMaterialsAndFragmentsAndMakesAPartFromFragments()
 		{
-			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 4); srv.GiveFragments(p, "m_002", 25); srv.GiveFragments(p, "sh_003", 5); }, "m_002", "rr_002");
+			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 4); srv.GiveFragments(p, "m_002", 25); srv.GiveFragments(p, "sh_003", 5);
+				srv.Players[p].Info["tutorialDone"] = true; srv.Players[p].RedeemedDays = srv.Players[p].BonusDays; }, "m_002", "rr_002");
 			LoadResources();
-			StartUI();
 			var ui = MainUIController.Instance;
+			// to the main page as the title's start goes there (the pre-main loading sets up the menus and the car room)
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			ui.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.Main) != null
+				&& ui.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown && !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
+			PlayerLoop.RunSeconds(2f);
+			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
 			ui.UIFsm.SendEvent("INVENTORY");
 			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
 			Assert.Equal("InventoryParts", ui.UIFsm.ActiveStateName);
@@ -279,7 +286,8 @@ namespace Game.Tests
 			ui.HandleOnClickBackButton();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
 			Assert.True(Convert.ToBoolean(GameLocalSaveManager.GetPlayerLocalUIData(GameLocalSaveManager.LocalUIDataKey.PartsFilter)["OrderReversed"]));
-			PlayerLoop.RunFrames(30);
+			PlayerLoop.RunSeconds(2f);
+			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
 			ui.UIFsm.SendEvent("INVENTORY");
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "InventoryParts"));
 			parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
