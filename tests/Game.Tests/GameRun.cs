@@ -56,13 +56,13 @@ namespace Game.Tests
 			return Logged("Game data loaded");
 		}
 
-		// Runs frames until the condition holds, giving the server's answers time to arrive (at most 20 s).
+		// Runs frames until the condition holds, giving the server's answers time to arrive (at most 60 s).
 		public static bool RunUntil(Func<bool> condition)
 		{
 			var clock = System.Diagnostics.Stopwatch.StartNew();
 			while (!condition())
 			{
-				if (clock.Elapsed.TotalSeconds > 20) return false;
+				if (clock.Elapsed.TotalSeconds > 60) return false;
 				PlayerLoop.Frame();
 				System.Threading.Thread.Sleep(1);
 			}
