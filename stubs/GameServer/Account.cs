@@ -1,7 +1,7 @@
 // Stand-in for the game server's account service: the server list, sign-up, sessions (login by credential or Facebook),
 // Facebook link and unlink, the player's info, all data, stamina, avatar and name, the daily bonus, mail, and the events
 // list with the player's progress. A player's game state is the garage's (PlayerStates, made by NewPlayerState from the
-// shipped PlayerData and BeginningData); an account adds the player's id, secret, friend code and Facebook id.
+// shipped PlayerData and BeginningData); a Player adds the id, secret, friend code and Facebook id, and reads the state.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,9 +10,19 @@ using System.Linq;
 
 namespace GameServer
 {
-	public sealed class Account
+	// A signed-up player: an account of the server.
+	public class Account
 	{
 		public string Id, Secret, FriendCode, FacebookId;
+		// The game state, in the garage's PlayerStates, and its parts in the game's keys.
+		public Dictionary<string, object> State;
+		public Dictionary<string, object> Info { get { return (Dictionary<string, object>)State["info"]; } }
+		public Dictionary<string, object> Stamina { get { return (Dictionary<string, object>)State["stamina"]; } }
+		public Dictionary<string, object> Limits { get { return (Dictionary<string, object>)State["limits"]; } }
+		public List<object> Materials { get { return (List<object>)State["materials"]; } }
+		public List<object> Fragments { get { return (List<object>)State["fragments"]; } }
+		public List<object> Parts { get { return (List<object>)State["parts"]; } }
+		public List<object> Cars { get { return (List<object>)State["cars"]; } }
 		// Mail: {msgId, msgType, payload, flags (0 new, 1 read, 2 redeemed), created, expires}.
 		public List<object> Mail = new List<object>();
 		// The stage records by event: eventId -> stageId -> {rank}.
@@ -22,46 +32,62 @@ namespace GameServer
 		public DateTime LastPlayDay = DateTime.UtcNow.Date;
 	}
 
+	// The name the economy routes give an account.
+	public sealed class Player : Account { }
+
 	public partial class Server
 	{
-		const string StampFormat = "yyyy-MM-dd HH:mm:ss.fff";
+		const string TimeFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
+		// The accounts by player id, under both names the routes use.
+		public readonly Dictionary<string, Player> Players = new Dictionary<string, Player>();
 		public readonly Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
 		int nextAccountNumber = 100001, nextMessageNumber = 1;
-		readonly Random secrets = new Random();
+		readonly Random random = new Random();
 
-		static string Stamp(DateTime time) { return time.ToString(StampFormat, CultureInfo.InvariantCulture); }
+		static string Stamp(DateTime time) { return time.ToString(TimeFormat, CultureInfo.InvariantCulture); }
 
 		string NewSecret(int length)
 		{
 			const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
 			var chars = new char[length];
-			for (int i = 0; i < length; i++) chars[i] = letters[secrets.Next(letters.Length)];
+			for (int i = 0; i < length; i++) chars[i] = letters[random.Next(letters.Length)];
 			return new string(chars);
 		}
 
-		string OpenSession(Account account)
+		string OpenSession(Player account)
 		{
 			var session = Guid.NewGuid().ToString("N");
 			Sessions[session] = account.Id;
 			return session;
 		}
 
-		Account CallerAccount(Request request) { return Accounts[request.PlayerId]; }
+		Player Caller(Request request) { return Players[request.PlayerId]; }
 		Dictionary<string, object> CallerState(Request request) { return PlayerStates[request.PlayerId]; }
+
+		// A table of the shipped game data (bundles/gameData/<file>).
+		Dictionary<string, object> ReadGameData(string file)
+		{
+			return (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(DataPath, "bundles", "gameData", file)));
+		}
 
 		static object DeepCopy(object value) { return MiniJSON.Json.Deserialize(MiniJSON.Json.Serialize(value)); }
 
 		// A player signs up: a new account and its state with the start pack's car.
-		public Account AddPlayer(string name, string avatarId, string packId)
+		public Player AddPlayer(string name, string avatarId, string packId)
 		{
 			lock (gate)
 			{
-				var account = new Account { Id = (nextAccountNumber++).ToString(), Secret = NewSecret(10) };
-				account.FriendCode = "F" + account.Id;
-				Accounts[account.Id] = account;
-				Info(NewPlayerState(account.Id, name, avatarId, packId))["friendCode"] = account.FriendCode;
-				return account;
+				var player = new Player { Id = (nextAccountNumber++).ToString(), Secret = NewSecret(10) };
+				player.FriendCode = "F" + player.Id;
+				player.State = NewPlayerState(player.Id, name, avatarId, packId);
+				player.Info["friendCode"] = player.FriendCode;
+				// stamina goes up to the player level's "stamina"
+				var level = ((Dictionary<string, object>)playerTable["PlayerLevel"])[LevelOfExp(Convert.ToInt32(player.Info["exp"])).ToString()];
+				((Dictionary<string, object>)player.Stamina["Stamina"])["max"] = Convert.ToInt32(((Dictionary<string, object>)level)["stamina"]);
+				Players[player.Id] = player;
+				Accounts[player.Id] = player;
+				return player;
 			}
 		}
 
@@ -80,7 +106,7 @@ namespace GameServer
 			var now = DateTime.UtcNow;
 			foreach (var ticket in ((Dictionary<string, object>)state["stamina"]).Values.Cast<Dictionary<string, object>>())
 			{
-				var last = DateTime.ParseExact((string)ticket["lastUpdate"], StampFormat, CultureInfo.InvariantCulture);
+				var last = DateTime.ParseExact((string)ticket["lastUpdate"], TimeFormat, CultureInfo.InvariantCulture);
 				int interval = Convert.ToInt32(ticket["interval"]), qty = Convert.ToInt32(ticket["qty"]), max = Convert.ToInt32(ticket["max"]);
 				int back = (int)((now - last).TotalSeconds / interval);
 				if (qty >= max) ticket["lastUpdate"] = Stamp(now);
@@ -94,16 +120,17 @@ namespace GameServer
 			return (Dictionary<string, object>)state["stamina"];
 		}
 
+		Dictionary<string, object> StaminaNow(Player player) { return StaminaNow(player.State); }
+
 		// Everything the game reads at sign-in (PlayerDataManager.SetStartingData).
-		Dictionary<string, object> StartingData(Account account)
+		Dictionary<string, object> StartingData(Player player)
 		{
-			var state = PlayerStates[account.Id];
-			StaminaNow(state);
-			return state;
+			StaminaNow(player.State);
+			return player.State;
 		}
 
 		// A day played: one more daily bonus day and play day, once a UTC day.
-		static void CountPlayDay(Account account, Dictionary<string, object> state)
+		static void CountPlayDay(Player account, Dictionary<string, object> state)
 		{
 			var today = DateTime.UtcNow.Date;
 			if (account.LastPlayDay >= today) return;
@@ -135,7 +162,7 @@ namespace GameServer
 				return Response.Error("SRVERR_INVALID", "Unknown startPack " + packId);
 			if (!((List<object>)beginningTable["avatar"]).Contains(avatarId)) return Response.Error("SRVERR_INVALID", "Unknown avatarId " + avatarId);
 			if (request.Json.ContainsKey("betaKey")) return Response.Error("SRVERR_NOTFOUND", "Voucher code not found");
-			if (fbid != null && Accounts.Values.Any(a => a.FacebookId == fbid)) return Response.Error("SRVERR_DUPID", "Facebook id already in use");
+			if (fbid != null && Players.Values.Any(a => a.FacebookId == fbid)) return Response.Error("SRVERR_DUPID", "Facebook id already in use");
 			var account = AddPlayer(name, avatarId, packId);
 			account.FacebookId = fbid;
 			var answer = new Dictionary<string, object> {
@@ -149,17 +176,17 @@ namespace GameServer
 		[Route("POST", "sessions", Access = Access.Client)]
 		Response Login(Request request)
 		{
-			Account account;
+			Player account;
 			string fbid = Text(request, "fbid");
 			if (fbid != null)
 			{
-				account = Accounts.Values.FirstOrDefault(a => a.FacebookId == fbid);
+				account = Players.Values.FirstOrDefault(a => a.FacebookId == fbid);
 				if (account == null) return Response.Error("SRVERR_IDNOTFOUND", "Facebook id not found");
 			}
 			else
 			{
 				string id = Text(request, "playerId");
-				if (id == null || !Accounts.TryGetValue(id, out account) || account.Secret != Text(request, "secret"))
+				if (id == null || !Players.TryGetValue(id, out account) || account.Secret != Text(request, "secret"))
 					return Response.Error("SRVERR_UNAUTHORIZED", "Invalid Credentials", 401);
 			}
 			CountPlayDay(account, PlayerStates[account.Id]);
@@ -173,10 +200,10 @@ namespace GameServer
 		[Route("PUT", "player")]
 		Response LinkFacebook(Request request)
 		{
-			var account = CallerAccount(request);
+			var account = Caller(request);
 			string fbid = Text(request, "fbid"), action = Text(request, "action");
 			if (string.IsNullOrEmpty(fbid)) return Response.Error("SRVERR_INVALID", "Missing fbid");
-			var other = Accounts.Values.FirstOrDefault(a => a != account && a.FacebookId == fbid);
+			var other = Players.Values.FirstOrDefault(a => a != account && a.FacebookId == fbid);
 			switch (action)
 			{
 				case "link":
@@ -201,7 +228,7 @@ namespace GameServer
 		Response BasicData(Request request) { return Response.Json(Info(CallerState(request))); }
 
 		[Route("GET", "player/all")]
-		Response AllData(Request request) { return Response.Json(StartingData(CallerAccount(request))); }
+		Response AllData(Request request) { return Response.Json(StartingData(Caller(request))); }
 
 		[Route("GET", "player/stamina")]
 		Response StaminaData(Request request) { return Response.Json(StaminaNow(CallerState(request))); }
@@ -239,42 +266,49 @@ namespace GameServer
 		[Route("GET", "player/bonus")]
 		Response DailyBonus(Request request)
 		{
-			var account = CallerAccount(request);
+			var account = Caller(request);
 			if (account.RedeemedDays >= account.BonusDays) return Response.Text("\"\"");
 			return Response.Json(new Dictionary<string, object> { { "bonusDays", account.BonusDays }, { "redeemedDays", account.RedeemedDays } });
 		}
 
-		// POST player/bonus: redeems the waiting days; a day gives PlayerData's "DailyBonus" row of that day (cycling).
+		// POST player/bonus: redeems the waiting days; each day gives PlayerData's "DailyBonus" row of that day (weeks of
+		// days {type, value}, a part's value its part id; cycling). With no day waiting it is refused.
 		[Route("POST", "player/bonus")]
 		Response RedeemDailyBonus(Request request)
 		{
-			var account = CallerAccount(request);
-			var table = ((List<object>)playerTable["DailyBonus"]).Cast<Dictionary<string, object>>().ToList();
+			var player = Caller(request);
+			if (player.RedeemedDays >= player.BonusDays) return Response.Error("SRVERR_INVALID", "Daily bonus already redeemed today");
+			var table = ((List<object>)playerTable["DailyBonus"]).SelectMany(week => (List<object>)week).Cast<Dictionary<string, object>>().ToList();
 			var items = new List<object>();
-			for (; account.RedeemedDays < account.BonusDays; account.RedeemedDays++)
-				items.Add(GiveReward(CallerState(request), (Dictionary<string, object>)DeepCopy(table[account.RedeemedDays % table.Count])));
+			for (; player.RedeemedDays < player.BonusDays; player.RedeemedDays++)
+			{
+				var row = (Dictionary<string, object>)DeepCopy(table[player.RedeemedDays % table.Count]);
+				bool part = (string)row["type"] == "part";
+				row["qty"] = part ? 1 : row["value"];
+				if (part) row["id"] = row["value"];
+				items.Add(Grant(player, row));
+			}
 			return Response.Json(items);
 		}
 
-		// Gives a reward ({type, qty[, id]}) and answers it as the game reads it (a part's new item in "data").
-		Dictionary<string, object> GiveReward(Dictionary<string, object> state, Dictionary<string, object> reward)
+		// Gives a reward ({type, qty[, id]}) and answers it as the game reads it (a part's new item in "data"); the
+		// economy gives the others (GrantMore).
+		Dictionary<string, object> Grant(Player player, Dictionary<string, object> reward)
 		{
 			string type = (string)reward["type"];
 			int qty = Convert.ToInt32(reward["qty"]);
 			switch (type)
 			{
 				case "coins": case "gems": case "giftPoints": case "exp":
-					Info(state)[type] = Convert.ToInt32(Info(state)[type]) + qty;
+					player.Info[type] = Convert.ToInt32(player.Info[type]) + qty;
 					break;
 				case "mat":
-					AddQuantity((List<object>)state["materials"], "matId", (string)reward["id"], qty);
-					break;
-				case "frag":
-					AddQuantity((List<object>)state["fragments"], "fragId", (string)reward["id"], qty);
+					AddQuantity(player.Materials, "matId", (string)reward["id"], qty);
 					break;
 				case "part":
-					reward["data"] = NewPart(state, (string)reward["id"]);
+					reward["data"] = NewPart(player.State, (string)reward["id"]);
 					break;
+				default: GrantMore(player, type, reward, qty); break;
 			}
 			return reward;
 		}
@@ -282,7 +316,7 @@ namespace GameServer
 		// ----- mail -----
 
 		// Puts a message ({msgType, payload}) in a player's mailbox.
-		public Dictionary<string, object> MailTo(Account account, string msgType, Dictionary<string, object> payload, TimeSpan lifetime)
+		public Dictionary<string, object> MailTo(Player account, string msgType, Dictionary<string, object> payload, TimeSpan lifetime)
 		{
 			lock (gate)
 			{
@@ -298,7 +332,7 @@ namespace GameServer
 		[Route("GET", "mail")]
 		Response MailList(Request request)
 		{
-			var account = CallerAccount(request);
+			var account = Caller(request);
 			account.Mail.RemoveAll(m => DateTime.Parse((string)((Dictionary<string, object>)m)["expires"], CultureInfo.InvariantCulture) < DateTime.UtcNow);
 			return Response.Json(account.Mail);
 		}
@@ -307,7 +341,7 @@ namespace GameServer
 		[Route("POST", "mail")]
 		Response MailAction(Request request)
 		{
-			var account = CallerAccount(request);
+			var account = Caller(request);
 			var state = CallerState(request);
 			string action = Text(request, "action");
 			var ids = request.Json.TryGetValue("msgIds", out var l) && l is List<object> list ? list.Select(Convert.ToString).ToList() : new List<string>();
@@ -328,7 +362,7 @@ namespace GameServer
 					{
 						var payload = (Dictionary<string, object>)m["payload"];
 						if (payload.TryGetValue("rewards", out var r) && r is List<object> items)
-							foreach (Dictionary<string, object> item in items) rewards.Add(GiveReward(state, (Dictionary<string, object>)DeepCopy(item)));
+							foreach (Dictionary<string, object> item in items) rewards.Add(Grant(account, (Dictionary<string, object>)DeepCopy(item)));
 						m["flags"] = Convert.ToInt32(m["flags"]) | 3;
 					}
 					return Response.Json(new Dictionary<string, object> { { "info", Info(state) }, { "stamina", StaminaNow(state) }, { "rewards", rewards } });
@@ -367,7 +401,7 @@ namespace GameServer
 		[Route("GET", "player/events")]
 		Response EventProgress(Request request)
 		{
-			var account = CallerAccount(request);
+			var account = Caller(request);
 			var answer = new Dictionary<string, object>();
 			string q = request.Query.TryGetValue("q", out var v) ? v : "";
 			foreach (var id in q.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
