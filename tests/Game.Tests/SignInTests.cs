@@ -26,7 +26,7 @@ namespace Game.Tests
 		static void Tap(Component c, string path) { Tap(c.transform.Find(path).GetComponent<Button>()); }
 		static PopupPanel Popup { get { return PopupController.GetCurrentTopPupup(); } }
 		static string PopupText { get { return Popup.transform.Find("Text").GetComponent<Text>().text; } }
-		// Runs until the condition holds; else fails with the state and the last lines the game logged.
+		// Runs until the condition holds; else fails with the page state and the exceptions the game logged.
 		void Until(System.Func<bool> condition)
 		{
 			if (GameRun.RunUntil(condition)) return;
@@ -89,6 +89,13 @@ namespace Game.Tests
 			Assert.Equal("Kai", GameDataManager.PlayerDataManager.PlayerName);
 			Assert.Equal(player.FriendCode, GameLocalSaveManager.LoadFriendCode());
 			Assert.Equal(player.Id, ServerCommManager.GetSessionSecret() == "" ? null : run.Server.Sessions[ServerCommManager.GetSessionSecret()]);
+
+			// the pre-main loading starts from the player's data: the page machine's variables
+			var variables = UI.UIFsm.FsmVariables;
+			Assert.Equal("Kai", variables.StringVariables.First(v => v.Name == "playerName").Value);
+			Assert.Equal("av_02", variables.StringVariables.First(v => v.Name == "avatarId").Value);
+			Assert.Equal(System.Convert.ToInt32(player.Info["coins"]), variables.IntVariables.First(v => v.Name == "playerCoins").Value);
+			Assert.Equal(System.Convert.ToInt32(player.Info["gems"]), variables.IntVariables.First(v => v.Name == "playerGems").Value);
 		}
 
 		// The account code: player id and the 10-character secret, typed in the login popup.
