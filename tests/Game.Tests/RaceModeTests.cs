@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Issue #9: the race modes' rules (the race menu's group order, PvP badges and registers, the events' time left)
+	// and the ranked races on the server.
+	public class RaceModeTests : EngineTest
+	{
+		// The race menu and the mode's group page, as the page machine holds them; they read their protected rules.
+		sealed class RaceMenu : RaceMenuGroupAction
+		{
+			public string[] Order(Dictionary<string, object> acts, out int unordered) { string[] order; extractRaceGroupDataOrder(acts, out order, out unordered); return order; }
+		}
+
+		sealed class RaceGroup : SelectRaceGroupAction
+		{
+			public TimeSpan TimeLeft(string eventId) { return CheckEventTimeLeft(eventId); }
+		}
+
+		static Dictionary<string, object> Act(int? order)
+		{
+			var act = new Dictionary<string, object> { { "STAGES", new List<object>() } };
+			if (order != null) act["ORDER"] = order.Value;
+			return act;
+		}
+
+		[Fact]
+		public void RaceMenuListsTheGroupsByTheirOrderAndCountsTheUnordered()
+		{
+			var acts = new Dictionary<string, object> { { "a3", Act(2) }, { "a1", Act(0) }, { "ev", Act(null) }, { "a2", Act(1) } };
+			int unordered;
+			var order = new RaceMenu().Order(acts, out unordered);
+			Assert.Equal(new[] { "a1", "a2", "a3", null }, order);
+			Assert.Equal(1, unordered);
+		}
+
+		// A PvP event as the events list gives it: the badge table worst first, as ranks by place then ranges of places.
+		static Dictionary<string, object> PvpEvent(string id, DateTime end)
+		{
+			var ranks = new List<object>();
+			int[] bounds = { 10, 20, 50, 100, 150, 200, 500, 1000, 2000, 4000, 99999 };
+			for (int i = 1; i <= 10; i++) ranks.Add(new Dictionary<string, object> { { "name", "p" + i }, { "type", "rank" }, { "lo", i }, { "hi", i } });
+			for (int i = 0; i + 1 < bounds.Length; i++)
+				ranks.Add(new Dictionary<string, object> { { "name", "p" + (bounds[i] + 1) + "_" + bounds[i + 1] }, { "type", "rankrange" }, { "lo", bounds[i] + 1 }, { "hi", bounds[i + 1] + 1 } });
+			ranks.Reverse();
+			return new Dictionary<string, object> { { "eventId", id }, { "type", "pvp" }, { "endDate", end.ToString("yyyy-MM-dd HH:mm:ss") },
+				{ "eventData", new Dictionary<string, object> { { "stageId", "pvp_001" }, { "numRaces", 8 }, { "ranks", ranks }, { "teamRanks", new List<object>() } } } };
+		}
+
+		[Fact]
+		public void PvpBadgesFollowThePlaceAndNoPointsGetsNone()
+		{
+			var pvp = new GameObject("PvpDataManager").AddComponent<PvpDataManager>();
+			pvp.UpdatePvpActivation(PvpEvent("pvp_s1", DateTime.UtcNow.AddDays(1)));
+			Assert.Equal("pvp_s1", pvp.GetPvpEventId());
+			Assert.Equal(8, pvp.TicketRound);
+			Assert.Equal(PvpDataManager.PVP_Badge.p1, pvp.GetPvpBadge(1, 500, 40));
+			Assert.Equal(PvpDataManager.PVP_Badge.p10, pvp.GetPvpBadge(10, 500, 40));
+			Assert.Equal(PvpDataManager.PVP_Badge.p11_20, pvp.GetPvpBadge(20, 500, 40));
+			Assert.Equal(PvpDataManager.PVP_Badge.p4001_99999, pvp.GetPvpBadge(4001, 5000, 40));
+			Assert.Equal(PvpDataManager.PVP_Badge.nothing, pvp.GetPvpBadge(1, 500, 0));
+			Assert.Equal("NO. 21-51", pvp.GetPointString(40, 30, 500));
+			Assert.Equal(1f, pvp.GetPointPercent(40, 3, 500));
+
+			// a register is kept for the ticket's time from its start
+			pvp.SetTicketRecord("pvp_s1", new Dictionary<string, object> { { "startTime", DateTime.UtcNow.AddMinutes(-10).ToString("yyyy-MM-dd HH:mm:ss") }, { "racesLeft", 3 } });
+			Assert.True(pvp.HasPvpTicketRecord);
+			Dictionary<string, object> kept = null;
+			pvp.GetTicketRecord("pvp_s1", (ok, record) => kept = record);
+			Assert.Equal(3, kept["racesLeft"]);
+			pvp.RemoveTicketRecord("pvp_s1");
+			Assert.False(pvp.HasPvpTicketRecord);
+		}
+
+		// ----- on the server -----
+
+		// Boots the game and signs a new player in by the stored credential, as the title's start does.
+		static GameServer.Player SignIn(GameRun game)
+		{
+			Assert.True(game.Boot());
+			var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+			bool? signedIn = null;
+			PlayerAPIHandler.Login(ok => signedIn = ok);
+			Assert.True(PlayerLoop.RunUntil(() => signedIn != null) && signedIn == true);
+			Assert.True(PlayerLoop.RunUntil(() => MainUIController.Instance != null && MainUIController.Instance.UIFsm != null));
+			MainUIController.MenuPair.SetPlayerInfo((PlayerInfoBar)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.PlayerInfo));
+			return account;
+		}
+
+		static T Await<T>(Action<Action<T>> call) where T : class
+		{
+			T answer = null;
+			call(a => answer = a);
+			Assert.True(PlayerLoop.RunUntil(() => answer != null));
+			return answer;
+		}
+
+		[Fact]
+		public void EventsTellTheirTimeLeftAndAnEndedEventRefusesItsRegister()
+		{
+			using (var game = new GameRun())
+			{
+				SignIn(game);
+				Assert.True(Await<object>(done => EventAPIHandler.LoadPvpEvents(ok => done(ok))) is true);
+				var pvpEvent = GameDataManager.PvpDataManager.GetPvpEventId();
+				Assert.Equal("pvp_s1", pvpEvent);
+				Assert.InRange(new RaceGroup().TimeLeft(pvpEvent).TotalDays, 6.9, 7.0);
+
+				// three minutes left: under the five PvpAction refuses a ticket at
+				game.Server.RankedEvents["pvp_s1"].EndDate = DateTime.UtcNow.AddMinutes(3);
+				Assert.True(Await<object>(done => EventAPIHandler.LoadPvpEvents(ok => done(ok))) is true);
+				Assert.InRange(new RaceGroup().TimeLeft(pvpEvent).TotalMinutes, 2.5, 3.0);
+
+				// ended: the server refuses the register with its error popup
+				game.Server.RankedEvents["pvp_s1"].EndDate = DateTime.UtcNow.AddMinutes(-1);
+				bool? registered = null;
+				RaceAPIHandler.RegisterRankedRace(RaceMode.PVP, pvpEvent, ok => registered = ok);
+				Assert.True(PlayerLoop.RunUntil(() => PopupController.IsShowingPopup));
+				Assert.Null(registered);
+			}
+		}
+
+		[Fact]
+		public void PvpRegisterTakesATicketAndAWinGivesRankingPointsAndCoins()
+		{
+			using (var game = new GameRun())
+			{
+				var other = game.Server.AddPlayer("Rival", "av_02", "pack_b");
+				var me = SignIn(game);
+				var player = GameDataManager.PlayerDataManager;
+				var pvp = GameDataManager.PvpDataManager;
+				Assert.True(Await<object>(done => EventAPIHandler.LoadPvpEvents(ok => done(ok))) is true);
+				int tickets = Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["PVCTicket"])["qty"]), coins = player.GetCurrency(StoreDataManager.Currency.coins);
+
+				// the register: a ticket, and the rival's car beside one of the stage's NPCs
+				Assert.True(Await<object>(done => RaceAPIHandler.RegisterRankedRace(RaceMode.PVP, "pvp_s1", ok => done(ok))) is true);
+				Assert.Equal(tickets - 1, Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["PVCTicket"])["qty"]));
+				Assert.Equal(tickets - 1, Convert.ToInt32(((Dictionary<string, object>)me.Stamina["PVCTicket"])["qty"]));
+				var opponents = (List<object>)pvp.GetTicketRecord("pvp_s1")["opponents"];
+				Assert.Equal(2, opponents.Count);
+				Assert.Contains(opponents, o => (string)((Dictionary<string, object>)o)["id"] == other.Id);
+				Assert.Contains(opponents, o => (bool)((Dictionary<string, object>)o)["isNpc"]);
+				Assert.NotNull(pvp.GetRaceCarData(other.Id));
+
+				// a race of it, won
+				var raceId = Await<string>(done => RaceAPIHandler.StartRankedRace("pvp_s1", new Dictionary<string, object>(), (ok, id) => done(ok ? id : "")));
+				Assert.NotEqual("", raceId);
+				var result = Await<Dictionary<string, object>>(done => RaceAPIHandler.FinishRankedRaces("pvp_s1", "pvp_001", raceId, 1, 1, new Dictionary<string, object>(), (ok, r) => done(r)));
+				Assert.Equal("PVP", result["mode"]);
+				Assert.Equal(20, Convert.ToInt32(((Dictionary<string, object>)result["ranking"])["rankingPts"]));
+				Assert.Equal(coins + 100, player.GetCurrency(StoreDataManager.Currency.coins));
+				Assert.Equal(1, Convert.ToInt32(pvp.GetPlayerRaceRecord("pvp_s1")["rank"]));
+				Assert.Equal(20, game.Server.PvpRecords[me.Id].RankingPts);
+			}
+		}
+
+		[Fact]
+		public void TimeAttackEntryCostsItsJoinPriceAndKeepsTheBestTime()
+		{
+			using (var game = new GameRun())
+			{
+				SignIn(game);
+				var player = GameDataManager.PlayerDataManager;
+				Assert.True(Await<object>(done => EventAPIHandler.LoadTimeAttackEvents(ok => done(ok))) is true);
+				var ta = GameDataManager.PvpDataManager.GetTimeAttackEventId();
+				Assert.Equal("ta_001", GameDataManager.PvpDataManager.GetCurrentTimeAttackStageId());
+				int coins = player.GetCurrency(StoreDataManager.Currency.coins), stamina = Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["Stamina"])["qty"]);
+				Assert.True(Await<object>(done => RaceAPIHandler.RegisterRankedRace(RaceMode.TA, ta, ok => done(ok))) is true);
+				Assert.Equal(coins - 500, player.GetCurrency(StoreDataManager.Currency.coins));
+
+				Func<int, Dictionary<string, object>> run = time => {
+					var raceId = Await<string>(done => RaceAPIHandler.StartTimeAttackRace(ta, new Dictionary<string, object>(), (ok, id) => done(ok ? id : "")));
+					return (Dictionary<string, object>)Await<Dictionary<string, object>>(done => RaceAPIHandler.FinishTimeAttackRaces(ta, "ta_001", raceId, 1, time, new Dictionary<string, object>(), (ok, r) => done(r)))["ranking"];
+				};
+				Assert.Equal(31000, Convert.ToInt32(run(31000)["rankingPts"]));
+				Assert.Equal(29500, Convert.ToInt32(run(29500)["rankingPts"]));
+				Assert.Equal(29500, Convert.ToInt32(run(33000)["rankingPts"]));
+				Assert.Equal(stamina - 3, Convert.ToInt32(((Dictionary<string, object>)player.StaminaData["Stamina"])["qty"]));
+				Assert.Equal(1, Convert.ToInt32(GameDataManager.PvpDataManager.GetPlayerRaceRecord(ta)["rank"]));
+			}
+		}
+	}
+}
