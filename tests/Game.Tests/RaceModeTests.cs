@@ -184,5 +184,51 @@ namespace Game.Tests
 				Assert.Equal(1, Convert.ToInt32(GameDataManager.PvpDataManager.GetPlayerRaceRecord(ta)["rank"]));
 			}
 		}
+
+		// ----- the pages -----
+
+		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		// Runs until the condition holds; else fails with the page state and the exceptions the game logged.
+		static void Until(GameRun game, Func<bool> condition)
+		{
+			if (GameRun.RunUntil(condition)) return;
+			string log;
+			lock (game.Log) log = string.Join("\n", game.Log.Where(l => l.Contains("Exception")).Select(l => string.Join("\n", l.Split('\n').Take(4))).Distinct());
+			Assert.Fail("Still in " + (UI != null && UI.UIFsm != null ? UI.UIFsm.ActiveStateName : "no UI") + "; logged:\n" + log);
+		}
+
+		// From the title, signed in by the stored credential, to the main page.
+		static GameServer.Player ReachMain(GameRun game)
+		{
+			Assert.True(game.Boot());
+			Until(game, () => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+			var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			UI.TutorialDone = true;
+			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			Until(game, () => UI.UIFsm.ActiveStateName == "Main");
+			PlayerLoop.RunFrames(30);
+			return account;
+		}
+
+		[Fact]
+		public void TimeAttackLobbyShowsTheTrackTheRecordsAndTheEntryPrice()
+		{
+			using (var game = new GameRun())
+			{
+				ReachMain(game);
+				UI.MoveToAction("RACE");
+				Until(game, () => UI.UIFsm.ActiveStateName == "ActEventMenu");
+				UI.MoveToAction("TA");
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
+				var view = (TimeAttackPanel)UI.GetPanelView(MainUIController.PanelViewID.TimeAttack);
+				Func<string, string> text = path => view.transform.Find("Body/" + path).GetComponent<UnityEngine.UI.Text>().text;
+				Assert.Equal("--:--.---", text("Records/Best/Time"));
+				Assert.Equal("500", text("Buttons/StartRace/Cost"));
+				Assert.Equal("ta_s1", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "taEventId").Value);
+			}
+		}
 	}
 }
