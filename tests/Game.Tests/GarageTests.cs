@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -45,6 +46,15 @@ namespace Game.Tests
 			MainUIController.MenuPair.SetPlayerInfo(bar);
 			PlayerLoop.RunFrames(2);
 			return bar;
+		}
+
+		// The resources as the boot loads them (icons, the parts' resource table, meshes and mount points).
+		static void LoadResources()
+		{
+			if (ResourcesManager.IsInitialized) return;
+			bool? ready = null;
+			ResourcesManager.Initialize(ok => ready = ok);
+			Assert.True(Wait(() => ready != null) && ready == true);
 		}
 
 		static string ItemOf(string partId) { return Player.GetPartsList().First(id => Player.GetPartsData(id).partsId == partId); }
@@ -164,6 +174,115 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ModelCarMountsOnlyThePartsItsChassisAndStaysTake()
+		{
+			Assert.True(game.Boot());
+			var table = GameDataManager.PartsDataManager;
+			var car = UnityEngine.Object.Instantiate(Resources.Load<ModelCar>("Prefabs/Race/ModelCar"));
+			PlayerLoop.Frame();
+			var unmounted = new List<EditablePartTypeEnum>();
+			car.onPartsUnmounted += t => unmounted.Add(t);
+			// A part's 3D resource as ResourcesManager hands it over: its material and its mount points.
+			void Fit(PartsType type, PartsID id, string partId) =>
+				car.SetParts(type, id, new Parts3DRes { mat = new Material(Shader.Find("Standard")), color = Color.white, refPos = new Vector3[23], refRot = new Vector3[23] }, table.GetPartsDict(partId));
+
+			Fit(PartsType.motor, PartsID.Motor, "m_001");
+			Assert.False(car.IsPartsMounted(PartsID.Motor));   // no chassis yet
+			Fit(PartsType.chassis, PartsID.Chassis, "c_001");  // single shaft, no rear bumper: the rear stay and its rollers come off
+			Assert.Equal(new[] { EditablePartTypeEnum.rearroller, EditablePartTypeEnum.rearstay }, unmounted);
+			Fit(PartsType.motor, PartsID.Motor, "m_001");
+			Fit(PartsType.gearset, PartsID.Gearset, "gr_001");
+			Assert.True(car.IsPartsMounted(PartsID.Motor) && car.IsPartsMounted(PartsID.Gearset));
+			Fit(PartsType.motor, PartsID.Motor, "m_002");      // double shaft
+			Assert.False(car.IsPartsMounted(PartsID.Motor));
+			Fit(PartsType.rearstay, PartsID.RearStay, "str_001");
+			Assert.False(car.IsPartsMounted(PartsID.RearStay));
+			Fit(PartsType.roller, PartsID.MLRoller, "rr_001");
+			Assert.False(car.IsPartsMounted(PartsID.MLRoller));  // no mid stay yet
+			Fit(PartsType.midstay, PartsID.MidStay, "stm_001");
+			Fit(PartsType.roller, PartsID.MLRoller, "rr_001");
+			Assert.True(car.IsPartsMounted(PartsID.MLRoller));
+			Assert.False(car.CheckIfPartsCanMount(EditablePartTypeEnum.rearstay));
+
+			// A double-shaft chassis with a rear bumper takes the single-shaft gearset off, and the rear stay then fits.
+			unmounted.Clear();
+			Fit(PartsType.chassis, PartsID.Chassis, "c_002");
+			Assert.Equal(new[] { EditablePartTypeEnum.gearset }, unmounted);
+			Assert.True(car.CheckIfPartsCanMount(EditablePartTypeEnum.rearstay));
+			Fit(PartsType.rearstay, PartsID.RearStay, "str_002");
+			Fit(PartsType.motor, PartsID.Motor, "m_002");
+			Assert.True(car.IsPartsMounted(PartsID.RearStay) && car.IsPartsMounted(PartsID.Motor));
+
+			// Taking the chassis or the mid stay off takes their linked parts with them.
+			unmounted.Clear();
+			car.UnmountParts(EditablePartTypeEnum.midstay);
+			car.UnmountParts(EditablePartTypeEnum.chassis);
+			Assert.Equal(new[] { EditablePartTypeEnum.midroller, EditablePartTypeEnum.midstay, EditablePartTypeEnum.motor, EditablePartTypeEnum.gearset, EditablePartTypeEnum.chassis }, unmounted);
+			Assert.False(car.IsPartsMounted(PartsID.MLRoller) || car.IsPartsMounted(PartsID.Motor) || car.IsPartsMounted(PartsID.Chassis));
+			Assert.True(car.IsPartsMounted(PartsID.RearStay));
+		}
+
+		[Fact]
+		public void CarManagerBuildsThePlayersCarFromItsParts()
+		{
+			SignIn("pack_a");
+			LoadResources();
+			var car = CarRoomController.Instance.CreateModelCar();
+			string built = null;
+			CarManager.SetupPlayerCar(car, Player.MainCarId, name => built = name);
+			Assert.True(Wait(() => built != null));
+
+			Assert.Equal("Blue Comet", built);
+			var parts = MainCar();
+			foreach (var id in new[] { PartsID.Body, PartsID.Chassis, PartsID.Motor, PartsID.Gearset, PartsID.FLWheel, PartsID.BRWheel, PartsID.FLTire, PartsID.BRTire,
+				PartsID.FrontStay, PartsID.MidStay, PartsID.FLRoller, PartsID.FRRoller, PartsID.MLRoller, PartsID.MRRoller })
+				Assert.True(car.IsPartsMounted(id), id + " is mounted");
+			Assert.Equal("sh_001", car.GetPart(PartsID.Body).PartsMesh.name);
+			Assert.Equal("m_001", car.GetPart(PartsID.Motor).PartsMesh.name);
+			// The start car's chassis has no rear bumper: its rear stay and rear rollers stay off.
+			Assert.False(car.IsPartsMounted(PartsID.RearStay) || car.IsPartsMounted(PartsID.RLRoller));
+			// Wheels sit where the chassis places them; the front rollers where the front stay does.
+			Assert.Equal(new Vector3(-0.04f, 0f, 0.05f), car.GetPart(PartsID.FLWheel).CacheTransform.localPosition);
+			Assert.True(Vector3.Distance(new Vector3(0.05f, 0f, 0.09f), car.GetPart(PartsID.FRRoller).CacheTransform.localPosition) < 1e-5f);
+			Assert.Equal(Color.red, car.GetPart(PartsID.Body).GetComponent<MeshRenderer>().materials[0].color);
+			Assert.Equal(parts["body"], Player.GetRaceCarData(Player.MainCarId).partsDict[EditablePartTypeEnum.body].id);
+		}
+
+		static T Shown<T>(MainUIController.PanelViewID id) where T : UIPanelView
+		{
+			T view = null;
+			Assert.True(Wait(() => (view = MainUIController.Instance.GetPanelView(id) as T) != null && view.IsPanelShown), id + " shows");
+			PlayerLoop.RunFrames(5);
+			return view;
+		}
+
+		static List<PartItemCell> Cells(UIPanelView view) { return view.GetComponentsInChildren<PartItemCell>(true).Where(c => c.gameObject.activeSelf).ToList(); }
+
+		[Fact]
+		public void InventoryListsThePartsMaterialsAndFragmentsAndMakesAPartFromFragments()
+		{
+			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 4); srv.GiveFragments(p, "m_002", 25); srv.GiveFragments(p, "sh_003", 5); }, "m_002", "rr_002");
+			LoadResources();
+			StartUI();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("INVENTORY");
+			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			Assert.Equal("InventoryParts", ui.UIFsm.ActiveStateName);
+			Assert.Equal(Player.GetPartsList().Count, Cells(parts).Count);
+
+			var group = Shown<InventoryGroupPanel>(MainUIController.PanelViewID.InventoryGroup);
+			void Tab(string name) { group.transform.Find("Body/Tabs/" + name).GetComponent<Button>().onClick.Invoke(); }
+			Tab("Material");
+			var materials = Shown<InventoryMaterialPanel>(MainUIController.PanelViewID.InventoryMaterial);
+			Assert.Equal("InventoryMaterial", ui.UIFsm.ActiveStateName);
+			Assert.Equal(new[] { "5", "4" }, Cells(materials).Select(c => c.Text));
+
+			Tab("Fragment");
+			var fragments = Shown<InventoryFragmentPanel>(MainUIController.PanelViewID.InventoryFragment);
+			Assert.Equal(new[] { "25/20", "<color=#ff0000>5</color>/30" }, Cells(fragments).Select(c => c.Text));
+		}
+
+		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
@@ -210,7 +329,8 @@ namespace Game.Tests
 		public void PartsAreUpgradedModdedPaintedSoldDecomposedAndMadeFromFragmentsOnTheServer()
 		{
 			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 1); srv.GiveFragments(p, "m_002", 25); }, "m_001", "m_001", "sh_002", "rr_002");
-			StartUI();
+			var bar = StartUI();
+			string BarCoins() => bar.transform.Find("Full/Coin").GetComponent<UnityEngine.UI.Text>().text;
 			var motor = MainCar()["motor"];
 			var fodder = ItemsOf("m_001").Where(id => id != motor).ToList();
 			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
@@ -221,6 +341,7 @@ namespace Game.Tests
 			Assert.True(Wait(() => done != null) && done == true);
 			Assert.Equal(40, Convert.ToInt32(Player.GetPlayerPart(motor)["exp"]));
 			Assert.Equal(coins -= 200, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Equal(coins.ToString(), BarCoins());
 			Assert.Single(ItemsOf("m_001"));
 
 			// Mod the body's speed slot: ModCost's 100 coins and its materials (mat_01 x3 with the body's own, mat_02 x1).
@@ -269,6 +390,8 @@ namespace Game.Tests
 			CustomizationAPIHandler.SellMaterial("mat_01", 2, ok => done = ok);
 			Assert.True(Wait(() => done != null) && done == true);
 			Assert.Equal((1, coins + 40), (Player.GetMaterialQty("mat_01"), Player.GetCurrency(StoreDataManager.Currency.coins)));
+			Assert.Equal((coins + 40).ToString(), BarCoins());
+			Assert.Equal(coins + 40, Convert.ToInt32(((Dictionary<string, object>)state["info"])["coins"]));
 		}
 	}
 }
