@@ -272,14 +272,76 @@ namespace Game.Tests
 
 			var group = Shown<InventoryGroupPanel>(MainUIController.PanelViewID.InventoryGroup);
 			void Tab(string name) { group.transform.Find("Body/Tabs/" + name).GetComponent<Button>().onClick.Invoke(); }
+
+			// Sorted by type; the order button reverses it.
+			List<PartsType> Types() => Cells(parts).Select(c => PartsDataManager.GetPartsTypeByPartId(c.IconImage.sprite.name)).ToList();
+			var byType = Types();
+			Assert.Equal(byType.OrderBy(t => t).ToList(), byType);
+			group.transform.Find("Body/Filters/Order").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.Equal(byType.AsEnumerable().Reverse().ToList(), Types());
+			// Leaving the inventory (the back key) saves the order on the device; it is there on the way back.
+			ui.TutorialDone = true;
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			Assert.True(Convert.ToBoolean(GameLocalSaveManager.GetPlayerLocalUIData(GameLocalSaveManager.LocalUIDataKey.PartsFilter)["OrderReversed"]));
+			PlayerLoop.RunFrames(30);
+			ui.UIFsm.SendEvent("INVENTORY");
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "InventoryParts"));
+			parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			group = Shown<InventoryGroupPanel>(MainUIController.PanelViewID.InventoryGroup);
+			Assert.Equal(byType.AsEnumerable().Reverse().ToList(), Types());
 			Tab("Material");
 			var materials = Shown<InventoryMaterialPanel>(MainUIController.PanelViewID.InventoryMaterial);
 			Assert.Equal("InventoryMaterial", ui.UIFsm.ActiveStateName);
 			Assert.Equal(new[] { "5", "4" }, Cells(materials).Select(c => c.Text));
 
+			// A material's detail: its quantity, sale value and the parts it comes from; two of them sold.
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			Cells(materials)[0].Button.onClick.Invoke();
+			MaterialDetailPopup detail = null;
+			Assert.True(Wait(() => (detail = PopupController.GetCurrentTopPupup() as MaterialDetailPopup) != null));
+			PlayerLoop.RunFrames(5);
+			string Value(string path) => detail.transform.Find(path).GetComponent<Text>().text;
+			Assert.Equal(("5", "20"), (Value("Qty"), Value("Price")));
+			Assert.Equal(((List<object>)((Dictionary<string, object>)GameDataManager.PartsDataManager.GetMaterialData("mat_01")["source"])["parts"]).Count, detail.transform.Find("Decompositions/Content").childCount);
+			var amount = detail.transform.Find("AmountInput").GetComponent<InputField>();
+			amount.text = "2";
+			amount.onEndEdit.Invoke("2");
+			Assert.Equal("40", Value("Price"));
+			detail.transform.Find("Sell").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Player.GetMaterialQty("mat_01") == 3));
+			PlayerLoop.RunFrames(5);
+			Assert.Equal("3", Value("Qty"));
+			Assert.Equal(coins + 40, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Equal(new[] { "3", "4" }, Cells(materials).Select(c => c.Text));
+			detail.transform.Find("Buttons/Close").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+
 			Tab("Fragment");
 			var fragments = Shown<InventoryFragmentPanel>(MainUIController.PanelViewID.InventoryFragment);
 			Assert.Equal(new[] { "25/20", "<color=#ff0000>5</color>/30" }, Cells(fragments).Select(c => c.Text));
+
+			// 20 of the 25 motor fragments make a motor: the part's popup, its Ok, the server, and the part shown got.
+			int partsBefore = Player.GetPartsList().Count;
+			Cells(fragments)[0].Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is PartDataPopup));
+			PlayerLoop.RunFrames(5);
+			var popup = PopupController.GetCurrentTopPupup();
+			Assert.True(popup.InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.interactable);
+			popup.transform.Find("Buttons/No").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ItemListPopup));
+			Assert.Equal("<color=#ff0000>5</color>/20", Cells(fragments)[0].Text);
+			Assert.Equal(partsBefore + 1, Player.GetPartsList().Count);
+			Assert.Equal(5, Player.GetFragmentsCount("m_002"));
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/No").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+
+			// 5 of the body's 30: its popup's Ok is off.
+			Cells(fragments)[1].Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is PartDataPopup));
+			Assert.False(PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.interactable);
+
 		}
 
 		[Fact]
