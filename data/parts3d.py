@@ -3,7 +3,8 @@
 # assets carry them): Meshs/<mesh>.bytes (a box of the part's size, in MeshSerializer's layout), Textures/<texture>.png
 # (a blank 4x4 image) and Ref/<id>.txt (the part's mount points, "[x,y,z;...][x,y,z;...]" positions then rotations:
 # a chassis places every part of the car, by PartsID; a stay places its two rollers). Names follow resData's table
-# (mesh and texture are the part id; a body's stickers are textures too). Run it after changing PartsData.
+# (mesh and texture are the part id; a body's stickers are textures too), and Textures/<track id>.png, the tracks' mini maps.
+# Run it after changing PartsData or TrackData.
 import json, os, struct, zlib
 here = os.path.dirname(os.path.abspath(__file__))
 parts = json.load(open(os.path.join(here, "bundles", "gameData", "PartsData.json"), encoding="utf-8-sig"))
@@ -48,3 +49,7 @@ for part_type, rows in parts.items():
         points = CHASSIS_POINTS if part_type == "chassis" else STAY_POINTS if part_type.endswith("stay") else [(0, 0, 0)]
         with open(os.path.join(out, "Ref", part_id + ".txt"), "w", encoding="utf-8", newline="\n") as f:
             f.write(ref(points))
+
+# The tracks' mini maps (ResourcesManager.GetTrackMiniMapSprite reads the texture named by the track id): blank images too.
+for track_id in json.load(open(os.path.join(here, "bundles", "stageData", "TrackData.json"), encoding="utf-8-sig")):
+    open(os.path.join(out, "Textures", track_id + ".png"), "wb").write(png())

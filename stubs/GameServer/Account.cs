@@ -374,7 +374,7 @@ namespace GameServer
 		// ----- events -----
 
 		// GET events[/story|/race]: the running events, each with its stages in order: the story is ActData's acts,
-		// the race events EventData's acts.
+		// the race events EventData's acts; the whole list adds the ranked ones (Pvp.cs).
 		[Route("GET", "events")]
 		Response Events(Request request) { return Response.Json(EventList(null)); }
 
@@ -395,6 +395,7 @@ namespace GameServer
 						{ "eventId", act.Key }, { "type", source[0] },
 						{ "stages", act.Select(s => (object)new Dictionary<string, object> { { "stageId", s["stage_id"] } }).ToList() } });
 			}
+			if (type == null) events.AddRange(RankedEventList(null));
 			return events;
 		}
 

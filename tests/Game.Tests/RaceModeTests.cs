@@ -221,10 +221,14 @@ namespace Game.Tests
 				ReachMain(game);
 				UI.MoveToAction("RACE");
 				Until(game, () => UI.UIFsm.ActiveStateName == "ActEventMenu");
+				// the race menu's group entry picks the main car (RaceMenuGroupAction; its map and act panels are not built yet)
+				UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "selectedCarID").Value = GameDataManager.PlayerDataManager.MainCarId;
+				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackEvent);
 				UI.MoveToAction("TA");
 				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
 				var view = (TimeAttackPanel)UI.GetPanelView(MainUIController.PanelViewID.TimeAttack);
 				Func<string, string> text = path => view.transform.Find("Body/" + path).GetComponent<UnityEngine.UI.Text>().text;
+				Until(game, () => text("Buttons/StartRace/Label") != "");   // the page's loading is done
 				Assert.Equal("--:--.---", text("Records/Best/Time"));
 				Assert.Equal("500", text("Buttons/StartRace/Cost"));
 				Assert.Equal("ta_s1", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "taEventId").Value);
