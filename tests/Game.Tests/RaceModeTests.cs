@@ -218,7 +218,7 @@ namespace Game.Tests
 		{
 			using (var game = new GameRun())
 			{
-				ReachMain(game);
+				var me = ReachMain(game);
 				UI.MoveToAction("RACE");
 				Until(game, () => UI.UIFsm.ActiveStateName == "ActEventMenu");
 				// the race menu's group entry picks the main car (RaceMenuGroupAction; its map and act panels are not built yet)
@@ -232,6 +232,16 @@ namespace Game.Tests
 				Assert.Equal("--:--.---", text("Records/Best/Time"));
 				Assert.Equal("500", text("Buttons/StartRace/Cost"));
 				Assert.Equal("ta_s1", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "taEventId").Value);
+				Assert.NotEqual("", text("TrackInfo/Requirement"));
+
+				// joining takes the entry price on the server; the button then starts a run for its stamina
+				PlayerLoop.RunFrames(60);
+				int coins = Convert.ToInt32(me.Info["coins"]);
+				view.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
+				Until(game, () => text("Buttons/StartRace/Cost") == "1");
+				Assert.Equal(coins - 500, Convert.ToInt32(me.Info["coins"]));
+				Assert.Equal(coins - 500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
+				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
 			}
 		}
 	}
