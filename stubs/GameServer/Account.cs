@@ -381,6 +381,11 @@ namespace GameServer
 		[Route("GET", "events/{type}")]
 		Response EventsOfType(Request request) { return Response.Json(EventList(request.Params["type"])); }
 
+		// When the story and race events run: from the server's start for a week, unless a test sets an event's end.
+		readonly DateTime eventsStart = DateTime.UtcNow;
+		public readonly Dictionary<string, DateTime> EventEnds = new Dictionary<string, DateTime>();
+		DateTime EventEnd(string eventId) { return EventEnds.TryGetValue(eventId, out var end) ? end : eventsStart.AddDays(7); }
+
 		List<object> EventList(string type)
 		{
 			var events = new List<object>();
@@ -392,7 +397,7 @@ namespace GameServer
 				var stages = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(path));
 				foreach (var act in stages.Values.Cast<Dictionary<string, object>>().GroupBy(s => (string)s["act_id"]))
 					events.Add(new Dictionary<string, object> {
-						{ "eventId", act.Key }, { "type", source[0] },
+						{ "eventId", act.Key }, { "type", source[0] }, { "startDate", Stamp(eventsStart) }, { "endDate", Stamp(EventEnd(act.Key)) },
 						{ "stages", act.Select(s => (object)new Dictionary<string, object> { { "stageId", s["stage_id"] } }).ToList() } });
 			}
 			if (type == null) events.AddRange(RankedEventList(null));

@@ -219,12 +219,12 @@ namespace Game.Tests
 			using (var game = new GameRun())
 			{
 				var me = ReachMain(game);
+				// the race menu: the map's time-attack point
 				UI.MoveToAction("RACE");
-				Until(game, () => UI.UIFsm.ActiveStateName == "ActEventMenu");
-				// the race menu's group entry picks the main car (RaceMenuGroupAction; its map and act panels are not built yet)
-				UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "selectedCarID").Value = GameDataManager.PlayerDataManager.MainCarId;
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				PlayerLoop.RunFrames(60);
 				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackEvent);
-				UI.MoveToAction("TA");
+				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
 				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
 				var view = (TimeAttackPanel)UI.GetPanelView(MainUIController.PanelViewID.TimeAttack);
 				Func<string, string> text = path => view.transform.Find("Body/" + path).GetComponent<UnityEngine.UI.Text>().text;
