@@ -373,7 +373,7 @@ namespace GameServer
 
 		// ----- events -----
 
-		// GET events[/story|/race]: the running events, each with its stages in order: the story is ActData's acts,
+		// GET events[/story|/race]: the running events (an ended one is left out), each with its stages in order: the story is ActData's acts,
 		// the race events EventData's acts; the whole list adds the ranked ones (Pvp.cs).
 		[Route("GET", "events")]
 		Response Events(Request request) { return Response.Json(EventList(null)); }
@@ -395,7 +395,7 @@ namespace GameServer
 				var path = Path.Combine(DataPath, "bundles", "stageData", source[1]);
 				if (!File.Exists(path)) continue;
 				var stages = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(path));
-				foreach (var act in stages.Values.Cast<Dictionary<string, object>>().GroupBy(s => (string)s["act_id"]))
+				foreach (var act in stages.Values.Cast<Dictionary<string, object>>().GroupBy(s => (string)s["act_id"]).Where(a => EventEnd(a.Key) > DateTime.UtcNow))
 					events.Add(new Dictionary<string, object> {
 						{ "eventId", act.Key }, { "type", source[0] }, { "startDate", Stamp(eventsStart) }, { "endDate", Stamp(EventEnd(act.Key)) },
 						{ "stages", act.Select(s => (object)new Dictionary<string, object> { { "stageId", s["stage_id"] } }).ToList() } });

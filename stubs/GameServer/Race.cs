@@ -58,6 +58,7 @@ namespace GameServer
 				var stage = Stage("EventData", Text(request, "stageId"));
 				if (stage == null || (string)stage["act_id"] != request.Params["eventId"])
 					return Response.Error("SRVERR_NOTFOUND", "No stage " + Text(request, "stageId") + " in event " + request.Params["eventId"], 404);
+				if (EventEnd(request.Params["eventId"]) <= DateTime.UtcNow) return Response.Error("SRVERR_EVENTENDED", "The event " + request.Params["eventId"] + " has ended");
 				return StartStageRace(request, "EventData", stage, "EventKey");
 			}
 		}

@@ -244,5 +244,31 @@ namespace Game.Tests
 				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
 			}
 		}
+
+		[Fact]
+		public void RaceMenuListsTheOpenEventsUntilTheirEnd()
+		{
+			using (var game = new GameRun())
+			{
+				ReachMain(game);
+				UI.MoveToAction("RACE");
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.ActMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.ActMenu).IsPanelShown);
+				// the menu opens on the events (the event map point), listing the running one with its end date
+				Assert.True(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
+				Assert.Equal(2, ((MapPanelView)UI.GetPanelView(MainUIController.PanelViewID.MapMenu)).CurrentHighlightPoint);
+				var e1 = (Dictionary<string, object>)GameDataManager.StageDataManager.GetActivityUIData()["e1"];
+				Assert.Equal("Weekend Cup", e1["NAME"]);
+				Assert.InRange((Convert.ToDateTime(e1["END_DATE"]) - DateTime.UtcNow).TotalDays, 6.9, 7.0);
+
+				// ended: its race is refused, and the events no longer list it
+				game.Server.EventEnds["e1"] = DateTime.UtcNow.AddMinutes(-1);
+				string raceId = null;
+				RaceAPIHandler.StartActivityRace("e1", "e1s1", 0, new Dictionary<string, object>(), (ok, id) => raceId = ok ? id : "");
+				Until(game, () => PopupController.IsShowingPopup);
+				Assert.Null(raceId);
+				Assert.True(Await<object>(done => EventAPIHandler.LoadActivityEvents(ok => done(ok))) is true);
+				Assert.False(GameDataManager.StageDataManager.GetActivityUIData().ContainsKey("e1"));
+			}
+		}
 	}
 }
