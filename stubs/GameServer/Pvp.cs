@@ -3,7 +3,7 @@
 // numRaces races against up to two other players' main cars, or a time-attack entry bought with the join cost), the
 // race (a PvP race uses a race of the session; a time-attack run costs the stage's stamina) and its finish: a PvP win
 // gives ranking points and coins and a loss takes points, into the player's PvpRecord; a time-attack run keeps the
-// player's best time (lowest "pos", in ms) and ranks the players by it.
+// player's best time (in ms) and ranks the players by it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -198,8 +198,9 @@ namespace GameServer
 			}
 		}
 
-		// POST race/ranked/{eventId}/race/{raceId} {rank, pos, data}: PvP: a win (rank 1) gives WinPoints and WinCoins,
-		// a loss takes half the points (not below 0); time attack: pos is the run's time in ms, kept when best.
+		// POST race/ranked/{eventId}/race/{raceId} {rank (the stars), pos (the place), data (the race's JSON)}: PvP: a win
+		// (first place) gives WinPoints and WinCoins, a loss takes half the points (not below 0); time attack: the run's
+		// time in ms (data's "time") is kept when best.
 		[Route("POST", "race/ranked/{eventId}/race/{raceId}")]
 		Response FinishRanked(Request request)
 		{
@@ -211,8 +212,9 @@ namespace GameServer
 				rankedRaces.Remove(request.Params["raceId"]);
 				var e = RankedEvents[race.EventId];
 				var info = (Dictionary<string, object>)CallerState(request)["info"];
-				int rank = request.Json.TryGetValue("rank", out var r) ? Convert.ToInt32(r) : 0;
 				int pos = request.Json.TryGetValue("pos", out var p) ? Convert.ToInt32(p) : 0;
+				var data = request.Json.TryGetValue("data", out var d) && d is string ? MiniJSON.Json.Deserialize((string)d) as Dictionary<string, object> : null;
+				int time = data != null && data.TryGetValue("time", out var t) ? Convert.ToInt32(t) : 0;
 				var rewards = new List<object>();
 				if (e.Type == "pvp")
 				{
@@ -221,7 +223,7 @@ namespace GameServer
 					TimeRecord wins;
 					if (!pvpWins.TryGetValue(request.PlayerId, out wins)) pvpWins[request.PlayerId] = wins = new TimeRecord();
 					record.Total++;
-					if (rank == 1)
+					if (pos == 1)
 					{
 						wins.Wins++;
 						record.RankingPts += e.WinPoints;
@@ -238,7 +240,7 @@ namespace GameServer
 				{
 					TimeRecord best;
 					if (!timeRecords.TryGetValue(e.Id + "/" + request.PlayerId, out best)) timeRecords[e.Id + "/" + request.PlayerId] = best = new TimeRecord();
-					if (pos > 0 && pos < best.Best) best.Best = pos;
+					if (time > 0 && time < best.Best) best.Best = time;
 					best.Wins++;
 				}
 				return Response.Json(new Dictionary<string, object> { { "info", info }, { "stamina", StaminaNow(CallerState(request)) }, { "rewards", rewards }, { "ranking", Ranking(e, request.PlayerId) } });

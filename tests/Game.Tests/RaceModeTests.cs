@@ -150,7 +150,7 @@ namespace Game.Tests
 				// a race of it, won
 				var raceId = Await<string>(done => RaceAPIHandler.StartRankedRace("pvp_s1", new Dictionary<string, object>(), (ok, id) => done(ok ? id : "")));
 				Assert.NotEqual("", raceId);
-				var result = Await<Dictionary<string, object>>(done => RaceAPIHandler.FinishRankedRaces("pvp_s1", "pvp_001", raceId, 1, 1, new Dictionary<string, object>(), (ok, r) => done(r)));
+				var result = Await<Dictionary<string, object>>(done => RaceAPIHandler.FinishRankedRaces("pvp_s1", "pvp_001", raceId, 2, 1, new Dictionary<string, object> { { "time", 31000 } }, (ok, r) => done(r)));
 				Assert.Equal("PVP", result["mode"]);
 				Assert.Equal(20, Convert.ToInt32(((Dictionary<string, object>)result["ranking"])["rankingPts"]));
 				Assert.Equal(coins + 100, player.GetCurrency(StoreDataManager.Currency.coins));
@@ -175,7 +175,7 @@ namespace Game.Tests
 
 				Func<int, Dictionary<string, object>> run = time => {
 					var raceId = Await<string>(done => RaceAPIHandler.StartTimeAttackRace(ta, new Dictionary<string, object>(), (ok, id) => done(ok ? id : "")));
-					return (Dictionary<string, object>)Await<Dictionary<string, object>>(done => RaceAPIHandler.FinishTimeAttackRaces(ta, "ta_001", raceId, 1, time, new Dictionary<string, object>(), (ok, r) => done(r)))["ranking"];
+					return (Dictionary<string, object>)Await<Dictionary<string, object>>(done => RaceAPIHandler.FinishTimeAttackRaces(ta, "ta_001", raceId, 2, 1, new Dictionary<string, object> { { "time", time } }, (ok, r) => done(r)))["ranking"];
 				};
 				Assert.Equal(31000, Convert.ToInt32(run(31000)["rankingPts"]));
 				Assert.Equal(29500, Convert.ToInt32(run(29500)["rankingPts"]));
