@@ -214,7 +214,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TimeAttackLobbyShowsTheTrackTheRecordsAndTheEntryPrice()
+		public void TimeAttackLobbyShowsTheTrackAndRecordsTakesTheEntryPriceAndStartsARun()
 		{
 			using (var game = new GameRun())
 			{
@@ -242,6 +242,13 @@ namespace Game.Tests
 				Assert.Equal(coins - 500, Convert.ToInt32(me.Info["coins"]));
 				Assert.Equal(coins - 500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
+
+				// a run: the car is raceable, and the race starts on the time-attack stage
+				PlayerLoop.RunFrames(60);
+				view.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
+				Until(game, () => UI.UIFsm.ActiveStateName == "InGame");
+				Assert.Equal(RaceMode.TA, RaceManager.Instance.RaceMode);
+				Assert.Equal("ta_001", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
 			}
 		}
 
