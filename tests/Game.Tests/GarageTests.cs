@@ -1,9 +1,9 @@
 // Issue #7: the garage. The rules the jobs rest on (CarRoomController's part rules, CarSpecs' stats, ModelCar's
-// linked parts) on the shipped data, and the garage's work through CustomizationAPIHandler and the server stand-in.
+// linked parts and mount rules, CarManager's car building) on the shipped data; the inventory pages through the page
+// machine; and the garage's work through CustomizationAPIHandler and the server stand-in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -48,14 +48,8 @@ namespace Game.Tests
 			return bar;
 		}
 
-		// The resources as the boot loads them (icons, the parts' resource table, meshes and mount points).
-		static void LoadResources()
-		{
-			if (ResourcesManager.IsInitialized) return;
-			bool? ready = null;
-			ResourcesManager.Initialize(ok => ready = ok);
-			Assert.True(Wait(() => ready != null) && ready == true);
-		}
+		// The resources the boot loads (the parts' resource table; icons, meshes and mount points are installed).
+		static void LoadResources() { Assert.True(Wait(() => ResourcesManager.IsInitialized)); }
 
 		static string ItemOf(string partId) { return Player.GetPartsList().First(id => Player.GetPartsData(id).partsId == partId); }
 		static List<string> ItemsOf(string partId) { return Player.GetPartsList().Where(id => Player.GetPartsData(id).partsId == partId).ToList(); }
@@ -342,6 +336,55 @@ namespace Game.Tests
 			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is PartDataPopup));
 			Assert.False(PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.interactable);
 
+		}
+
+		[Fact]
+		public void InventoryPartsAreSoldAndDecomposedAndALockedOrFittedPartIsNotTaken()
+		{
+			SignIn("pack_a", "rr_002", "sh_002", "m_002");
+			LoadResources();
+			StartUI();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("INVENTORY");
+			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			PartItemCell CellOf(string partId) => Cells(parts).First(c => c.IconImage.sprite.name == partId);
+			Button Action(string name) => parts.transform.Find("Body/Actions/" + name).GetComponent<Button>();
+			string PopupText() => string.Join("|", PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
+
+			// A part on a car, and a part locked (as the part detail's lock keeps it on the device), are not taken.
+			CellOf("c_001").Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.IsShowingPopup));
+			Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("PARTS_IN_USE"), PopupText());
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			GameLocalSaveManager.AddLockedPart(ItemOf("m_002"));
+			CellOf("m_002").Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.IsShowingPopup && PopupText().Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("PARTS_LOCKED"))));
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			PlayerLoop.RunFrames(10);
+			Assert.False(Action("Sell").interactable);
+
+			// The free roller sold: its price in coins.
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			CellOf("rr_002").Button.onClick.Invoke();
+			Assert.True(Action("Sell").interactable);
+			Action("Sell").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ItemsOf("rr_002").Count == 0));
+			Assert.Equal(coins + 100, Player.GetCurrency(StoreDataManager.Currency.coins));
+			PlayerLoop.RunFrames(10);
+			Assert.DoesNotContain(Cells(parts), c => c.IconImage.sprite.name == "rr_002");
+
+			// The free body decomposed into its material.
+			int mats = Player.GetMaterialQty("mat_01");
+			CellOf("sh_002").Button.onClick.Invoke();
+			Action("Dismantle").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ItemsOf("sh_002").Count == 0));
+			Assert.Equal(mats + 1, Player.GetMaterialQty("mat_01"));
 		}
 
 		[Fact]
