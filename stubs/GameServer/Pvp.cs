@@ -43,13 +43,14 @@ namespace GameServer
 			RankedEvents["ta_s1"] = new RankedEvent { Id = "ta_s1", Type = "ta", StageId = "ta_001", EndDate = DateTime.UtcNow.AddDays(7) };
 		}
 
-		// The badge table, worst badge first as the game expects it: the top ten by place, then ranges of places,
-		// then the rest by points.
+		// The badge table, worst badge first as the game expects it (it reverses the list and reads it by badge): the top
+		// ten by place, then ranges of places, then "nothing" (no points yet; the game shows its points from it).
 		static List<object> BadgeTable(string prefix, int[] ranges)
 		{
 			var rows = new List<object>();
 			for (int i = 1; i <= 10; i++) rows.Add(Badge(prefix + i, "rank", i, i));
 			for (int i = 0; i + 1 < ranges.Length; i++) rows.Add(Badge(prefix + (ranges[i] + 1) + "_" + ranges[i + 1], "rankrange", ranges[i] + 1, ranges[i + 1] + 1));
+			rows.Add(Badge("nothing", "points", 0, 1));
 			rows.Reverse();
 			return rows;
 		}

@@ -38,7 +38,7 @@ namespace Game.Tests
 			Assert.Equal(1, unordered);
 		}
 
-		// A PvP event as the events list gives it: the badge table worst first, as ranks by place then ranges of places.
+		// A PvP event as the events list gives it: the badge table worst first (no badge, then ranges of places, then places).
 		static Dictionary<string, object> PvpEvent(string id, DateTime end)
 		{
 			var ranks = new List<object>();
@@ -46,6 +46,7 @@ namespace Game.Tests
 			for (int i = 1; i <= 10; i++) ranks.Add(new Dictionary<string, object> { { "name", "p" + i }, { "type", "rank" }, { "lo", i }, { "hi", i } });
 			for (int i = 0; i + 1 < bounds.Length; i++)
 				ranks.Add(new Dictionary<string, object> { { "name", "p" + (bounds[i] + 1) + "_" + bounds[i + 1] }, { "type", "rankrange" }, { "lo", bounds[i] + 1 }, { "hi", bounds[i + 1] + 1 } });
+			ranks.Add(new Dictionary<string, object> { { "name", "nothing" }, { "type", "points" }, { "lo", 0 }, { "hi", 1 } });
 			ranks.Reverse();
 			return new Dictionary<string, object> { { "eventId", id }, { "type", "pvp" }, { "endDate", end.ToString("yyyy-MM-dd HH:mm:ss") },
 				{ "eventData", new Dictionary<string, object> { { "stageId", "pvp_001" }, { "numRaces", 8 }, { "ranks", ranks }, { "teamRanks", new List<object>() } } } };
@@ -65,6 +66,7 @@ namespace Game.Tests
 			Assert.Equal(PvpDataManager.PVP_Badge.nothing, pvp.GetPvpBadge(1, 500, 0));
 			Assert.Equal("NO. 21-51", pvp.GetPointString(40, 30, 500));
 			Assert.Equal(1f, pvp.GetPointPercent(40, 3, 500));
+			Assert.Equal("0/1", pvp.GetPointString(0, -1, 0));   // no points yet
 
 			// a register is kept for the ticket's time from its start
 			pvp.SetTicketRecord("pvp_s1", new Dictionary<string, object> { { "startTime", DateTime.UtcNow.AddMinutes(-10).ToString("yyyy-MM-dd HH:mm:ss") }, { "racesLeft", 3 } });
