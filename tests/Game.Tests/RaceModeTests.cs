@@ -279,5 +279,36 @@ namespace Game.Tests
 				Assert.False(GameDataManager.StageDataManager.GetActivityUIData().ContainsKey("e1"));
 			}
 		}
+
+		[Fact]
+		public void PvpPageShowsTheRecordAndATicketDrawsTheOpponents()
+		{
+			using (var game = new GameRun())
+			{
+				var rival = game.Server.AddPlayer("Rival", "av_02", "pack_b");
+				var me = ReachMain(game);
+				UI.MoveToAction("RACE");
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				PlayerLoop.RunFrames(60);
+				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.Pvp) != null && UI.GetPanelView(MainUIController.PanelViewID.Pvp).IsPanelShown);
+				var view = (PvpPanel)UI.GetPanelView(MainUIController.PanelViewID.Pvp);
+				Func<string, string> text = path => view.transform.Find("Body/" + path).GetComponent<UnityEngine.UI.Text>().text;
+				Until(game, () => view.ReadyButtonLable.text != "");
+				// no register yet: the rules instead of opponents, the player's record without a badge, a ticket to use
+				Assert.Equal("0/1", text("Data/Player/Points"));
+				Assert.True(view.transform.Find("Body/Rules").gameObject.activeSelf);
+				int tickets = Convert.ToInt32(((Dictionary<string, object>)me.Stamina["PVCTicket"])["qty"]);
+				PlayerLoop.RunFrames(60);
+				view.ButtonList[0].onClick.Invoke();
+				Until(game, () => view.transform.Find("Body/Opponents").gameObject.activeSelf);
+				// the ticket is spent on the server; the rival's car and one of the stage's NPCs are the opponents, ready to race
+				Assert.Equal(tickets - 1, Convert.ToInt32(((Dictionary<string, object>)me.Stamina["PVCTicket"])["qty"]));
+				Assert.Equal("Rival", text("Opponents/Opponent0/Name"));
+				var npc = (string)((Dictionary<string, object>)((List<object>)GameDataManager.PvpDataManager.GetTicketRecord("pvp_s1")["opponents"])[1])["id"];
+				Assert.Equal(GameDataManager.StageDataManager.GetEnemy(npc)["name"], text("Opponents/Opponent1/Name"));
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("READY_PVC"), view.ReadyButtonLable.text);
+			}
+		}
 	}
 }
