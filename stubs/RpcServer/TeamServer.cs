@@ -192,6 +192,7 @@ namespace RpcServer
 			}
 			catch (IOException) { }
 			catch (ObjectDisposedException) { }
+			catch (InvalidProtocolBufferException) { }	// the client closed mid-frame
 			finally
 			{
 				client.Close();

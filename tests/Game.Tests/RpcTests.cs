@@ -277,12 +277,17 @@ namespace Game.Tests
 			listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			listener.Start();
 			new Thread(() => {
-				var game = listener.AcceptTcpClient();
-				var server = new TcpClient("127.0.0.1", serverPort);
-				ends.Add(game);
-				ends.Add(server);
-				new Thread(() => Pass(game.GetStream(), server.GetStream(), m => false)) { IsBackground = true }.Start();
-				Pass(server.GetStream(), game.GetStream(), spoil);
+				try
+				{
+					var game = listener.AcceptTcpClient();
+					var server = new TcpClient("127.0.0.1", serverPort);
+					ends.Add(game);
+					ends.Add(server);
+					new Thread(() => Pass(game.GetStream(), server.GetStream(), m => false)) { IsBackground = true }.Start();
+					Pass(server.GetStream(), game.GetStream(), spoil);
+				}
+				catch (SocketException) { }	// stopped before the game connected
+				catch (ObjectDisposedException) { }
 			}) { IsBackground = true }.Start();
 		}
 
@@ -304,6 +309,7 @@ namespace Game.Tests
 			}
 			catch (IOException) { }
 			catch (ObjectDisposedException) { }
+			catch (InvalidProtocolBufferException) { }	// the other end closed mid-frame
 		}
 
 		public void Dispose()
