@@ -498,5 +498,68 @@ namespace Game.Tests
 			Assert.Equal((coins + 40).ToString(), BarCoins());
 			Assert.Equal(coins + 40, Convert.ToInt32(((Dictionary<string, object>)state["info"])["coins"]));
 		}
+			[Fact]
+		public void CarSelectPicksACarByTapMakesItMainAndCreatesAndDeletesCarsOnTheServer()
+		{
+			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
+			LoadResources();
+			StartUI();
+			var ui = MainUIController.Instance;
+			var firstCar = Player.MainCarId;
+			ui.UIFsm.SendEvent("CAR");
+			var panel = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			Assert.Equal("CarSelect3DWorld", ui.UIFsm.ActiveStateName);
+			string ShownName() => panel.transform.Find("Body/Detail/CarData/NameInput").GetComponent<InputField>().text;
+			Button Action(string name) => panel.transform.Find("Body/Buttons/" + name).GetComponent<Button>();
+			// A tap on the screen where the world's camera sees the object.
+			void Tap(Component target)
+			{
+				var cam = UnityEngine.Object.FindObjectOfType<CarSelect3DWorld>().GetComponentInChildren<Camera>();
+				Input.mousePosition = cam.WorldToScreenPoint(target.transform.position);
+				panel.GetComponentInChildren<TouchScript.Gestures.TapGesture>().Tap(Input.mousePosition);
+				PlayerLoop.RunSeconds(0.5f);
+			}
+			Assert.Equal("Blue Comet", ShownName());
+
+			// The only car is not deleted.
+			Action("Delete").onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.False(PopupController.IsShowingPopup);
+			Assert.Single(Player.CarList);
+
+			// The add-car slot: a tap focuses it, a second tap makes a car of the free parts on the server, shown focused.
+			var slot = UnityEngine.Object.FindObjectOfType<CarSelect3DWorld_AddCarSlotObj>();
+			Tap(slot);
+			Tap(slot);
+			Assert.True(Wait(() => Player.CarList.Count == 2));
+			Assert.Equal(2, ((List<object>)state["cars"]).Count);
+			var secondCar = Player.CarList.First(c => c != firstCar);
+			Assert.True(Wait(() => ShownName() == Player.GetRaceCarData(secondCar).Name));
+
+			// It is made the main car.
+			Assert.True(Action("SetMain").interactable);
+			Action("SetMain").onClick.Invoke();
+			Assert.True(Wait(() => Player.MainCarId == secondCar));
+			Assert.Equal(secondCar, ((Dictionary<string, object>)state["info"])["carId"]);
+			Assert.False(Action("SetMain").interactable);
+
+			// A tap picks the first car; it is deleted on the server after the confirm.
+			PlayerLoop.RunSeconds(1f);
+			Tap(UnityEngine.Object.FindObjectsOfType<CarSelect3DWorld_VisualCarObjInterface>().First(v => v.transform.position == Vector3.zero));
+			Assert.Equal("Blue Comet", ShownName());
+			Action("Delete").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Player.CarList.Count == 1));
+			Assert.Equal(new[] { secondCar }, Player.CarList);
+			Assert.Contains("DELETE /player/cars/" + firstCar + " 200", game.Server.Log);
+			Assert.True(Wait(() => ShownName() == Player.GetRaceCarData(secondCar).Name));
+
+			// Edit opens the car's detail page.
+			PlayerLoop.RunSeconds(1f);
+			Action("Edit").onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
+		}
 	}
 }
