@@ -501,7 +501,7 @@ namespace Game.Tests
 			[Fact]
 		public void CarSelectPicksACarByTapMakesItMainAndCreatesAndDeletesCarsOnTheServer()
 		{
-			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
+			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002", "rr_002", "rr_002");
 			LoadResources();
 			StartUI();
 			var ui = MainUIController.Instance;
