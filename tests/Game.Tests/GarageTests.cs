@@ -503,6 +503,7 @@ namespace Game.Tests
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002", "rr_002", "rr_002");
 			LoadResources();
+			CarRoomController.Instance.CreateModelCarRoom();
 			StartUI();
 			var ui = MainUIController.Instance;
 			var firstCar = Player.MainCarId;
@@ -537,6 +538,7 @@ namespace Game.Tests
 			Assert.True(Wait(() => ShownName() == Player.GetRaceCarData(secondCar).Name));
 
 			// It is made the main car.
+			PlayerLoop.RunSeconds(1f);
 			Assert.True(Action("SetMain").interactable);
 			Action("SetMain").onClick.Invoke();
 			Assert.True(Wait(() => Player.MainCarId == secondCar));
@@ -560,6 +562,9 @@ namespace Game.Tests
 			PlayerLoop.RunSeconds(1f);
 			Action("Edit").onClick.Invoke();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
+			var detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			var specs = new CarSpecs(Player.GetRaceCarData(secondCar), GameDataManager.PartsDataManager.RaceStaticFactors);
+			Assert.Equal(specs.CarSpeed().ToString(), detail.transform.Find("Body/CarData/Values/Speed").GetComponent<Text>().text);
 		}
 	}
 }
