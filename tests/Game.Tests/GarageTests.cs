@@ -566,5 +566,71 @@ namespace Game.Tests
 			var specs = new CarSpecs(Player.GetRaceCarData(secondCar), GameDataManager.PartsDataManager.RaceStaticFactors);
 			Assert.Equal(specs.CarSpeed().ToString(), detail.transform.Find("Body/CarData/Values/Speed").GetComponent<Text>().text);
 		}
+			[Fact]
+		public void PartsAreFittedUnderTheCarRulesChangeTheStatsAndTheCarIsSavedOnTheServer()
+		{
+			SignIn("pack_a", "sh_002", "m_002");
+			LoadResources();
+			CarRoomController.Instance.CreateModelCarRoom();
+			StartUI();
+			var ui = MainUIController.Instance;
+			ui.TutorialDone = true;
+			var car = Player.MainCarId;
+			var newBody = ItemOf("sh_002");
+			ui.UIFsm.SendEvent("CAR");
+			var world = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			PlayerLoop.RunSeconds(1f);
+			world.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			var detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			string Weight() => detail.transform.Find("Body/CarData/Values/Weight").GetComponent<Text>().text;
+			var weight = Weight();
+			PlayerLoop.RunSeconds(1f);
+			detail.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+			PlayerLoop.RunSeconds(1f);
+
+			// The motor: the double-shaft motor doesn't fit the start car's chassis; its equip is off and the hint says why.
+			types.ForceTypeSelect((int)EditablePartTypeEnum.motor);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			var parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			Assert.True(Wait(() => parts.GetPartCell(ItemOf("m_002")) != null));
+			parts.GetPartCell(ItemOf("m_002")).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.False(parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().interactable);
+			Assert.Contains("DOUBLESHAFT_SUPPORT_NOT_SAME", parts.transform.Find("Body/Hint/Text").GetComponent<Text>().text);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+			PlayerLoop.RunSeconds(1f);
+
+			// The body: the free body fitted; the part's details show it.
+			types.ForceTypeSelect((int)EditablePartTypeEnum.body);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			Assert.True(Wait(() => parts.GetPartCell(newBody) != null));
+			parts.GetPartCell(newBody).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("sh_002"), parts.transform.Find("Body/Details/Name").GetComponent<Text>().text);
+			Assert.True(parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().interactable);
+			parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+
+			// Back on the car's page its stats are the new body's; leaving the car saves it on the server.
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			PlayerLoop.RunSeconds(1f);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
+			detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			Assert.NotEqual(weight, Weight());
+			Assert.Equal(Player.CarDataDict[car]["body"], MainCar()["body"]);
+			PlayerLoop.RunSeconds(1f);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => Player.GetPartCarId(newBody) == car));
+			var serverCar = ((List<object>)state["cars"]).Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == car);
+			Assert.Equal(newBody, ((Dictionary<string, object>)serverCar["body"])["itemId"]);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+		}
 	}
 }
