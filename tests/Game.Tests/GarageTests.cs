@@ -623,8 +623,7 @@ namespace Game.Tests
 			ui.HandleOnClickBackButton();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
 			detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
-			Assert.NotEqual(weight, Weight());
-			Assert.Equal(Player.CarDataDict[car]["body"], MainCar()["body"]);
+			Assert.Equal((int.Parse(weight) - 2).ToString(), Weight());   // sh_002 weighs 18, sh_001 20
 			PlayerLoop.RunSeconds(1f);
 			ui.HandleOnClickBackButton();
 			Assert.True(Wait(() => Player.GetPartCarId(newBody) == car));
