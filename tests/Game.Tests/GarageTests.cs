@@ -506,5 +506,138 @@ namespace Game.Tests
 			Assert.Equal((coins + 40).ToString(), BarCoins());
 			Assert.Equal(coins + 40, Convert.ToInt32(((Dictionary<string, object>)state["info"])["coins"]));
 		}
+			[Fact]
+		public void CarSelectPicksACarByTapMakesItMainAndCreatesAndDeletesCarsOnTheServer()
+		{
+			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002", "rr_002", "rr_002");
+			LoadResources();
+			CarRoomController.Instance.CreateModelCarRoom();
+			StartUI();
+			var ui = MainUIController.Instance;
+			var firstCar = Player.MainCarId;
+			ui.UIFsm.SendEvent("CAR");
+			var panel = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			Assert.Equal("CarSelect3DWorld", ui.UIFsm.ActiveStateName);
+			string ShownName() => panel.transform.Find("Body/Detail/CarData/NameInput").GetComponent<InputField>().text;
+			Button Action(string name) => panel.transform.Find("Body/Buttons/" + name).GetComponent<Button>();
+			// A tap on the screen where the world's camera sees the object.
+			void Tap(Component target)
+			{
+				var cam = UnityEngine.Object.FindObjectOfType<CarSelect3DWorld>().GetComponentInChildren<Camera>();
+				Input.mousePosition = cam.WorldToScreenPoint(target.transform.position);
+				panel.GetComponentInChildren<TouchScript.Gestures.TapGesture>().Tap(Input.mousePosition);
+				PlayerLoop.RunSeconds(0.5f);
+			}
+			Assert.Equal("Blue Comet", ShownName());
+
+			// The only car is not deleted.
+			Action("Delete").onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.False(PopupController.IsShowingPopup);
+			Assert.Single(Player.CarList);
+
+			// The add-car slot: a tap focuses it, a second tap makes a car of the free parts on the server, shown focused.
+			var slot = UnityEngine.Object.FindObjectOfType<CarSelect3DWorld_AddCarSlotObj>();
+			Tap(slot);
+			Tap(slot);
+			Assert.True(Wait(() => Player.CarList.Count == 2));
+			Assert.Equal(2, ((List<object>)state["cars"]).Count);
+			var secondCar = Player.CarList.First(c => c != firstCar);
+			Assert.True(Wait(() => ShownName() == Player.GetRaceCarData(secondCar).Name));
+
+			// It is made the main car.
+			PlayerLoop.RunSeconds(1f);
+			Assert.True(Action("SetMain").interactable);
+			Action("SetMain").onClick.Invoke();
+			Assert.True(Wait(() => Player.MainCarId == secondCar));
+			Assert.Equal(secondCar, ((Dictionary<string, object>)state["info"])["carId"]);
+			Assert.False(Action("SetMain").interactable);
+
+			// A tap picks the first car; it is deleted on the server after the confirm.
+			PlayerLoop.RunSeconds(1f);
+			Tap(UnityEngine.Object.FindObjectsOfType<CarSelect3DWorld_VisualCarObjInterface>().First(v => v.transform.position == Vector3.zero));
+			Assert.Equal("Blue Comet", ShownName());
+			Action("Delete").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Player.CarList.Count == 1));
+			Assert.Equal(new[] { secondCar }, Player.CarList);
+			Assert.Contains("DELETE /player/cars/" + firstCar + " 200", game.Server.Log);
+			Assert.True(Wait(() => ShownName() == Player.GetRaceCarData(secondCar).Name));
+
+			// Edit opens the car's detail page.
+			PlayerLoop.RunSeconds(1f);
+			Action("Edit").onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
+			var detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			var specs = new CarSpecs(Player.GetRaceCarData(secondCar), GameDataManager.PartsDataManager.RaceStaticFactors);
+			Assert.Equal(specs.CarSpeed().ToString(), detail.transform.Find("Body/CarData/Values/Speed").GetComponent<Text>().text);
+		}
+			[Fact]
+		public void PartsAreFittedUnderTheCarRulesChangeTheStatsAndTheCarIsSavedOnTheServer()
+		{
+			SignIn("pack_a", "sh_002", "m_002");
+			LoadResources();
+			CarRoomController.Instance.CreateModelCarRoom();
+			StartUI();
+			var ui = MainUIController.Instance;
+			ui.TutorialDone = true;
+			var car = Player.MainCarId;
+			var newBody = ItemOf("sh_002");
+			ui.UIFsm.SendEvent("CAR");
+			var world = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			PlayerLoop.RunSeconds(1f);
+			world.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			var detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			string Weight() => detail.transform.Find("Body/CarData/Values/Weight").GetComponent<Text>().text;
+			var weight = Weight();
+			PlayerLoop.RunSeconds(1f);
+			detail.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+			PlayerLoop.RunSeconds(1f);
+
+			// The motor: the double-shaft motor doesn't fit the start car's chassis; its equip is off and the hint says why.
+			types.ForceTypeSelect((int)EditablePartTypeEnum.motor);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			var parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			Assert.True(Wait(() => parts.GetPartCell(ItemOf("m_002")) != null));
+			parts.GetPartCell(ItemOf("m_002")).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.False(parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().interactable);
+			Assert.Contains("DOUBLESHAFT_SUPPORT_NOT_SAME", parts.transform.Find("Body/Hint/Text").GetComponent<Text>().text);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+			PlayerLoop.RunSeconds(1f);
+
+			// The body: the free body fitted; the part's details show it.
+			types.ForceTypeSelect((int)EditablePartTypeEnum.body);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			Assert.True(Wait(() => parts.GetPartCell(newBody) != null));
+			parts.GetPartCell(newBody).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("sh_002"), parts.transform.Find("Body/Details/Name").GetComponent<Text>().text);
+			Assert.True(parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().interactable);
+			parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+
+			// Back on the car's page its stats are the new body's; leaving the car saves it on the server.
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			PlayerLoop.RunSeconds(1f);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
+			detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			Assert.Equal((int.Parse(weight) - 2).ToString(), Weight());   // sh_002 weighs 18, sh_001 20
+			PlayerLoop.RunSeconds(1f);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => Player.GetPartCarId(newBody) == car));
+			var serverCar = ((List<object>)state["cars"]).Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == car);
+			Assert.Equal(newBody, ((Dictionary<string, object>)serverCar["body"])["itemId"]);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+		}
 	}
 }
