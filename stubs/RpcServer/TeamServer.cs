@@ -192,7 +192,6 @@ namespace RpcServer
 			}
 			catch (IOException) { }
 			catch (ObjectDisposedException) { }
-			catch (InvalidProtocolBufferException) { }	// the client closed mid-frame
 			finally
 			{
 				client.Close();

@@ -309,7 +309,6 @@ namespace Game.Tests
 			}
 			catch (IOException) { }
 			catch (ObjectDisposedException) { }
-			catch (InvalidProtocolBufferException) { }	// the other end closed mid-frame
 		}
 
 		public void Dispose()
