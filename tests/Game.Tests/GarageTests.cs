@@ -387,6 +387,74 @@ namespace Game.Tests
 			Assert.Equal(mats + 1, Player.GetMaterialQty("mat_01"));
 		}
 
+		// The part list's tap on a part (PartSelectAction.atModifyingPart, job 2's page) as the edit group has it: the car's
+		// parts, the edit page under the part pages, and the part of the type to work on.
+		class PartListTap : CarEditGroupAction
+		{
+			public static void Modify(string carId, EditablePartTypeEnum type, string itemId)
+			{
+				editPanel = (EditPanel)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.Edit);
+				editPanel.gameObject.SetActive(false);
+				originalCarDetail = new Dictionary<string, string>(Player.GetCarPartIdDict(carId));
+				new PartListTap().SetModifiedCarDetail(originalCarDetail);
+				editablePartType = type;
+				partsType = CarRoomController.ConvertEditablePartTypeNameToPartType(type);
+				partModifying = Player.GetPartsData(itemId);
+				MainUIController.Instance.UIFsm.SendEvent("PART_DETAIL");
+			}
+		}
+
+		[Fact]
+		public void APartsDetailLocksUpgradesSellsAndDecomposesIt()
+		{
+			SignIn("pack_a", (srv, p) => ((Dictionary<string, object>)srv.PlayerStates[p]["info"])["coins"] = 150, "m_001", "m_001", "m_001", "rr_002", "sh_002");
+			LoadResources();
+			StartUI();
+			var ui = MainUIController.Instance;
+			var car = Player.MainCarId;
+			ui.UIFsm.FsmVariables.FindFsmString("selectedCarID").Value = car;
+			foreach (var e in new[] { "CUSTOMIZE", "TYPE_SELECT", "PART_SELECT" }) { ui.UIFsm.SendEvent(e); PlayerLoop.RunFrames(5); }
+			Assert.Equal("PartSelect", ui.UIFsm.ActiveStateName);
+
+			// A free motor's detail: its name and level; locking it turns sell and decompose off, and the device keeps it.
+			var motors = ItemsOf("m_001").Where(id => id != MainCar()["motor"]).ToList();
+			PartListTap.Modify(car, EditablePartTypeEnum.motor, motors[0]);
+			var detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			Assert.Equal("PartDetail", ui.UIFsm.ActiveStateName);
+			Button Menu(string name) => detail.transform.Find("Details/Menu/" + name).GetComponent<Button>();
+			Assert.Equal("1", detail.transform.Find("Details/Level").GetComponent<Text>().text);
+			Assert.True(Menu("Sell").interactable && Menu("Decompose").interactable);
+			Menu("Lock").onClick.Invoke();
+			Assert.True(GameLocalSaveManager.IsPartLocked(motors[0]));
+			Assert.False(Menu("Sell").interactable || Menu("Decompose").interactable);
+			Menu("Lock").onClick.Invoke();
+			Assert.False(GameLocalSaveManager.IsPartLocked(motors[0]));
+			Assert.True(Menu("Sell").interactable);
+
+			// Upgrade: two motors fed cost 200 coins, more than the player's 150, and are refused; one is taken for 100.
+			Menu("Upgrade").onClick.Invoke();
+			var upgrade = Shown<Twitchy.PartUpgradePanel>(MainUIController.PanelViewID.PartUpgrade);
+			Assert.Equal("PartUpgrade", ui.UIFsm.ActiveStateName);
+			var cells = upgrade.GetComponentsInChildren<PartSelectCell>(true).Where(c => c.gameObject.activeSelf).ToList();
+			PartSelectCell Cell(string id) => cells.First(c => c.PartsData.id == id);
+			Cell(motors[1]).Button.onClick.Invoke();
+			Cell(motors[2]).Button.onClick.Invoke();
+			Assert.Equal("200", upgrade.transform.Find("Body/Info/Cost").GetComponent<Text>().text);
+			upgrade.transform.Find("Body/Upgrade").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.IsShowingPopup));
+			Assert.Equal(3, ItemsOf("m_001").Count - 1);
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			PlayerLoop.RunFrames(10);
+			Cell(motors[2]).Button.onClick.Invoke();
+			upgrade.transform.Find("Body/Upgrade").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Convert.ToInt32(Player.GetPlayerPart(motors[0])["exp"]) == 20));
+			Assert.Equal(50, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.DoesNotContain(motors[1], Player.GetPartsList());
+		}
+
 		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
