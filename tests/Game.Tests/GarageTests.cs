@@ -407,10 +407,12 @@ namespace Game.Tests
 		[Fact]
 		public void APartsDetailLocksUpgradesSellsAndDecomposesIt()
 		{
-			SignIn("pack_a", (srv, p) => ((Dictionary<string, object>)srv.PlayerStates[p]["info"])["coins"] = 150, "m_001", "m_001", "m_001", "rr_002", "sh_002");
+			// A player with 150 coins whose daily bonus is taken today.
+			SignIn("pack_a", (srv, p) => { ((Dictionary<string, object>)srv.PlayerStates[p]["info"])["coins"] = 150; srv.Players[p].RedeemedDays = 1; }, "m_001", "m_001", "m_001", "rr_002", "sh_002");
 			LoadResources();
-			StartUI();
 			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("SIGN_IN");
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
 			var car = Player.MainCarId;
 			ui.UIFsm.FsmVariables.FindFsmString("selectedCarID").Value = car;
 			foreach (var e in new[] { "CUSTOMIZE", "TYPE_SELECT", "PART_SELECT" }) { ui.UIFsm.SendEvent(e); PlayerLoop.RunFrames(5); }
@@ -453,6 +455,35 @@ namespace Game.Tests
 			Assert.True(Wait(() => Convert.ToInt32(Player.GetPlayerPart(motors[0])["exp"]) == 20));
 			Assert.Equal(50, Player.GetCurrency(StoreDataManager.Currency.coins));
 			Assert.DoesNotContain(motors[1], Player.GetPartsList());
+			Assert.Equal("Lv.1", Cell(motors[2]).level);
+
+			// Back on the detail, the motor sold for its price; the page goes back to the part list.
+			ui.TutorialDone = true;
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
+			detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			int price = Player.GetPartsData(motors[0]).sellPrice;
+			Menu("Sell").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => !Player.GetPartsList().Contains(motors[0])));
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			Assert.Equal(50 + price, Player.GetCurrency(StoreDataManager.Currency.coins));
+
+			// A free body decomposed into its material, which the result popup shows.
+			int mats = Player.GetMaterialQty("mat_01");
+			PartListTap.Modify(car, EditablePartTypeEnum.body, ItemOf("sh_002"));
+			detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			Menu("Decompose").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ItemListPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Player.GetMaterialQty("mat_01") == mats + 1));
+			Assert.Empty(ItemsOf("sh_002"));
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ItemListPopup popup && popup.GetComponentsInChildren<PartItemCell>().Any(c => c.Text == "1")));
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/No").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
 		}
 
 		[Fact]
