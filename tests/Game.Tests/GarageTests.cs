@@ -408,7 +408,7 @@ namespace Game.Tests
 		public void APartsDetailLocksUpgradesSellsAndDecomposesIt()
 		{
 			// A player with 150 coins whose daily bonus is taken today.
-			SignIn("pack_a", (srv, p) => { ((Dictionary<string, object>)srv.PlayerStates[p]["info"])["coins"] = 150; srv.Players[p].RedeemedDays = 1; }, "m_001", "m_001", "m_001", "rr_002", "sh_002");
+			SignIn("pack_a", (srv, p) => { ((Dictionary<string, object>)srv.PlayerStates[p]["info"])["coins"] = 150; srv.Players[p].RedeemedDays = 1; srv.GiveMaterials(p, "mat_02", 1); }, "m_001", "m_001", "m_001", "rr_002", "sh_002");
 			LoadResources();
 			var ui = MainUIController.Instance;
 			ui.UIFsm.SendEvent("SIGN_IN");
@@ -484,6 +484,31 @@ namespace Game.Tests
 			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ItemListPopup popup && popup.GetComponentsInChildren<PartItemCell>().Any(c => c.Text == "1")));
 			PopupController.GetCurrentTopPupup().transform.Find("Buttons/No").GetComponent<Button>().onClick.Invoke();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+
+			// The car's body modded: its first slot's confirmation shows the materials held and needed and the cost; the
+			// modding animation fills its bar and shows the slot's new mod; its Ok goes back to the detail.
+			var body = MainCar()["body"];
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			PartListTap.Modify(car, EditablePartTypeEnum.body, body);
+			detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			Menu("Mod").onClick.Invoke();
+			var mod = Shown<PartModPanel>(MainUIController.PanelViewID.PartMod);
+			Assert.Equal("PartMod", ui.UIFsm.ActiveStateName);
+			mod.transform.Find("Slots/Slot0").GetComponent<Button>().onClick.Invoke();
+			var confirm = Shown<ModPartConfirmPopPanel>(MainUIController.PanelViewID.ModPartConfirmPopPanel);
+			Assert.Equal(new[] { (mats + 1) + "/3", "1/1" }, confirm.GetComponentsInChildren<PartItemCell>().Select(c => c.Text));
+			Assert.Equal("100", confirm.transform.Find("Cost").GetComponent<Text>().text);
+			confirm.transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			var anim = Shown<PartModdingAnimPanel>(MainUIController.PanelViewID.PartModdingAnim);
+			Assert.Equal("PartModdingAnim", ui.UIFsm.ActiveStateName);
+			var slot = Player.GetPartsData(body).modSlots[0];
+			Assert.Equal((ModSlotType.spd, 1), (slot.type, slot.count));
+			Assert.Equal(coins - 100, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.True(Wait(() => anim.transform.Find("Success").gameObject.activeSelf));
+			Assert.Equal(1f, anim.transform.Find("Bar").GetComponent<Slider>().value);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get(slot.subType), anim.transform.Find("Success/Mod/SubType").GetComponent<Text>().text);
+			anim.transform.Find("Success/Ok").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
 		}
 
 		[Fact]
