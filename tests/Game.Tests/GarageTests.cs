@@ -400,6 +400,9 @@ namespace Game.Tests
 				editablePartType = type;
 				partsType = CarRoomController.ConvertEditablePartTypeNameToPartType(type);
 				partModifying = Player.GetPartsData(itemId);
+				bool built = false;
+				CarManager.SetupPlayerCar(CarRoomController.Instance.CustomModelCar, carId, name => built = true);
+				Assert.True(Wait(() => built));
 				MainUIController.Instance.UIFsm.SendEvent("PART_DETAIL");
 			}
 		}
@@ -509,6 +512,53 @@ namespace Game.Tests
 			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get(slot.subType), anim.transform.Find("Success/Mod/SubType").GetComponent<Text>().text);
 			anim.transform.Find("Success/Ok").GetComponent<Button>().onClick.Invoke();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
+		}
+
+		[Fact]
+		public void TheShellEditorPaintsTheBodyAndChangesItsStickerAndSavingStoresThem()
+		{
+			SignIn("pack_a", (srv, p) => srv.Players[p].RedeemedDays = 1);
+			LoadResources();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("SIGN_IN");
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			var car = Player.MainCarId;
+			var body = MainCar()["body"];
+			ui.UIFsm.FsmVariables.FindFsmString("selectedCarID").Value = car;
+			foreach (var e in new[] { "CUSTOMIZE", "TYPE_SELECT", "PART_SELECT" }) { ui.UIFsm.SendEvent(e); PlayerLoop.RunFrames(5); }
+			PartListTap.Modify(car, EditablePartTypeEnum.body, body);
+			var detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			detail.transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
+			var editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
+			Assert.Equal("ShellEdit", ui.UIFsm.ActiveStateName);
+			var paint = CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial;
+
+			// The picker starts at the body's colour; a hue picked paints the car; saving stores the colour, free.
+			Assert.Equal(0f, editor.transform.Find("Body/Picker/Hue").GetComponent<Slider>().value, 3);
+			editor.transform.Find("Body/Picker/Hue").GetComponent<Slider>().value = 1f / 3f;
+			Assert.Equal((Color32)Color.green, (Color32)paint.color);
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			editor.transform.Find("Body/Controls/Save").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ((BodyData)Player.GetPartsData(body)).color == Color.green));
+			Assert.Equal(coins, Player.GetCurrency(StoreDataManager.Currency.coins));
+
+			// Another sticker: the car shows it; saving asks for its price and stores it on the server.
+			var stickers = ResourcesManager.GetStickerResList(Player.GetPartsData(body).resId).Keys.ToList();
+			var cells = editor.GetComponentsInChildren<PartSelectCell>(true).Where(c => c.gameObject.activeSelf).ToList();
+			Assert.Equal(stickers.Count, cells.Count);
+			int other = stickers.FindIndex(k => k != ((BodyData)Player.GetPartsData(body)).sticker);
+			cells[other].Button.onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+			editor.transform.Find("Body/Controls/Save").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ((BodyData)Player.GetPartsData(body)).sticker == stickers[other]));
+			Assert.Equal(coins - 1000, Player.GetCurrency(StoreDataManager.Currency.coins));
+			var serverBody = ((List<object>)state["parts"]).Cast<Dictionary<string, object>>().First(p => (string)p["itemId"] == body);
+			Assert.Equal(stickers[other], serverBody["sticker"]);
+			Assert.StartsWith(stickers[other], CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.name);
+			Assert.Equal((Color32)Color.green, (Color32)CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.color);
 		}
 
 		[Fact]
