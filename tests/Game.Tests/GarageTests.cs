@@ -387,24 +387,38 @@ namespace Game.Tests
 			Assert.Equal(mats + 1, Player.GetMaterialQty("mat_01"));
 		}
 
-		// The part list's tap on a part (PartSelectAction.atModifyingPart, job 2's page) as the edit group has it: the car's
-		// parts, the edit page under the part pages, and the part of the type to work on.
-		class PartListTap : CarEditGroupAction
+		// The car's pages from the main page: the 3D car select's Edit, the car's page and its Edit, to the part types.
+		static void EditMainCar()
 		{
-			public static void Modify(string carId, EditablePartTypeEnum type, string itemId)
-			{
-				editPanel = (EditPanel)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.Edit);
-				editPanel.gameObject.SetActive(false);
-				originalCarDetail = new Dictionary<string, string>(Player.GetCarPartIdDict(carId));
-				new PartListTap().SetModifiedCarDetail(originalCarDetail);
-				editablePartType = type;
-				partsType = CarRoomController.ConvertEditablePartTypeNameToPartType(type);
-				partModifying = Player.GetPartsData(itemId);
-				bool built = false;
-				CarManager.SetupPlayerCar(CarRoomController.Instance.CustomModelCar, carId, name => built = true);
-				Assert.True(Wait(() => built));
-				MainUIController.Instance.UIFsm.SendEvent("PART_DETAIL");
-			}
+			var ui = MainUIController.Instance;
+			ui.TutorialDone = true;
+			ui.UIFsm.SendEvent("CAR");
+			var world = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			PlayerLoop.RunSeconds(1f);
+			world.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			var car = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			PlayerLoop.RunSeconds(1f);
+			car.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+		}
+
+		// From the part types (or a type's part list, backed out of): the type, the part tapped, its Modify, to its detail.
+		static PartDetailPanel OpenDetail(EditablePartTypeEnum type, string itemId)
+		{
+			var ui = MainUIController.Instance;
+			if (ui.UIFsm.ActiveStateName == "PartSelect") { PlayerLoop.RunSeconds(1f); ui.HandleOnClickBackButton(); }
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+			PlayerLoop.RunSeconds(1f);
+			types.ForceTypeSelect((int)type);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			var parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			Assert.True(Wait(() => parts.GetPartCell(itemId) != null));
+			parts.GetPartCell(itemId).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			parts.transform.Find("Body/Buttons/Modify").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
+			return Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
 		}
 
 		[Fact]
@@ -416,15 +430,11 @@ namespace Game.Tests
 			var ui = MainUIController.Instance;
 			ui.UIFsm.SendEvent("SIGN_IN");
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
-			var car = Player.MainCarId;
-			ui.UIFsm.FsmVariables.FindFsmString("selectedCarID").Value = car;
-			foreach (var e in new[] { "CUSTOMIZE", "TYPE_SELECT", "PART_SELECT" }) { ui.UIFsm.SendEvent(e); PlayerLoop.RunFrames(5); }
-			Assert.Equal("PartSelect", ui.UIFsm.ActiveStateName);
+			EditMainCar();
 
 			// A free motor's detail: its name and level; locking it turns sell and decompose off, and the device keeps it.
 			var motors = ItemsOf("m_001").Where(id => id != MainCar()["motor"]).ToList();
-			PartListTap.Modify(car, EditablePartTypeEnum.motor, motors[0]);
-			var detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			var detail = OpenDetail(EditablePartTypeEnum.motor, motors[0]);
 			Assert.Equal("PartDetail", ui.UIFsm.ActiveStateName);
 			Button Menu(string name) => detail.transform.Find("Details/Menu/" + name).GetComponent<Button>();
 			Assert.Equal("1", detail.transform.Find("Details/Level").GetComponent<Text>().text);
@@ -476,8 +486,7 @@ namespace Game.Tests
 
 			// A free body decomposed into its material, which the result popup shows.
 			int mats = Player.GetMaterialQty("mat_01");
-			PartListTap.Modify(car, EditablePartTypeEnum.body, ItemOf("sh_002"));
-			detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			detail = OpenDetail(EditablePartTypeEnum.body, ItemOf("sh_002"));
 			Menu("Decompose").onClick.Invoke();
 			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ItemListPopup));
 			PlayerLoop.RunFrames(5);
@@ -492,8 +501,7 @@ namespace Game.Tests
 			// modding animation fills its bar and shows the slot's new mod; its Ok goes back to the detail.
 			var body = MainCar()["body"];
 			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
-			PartListTap.Modify(car, EditablePartTypeEnum.body, body);
-			detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			detail = OpenDetail(EditablePartTypeEnum.body, body);
 			Menu("Mod").onClick.Invoke();
 			var mod = Shown<PartModPanel>(MainUIController.PanelViewID.PartMod);
 			Assert.Equal("PartMod", ui.UIFsm.ActiveStateName);
@@ -522,12 +530,9 @@ namespace Game.Tests
 			var ui = MainUIController.Instance;
 			ui.UIFsm.SendEvent("SIGN_IN");
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
-			var car = Player.MainCarId;
 			var body = MainCar()["body"];
-			ui.UIFsm.FsmVariables.FindFsmString("selectedCarID").Value = car;
-			foreach (var e in new[] { "CUSTOMIZE", "TYPE_SELECT", "PART_SELECT" }) { ui.UIFsm.SendEvent(e); PlayerLoop.RunFrames(5); }
-			PartListTap.Modify(car, EditablePartTypeEnum.body, body);
-			var detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			EditMainCar();
+			var detail = OpenDetail(EditablePartTypeEnum.body, body);
 			detail.transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
 			var editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
 			Assert.Equal("ShellEdit", ui.UIFsm.ActiveStateName);
