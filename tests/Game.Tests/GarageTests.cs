@@ -395,6 +395,185 @@ namespace Game.Tests
 			Assert.Equal(mats + 1, Player.GetMaterialQty("mat_01"));
 		}
 
+		// The car's pages from the main page: the 3D car select's Edit, the car's page and its Edit, to the part types.
+		static void EditMainCar()
+		{
+			var ui = MainUIController.Instance;
+			ui.TutorialDone = true;
+			ui.UIFsm.SendEvent("CAR");
+			var world = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			PlayerLoop.RunSeconds(1f);
+			world.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			var car = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			PlayerLoop.RunSeconds(1f);
+			car.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+		}
+
+		// From the part types (or a type's part list, backed out of): the type, the part tapped, its Modify, to its detail.
+		static PartDetailPanel OpenDetail(EditablePartTypeEnum type, string itemId)
+		{
+			var ui = MainUIController.Instance;
+			if (ui.UIFsm.ActiveStateName == "PartSelect") { PlayerLoop.RunSeconds(1f); ui.HandleOnClickBackButton(); }
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+			PlayerLoop.RunSeconds(1f);
+			types.ForceTypeSelect((int)type);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			var parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			Assert.True(Wait(() => parts.GetPartCell(itemId) != null));
+			parts.GetPartCell(itemId).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			parts.transform.Find("Body/Buttons/Modify").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
+			return Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+		}
+
+		[Fact]
+		public void APartsDetailLocksUpgradesSellsAndDecomposesIt()
+		{
+			// A player with 150 coins whose daily bonus is taken today.
+			SignIn("pack_a", (srv, p) => { ((Dictionary<string, object>)srv.PlayerStates[p]["info"])["coins"] = 150; srv.Players[p].RedeemedDays = 1; srv.GiveMaterials(p, "mat_02", 1); }, "m_001", "m_001", "m_001", "rr_002", "sh_002");
+			LoadResources();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("SIGN_IN");
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			EditMainCar();
+
+			// A free motor's detail: its name and level; locking it turns sell and decompose off, and the device keeps it.
+			var motors = ItemsOf("m_001").Where(id => id != MainCar()["motor"]).ToList();
+			var detail = OpenDetail(EditablePartTypeEnum.motor, motors[0]);
+			Assert.Equal("PartDetail", ui.UIFsm.ActiveStateName);
+			Button Menu(string name) => detail.transform.Find("Details/Menu/" + name).GetComponent<Button>();
+			Assert.Equal("1", detail.transform.Find("Details/Level").GetComponent<Text>().text);
+			Assert.True(Menu("Sell").interactable && Menu("Decompose").interactable);
+			Menu("Lock").onClick.Invoke();
+			Assert.True(GameLocalSaveManager.IsPartLocked(motors[0]));
+			Assert.False(Menu("Sell").interactable || Menu("Decompose").interactable);
+			Menu("Lock").onClick.Invoke();
+			Assert.False(GameLocalSaveManager.IsPartLocked(motors[0]));
+			Assert.True(Menu("Sell").interactable);
+
+			// Upgrade: two motors fed cost 200 coins, more than the player's 150, and are refused; one is taken for 100.
+			Menu("Upgrade").onClick.Invoke();
+			var upgrade = Shown<Twitchy.PartUpgradePanel>(MainUIController.PanelViewID.PartUpgrade);
+			Assert.Equal("PartUpgrade", ui.UIFsm.ActiveStateName);
+			var cells = upgrade.GetComponentsInChildren<PartSelectCell>(true).Where(c => c.gameObject.activeSelf).ToList();
+			PartSelectCell Cell(string id) => cells.First(c => c.PartsData.id == id);
+			Cell(motors[1]).Button.onClick.Invoke();
+			Cell(motors[2]).Button.onClick.Invoke();
+			Assert.Equal("200", upgrade.transform.Find("Body/Info/Cost").GetComponent<Text>().text);
+			upgrade.transform.Find("Body/Upgrade").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.IsShowingPopup));
+			Assert.Equal(3, ItemsOf("m_001").Count - 1);
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			PlayerLoop.RunFrames(10);
+			Cell(motors[2]).Button.onClick.Invoke();
+			upgrade.transform.Find("Body/Upgrade").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Convert.ToInt32(Player.GetPlayerPart(motors[0])["exp"]) == 20));
+			Assert.Equal(50, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.DoesNotContain(motors[1], Player.GetPartsList());
+			Assert.Equal("Lv.1", Cell(motors[2]).level);
+
+			// Back on the detail, the motor sold for its price; the page goes back to the part list.
+			ui.TutorialDone = true;
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
+			detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
+			int price = Player.GetPartsData(motors[0]).sellPrice;
+			Menu("Sell").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => !Player.GetPartsList().Contains(motors[0])));
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			Assert.Equal(50 + price, Player.GetCurrency(StoreDataManager.Currency.coins));
+
+			// A free body decomposed into its material, which the result popup shows.
+			int mats = Player.GetMaterialQty("mat_01");
+			detail = OpenDetail(EditablePartTypeEnum.body, ItemOf("sh_002"));
+			Menu("Decompose").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ItemListPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Player.GetMaterialQty("mat_01") == mats + 1));
+			Assert.Empty(ItemsOf("sh_002"));
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ItemListPopup popup && popup.GetComponentsInChildren<PartItemCell>().Any(c => c.Text == "1")));
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/No").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+
+			// The car's body modded: its first slot's confirmation shows the materials held and needed and the cost; the
+			// modding animation fills its bar and shows the slot's new mod; its Ok goes back to the detail.
+			var body = MainCar()["body"];
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			detail = OpenDetail(EditablePartTypeEnum.body, body);
+			Menu("Mod").onClick.Invoke();
+			var mod = Shown<PartModPanel>(MainUIController.PanelViewID.PartMod);
+			Assert.Equal("PartMod", ui.UIFsm.ActiveStateName);
+			mod.transform.Find("Slots/Slot0").GetComponent<Button>().onClick.Invoke();
+			var confirm = Shown<ModPartConfirmPopPanel>(MainUIController.PanelViewID.ModPartConfirmPopPanel);
+			Assert.Equal(new[] { (mats + 1) + "/3", "1/1" }, confirm.GetComponentsInChildren<PartItemCell>().Select(c => c.Text));
+			Assert.Equal("100", confirm.transform.Find("Cost").GetComponent<Text>().text);
+			confirm.transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			var anim = Shown<PartModdingAnimPanel>(MainUIController.PanelViewID.PartModdingAnim);
+			Assert.Equal("PartModdingAnim", ui.UIFsm.ActiveStateName);
+			var slot = Player.GetPartsData(body).modSlots[0];
+			Assert.Equal((ModSlotType.spd, 1), (slot.type, slot.count));
+			Assert.Equal(coins - 100, Player.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.True(Wait(() => anim.transform.Find("Success").gameObject.activeSelf));
+			Assert.Equal(1f, anim.transform.Find("Bar").GetComponent<Slider>().value);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get(slot.subType), anim.transform.Find("Success/Mod/SubType").GetComponent<Text>().text);
+			anim.transform.Find("Success/Ok").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
+		}
+
+		[Fact]
+		public void TheShellEditorPaintsTheBodyAndChangesItsStickerAndSavingStoresThem()
+		{
+			SignIn("pack_a", (srv, p) => srv.Players[p].RedeemedDays = 1);
+			LoadResources();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("SIGN_IN");
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			var body = MainCar()["body"];
+			EditMainCar();
+			var detail = OpenDetail(EditablePartTypeEnum.body, body);
+			detail.transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
+			var editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
+			Assert.Equal("ShellEdit", ui.UIFsm.ActiveStateName);
+			var paint = CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial;
+
+			// The picker starts at the body's colour; a hue picked paints the car; saving stores the colour, free.
+			Assert.Equal(0f, editor.transform.Find("Body/Picker/Hue").GetComponent<Slider>().value, 3);
+			editor.transform.Find("Body/Picker/Hue").GetComponent<Slider>().value = 1f / 3f;
+			Assert.Equal((Color32)Color.green, (Color32)paint.color);
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			editor.transform.Find("Body/Controls/Save").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ((BodyData)Player.GetPartsData(body)).color == Color.green));
+			Assert.Equal(coins, Player.GetCurrency(StoreDataManager.Currency.coins));
+
+			// Another sticker: the car shows it; saving asks for its price and stores it on the server.
+			var stickers = ResourcesManager.GetStickerResList(Player.GetPartsData(body).resId).Keys.ToList();
+			var cells = editor.GetComponentsInChildren<PartSelectCell>(true).Where(c => c.gameObject.activeSelf).ToList();
+			Assert.Equal(stickers.Count, cells.Count);
+			int other = stickers.FindIndex(k => k != ((BodyData)Player.GetPartsData(body)).sticker);
+			cells[other].Button.onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+			editor.transform.Find("Body/Controls/Save").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ((BodyData)Player.GetPartsData(body)).sticker == stickers[other]));
+			Assert.Equal(coins - 1000, Player.GetCurrency(StoreDataManager.Currency.coins));
+			var serverBody = ((List<object>)state["parts"]).Cast<Dictionary<string, object>>().First(p => (string)p["itemId"] == body);
+			Assert.Equal(stickers[other], serverBody["sticker"]);
+			Assert.StartsWith(stickers[other], CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.name);
+			Assert.Equal((Color32)Color.green, (Color32)CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.color);
+		}
+
 		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
