@@ -30,7 +30,7 @@ def lap(segments):
         angle = seg.get("angle", 0)
         if kind == "corner":
             # the sharper the corner, the more it turns the car away from its drive (Mini4WD's steer angle)
-            events.append((start, "Corner", round(1.0 - 0.01 * angle / 90.0, 4)))
+            events.append((start, "Corner", round(1.0 - 0.002 * angle / 90.0, 4)))
         elif kind == "slope":
             events.append((start, "Uphill", round(math.tan(math.radians(angle)), 4)))
             events.append((start + n // 2, "Downhill", round(-math.radians(angle), 4)))

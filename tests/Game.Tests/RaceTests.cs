@@ -458,5 +458,79 @@ namespace Game.Tests
 				Assert.Equal(2, Convert.ToInt32(ticket["qty"]));
 			}
 		}
+	
+
+		// A racer as the modes hand them to RaceManager: a car of the given motor on the start parts, the player's marked.
+		static Dictionary<string, object> Racer(string motor, bool player = false)
+		{
+			var car = new Dictionary<string, object> { { "name", motor }, { "body", Item("body", "sh_001") }, { "chassis", Item("chassis", "c_001") }, { "motor", Item("motor", motor) },
+				{ "gearset", Item("gearset", "gr_001") }, { "wheel", Item("wheel", "wh_001") }, { "tire", Item("tire", "tr_001") }, { "frontstay", Item("frontstay", "stf_001") },
+				{ "frontroller", Item("roller", "rr_001") } };
+			var racer = new Dictionary<string, object> { { "car", car } };
+			if (player) racer["player"] = true;
+			return racer;
+		}
+
+		// Boots the game with its resources (the parts' meshes), as the race needs them.
+		static void Boot(GameRun game)
+		{
+			Assert.True(game.Boot());
+			Assert.True(GameRun.RunUntil(() => RaceManager.Instance != null && MainUIController.Instance != null && MainUIController.Instance.UIFsm != null));
+			bool? resources = null;
+			ResourcesManager.Initialize(ok => resources = ok);
+			Assert.True(GameRun.RunUntil(() => resources != null) && resources == true);
+		}
+
+		// Loads a race through RaceManager.SetupData and Load, as the modes start it.
+		static void LoadRace(RaceMode mode, Dictionary<string, object> stage, int lane, params Dictionary<string, object>[] racers)
+		{
+			RaceManager.Instance.SetupData(mode, racers.ToList(), stage, false, lane);
+			string step = null;
+			RaceManager.Instance.Load((progress, s) => step = s);
+			Assert.True(GameRun.RunUntil(() => step == "FINISHED" || (step != null && step.Contains("ERROR"))), step);
+			Assert.Equal("FINISHED", step);
+		}
+
+		[Fact]
+		public void ARaceRunsFromTheCountDownToItsResultByTheStagesRules()
+		{
+			using (var game = new GameRun())
+			{
+				// Story stage a1s1 (win_opponent 1: only first place wins; a star more for a score over 9000, another for under 15 s):
+				// the player's fast motor against a slow one, on the same lane.
+				Boot(game);
+				LoadRace(RaceMode.STORY, GameDataManager.StageDataManager.GetStoryStage("a1s1"), 0, Racer("m_002", true), Racer("m_001"));
+				var hud = (RaceStatusPanelView)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.RaceStatus);
+				CarStatusController[] cars = RaceManager.Instance.GetComponentsInChildren<CarStatusController>().OrderBy(c => c.name).ToArray();
+				var goals = new float[2];
+				for (int i = 0; i < 2; i++) { int idx = i; cars[i].OnEnterLapEnd += (car, lap, goal) => { if (goal) goals[idx] = Time.time; }; }
+				bool? won = null;
+				Dictionary<string, object> result = null;
+				int score = 0;
+				RaceManager.Instance.onEndRace = (w, r) => { won = w; result = r; score = cars[0].Score; };
+
+				// The count down: the opponent sets off when the lights go out, the player's car on its release (a perfect start).
+				UnityEngine.Random.InitState(4);
+				bool counting = false;
+				RaceManager.Instance.SetupView(hud, () => { counting = true; RaceManager.Instance.ReadyToCountDown(); });
+				Assert.True(PlayerLoop.RunUntil(() => counting));
+				hud.HandleOnPressHoldBtn();
+				Assert.True(PlayerLoop.RunUntil(() => cars[1].IsTurnedOn));
+				Assert.True(Time.time > 3f && !cars[0].IsTurnedOn);
+				hud.HandleOnReleaseHoldBtn();
+				Assert.True(cars[0].IsTurnedOn);
+
+				// Two laps; the faster car wins with all three stars, and the slower one comes in later.
+				Assert.True(PlayerLoop.RunUntil(() => won != null && cars[1].Goal, 5000));
+				Assert.True(won.Value);
+				Assert.Equal("02", hud.transform.Find("Top/Lap").GetComponent<Text>().text);
+				int time = Convert.ToInt32(result["time"]);
+				Assert.True(score > 9000 && time < 15000 && goals[1] > goals[0]);
+				Assert.Equal(3, result["stars"]);
+				Assert.Equal(1, result["pos"]);
+				// The data string: story mode, not failed, at the goal, the score, the stars, the time and the place.
+				Assert.StartsWith("101" + score.ToString("000000") + "3" + time.ToString("000000") + "1", (string)result["raceData"]);
+			}
+		}
 	}
 }
