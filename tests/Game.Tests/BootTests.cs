@@ -141,7 +141,7 @@ namespace Game.Tests
 			Assert.True(game.Boot());
 			var factors = GameDataManager.PartsDataManager.RaceStaticFactors;
 			Assert.Equal((9.81f, 1.2f, 0.02f, 1.2f), (factors.GRAVITY, factors.AIR_DENSITY, factors.CRF, factors.CORNER_STAB_FACTOR));
-			Assert.Equal((50f, 30f, 20f), (factors.STAB_SEGMENT_SAFE, factors.STAB_SEGMENT_NORMAL, factors.STAB_SEGMENT_DANGER));
+			Assert.Equal((0.5f, 0.3f, 0.2f), (factors.STAB_SEGMENT_SAFE, factors.STAB_SEGMENT_NORMAL, factors.STAB_SEGMENT_DANGER));
 			Assert.Equal((0f, 0.1f, 0.5f, 1f), (factors.STAB_FAIL_RATE_SAFE, factors.STAB_FAIL_RATE_NORMAL, factors.STAB_FAIL_RATE_DANGER, factors.STAB_FAIL_RATE_DEADLINE));
 			Assert.Equal((1000, 1), (factors.STAB_DISPLAY_FACTOR, factors.EN_ST));
 		}
