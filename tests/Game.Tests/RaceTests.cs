@@ -532,5 +532,84 @@ namespace Game.Tests
 				Assert.StartsWith("101" + score.ToString("000000") + "3" + time.ToString("000000") + "1", (string)result["raceData"]);
 			}
 		}
+	
+
+		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		static void Until(GameRun game, Func<bool> condition)
+		{
+			if (GameRun.RunUntil(condition)) return;
+			string log;
+			lock (game.Log) log = string.Join("\n", game.Log.Where(l => l.Contains("Exception")).Select(l => string.Join("\n", l.Split('\n').Take(6))).Distinct());
+			Assert.Fail("Still in " + (UI != null && UI.UIFsm != null ? UI.UIFsm.ActiveStateName : "no UI") + "; logged:\n" + log);
+		}
+
+		[Fact]
+		public void TheTimeAttackPageRunsARaceToItsResultAndBack()
+		{
+			using (var game = new GameRun())
+			{
+				// Signed in on the main page, then the time-attack lobby: join, then start a run with the main car.
+				Assert.True(game.Boot());
+				Until(game, () => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+				var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+				GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+				UI.TutorialDone = true;
+				UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+				Until(game, () => UI.UIFsm.ActiveStateName == "Main");
+				PlayerLoop.RunFrames(30);
+				UI.MoveToAction("RACE");
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				PlayerLoop.RunFrames(60);
+				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
+				var lobby = (TimeAttackPanel)UI.GetPanelView(MainUIController.PanelViewID.TimeAttack);
+				Until(game, () => lobby.transform.Find("Body/Buttons/StartRace/Label").GetComponent<Text>().text != "");
+				PlayerLoop.RunFrames(60);
+				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
+				Until(game, () => GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
+				PlayerLoop.RunFrames(60);
+				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
+
+				// The race page loads the race and counts down; the player holds and lets go at the green light.
+				RaceStatusPanelView hud = null;
+				Until(game, () => UI.UIFsm.ActiveStateName == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);
+				CarStatusController player = null;
+				Until(game, () => (player = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
+				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(3);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+				Assert.True(player.IsTurnedOn);
+
+				// Pause: the race holds and the leave confirmation shows; "no" resumes it.
+				PlayerLoop.RunSeconds(1f);
+				hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunFrames(10);
+				Assert.True(RaceManager.Instance.Pause && player.Pause);
+				var popup = PopupController.GetCurrentTopPupup();
+				float progress = player.CarProgress;
+				PlayerLoop.RunSeconds(1f);
+				Assert.Equal(progress, player.CarProgress);
+				popup.InternalButtonAry[1].Btn.onClick.Invoke();
+				PlayerLoop.RunFrames(10);
+				Assert.False(RaceManager.Instance.Pause || player.Pause);
+
+				// The end: the mode's finish call takes the time on the server, the record is kept on the device, the result shows it.
+				Until(game, () => player.Goal);
+				Until(game, () => GameLocalSaveManager.GetRaceRecords("ta_s1").ContainsKey("bestRecord"));
+				var best = (Dictionary<string, object>)GameLocalSaveManager.GetRaceRecords("ta_s1")["bestRecord"];
+				int time = Convert.ToInt32(best["time"]);
+				Assert.True(time < 30000 && UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value);
+				Assert.Contains("POST /race/ranked/ta_s1/race 200", game.Server.Log);
+				PlayerLoop.RunSeconds(10f);
+				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
+				// Ok leaves the race for the race menu's stage page (LeaveRaceAction's way back from a mode other than PvP).
+				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+				Until(game, () => UI.UIFsm.ActiveStateName == "StageMenu");
+			}
+		}
 	}
 }

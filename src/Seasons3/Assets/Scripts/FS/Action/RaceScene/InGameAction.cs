@@ -142,9 +142,14 @@ public class InGameAction : RaceGroupAction
             atRacePaused(isPause);
         };
         raceStatusPanel.gameObject.SetActive(false);
+        // the race the mode set up (RaceManager.SetupData) loads first
+        RaceManager.Instance.Load((float progress, string step) =>
+        {
+            if (step != "FINISHED") return;
         RaceManager.Instance.SetupView(raceStatusPanel, () =>
         {
             RaceManager.Instance.ReadyToCountDown();
+        });
         });
 
         LightingController.SetRace();
