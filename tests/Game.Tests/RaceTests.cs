@@ -590,6 +590,7 @@ namespace Game.Tests
 				PlayerLoop.RunFrames(10);
 				Assert.True(RaceManager.Instance.Pause && player.Pause);
 				var popup = PopupController.GetCurrentTopPupup();
+				Assert.IsType<ConfirmPopup>(popup);
 				float progress = player.CarProgress;
 				PlayerLoop.RunSeconds(1f);
 				Assert.Equal(progress, player.CarProgress);
@@ -606,7 +607,18 @@ namespace Game.Tests
 				Assert.Contains("POST /race/ranked/ta_s1/race 200", game.Server.Log);
 				PlayerLoop.RunSeconds(10f);
 				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
+				// Repeat: the race starts again from the start line, the camera on the player's car, the lights counting down anew.
+				var cameras = RaceManager.Instance.GetComponentInChildren<RaceCameraConroller>();
+				cameras.SetTarget(null);
+				hud.transform.Find("Result/Repeat").GetComponent<Button>().onClick.Invoke();
+				Until(game, () => !player.Goal && player.CarProgress == 0f && cameras.target == player.transform);
+				PlayerLoop.RunFrames(300);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+				Assert.True(player.IsTurnedOn);
 				// Ok leaves the race for the race menu's stage page (LeaveRaceAction's way back from a mode other than PvP).
+				Assert.True(hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
 				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
 				Until(game, () => UI.UIFsm.ActiveStateName == "StageMenu");
 			}

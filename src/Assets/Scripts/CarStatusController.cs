@@ -140,6 +140,7 @@ public class CarStatusController : MonoBehaviour
     public void Reset()
     {
         failed = false;
+        goal = false;
         paused = false;
         turnOn = false;
         lap = 1;

@@ -634,7 +634,7 @@ public class RaceManager : TwitchySingleton<RaceManager>
     {
         this.ResetRace( ()=>
         {
-            this.ReadyToCountDown();
+            this.statePanelView.ShowCarControl(this.ReadyToCountDown);
         } );
     }
 
