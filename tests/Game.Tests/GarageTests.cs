@@ -1,9 +1,9 @@
 // Issue #7: the garage. The rules the jobs rest on (CarRoomController's part rules, CarSpecs' stats, ModelCar's
-// linked parts) on the shipped data, and the garage's work through CustomizationAPIHandler and the server stand-in.
+// linked parts and mount rules, CarManager's car building) on the shipped data; the inventory pages through the page
+// machine; and the garage's work through CustomizationAPIHandler and the server stand-in.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -48,14 +48,8 @@ namespace Game.Tests
 			return bar;
 		}
 
-		// The resources as the boot loads them (icons, the parts' resource table, meshes and mount points).
-		static void LoadResources()
-		{
-			if (ResourcesManager.IsInitialized) return;
-			bool? ready = null;
-			ResourcesManager.Initialize(ok => ready = ok);
-			Assert.True(Wait(() => ready != null) && ready == true);
-		}
+		// The resources the boot loads (the parts' resource table; icons, meshes and mount points are installed).
+		static void LoadResources() { Assert.True(Wait(() => ResourcesManager.IsInitialized)); }
 
 		static string ItemOf(string partId) { return Player.GetPartsList().First(id => Player.GetPartsData(id).partsId == partId); }
 		static List<string> ItemsOf(string partId) { return Player.GetPartsList().Where(id => Player.GetPartsData(id).partsId == partId).ToList(); }
@@ -261,10 +255,17 @@ namespace Game.Tests
 		[Fact]
 		public void InventoryListsThePartsMaterialsAndFragmentsAndMakesAPartFromFragments()
 		{
-			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 4); srv.GiveFragments(p, "m_002", 25); srv.GiveFragments(p, "sh_003", 5); }, "m_002", "rr_002");
+			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 4); srv.GiveFragments(p, "m_002", 25); srv.GiveFragments(p, "sh_003", 5);
+				srv.Players[p].Info["tutorialDone"] = true; srv.Players[p].RedeemedDays = srv.Players[p].BonusDays; }, "m_002", "rr_002");
 			LoadResources();
-			StartUI();
 			var ui = MainUIController.Instance;
+			// to the main page as the title's start goes there (the pre-main loading sets up the menus and the car room)
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			ui.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.Main) != null
+				&& ui.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown && !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
+			PlayerLoop.RunSeconds(2f);
+			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
 			ui.UIFsm.SendEvent("INVENTORY");
 			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
 			Assert.Equal("InventoryParts", ui.UIFsm.ActiveStateName);
@@ -285,7 +286,8 @@ namespace Game.Tests
 			ui.HandleOnClickBackButton();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
 			Assert.True(Convert.ToBoolean(GameLocalSaveManager.GetPlayerLocalUIData(GameLocalSaveManager.LocalUIDataKey.PartsFilter)["OrderReversed"]));
-			PlayerLoop.RunFrames(30);
+			PlayerLoop.RunSeconds(2f);
+			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
 			ui.UIFsm.SendEvent("INVENTORY");
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "InventoryParts"));
 			parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
@@ -342,6 +344,55 @@ namespace Game.Tests
 			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is PartDataPopup));
 			Assert.False(PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.interactable);
 
+		}
+
+		[Fact]
+		public void InventoryPartsAreSoldAndDecomposedAndALockedOrFittedPartIsNotTaken()
+		{
+			SignIn("pack_a", "rr_002", "sh_002", "m_002");
+			LoadResources();
+			StartUI();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("INVENTORY");
+			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			PartItemCell CellOf(string partId) => Cells(parts).First(c => c.IconImage.sprite.name == partId);
+			Button Action(string name) => parts.transform.Find("Body/Actions/" + name).GetComponent<Button>();
+			string PopupText() => string.Join("|", PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
+
+			// A part on a car, and a part locked (as the part detail's lock keeps it on the device), are not taken.
+			CellOf("c_001").Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.IsShowingPopup));
+			Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("PARTS_IN_USE"), PopupText());
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			GameLocalSaveManager.AddLockedPart(ItemOf("m_002"));
+			CellOf("m_002").Button.onClick.Invoke();
+			Assert.True(Wait(() => PopupController.IsShowingPopup && PopupText().Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("PARTS_LOCKED"))));
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			PlayerLoop.RunFrames(10);
+			Assert.False(Action("Sell").interactable);
+
+			// The free roller sold: its price in coins.
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			CellOf("rr_002").Button.onClick.Invoke();
+			Assert.True(Action("Sell").interactable);
+			Action("Sell").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ItemsOf("rr_002").Count == 0));
+			Assert.Equal(coins + 100, Player.GetCurrency(StoreDataManager.Currency.coins));
+			PlayerLoop.RunFrames(10);
+			Assert.DoesNotContain(Cells(parts), c => c.IconImage.sprite.name == "rr_002");
+
+			// The free body decomposed into its material.
+			int mats = Player.GetMaterialQty("mat_01");
+			CellOf("sh_002").Button.onClick.Invoke();
+			Action("Dismantle").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ItemsOf("sh_002").Count == 0));
+			Assert.Equal(mats + 1, Player.GetMaterialQty("mat_01"));
 		}
 
 		[Fact]
@@ -454,6 +505,139 @@ namespace Game.Tests
 			Assert.Equal((1, coins + 40), (Player.GetMaterialQty("mat_01"), Player.GetCurrency(StoreDataManager.Currency.coins)));
 			Assert.Equal((coins + 40).ToString(), BarCoins());
 			Assert.Equal(coins + 40, Convert.ToInt32(((Dictionary<string, object>)state["info"])["coins"]));
+		}
+			[Fact]
+		public void CarSelectPicksACarByTapMakesItMainAndCreatesAndDeletesCarsOnTheServer()
+		{
+			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002", "rr_002", "rr_002");
+			LoadResources();
+			CarRoomController.Instance.CreateModelCarRoom();
+			StartUI();
+			var ui = MainUIController.Instance;
+			var firstCar = Player.MainCarId;
+			ui.UIFsm.SendEvent("CAR");
+			var panel = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			Assert.Equal("CarSelect3DWorld", ui.UIFsm.ActiveStateName);
+			string ShownName() => panel.transform.Find("Body/Detail/CarData/NameInput").GetComponent<InputField>().text;
+			Button Action(string name) => panel.transform.Find("Body/Buttons/" + name).GetComponent<Button>();
+			// A tap on the screen where the world's camera sees the object.
+			void Tap(Component target)
+			{
+				var cam = UnityEngine.Object.FindObjectOfType<CarSelect3DWorld>().GetComponentInChildren<Camera>();
+				Input.mousePosition = cam.WorldToScreenPoint(target.transform.position);
+				panel.GetComponentInChildren<TouchScript.Gestures.TapGesture>().Tap(Input.mousePosition);
+				PlayerLoop.RunSeconds(0.5f);
+			}
+			Assert.Equal("Blue Comet", ShownName());
+
+			// The only car is not deleted.
+			Action("Delete").onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.False(PopupController.IsShowingPopup);
+			Assert.Single(Player.CarList);
+
+			// The add-car slot: a tap focuses it, a second tap makes a car of the free parts on the server, shown focused.
+			var slot = UnityEngine.Object.FindObjectOfType<CarSelect3DWorld_AddCarSlotObj>();
+			Tap(slot);
+			Tap(slot);
+			Assert.True(Wait(() => Player.CarList.Count == 2));
+			Assert.Equal(2, ((List<object>)state["cars"]).Count);
+			var secondCar = Player.CarList.First(c => c != firstCar);
+			Assert.True(Wait(() => ShownName() == Player.GetRaceCarData(secondCar).Name));
+
+			// It is made the main car.
+			PlayerLoop.RunSeconds(1f);
+			Assert.True(Action("SetMain").interactable);
+			Action("SetMain").onClick.Invoke();
+			Assert.True(Wait(() => Player.MainCarId == secondCar));
+			Assert.Equal(secondCar, ((Dictionary<string, object>)state["info"])["carId"]);
+			Assert.False(Action("SetMain").interactable);
+
+			// A tap picks the first car; it is deleted on the server after the confirm.
+			PlayerLoop.RunSeconds(1f);
+			Tap(UnityEngine.Object.FindObjectsOfType<CarSelect3DWorld_VisualCarObjInterface>().First(v => v.transform.position == Vector3.zero));
+			Assert.Equal("Blue Comet", ShownName());
+			Action("Delete").onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => Player.CarList.Count == 1));
+			Assert.Equal(new[] { secondCar }, Player.CarList);
+			Assert.Contains("DELETE /player/cars/" + firstCar + " 200", game.Server.Log);
+			Assert.True(Wait(() => ShownName() == Player.GetRaceCarData(secondCar).Name));
+
+			// Edit opens the car's detail page.
+			PlayerLoop.RunSeconds(1f);
+			Action("Edit").onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
+			var detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			var specs = new CarSpecs(Player.GetRaceCarData(secondCar), GameDataManager.PartsDataManager.RaceStaticFactors);
+			Assert.Equal(specs.CarSpeed().ToString(), detail.transform.Find("Body/CarData/Values/Speed").GetComponent<Text>().text);
+		}
+			[Fact]
+		public void PartsAreFittedUnderTheCarRulesChangeTheStatsAndTheCarIsSavedOnTheServer()
+		{
+			SignIn("pack_a", "sh_002", "m_002");
+			LoadResources();
+			CarRoomController.Instance.CreateModelCarRoom();
+			StartUI();
+			var ui = MainUIController.Instance;
+			ui.TutorialDone = true;
+			var car = Player.MainCarId;
+			var newBody = ItemOf("sh_002");
+			ui.UIFsm.SendEvent("CAR");
+			var world = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			PlayerLoop.RunSeconds(1f);
+			world.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			var detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			string Weight() => detail.transform.Find("Body/CarData/Values/Weight").GetComponent<Text>().text;
+			var weight = Weight();
+			PlayerLoop.RunSeconds(1f);
+			detail.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+			PlayerLoop.RunSeconds(1f);
+
+			// The motor: the double-shaft motor doesn't fit the start car's chassis; its equip is off and the hint says why.
+			types.ForceTypeSelect((int)EditablePartTypeEnum.motor);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			var parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			Assert.True(Wait(() => parts.GetPartCell(ItemOf("m_002")) != null));
+			parts.GetPartCell(ItemOf("m_002")).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.False(parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().interactable);
+			Assert.Contains("DOUBLESHAFT_SUPPORT_NOT_SAME", parts.transform.Find("Body/Hint/Text").GetComponent<Text>().text);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+			PlayerLoop.RunSeconds(1f);
+
+			// The body: the free body fitted; the part's details show it.
+			types.ForceTypeSelect((int)EditablePartTypeEnum.body);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+			parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			Assert.True(Wait(() => parts.GetPartCell(newBody) != null));
+			parts.GetPartCell(newBody).GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("sh_002"), parts.transform.Find("Body/Details/Name").GetComponent<Text>().text);
+			Assert.True(parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().interactable);
+			parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(5);
+
+			// Back on the car's page its stats are the new body's; leaving the car saves it on the server.
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+			PlayerLoop.RunSeconds(1f);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
+			detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
+			Assert.Equal((int.Parse(weight) - 2).ToString(), Weight());   // sh_002 weighs 18, sh_001 20
+			PlayerLoop.RunSeconds(1f);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => Player.GetPartCarId(newBody) == car));
+			var serverCar = ((List<object>)state["cars"]).Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == car);
+			Assert.Equal(newBody, ((Dictionary<string, object>)serverCar["body"])["itemId"]);
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
 		}
 	}
 }

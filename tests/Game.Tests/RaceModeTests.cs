@@ -38,7 +38,7 @@ namespace Game.Tests
 			Assert.Equal(1, unordered);
 		}
 
-		// A PvP event as the events list gives it: the badge table worst first, as ranks by place then ranges of places.
+		// A PvP event as the events list gives it: the badge table worst first (no badge, then ranges of places, then places).
 		static Dictionary<string, object> PvpEvent(string id, DateTime end)
 		{
 			var ranks = new List<object>();
@@ -46,6 +46,7 @@ namespace Game.Tests
 			for (int i = 1; i <= 10; i++) ranks.Add(new Dictionary<string, object> { { "name", "p" + i }, { "type", "rank" }, { "lo", i }, { "hi", i } });
 			for (int i = 0; i + 1 < bounds.Length; i++)
 				ranks.Add(new Dictionary<string, object> { { "name", "p" + (bounds[i] + 1) + "_" + bounds[i + 1] }, { "type", "rankrange" }, { "lo", bounds[i] + 1 }, { "hi", bounds[i + 1] + 1 } });
+			ranks.Add(new Dictionary<string, object> { { "name", "nothing" }, { "type", "points" }, { "lo", 0 }, { "hi", 1 } });
 			ranks.Reverse();
 			return new Dictionary<string, object> { { "eventId", id }, { "type", "pvp" }, { "endDate", end.ToString("yyyy-MM-dd HH:mm:ss") },
 				{ "eventData", new Dictionary<string, object> { { "stageId", "pvp_001" }, { "numRaces", 8 }, { "ranks", ranks }, { "teamRanks", new List<object>() } } } };
@@ -65,6 +66,7 @@ namespace Game.Tests
 			Assert.Equal(PvpDataManager.PVP_Badge.nothing, pvp.GetPvpBadge(1, 500, 0));
 			Assert.Equal("NO. 21-51", pvp.GetPointString(40, 30, 500));
 			Assert.Equal(1f, pvp.GetPointPercent(40, 3, 500));
+			Assert.Equal("0/1", pvp.GetPointString(0, -1, 0));   // no points yet
 
 			// a register is kept for the ticket's time from its start
 			pvp.SetTicketRecord("pvp_s1", new Dictionary<string, object> { { "startTime", DateTime.UtcNow.AddMinutes(-10).ToString("yyyy-MM-dd HH:mm:ss") }, { "racesLeft", 3 } });
@@ -214,7 +216,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TimeAttackLobbyShowsTheTrackTheRecordsAndTheEntryPrice()
+		public void TimeAttackLobbyShowsTheTrackAndRecordsTakesTheEntryPriceAndStartsARun()
 		{
 			using (var game = new GameRun())
 			{
@@ -242,6 +244,13 @@ namespace Game.Tests
 				Assert.Equal(coins - 500, Convert.ToInt32(me.Info["coins"]));
 				Assert.Equal(coins - 500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
+
+				// a run: the car is raceable, and the race starts on the time-attack stage
+				PlayerLoop.RunFrames(60);
+				view.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
+				Until(game, () => UI.UIFsm.ActiveStateName == "InGame");
+				Assert.Equal(RaceMode.TA, RaceManager.Instance.RaceMode);
+				Assert.Equal("ta_001", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
 			}
 		}
 
@@ -268,6 +277,37 @@ namespace Game.Tests
 				Assert.Null(raceId);
 				Assert.True(Await<object>(done => EventAPIHandler.LoadActivityEvents(ok => done(ok))) is true);
 				Assert.False(GameDataManager.StageDataManager.GetActivityUIData().ContainsKey("e1"));
+			}
+		}
+
+		[Fact]
+		public void PvpPageShowsTheRecordAndATicketDrawsTheOpponents()
+		{
+			using (var game = new GameRun())
+			{
+				var rival = game.Server.AddPlayer("Rival", "av_02", "pack_b");
+				var me = ReachMain(game);
+				UI.MoveToAction("RACE");
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				PlayerLoop.RunFrames(60);
+				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.Pvp) != null && UI.GetPanelView(MainUIController.PanelViewID.Pvp).IsPanelShown);
+				var view = (PvpPanel)UI.GetPanelView(MainUIController.PanelViewID.Pvp);
+				Func<string, string> text = path => view.transform.Find("Body/" + path).GetComponent<UnityEngine.UI.Text>().text;
+				Until(game, () => view.ReadyButtonLable.text != "");
+				// no register yet: the rules instead of opponents, the player's record without a badge, a ticket to use
+				Assert.Equal("0/1", text("Data/Player/Points"));
+				Assert.True(view.transform.Find("Body/Rules").gameObject.activeSelf);
+				int tickets = Convert.ToInt32(((Dictionary<string, object>)me.Stamina["PVCTicket"])["qty"]);
+				PlayerLoop.RunFrames(60);
+				view.ButtonList[0].onClick.Invoke();
+				Until(game, () => view.transform.Find("Body/Opponents").gameObject.activeSelf);
+				// the ticket is spent on the server; the rival's car and one of the stage's NPCs are the opponents, ready to race
+				Assert.Equal(tickets - 1, Convert.ToInt32(((Dictionary<string, object>)me.Stamina["PVCTicket"])["qty"]));
+				Assert.Equal("Rival", text("Opponents/Opponent0/Name"));
+				var npc = (string)((Dictionary<string, object>)((List<object>)GameDataManager.PvpDataManager.GetTicketRecord("pvp_s1")["opponents"])[1])["id"];
+				Assert.Equal(GameDataManager.StageDataManager.GetEnemy(npc)["name"], text("Opponents/Opponent1/Name"));
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("READY_PVC"), view.ReadyButtonLable.text);
 			}
 		}
 	}

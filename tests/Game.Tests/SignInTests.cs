@@ -89,13 +89,37 @@ namespace Game.Tests
 			Assert.Equal("Kai", GameDataManager.PlayerDataManager.PlayerName);
 			Assert.Equal(player.FriendCode, GameLocalSaveManager.LoadFriendCode());
 			Assert.Equal(player.Id, ServerCommManager.GetSessionSecret() == "" ? null : run.Server.Sessions[ServerCommManager.GetSessionSecret()]);
+		}
 
-			// the pre-main loading starts from the player's data: the page machine's variables
+		static string Text(Component c, string path) { return c.transform.Find(path).GetComponent<Text>().text; }
+
+		[Fact]
+		public void PreMainLoadingFillsThePlayerDataSetsUpTheCarLoadsEventsAndReachesTheMainPage()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_b");
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			int coins = System.Convert.ToInt32(player.Info["coins"]), gems = System.Convert.ToInt32(player.Info["gems"]);
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			Until(() => State == "PreMainLoading");
+
+			// the page machine's variables, from the player's data at sign-in
 			var variables = UI.UIFsm.FsmVariables;
 			Assert.Equal("Kai", variables.StringVariables.First(v => v.Name == "playerName").Value);
 			Assert.Equal("av_02", variables.StringVariables.First(v => v.Name == "avatarId").Value);
-			Assert.Equal(System.Convert.ToInt32(player.Info["coins"]), variables.IntVariables.First(v => v.Name == "playerCoins").Value);
-			Assert.Equal(System.Convert.ToInt32(player.Info["gems"]), variables.IntVariables.First(v => v.Name == "playerGems").Value);
+			Assert.Equal(coins, variables.IntVariables.First(v => v.Name == "playerCoins").Value);
+			Assert.Equal(gems, variables.IntVariables.First(v => v.Name == "playerGems").Value);
+
+			Until(() => State == "Main");
+			// the main car, the player info bar and the events
+			Assert.Equal("Red Arrow", CarRoomController.Instance.CustomModelCar.carName);
+			var infoBar = View(MainUIController.PanelViewID.PlayerInfo);
+			Assert.Equal("Kai", Text(infoBar, "Full/PlayerName"));
+			Assert.Contains(coins.ToString(), Text(infoBar, "Full/Coin"));
+			Assert.Contains("a1", GameDataManager.StageDataManager.GetCurrentEventIds());
+			Assert.Contains("GET /player/events 200", run.Server.Log);
+			Assert.True(GameDataManager.PlayerDataManager.HasDailyBonus());   // the day's bonus, waiting on the main page
 		}
 
 		// The account code: player id and the 10-character secret, typed in the login popup.
@@ -234,6 +258,72 @@ namespace Game.Tests
 			Assert.Equal("Rin", info["name"]);
 			Assert.Equal("av_02", info["avatarId"]);
 			Assert.Single((System.Collections.Generic.List<object>)run.Server.PlayerStates[id]["cars"]);
+		}
+
+		// Signs a player who has done the tutorial and had the day's bonus in with its stored credential and waits for
+		// the main page.
+		GameServer.Player ReachMainPage()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			player.Info["tutorialDone"] = true;
+			player.RedeemedDays = player.BonusDays;   // and has had the day's bonus
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null
+				&& !View(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation);
+			Settle();
+			return player;
+		}
+
+		[Fact]
+		public void MainPageShowsThePlayerAndItsButtonsGoToTheirPages()
+		{
+			var player = ReachMainPage();
+			var infoBar = View(MainUIController.PanelViewID.PlayerInfo);
+			Assert.Equal("Kai", Text(infoBar, "Full/PlayerName"));
+			Assert.Contains("3000", Text(infoBar, "Full/Coin"));
+			Assert.True(CarRoomController.Instance.CustomModelCarUIInterface.gameObject.activeSelf);   // the player's car
+
+			while (PopupController.IsShowingPopup && Popup is MessagePopup) { Tap(Popup, "Buttons/Ok"); Settle(); }   // the home screen ad's message
+			TapPanel(MainUIController.PanelViewID.Main, 4);   // the options
+			Until(() => State == "Option" && Shown(MainUIController.PanelViewID.Option) && !View(MainUIController.PanelViewID.Option).IsPlayingEnterPanelAnimation);
+			Settle();
+			TapPanel(MainUIController.PanelViewID.ShortcutMenu, (int)MenuShortcut.MenuBtnIdx.MAIN_PAGE);   // the menu's way home
+			Settle();
+			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && !View(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation);
+
+			((MainPanelView)View(MainUIController.PanelViewID.Main)).onCarTapped();   // a tap on the car: the garage
+			Until(() => State == "CarSelect");
+		}
+
+		[Fact]
+		public void NewsPageOpensWithThePlayersMailAndCloses()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			player.Info["tutorialDone"] = true;
+			player.RedeemedDays = player.BonusDays;
+			run.Server.MailTo(player, "message", new System.Collections.Generic.Dictionary<string, object> { { "title", "WELCOME" } }, System.TimeSpan.FromDays(7));
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null
+				&& !View(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation);
+			Settle();
+			while (PopupController.IsShowingPopup && Popup is MessagePopup) { Tap(Popup, "Buttons/Ok"); Settle(); }
+
+			TapPanel(MainUIController.PanelViewID.Main, 0);   // the news
+			Until(() => Shown(MainUIController.PanelViewID.News) && View(MainUIController.PanelViewID.Loader) == null);
+			var news = View(MainUIController.PanelViewID.News);
+			var cells = news.GetComponentsInChildren<MailCell>().Where(c => c.gameObject.activeSelf).ToList();
+			Assert.Single(cells);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("WELCOME"), cells[0].Title);
+
+			Tap(View(MainUIController.PanelViewID.PopPanelDimBackground).InternalButtonAry[0].Btn);   // a tap beside it closes it
+			Until(() => View(MainUIController.PanelViewID.News) == null);
+			Assert.Equal("Main", State);
 		}
 	}
 }
