@@ -458,5 +458,170 @@ namespace Game.Tests
 				Assert.Equal(2, Convert.ToInt32(ticket["qty"]));
 			}
 		}
+	
+
+		// A racer as the modes hand them to RaceManager: a car of the given motor on the start parts, the player's marked.
+		static Dictionary<string, object> Racer(string motor, bool player = false)
+		{
+			var car = new Dictionary<string, object> { { "name", motor }, { "body", Item("body", "sh_001") }, { "chassis", Item("chassis", "c_001") }, { "motor", Item("motor", motor) },
+				{ "gearset", Item("gearset", "gr_001") }, { "wheel", Item("wheel", "wh_001") }, { "tire", Item("tire", "tr_001") }, { "frontstay", Item("frontstay", "stf_001") },
+				{ "frontroller", Item("roller", "rr_001") } };
+			var racer = new Dictionary<string, object> { { "car", car } };
+			if (player) racer["player"] = true;
+			return racer;
+		}
+
+		// Boots the game with its resources (the parts' meshes), as the race needs them.
+		static void Boot(GameRun game)
+		{
+			Assert.True(game.Boot());
+			Assert.True(GameRun.RunUntil(() => RaceManager.Instance != null && MainUIController.Instance != null && MainUIController.Instance.UIFsm != null));
+			bool? resources = null;
+			ResourcesManager.Initialize(ok => resources = ok);
+			Assert.True(GameRun.RunUntil(() => resources != null) && resources == true);
+		}
+
+		// Loads a race through RaceManager.SetupData and Load, as the modes start it.
+		static void LoadRace(RaceMode mode, Dictionary<string, object> stage, int lane, params Dictionary<string, object>[] racers)
+		{
+			RaceManager.Instance.SetupData(mode, racers.ToList(), stage, false, lane);
+			string step = null;
+			RaceManager.Instance.Load((progress, s) => step = s);
+			Assert.True(GameRun.RunUntil(() => step == "FINISHED" || (step != null && step.Contains("ERROR"))), step);
+			Assert.Equal("FINISHED", step);
+		}
+
+		[Fact]
+		public void ARaceRunsFromTheCountDownToItsResultByTheStagesRules()
+		{
+			using (var game = new GameRun())
+			{
+				// Story stage a1s1 (win_opponent 1: only first place wins; a star more for a score over 9000, another for under 15 s):
+				// the player's fast motor against a slow one, on the same lane.
+				Boot(game);
+				LoadRace(RaceMode.STORY, GameDataManager.StageDataManager.GetStoryStage("a1s1"), 0, Racer("m_002", true), Racer("m_001"));
+				var hud = (RaceStatusPanelView)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.RaceStatus);
+				CarStatusController[] cars = RaceManager.Instance.GetComponentsInChildren<CarStatusController>().OrderBy(c => c.name).ToArray();
+				var goals = new float[2];
+				for (int i = 0; i < 2; i++) { int idx = i; cars[i].OnEnterLapEnd += (car, lap, goal) => { if (goal) goals[idx] = Time.time; }; }
+				bool? won = null;
+				Dictionary<string, object> result = null;
+				int score = 0;
+				RaceManager.Instance.onEndRace = (w, r) => { won = w; result = r; score = cars[0].Score; };
+
+				// The count down: the opponent sets off when the lights go out, the player's car on its release (a perfect start).
+				UnityEngine.Random.InitState(4);
+				bool counting = false;
+				RaceManager.Instance.SetupView(hud, () => { counting = true; RaceManager.Instance.ReadyToCountDown(); });
+				Assert.True(PlayerLoop.RunUntil(() => counting));
+				hud.HandleOnPressHoldBtn();
+				Assert.True(PlayerLoop.RunUntil(() => cars[1].IsTurnedOn));
+				Assert.True(Time.time > 3f && !cars[0].IsTurnedOn);
+				hud.HandleOnReleaseHoldBtn();
+				Assert.True(cars[0].IsTurnedOn);
+
+				// Two laps; the faster car wins with all three stars, and the slower one comes in later.
+				Assert.True(PlayerLoop.RunUntil(() => won != null && cars[1].Goal, 5000));
+				Assert.True(won.Value);
+				Assert.Equal("02", hud.transform.Find("Top/Lap").GetComponent<Text>().text);
+				int time = Convert.ToInt32(result["time"]);
+				Assert.True(score > 9000 && time < 15000 && goals[1] > goals[0]);
+				Assert.Equal(3, result["stars"]);
+				Assert.Equal(1, result["pos"]);
+				// The data string: story mode, not failed, at the goal, the score, the stars, the time and the place.
+				Assert.StartsWith("101" + score.ToString("000000") + "3" + time.ToString("000000") + "1", (string)result["raceData"]);
+			}
+		}
+	
+
+		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		static void Until(GameRun game, Func<bool> condition)
+		{
+			if (GameRun.RunUntil(condition)) return;
+			string log;
+			lock (game.Log) log = string.Join("\n", game.Log.Where(l => l.Contains("Exception")).Select(l => string.Join("\n", l.Split('\n').Take(6))).Distinct());
+			Assert.Fail("Still in " + (UI != null && UI.UIFsm != null ? UI.UIFsm.ActiveStateName : "no UI") + "; logged:\n" + log);
+		}
+
+		[Fact]
+		public void TheTimeAttackPageRunsARaceToItsResultAndBack()
+		{
+			using (var game = new GameRun())
+			{
+				// Signed in on the main page, then the time-attack lobby: join, then start a run with the main car.
+				Assert.True(game.Boot());
+				Until(game, () => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+				var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+				GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+				UI.TutorialDone = true;
+				UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+				Until(game, () => UI.UIFsm.ActiveStateName == "Main");
+				PlayerLoop.RunFrames(30);
+				UI.MoveToAction("RACE");
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				PlayerLoop.RunFrames(60);
+				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
+				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
+				var lobby = (TimeAttackPanel)UI.GetPanelView(MainUIController.PanelViewID.TimeAttack);
+				Until(game, () => lobby.transform.Find("Body/Buttons/StartRace/Label").GetComponent<Text>().text != "");
+				PlayerLoop.RunFrames(60);
+				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
+				Until(game, () => GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
+				PlayerLoop.RunFrames(60);
+				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
+
+				// The race page loads the race and counts down; the player holds and lets go at the green light.
+				RaceStatusPanelView hud = null;
+				Until(game, () => UI.UIFsm.ActiveStateName == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);
+				CarStatusController player = null;
+				Until(game, () => (player = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
+				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(3);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+				Assert.True(player.IsTurnedOn);
+
+				// Pause: the race holds and the leave confirmation shows; "no" resumes it.
+				PlayerLoop.RunSeconds(1f);
+				hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunFrames(10);
+				Assert.True(RaceManager.Instance.Pause && player.Pause);
+				var popup = PopupController.GetCurrentTopPupup();
+				Assert.IsType<ConfirmPopup>(popup);
+				float progress = player.CarProgress;
+				PlayerLoop.RunSeconds(1f);
+				Assert.Equal(progress, player.CarProgress);
+				popup.InternalButtonAry[1].Btn.onClick.Invoke();
+				PlayerLoop.RunFrames(10);
+				Assert.False(RaceManager.Instance.Pause || player.Pause);
+
+				// The end: the mode's finish call takes the time on the server, the record is kept on the device, the result shows it.
+				Until(game, () => player.Goal);
+				Until(game, () => GameLocalSaveManager.GetRaceRecords("ta_s1").ContainsKey("bestRecord"));
+				var best = (Dictionary<string, object>)GameLocalSaveManager.GetRaceRecords("ta_s1")["bestRecord"];
+				int time = Convert.ToInt32(best["time"]);
+				Assert.True(time < 30000 && UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value);
+				Assert.Contains("POST /race/ranked/ta_s1/race 200", game.Server.Log);
+				PlayerLoop.RunSeconds(10f);
+				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
+				// Repeat: the race starts again from the start line, the camera on the player's car, the lights counting down anew.
+				var cameras = RaceManager.Instance.GetComponentInChildren<RaceCameraConroller>();
+				cameras.SetTarget(null);
+				hud.transform.Find("Result/Repeat").GetComponent<Button>().onClick.Invoke();
+				Until(game, () => !player.Goal && player.CarProgress == 0f && cameras.target == player.transform);
+				PlayerLoop.RunFrames(300);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+				Assert.True(player.IsTurnedOn);
+				// Ok leaves the race for the race menu's stage page (LeaveRaceAction's way back from a mode other than PvP).
+				Assert.True(hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+				Until(game, () => UI.UIFsm.ActiveStateName == "StageMenu");
+			}
+		}
 	}
 }
