@@ -311,6 +311,84 @@ namespace Game.Tests
 			Assert.Equal(120L, Convert.ToInt64(row["rankingPts"]));
 		}
 
+		// The team page (the Guild state) with its content, Team: its own page machine's states call the content controller
+		// (Init, InitComplete on entering, OnWaitForActions once waiting, SwitchUI on a switch), as the content's prefab does.
+		TeamContentController team;
+		string contentState;
+
+		void OpenTeamPage()
+		{
+			Assert.True(GameRun.RunUntil(() => EmblemManager.GetSprite("Z") != null));   // the emblem parts, the letters last
+			UI.TutorialDone = true;
+			UI.ReturnToMainPage();
+			Assert.True(GameRun.RunUntil(() => UI.UIFsm.ActiveStateName == "Main"));
+			PlayerLoop.RunFrames(30);
+			UI.MoveToAction("GUILD");
+			Assert.True(GameRun.RunUntil(() => (team = UnityEngine.Object.FindObjectOfType<TeamContentController>()) != null));
+			Assert.Equal("Guild", UI.UIFsm.ActiveStateName);
+		}
+
+		void RunTeamPage(Func<bool> until)
+		{
+			Assert.True(GameRun.RunUntil(() =>
+			{
+				string state = team.Fsm.ActiveStateName;
+				if (state != contentState)
+				{
+					contentState = state;
+					if (state == "Init") team.Init("LOADED");
+					else if (state == "Enter") team.InitComplete();
+					else if (state == "Wait") team.OnWaitForActions();
+					else if (state == "Switch") team.SwitchUI("SWITCHED");
+				}
+				return until();
+			}));
+		}
+
+		TeamContent Content { get { return (TeamContent)team.TargetContent; } }
+		string ContentText(string path) { return team.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+
+		// Me at level 10 with the coins a team costs (SystemData's LevelLock), on the team page.
+		void BootToTeamPage()
+		{
+			Assert.True(game.Boot());
+			Assert.True(GameRun.RunUntil(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title"));
+			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
+			me.Info["exp"] = 4600;
+			me.Info["coins"] = 6000;
+			bob = Other("Bob", "bob-secret");
+			GameLocalSaveManager.SetPlayerCredential(me.Id, me.Secret);
+			Assert.True(Await<bool>(done => PlayerAPIHandler.Login(done)));
+			ShowMenuPair();
+			StartTeams();
+			OpenTeamPage();
+		}
+
+		[Fact]
+		public void ATeamIsCreatedFromTheTeamPage()
+		{
+			BootToTeamPage();
+			RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
+			Assert.False(Content.TeamChatPanel.gameObject.activeSelf);
+
+			// the option button opens the team edit popup; its create button makes the team
+			UI.transform.GetComponentsInChildren<MenuShortcut>(true).Single().transform.Find("OptionButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			TeamEditPopup edit = null;
+			RunTeamPage(() => (edit = PopupController.GetTopPupup(PopupPanel.PopupTypeEnum.TeamEdit) as TeamEditPopup) != null);
+			PlayerLoop.RunFrames(30);
+			edit.transform.Find("TeamName").GetComponent<UnityEngine.UI.InputField>().text = "Speed Kings";
+			edit.transform.Find("TeamMessage").GetComponent<UnityEngine.UI.InputField>().text = "Welcome";
+			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.Create].onClick.Invoke();
+
+			RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == "Speed Kings");
+			Assert.Equal("Welcome", ContentText("Chat/Message/Viewport/Text"));
+			Assert.Equal("1/1", ContentText("Chat/Online"));
+			Assert.Equal(1000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
+			var info = Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(GameDataManager.PlayerDataManager.TeamId, (ok, data) => done(data)));
+			Assert.Equal("Speed Kings", info["name"]);
+			Assert.Equal(me.FriendCode, ((Dictionary<string, object>)((List<object>)info["members"]).Single())["playerId"]);
+		}
+
 		[Fact]
 		public void TheRanksShowTheLeaderboardFromTheServer()
 		{

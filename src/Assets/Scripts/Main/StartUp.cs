@@ -19,6 +19,7 @@ public class StartUp : MonoBehaviour {
                 Debug.Log(success ? "Game data loaded" : "Game data failed: " + error);
                 if (success) {
                     ResourcesManager.Initialize(ready => Debug.Log(ready ? "Resources loaded" : "Resources failed"));
+                    EmblemManager.Initialize(ready => Debug.Log(ready ? "Emblems loaded" : "Emblems failed"));
                     Instantiate(Resources.Load<GameObject>("Prefabs/CarRoom"));
                     // the sound at the volumes the option page saved
                     var options = GameLocalSaveManager.GetOptionData();
