@@ -1,9 +1,10 @@
 // Stand-in for the game server's economy routes: the store (real-money products and receipts, coin packs, the item
 // shop), ticket refills and inventory upgrades, the gashapon draws and vouchers. Prices, packages
-// and draw lists are the shipped game data (StoreData, DrawList, PlayerData); each answer is computed from the caller's
+// and draw lists are the shipped game data (StoreData, DrawList, PartsData); each answer is computed from the caller's
 // player and that data.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -20,32 +21,32 @@ namespace GameServer
 		readonly Dictionary<string, Dictionary<string, int>> itemBuys = new Dictionary<string, Dictionary<string, int>>();
 		readonly Dictionary<string, int> refills = new Dictionary<string, int>();
 
-		Dictionary<string, object> StoreTable(string key) { return (Dictionary<string, object>)ReadGameData("StoreData.json")[key]; }
+		readonly Random draws = new Random();
+
+		// A table of the shipped game data, read as it is now.
+		Dictionary<string, object> ShopTable(string name)
+		{
+			return (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(BundleFolder("gameData"), name + ".json")));
+		}
+
+		Dictionary<string, object> StoreTable(string key) { return (Dictionary<string, object>)ShopTable("StoreData")[key]; }
 
 		static Response NotFound(string what) { return Response.Error("SRVERR_NOTFOUND", what + " not found", 404); }
 		static Response Insufficient(string currency) { return Response.Error("SRVERR_NSF", "Not enough " + currency); }
 
 		// Takes a price off the player's currency; false if there is too little.
-		static bool Pay(Player player, string currency, int cost)
+		static bool Pay(Dictionary<string, object> player, string currency, int cost)
 		{
-			if (Convert.ToInt32(player.Info[currency]) < cost) return false;
-			player.Info[currency] = Convert.ToInt32(player.Info[currency]) - cost;
+			if (Convert.ToInt32(Info(player)[currency]) < cost) return false;
+			Info(player)[currency] = Convert.ToInt32(Info(player)[currency]) - cost;
 			return true;
 		}
 
-		Dictionary<string, object> Give(Player player, string type, string id, int qty)
+		Dictionary<string, object> Give(Dictionary<string, object> player, string type, string id, int qty)
 		{
 			var reward = new Dictionary<string, object> { { "type", type }, { "qty", qty } };
 			if (id != null) reward["id"] = id;
-			return Grant(player, reward);
-		}
-
-		// The part type of a shipped part id, from PartsData.
-		string PartTypeOf(string partId)
-		{
-			foreach (var type in ReadGameData("PartsData.json"))
-				if (((Dictionary<string, object>)type.Value).ContainsKey(partId)) return type.Key;
-			return "";
+			return Grant(Players[(string)Info(player)["playerId"]], reward);
 		}
 
 		// The rewards Grant leaves to the economy: fragments ({fragId, qty} in the player's list) and tickets (Stamina,
@@ -54,17 +55,14 @@ namespace GameServer
 		{
 			if (type == "frag")
 			{
-				var frag = player.Fragments.Cast<Dictionary<string, object>>().FirstOrDefault(f => (string)f["fragId"] == (string)reward["id"]);
-				if (frag == null) player.Fragments.Add(new Dictionary<string, object> { { "fragId", reward["id"] }, { "qty", qty } });
-				else frag["qty"] = Convert.ToInt32(frag["qty"]) + qty;
+				AddQuantity(player.Fragments, "fragId", (string)reward["id"], qty);
 				return;
 			}
 			string kind = type == "eventTicket" ? "EventKey" : type == "pvpTicket" ? "PVCTicket" : type;
-			if (!player.Stamina.TryGetValue(kind, out var t)) return;
-			StaminaNow(player);
+			var tickets = StaminaNow(player.State);
+			if (!tickets.TryGetValue(kind, out var t)) return;
 			var ticket = (Dictionary<string, object>)t;
 			ticket["qty"] = Convert.ToInt32(ticket["qty"]) + qty;
-			if (Convert.ToInt32(ticket["qty"]) >= Convert.ToInt32(ticket["max"])) ticket["lastUpdate"] = ticket["serverTime"];
 		}
 
 		// ----- store -----
@@ -81,7 +79,7 @@ namespace GameServer
 		[Route("POST", "store/{storeId}")]
 		Response StoreReceipt(Request request)
 		{
-			var player = Caller(request);
+			var player = CallerState(request);
 			var payload = request.Json.TryGetValue("payload", out var p) ? p as string : null;
 			var signature = request.Json.TryGetValue("signature", out var s) ? s as string : null;
 			if (string.IsNullOrEmpty(payload) || string.IsNullOrEmpty(signature)) return Response.Error("SRVERR_INVALID", "Missing receipt");
@@ -98,28 +96,30 @@ namespace GameServer
 			var rewards = new List<object>();
 			foreach (Dictionary<string, object> r in (List<object>)package["rewards"])
 				rewards.Add(Give(player, (string)r["type"], r.TryGetValue("id", out var id) ? (string)id : null, Convert.ToInt32(r["qty"])));
-			return Response.Json(new Dictionary<string, object> { { "info", player.Info }, { "rewards", rewards } });
+			return Response.Json(new Dictionary<string, object> { { "info", Info(player) }, { "rewards", rewards } });
 		}
 
 		// POST store/coins/<packageId>: coins for gems.
 		[Route("POST", "store/coins/{packageId}")]
 		Response BuyCoins(Request request)
 		{
-			var player = Caller(request);
+			var player = CallerState(request);
 			var packages = StoreTable("CoinsPackages");
 			if (!packages.TryGetValue(request.Params["packageId"], out var value)) return NotFound("Package " + request.Params["packageId"]);
 			var package = (Dictionary<string, object>)value;
 			if (!Pay(player, "gems", Convert.ToInt32(package["gems"]))) return Insufficient("gems");
 			var coins = Give(player, "coins", null, Convert.ToInt32(package["coins"]) + Convert.ToInt32(package["extraCoins"]));
-			return Response.Json(new Dictionary<string, object> { { "info", player.Info }, { "rewards", new List<object> { coins } } });
+			return Response.Json(new Dictionary<string, object> { { "info", Info(player) }, { "rewards", new List<object> { coins } } });
 		}
 
-		// The item shop runs for a day (UTC); its list is the shipped one, each item with the player's buys of the day.
-		DateTime ItemShopExpiry() { return DateTime.UtcNow.Date.AddDays(1); }
+		// The item shop runs for a day (UTC), or until ItemShopEnds when that is set (as an operator may end it early);
+		// its list is the shipped one, each item with the player's buys of the day.
+		public DateTime? ItemShopEnds;
+		DateTime ItemShopExpiry() { return ItemShopEnds ?? DateTime.UtcNow.Date.AddDays(1); }
 
-		Dictionary<string, int> ItemBuys(Player player)
+		Dictionary<string, int> ItemBuys(Dictionary<string, object> player)
 		{
-			string key = player.Id + "/" + DateTime.UtcNow.Date.ToString("yyyyMMdd");
+			string key = (string)Info(player)["playerId"] + "/" + DateTime.UtcNow.Date.ToString("yyyyMMdd");
 			if (!itemBuys.TryGetValue(key, out var buys)) itemBuys[key] = buys = new Dictionary<string, int>();
 			return buys;
 		}
@@ -128,20 +128,20 @@ namespace GameServer
 		[Route("GET", "store/itemshop")]
 		Response ItemShop(Request request)
 		{
-			var player = Caller(request);
+			var player = CallerState(request);
 			var buys = ItemBuys(player);
 			var items = new List<object>();
 			foreach (Dictionary<string, object> item in (List<object>)StoreTable("itemPackages")["items"])
 				items.Add(new Dictionary<string, object>(item) { ["buyCount"] = buys.TryGetValue((string)item["sku"], out var n) ? n : 0 });
-			return Response.Json(new Dictionary<string, object> { { "expires", ItemShopExpiry().ToString(TimeFormat, System.Globalization.CultureInfo.InvariantCulture) }, { "items", items } });
+			return Response.Json(new Dictionary<string, object> { { "expires", Stamp(ItemShopExpiry()) }, { "items", items } });
 		}
 
-		// POST store/itemshop/<sku>: one more of an item; each buy of the day costs one base price more than the last
-		// (the first two base prices). A base price of 0 or less is set by the part's grade.
+		// POST store/itemshop/<sku> {count}: count more of an item; each buy of the day costs one base price more than the
+		// last (the first two base prices). A base price of 0 or less is set by the part's grade.
 		[Route("POST", "store/itemshop/{sku}")]
 		Response BuyItem(Request request)
 		{
-			var player = Caller(request);
+			var player = CallerState(request);
 			var sku = request.Params["sku"];
 			var item = ((List<object>)StoreTable("itemPackages")["items"]).Cast<Dictionary<string, object>>().FirstOrDefault(x => (string)x["sku"] == sku);
 			if (item == null) return NotFound("Item " + sku);
@@ -150,17 +150,17 @@ namespace GameServer
 			int unit = Convert.ToInt32(item["baseCost"]);
 			if (unit <= 0)
 			{
-				var partId = (string)item["itemId"];
-				var parts = (Dictionary<string, object>)ReadGameData("PartsData.json")[PartTypeOf(partId)];
-				int grade = Convert.ToInt32(((Dictionary<string, object>)parts[partId])["grade"]);
+				int grade = Convert.ToInt32(PartRow((string)item["itemId"])["grade"]);
 				unit = grade == 3 ? 10 : grade == 4 ? 14 : 30;
 			}
+			int count = request.Json.TryGetValue("count", out var c) ? Math.Max(1, Convert.ToInt32(c)) : 1;
+			int price = 0;
+			for (int k = bought + 1; k <= bought + count; k++) price += unit * (k + 1);
 			var currency = (string)item["costType"];
-			if (!Pay(player, currency, unit * (bought + 2))) return Insufficient(currency);
-			buys[sku] = bought + 1;
-			var type = (string)item["itemType"];
-			var reward = Give(player, type, (string)item["itemId"], Convert.ToInt32(item["qty"]));
-			return Response.Json(new Dictionary<string, object> { { "info", player.Info }, { "stamina", StaminaNow(player) }, { "rewards", new List<object> { reward } } });
+			if (!Pay(player, currency, price)) return Insufficient(currency);
+			buys[sku] = bought + count;
+			var reward = Give(player, (string)item["itemType"], (string)item["itemId"], Convert.ToInt32(item["qty"]) * count);
+			return Response.Json(new Dictionary<string, object> { { "info", Info(player) }, { "stamina", StaminaNow(player) }, { "rewards", new List<object> { reward } } });
 		}
 
 		// ----- tickets and limits -----
@@ -169,12 +169,12 @@ namespace GameServer
 		[Route("POST", "player/stamina/{type}")]
 		Response RefillStamina(Request request)
 		{
-			var player = Caller(request);
+			var player = CallerState(request);
 			var type = request.Params["type"];
 			var prices = StoreTable("StaminaRefill");
-			if (!prices.TryGetValue(type, out var value) || !player.Stamina.ContainsKey(type)) return NotFound("Refill " + type);
+			if (!prices.TryGetValue(type, out var value) || !((Dictionary<string, object>)player["stamina"]).ContainsKey(type)) return NotFound("Refill " + type);
 			var price = (Dictionary<string, object>)value;
-			string key = player.Id + "/" + type + "/" + DateTime.UtcNow.Date.ToString("yyyyMMdd");
+			string key = (string)Info(player)["playerId"] + "/" + type + "/" + DateTime.UtcNow.Date.ToString("yyyyMMdd");
 			int done = refills.TryGetValue(key, out var r) ? r : 0;
 			if (price["repeat"].ToString() != "" && done >= Convert.ToInt32(price["repeat"])) return Response.Error("SRVERR_INVLIMIT", "No refills left today");
 			if (!Pay(player, (string)price["currency"], Convert.ToInt32(price["cost"]))) return Insufficient((string)price["currency"]);
@@ -184,25 +184,25 @@ namespace GameServer
 			ticket["qty"] = Convert.ToInt32(ticket["qty"]) + Convert.ToInt32(ticket["max"]);
 			ticket["lastUpdate"] = ticket["serverTime"];
 			ticket["refills"] = done + 1;
-			return Response.Json(new Dictionary<string, object> { { "info", player.Info }, { "stamina", tickets } });
+			return Response.Json(new Dictionary<string, object> { { "info", Info(player) }, { "stamina", tickets } });
 		}
 
 		// POST player/limits/parts/<type>: the next size of a part type's inventory for its price; answers the limits.
 		[Route("POST", "player/limits/parts/{type}")]
 		Response UpgradeLimit(Request request)
 		{
-			var player = Caller(request);
+			var player = CallerState(request);
 			var type = request.Params["type"];
 			var costs = StoreTable("LimitCost");
-			if (!costs.TryGetValue(type, out var value) || !player.Limits.ContainsKey(type)) return NotFound("Limit " + type);
+			if (!costs.TryGetValue(type, out var value) || !((Dictionary<string, object>)player["limits"]).ContainsKey(type)) return NotFound("Limit " + type);
 			var steps = (Dictionary<string, object>)value;
 			var sizes = ((List<object>)steps["size"]).Select(Convert.ToInt32).ToList();
-			int at = sizes.IndexOf(Convert.ToInt32(player.Limits[type]));
+			int at = sizes.IndexOf(Convert.ToInt32(((Dictionary<string, object>)player["limits"])[type]));
 			if (at < 0 || at >= sizes.Count - 1) return Response.Error("SRVERR_INVLIMIT", "No larger size");
 			var currency = (string)((List<object>)steps["currency"])[at + 1];
 			if (!Pay(player, currency, Convert.ToInt32(((List<object>)steps["cost"])[at + 1]))) return Insufficient(currency);
-			player.Limits[type] = sizes[at + 1];
-			return Response.Json(player.Limits);
+			((Dictionary<string, object>)player["limits"])[type] = sizes[at + 1];
+			return Response.Json(((Dictionary<string, object>)player["limits"]));
 		}
 
 		// ----- draws -----
@@ -211,7 +211,7 @@ namespace GameServer
 		[Route("GET", "draw/gashapons")]
 		Response Gashapons(Request request)
 		{
-			return Response.Json(ReadGameData("DrawList.json"));
+			return Response.Json(ShopTable("DrawList"));
 		}
 
 		// POST draw/gashapons/<id>[?coupon=]: pays the package's price (a coupon of the player's for it sets the price),
@@ -220,16 +220,16 @@ namespace GameServer
 		[Route("POST", "draw/gashapons/{id}")]
 		Response Draw(Request request)
 		{
-			var player = Caller(request);
+			var player = CallerState(request);
 			var id = request.Params["id"];
-			if (!((Dictionary<string, object>)ReadGameData("DrawList.json")).TryGetValue(id, out var value)) return NotFound("Draw " + id);
+			if (!((Dictionary<string, object>)ShopTable("DrawList")).TryGetValue(id, out var value)) return NotFound("Draw " + id);
 			var draw = (Dictionary<string, object>)value;
 			if (!Convert.ToBoolean(draw["active"])) return Response.Error("SRVERR_INVALID", "Draw not active");
 			int cost = Convert.ToInt32(draw["cost"]);
 			request.Query.TryGetValue("coupon", out var coupon);
 			if (!string.IsNullOrEmpty(coupon))
 			{
-				if (!coupons.TryGetValue(coupon, out var c) || (string)c["player"] != player.Id || (string)c["draw"] != id) return Response.Error("SRVERR_INVALID", "Coupon not valid");
+				if (!coupons.TryGetValue(coupon, out var c) || (string)c["player"] != (string)Info(player)["playerId"] || (string)c["draw"] != id) return Response.Error("SRVERR_INVALID", "Coupon not valid");
 				cost = Convert.ToInt32(c["cost"]);
 			}
 			var currency = (string)draw["currency"];
@@ -241,16 +241,16 @@ namespace GameServer
 			var rewards = new List<object>();
 			for (int i = 0; i < Convert.ToInt32(draw["count"]); i++)
 			{
-				int roll = random.Next(total);
+				int roll = draws.Next(total);
 				var won = items.First(x => (roll -= Convert.ToInt32(x["rate"])) < 0);
 				rewards.Add(Give(player, "part", (string)won["partId"], 1));
 			}
-			var data = new Dictionary<string, object> { { "info", player.Info }, { "rewards", rewards } };
+			var data = new Dictionary<string, object> { { "info", Info(player) }, { "rewards", rewards } };
 			if (draw.TryGetValue("discount", out var discount) && string.IsNullOrEmpty(coupon))
 			{
 				var code = "cp_" + Guid.NewGuid().ToString("N").Substring(0, 12);
 				int discounted = Convert.ToInt32(((Dictionary<string, object>)discount)["cost"]);
-				coupons[code] = new Dictionary<string, object> { { "player", player.Id }, { "draw", id }, { "cost", discounted } };
+				coupons[code] = new Dictionary<string, object> { { "player", (string)Info(player)["playerId"] }, { "draw", id }, { "cost", discounted } };
 				data["discountInfo"] = new Dictionary<string, object> { { "coupon", code }, { "cost", discounted } };
 			}
 			return Response.Json(data);
