@@ -319,10 +319,6 @@ namespace Game.Tests
 		void OpenTeamPage()
 		{
 			Assert.True(GameRun.RunUntil(() => EmblemManager.GetSprite("Z") != null));   // the emblem parts, the letters last
-			UI.TutorialDone = true;
-			UI.ReturnToMainPage();
-			Assert.True(GameRun.RunUntil(() => UI.UIFsm.ActiveStateName == "Main"));
-			PlayerLoop.RunFrames(30);
 			UI.MoveToAction("GUILD");
 			Assert.True(GameRun.RunUntil(() => (team = UnityEngine.Object.FindObjectOfType<TeamContentController>()) != null));
 			Assert.Equal("Guild", UI.UIFsm.ActiveStateName);
@@ -348,18 +344,26 @@ namespace Game.Tests
 		TeamContent Content { get { return (TeamContent)team.TargetContent; } }
 		string ContentText(string path) { return team.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
 
-		// Me at level 10 with the coins a team costs (SystemData's LevelLock), on the team page.
+		// Me at level 10 with the coins a team costs (SystemData's LevelLock) signs in from the title to the main page, and
+		// opens the team page.
 		void BootToTeamPage()
 		{
 			Assert.True(game.Boot());
-			Assert.True(GameRun.RunUntil(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title"));
+			UI.TutorialDone = true;
 			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
+			me.Info["tutorialDone"] = true;
 			me.Info["exp"] = 4600;
 			me.Info["coins"] = 6000;
+			me.RedeemedDays = me.BonusDays;
 			bob = Other("Bob", "bob-secret");
 			GameLocalSaveManager.SetPlayerCredential(me.Id, me.Secret);
-			Assert.True(Await<bool>(done => PlayerAPIHandler.Login(done)));
-			ShowMenuPair();
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			Assert.True(GameRun.RunUntil(() => UI.GetPanelView(MainUIController.PanelViewID.Title) != null && UI.GetPanelView(MainUIController.PanelViewID.Title).IsPanelShown));
+			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => UI.UIFsm.ActiveStateName == "Main" && UI.GetPanelView(MainUIController.PanelViewID.Main) != null && UI.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown
+				&& !UI.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
+			PlayerLoop.RunFrames(30);
+			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
 			StartTeams();
 			OpenTeamPage();
 		}
