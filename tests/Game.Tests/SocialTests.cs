@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Com.Dorvivo.Minilegend;
 using UnityEngine;
 using Xunit;
 
@@ -368,29 +369,115 @@ namespace Game.Tests
 			OpenTeamPage();
 		}
 
+		static UnityEngine.UI.Button Button(Component on, string path) { return on.transform.Find(path).GetComponent<UnityEngine.UI.Button>(); }
+		static UnityEngine.UI.InputField Input(Component on, string path) { return on.transform.Find(path).GetComponent<UnityEngine.UI.InputField>(); }
+		static T Top<T>(PopupPanel.PopupTypeEnum type) where T : PopupPanel { return PopupController.GetTopPupup(type) as T; }
+		List<string> History() { return Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Select(c => c.Message).ToList(); }
+
+		// The option button opens the team edit popup; its create button makes the team, which the chat panel then shows.
+		void CreateTeamFromPage(string name, string message)
+		{
+			RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
+			Assert.False(Content.TeamChatPanel.gameObject.activeSelf);
+			Button(UI.transform.GetComponentsInChildren<MenuShortcut>(true).Single(), "OptionButton").onClick.Invoke();
+			TeamEditPopup edit = null;
+			RunTeamPage(() => (edit = Top<TeamEditPopup>(PopupPanel.PopupTypeEnum.TeamEdit)) != null);
+			PlayerLoop.RunFrames(30);
+			Input(edit, "TeamName").text = name;
+			Input(edit, "TeamMessage").text = message;
+			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.Create].onClick.Invoke();
+			RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == name);
+		}
+
 		[Fact]
 		public void ATeamIsCreatedFromTheTeamPage()
 		{
 			BootToTeamPage();
-			RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
-			Assert.False(Content.TeamChatPanel.gameObject.activeSelf);
-
-			// the option button opens the team edit popup; its create button makes the team
-			UI.transform.GetComponentsInChildren<MenuShortcut>(true).Single().transform.Find("OptionButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-			TeamEditPopup edit = null;
-			RunTeamPage(() => (edit = PopupController.GetTopPupup(PopupPanel.PopupTypeEnum.TeamEdit) as TeamEditPopup) != null);
-			PlayerLoop.RunFrames(30);
-			edit.transform.Find("TeamName").GetComponent<UnityEngine.UI.InputField>().text = "Speed Kings";
-			edit.transform.Find("TeamMessage").GetComponent<UnityEngine.UI.InputField>().text = "Welcome";
-			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.Create].onClick.Invoke();
-
-			RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == "Speed Kings");
+			CreateTeamFromPage("Speed Kings", "Welcome");
 			Assert.Equal("Welcome", ContentText("Chat/Message/Viewport/Text"));
 			Assert.Equal("1/1", ContentText("Chat/Online"));
+			Assert.NotNull(((UnityEngine.UI.Image)Content.transform.Find("Chat/Emblem").GetComponent<UnityEngine.UI.Image>()).sprite);
 			Assert.Equal(1000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 			var info = Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(GameDataManager.PlayerDataManager.TeamId, (ok, data) => done(data)));
 			Assert.Equal("Speed Kings", info["name"]);
 			Assert.Equal(me.FriendCode, ((Dictionary<string, object>)((List<object>)info["members"]).Single())["playerId"]);
+		}
+
+		[Fact]
+		public void ATeamIsFoundAndJoinedFromTheTeamPageOnceItsLeaderApproves()
+		{
+			BootToTeamPage();
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = "Bob's Blue Racers", Emblem = MiniJsonTools.ToJson(EmblemManager.CreateRandomEmblemSetting()), Approval = true, Motd = "Hi" } });
+				string teamId = bobs.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus).TeamStatus.TeamId;
+				RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
+
+				Input(Content, "Search/Input").text = "blue";
+				Button(Content, "Search/Find").onClick.Invoke();
+				TeamInfoCell cell = null;
+				RunTeamPage(() => (cell = Content.SearchPanel.GetComponentsInChildren<TeamInfoCell>().FirstOrDefault()) != null);
+				Assert.Equal("Bob's Blue Racers", cell.TeamName);
+				Assert.Equal("1/25", cell.MemberCount);
+
+				// the team's info, with its members; the join button asks to join
+				cell.CellButton.onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				Assert.Equal(new[] { "Bob" }, info.GetComponentsInChildren<MemberInfoCell>().Select(m => m.PlayerName));
+				Assert.Equal("ID:#" + teamId, info.transform.Find("Id").GetComponent<UnityEngine.UI.Text>().text);
+				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Join].onClick.Invoke();
+				RunTeamPage(() => Top<MessagePopup>(PopupPanel.PopupTypeEnum.Message) != null);
+				Assert.Contains("Join request sent", TopPopupText());
+				Assert.Equal(me.FriendCode, bobs.ReceiveUntil(RPCMsg.MsgOneofCase.JoinRequest).JoinRequest.PlayerId);
+
+				bobs.Send(new RPCMsg { JoinApproval = new JoinApproval { PlayerId = me.FriendCode, Approved = true } });
+				RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == "Bob's Blue Racers");
+				Assert.EndsWith("/2", ContentText("Chat/Online"));
+				Assert.Equal(teamId, GameDataManager.PlayerDataManager.TeamId);
+			}
+		}
+
+		[Fact]
+		public void TheTeamChatsAndItsLeaderSetsTheTeamMessage()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
+				RunTeamPage(() => History().Any(m => m != null && m.Contains("Bob")));
+
+				// Me talks: the chat button opens the input, the end of the edit sends it; Bob hears it
+				Button(Content, "Chat/Talk").onClick.Invoke();
+				var input = Input(Content, "Chat/Input");
+				Assert.True(input.gameObject.activeSelf);
+				input.text = "Race at eight";
+				input.onEndEdit.Invoke(input.text);
+				RunTeamPage(() => History().Contains("Race at eight"));
+				Assert.Equal("Race at eight", bobs.ReceiveUntil(RPCMsg.MsgOneofCase.TeamChatReceived).TeamChatReceived.Message);
+				bobs.Send(new RPCMsg { TeamChat = new TeamChat { Message = "See you there" } });
+				RunTeamPage(() => History().Contains("See you there"));
+				Assert.Equal("Bob", Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Single(c => c.Message == "See you there").PlayerName);
+
+				// the leader's team info has the edit button; the edit popup sets the team message
+				Button(Content, "Chat/Info").onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				Assert.Equal(new[] { "Me", "Bob" }, info.GetComponentsInChildren<MemberInfoCell>().Select(m => m.PlayerName).OrderBy(n => n != "Me"));
+				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].onClick.Invoke();
+				TeamEditPopup edit = null;
+				RunTeamPage(() => (edit = Top<TeamEditPopup>(PopupPanel.PopupTypeEnum.TeamEdit)) != null);
+				PlayerLoop.RunFrames(30);
+				Assert.False(Input(edit, "TeamName").interactable);
+				Input(edit, "TeamMessage").text = "Practice on Sunday";
+				edit.ButtonList[(int)TeamEditPopup.ButtonIdx.ConfirmEdit].onClick.Invoke();
+				RunTeamPage(() => ContentText("Chat/Message/Viewport/Text") == "Practice on Sunday");
+				Assert.Equal("Practice on Sunday", info.transform.Find("Message").GetComponent<UnityEngine.UI.Text>().text);
+				Assert.Equal("Practice on Sunday", bobs.ReceiveUntil(RPCMsg.MsgOneofCase.SetTeamMessage).SetTeamMessage.Message);
+			}
 		}
 
 		[Fact]
