@@ -480,6 +480,70 @@ namespace Game.Tests
 			}
 		}
 
+		static void Answer(string button)
+		{
+			Button(PopupController.GetCurrentTopPupup(), "Buttons/" + button).onClick.Invoke();
+		}
+
+		[Fact]
+		public void AMemberLeavesTheTeamFromItsInfo()
+		{
+			BootToTeamPage();
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = "Bob's Blue Racers", Emblem = MiniJsonTools.ToJson(EmblemManager.CreateRandomEmblemSetting()), Motd = "Hi" } });
+				bobs.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus);
+				// the recommended teams, shown on the page's first load; joining needs no approval here
+				TeamInfoCell cell = null;
+				RunTeamPage(() => (cell = Content.SearchPanel.GetComponentsInChildren<TeamInfoCell>().FirstOrDefault()) != null);
+				cell.CellButton.onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Join].onClick.Invoke();
+				RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == "Bob's Blue Racers");
+				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
+
+				// a member's info has the quit button; quitting asks first
+				Button(Content, "Chat/Info").onClick.Invoke();
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				Assert.False(info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].gameObject.activeSelf);
+				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Quit].onClick.Invoke();
+				RunTeamPage(() => Top<ConfirmPopup>(PopupPanel.PopupTypeEnum.Confirm) != null);
+				PlayerLoop.RunFrames(30);
+				Answer("Yes");
+				RunTeamPage(() => Content.SearchPanel.gameObject.activeSelf && !Content.TeamChatPanel.gameObject.activeSelf);
+				Assert.Equal(me.FriendCode, bobs.ReceiveUntil(RPCMsg.MsgOneofCase.PlayerLeft).PlayerLeft.PlayerId);
+				Assert.True(Util.IsNullOrEmpty(GameDataManager.PlayerDataManager.TeamId));
+			}
+		}
+
+		[Fact]
+		public void TheLeaderDisbandsTheTeamOnceItsIdIsTyped()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			string teamId = GameDataManager.PlayerDataManager.TeamId;
+			Button(Content, "Chat/Info").onClick.Invoke();
+			TeamInfoPopup info = null;
+			RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+			PlayerLoop.RunFrames(30);
+			info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Disband].onClick.Invoke();
+			RunTeamPage(() => Top<ConfirmPopup>(PopupPanel.PopupTypeEnum.Confirm) != null);
+			PlayerLoop.RunFrames(30);
+			Answer("Yes");
+			TextInputPopup confirm = null;
+			RunTeamPage(() => (confirm = Top<TextInputPopup>(PopupPanel.PopupTypeEnum.TextInput)) != null);
+			PlayerLoop.RunFrames(30);
+			confirm.InputText = "#" + teamId;
+			Answer("Yes");
+			RunTeamPage(() => Content.SearchPanel.gameObject.activeSelf && !Content.TeamChatPanel.gameObject.activeSelf);
+			Assert.Null(Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo));
+			var table = Await<Dictionary<string, object>>(done => ServerCommManager.GetTeamRankingTable((ok, data) => done(data)));
+			Assert.Empty((List<object>)table["data"]);
+		}
+
 		[Fact]
 		public void TheRanksShowTheLeaderboardFromTheServer()
 		{
