@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Com.Dorvivo.Minilegend;
+using Twitchy.Localization;
 using UnityEngine;
 using Xunit;
 
@@ -478,6 +479,41 @@ namespace Game.Tests
 				Assert.Equal("Practice on Sunday", info.transform.Find("Message").GetComponent<UnityEngine.UI.Text>().text);
 				Assert.Equal("Practice on Sunday", bobs.ReceiveUntil(RPCMsg.MsgOneofCase.SetTeamMessage).SetTeamMessage.Message);
 			}
+		}
+
+		[Fact]
+		public void TheLeaderSetsTheTeamEmblem()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			var before = Content.transform.Find("Chat/Emblem").GetComponent<UnityEngine.UI.Image>().sprite;
+			Button(Content, "Chat/Info").onClick.Invoke();
+			TeamInfoPopup info = null;
+			RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+			PlayerLoop.RunFrames(30);
+			info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].onClick.Invoke();
+			TeamEditPopup edit = null;
+			RunTeamPage(() => (edit = Top<TeamEditPopup>(PopupPanel.PopupTypeEnum.TeamEdit)) != null);
+			PlayerLoop.RunFrames(30);
+
+			// the emblem popup lists the frames first; a frame picked shows on the emblem being set up
+			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.EditEmblem].onClick.Invoke();
+			EmblemEditPopup emblem = null;
+			RunTeamPage(() => (emblem = Top<EmblemEditPopup>(PopupPanel.PopupTypeEnum.EmblemEdit)) != null);
+			PlayerLoop.RunFrames(30);
+			var frames = emblem.GetComponentsInChildren<OptionCell>();
+			Assert.Equal(new[] { "EF001", "EF002", "EF003" }, frames.Select(c => c.icon.name));
+			frames[2].CellButton.onClick.Invoke();
+			Assert.Equal("EF003", emblem.transform.Find("Emblem/Frame").GetComponent<UnityEngine.UI.Image>().sprite.name);
+			emblem.ConfirmEdit();   // its confirm button's call
+			PlayerLoop.RunFrames(30);
+			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.ConfirmEdit].onClick.Invoke();
+
+			RunTeamPage(() => Content.transform.Find("Chat/Emblem").GetComponent<UnityEngine.UI.Image>().sprite != before);
+			var setting = (Dictionary<string, object>)Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(GameDataManager.PlayerDataManager.TeamId, (ok, data) => done(data)))["emblem"];
+			Assert.Equal("EF003", setting["frame"]);
+			Assert.Equal(2L, Convert.ToInt64(setting["version"]));
+			Assert.Contains(TwitchyDynamicLocalizer.Get("EMBLEM_CHANGED"), History());
 		}
 
 		static void Answer(string button)
