@@ -376,7 +376,7 @@ namespace Game.Tests
 		List<string> History() { return Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Select(c => c.Message).ToList(); }
 
 		// The option button opens the team edit popup; its create button makes the team, which the chat panel then shows.
-		void CreateTeamFromPage(string name, string message)
+		void CreateTeamFromPage(string name, string message, bool isPublic = true)
 		{
 			RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
 			Assert.False(Content.TeamChatPanel.gameObject.activeSelf);
@@ -386,6 +386,7 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(30);
 			Input(edit, "TeamName").text = name;
 			Input(edit, "TeamMessage").text = message;
+			edit.transform.Find("Public").GetComponent<UnityEngine.UI.Toggle>().isOn = isPublic;
 			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.Create].onClick.Invoke();
 			RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == name);
 		}
@@ -514,6 +515,36 @@ namespace Game.Tests
 			Assert.Equal("EF003", setting["frame"]);
 			Assert.Equal(2L, Convert.ToInt64(setting["version"]));
 			Assert.Contains(TwitchyDynamicLocalizer.Get("EMBLEM_CHANGED"), History());
+		}
+
+		[Fact]
+		public void TheLeaderApprovesAJoinRequestInTheHistoryWhichShowsAgainOnTheNextVisit()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome", false);   // not public: joining needs approval
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
+				EventHistoryCell request = null;
+				RunTeamPage(() => (request = Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().FirstOrDefault(c => c.CellButtons.Length == 3)) != null);
+				Assert.Equal("Bob", request.PlayerName);
+				request.CellButtons[1].onClick.Invoke();   // accept
+				RunTeamPage(() => ContentText("Chat/Online").EndsWith("/2"));
+				Assert.True(bobs.ReceiveUntil(RPCMsg.MsgOneofCase.JoinApproval).JoinApproval.Approved);
+				Assert.False(request.gameObject.activeSelf);
+				bobs.Send(new RPCMsg { TeamChat = new TeamChat { Message = "Thanks" } });
+				RunTeamPage(() => History().Contains("Thanks"));
+
+				// back to the main page, and to the team page again: the history comes from the server
+				UI.HandleOnClickBackButton();
+				RunTeamPage(() => UI.UIFsm.ActiveStateName == "Main" && team == null);
+				PlayerLoop.RunFrames(30);
+				contentState = null;
+				OpenTeamPage();
+				RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && History().Contains("Thanks"));
+				Assert.Equal("Bob", Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Single(c => c.Message == "Thanks").PlayerName);
+				Assert.Contains(string.Format(TwitchyDynamicLocalizer.Get("JOIN_TEAM_MSG"), "Bob"), History());
+			}
 		}
 
 		static void Answer(string button)
