@@ -321,7 +321,8 @@ namespace Game.Tests
 		void OpenTeamPage()
 		{
 			Assert.True(GameRun.RunUntil(() => EmblemManager.GetSprite("Z") != null));   // the emblem parts, the letters last
-			UI.MoveToAction("GUILD");
+			Assert.True(GameRun.RunUntil(() => !UI.AnyViewPlayingAnimation()));
+			UI.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.GUILD].onClick.Invoke();   // the menu's team button
 			Assert.True(GameRun.RunUntil(() => (team = UnityEngine.Object.FindObjectOfType<TeamContentController>()) != null));
 			Assert.Equal("Guild", UI.UIFsm.ActiveStateName);
 		}
