@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Com.Dorvivo.Minilegend;
+using Twitchy.Localization;
 using UnityEngine;
 using Xunit;
 
@@ -309,6 +311,305 @@ namespace Game.Tests
 			var row = (Dictionary<string, object>)((List<object>)table["data"]).Single();
 			Assert.Equal(made.TeamID, row["teamId"]);
 			Assert.Equal(120L, Convert.ToInt64(row["rankingPts"]));
+		}
+
+		// The team page (the Guild state) with its content, Team: its own page machine's states call the content controller
+		// (Init, InitComplete on entering, OnWaitForActions once waiting, SwitchUI on a switch), as the content's prefab does.
+		TeamContentController team;
+		string contentState;
+
+		void OpenTeamPage()
+		{
+			Assert.True(GameRun.RunUntil(() => EmblemManager.GetSprite("Z") != null));   // the emblem parts, the letters last
+			Assert.True(GameRun.RunUntil(() => !UI.AnyViewPlayingAnimation()));
+			UI.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.GUILD].onClick.Invoke();   // the menu's team button
+			Assert.True(GameRun.RunUntil(() => (team = UnityEngine.Object.FindObjectOfType<TeamContentController>()) != null));
+			Assert.Equal("Guild", UI.UIFsm.ActiveStateName);
+		}
+
+		void RunTeamPage(Func<bool> until)
+		{
+			Assert.True(GameRun.RunUntil(() =>
+			{
+				string state = team.Fsm.ActiveStateName;
+				if (state != contentState)
+				{
+					contentState = state;
+					if (state == "Init") team.Init("LOADED");
+					else if (state == "Enter") team.InitComplete();
+					else if (state == "Wait") team.OnWaitForActions();
+					else if (state == "Switch") team.SwitchUI("SWITCHED");
+				}
+				return until();
+			}));
+		}
+
+		TeamContent Content { get { return (TeamContent)team.TargetContent; } }
+		string ContentText(string path) { return team.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+
+		// Me at level 10 with the coins a team costs (SystemData's LevelLock) signs in from the title to the main page, and
+		// opens the team page.
+		void BootToTeamPage()
+		{
+			Assert.True(game.Boot());
+			UI.TutorialDone = true;
+			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
+			me.Info["tutorialDone"] = true;
+			me.Info["exp"] = 4600;
+			me.Info["coins"] = 6000;
+			me.RedeemedDays = me.BonusDays;
+			bob = Other("Bob", "bob-secret");
+			GameLocalSaveManager.SetPlayerCredential(me.Id, me.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			Assert.True(GameRun.RunUntil(() => UI.GetPanelView(MainUIController.PanelViewID.Title) != null && UI.GetPanelView(MainUIController.PanelViewID.Title).IsPanelShown));
+			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => UI.UIFsm.ActiveStateName == "Main" && UI.GetPanelView(MainUIController.PanelViewID.Main) != null && UI.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown
+				&& !UI.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
+			PlayerLoop.RunFrames(30);
+			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
+			StartTeams();
+			OpenTeamPage();
+		}
+
+		static UnityEngine.UI.Button Button(Component on, string path) { return on.transform.Find(path).GetComponent<UnityEngine.UI.Button>(); }
+		static UnityEngine.UI.InputField Input(Component on, string path) { return on.transform.Find(path).GetComponent<UnityEngine.UI.InputField>(); }
+		static T Top<T>(PopupPanel.PopupTypeEnum type) where T : PopupPanel { return PopupController.GetTopPupup(type) as T; }
+		List<string> History() { return Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Select(c => c.Message).ToList(); }
+
+		// The option button opens the team edit popup; its create button makes the team, which the chat panel then shows.
+		void CreateTeamFromPage(string name, string message, bool isPublic = true)
+		{
+			RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
+			Assert.False(Content.TeamChatPanel.gameObject.activeSelf);
+			Button(UI.transform.GetComponentsInChildren<MenuShortcut>(true).Single(), "OptionButton").onClick.Invoke();
+			TeamEditPopup edit = null;
+			RunTeamPage(() => (edit = Top<TeamEditPopup>(PopupPanel.PopupTypeEnum.TeamEdit)) != null);
+			PlayerLoop.RunFrames(30);
+			Input(edit, "TeamName").text = name;
+			Input(edit, "TeamMessage").text = message;
+			edit.transform.Find("Public").GetComponent<UnityEngine.UI.Toggle>().isOn = isPublic;
+			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.Create].onClick.Invoke();
+			RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == name);
+		}
+
+		[Fact]
+		public void ATeamIsCreatedFromTheTeamPage()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			Assert.Equal("Welcome", ContentText("Chat/Message/Viewport/Text"));
+			Assert.Equal("1/1", ContentText("Chat/Online"));
+			Assert.NotNull(((UnityEngine.UI.Image)Content.transform.Find("Chat/Emblem").GetComponent<UnityEngine.UI.Image>()).sprite);
+			Assert.Equal(1000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
+			var info = Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(GameDataManager.PlayerDataManager.TeamId, (ok, data) => done(data)));
+			Assert.Equal("Speed Kings", info["name"]);
+			Assert.Equal(me.FriendCode, ((Dictionary<string, object>)((List<object>)info["members"]).Single())["playerId"]);
+		}
+
+		[Fact]
+		public void ATeamIsFoundAndJoinedFromTheTeamPageOnceItsLeaderApproves()
+		{
+			BootToTeamPage();
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = "Bob's Blue Racers", Emblem = MiniJsonTools.ToJson(EmblemManager.CreateRandomEmblemSetting()), Approval = true, Motd = "Hi" } });
+				string teamId = bobs.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus).TeamStatus.TeamId;
+				RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
+
+				Input(Content, "Search/Input").text = "blue";
+				Button(Content, "Search/Find").onClick.Invoke();
+				TeamInfoCell cell = null;
+				RunTeamPage(() => (cell = Content.SearchPanel.GetComponentsInChildren<TeamInfoCell>().FirstOrDefault()) != null);
+				Assert.Equal("Bob's Blue Racers", cell.TeamName);
+				Assert.Equal("1/25", cell.MemberCount);
+
+				// the team's info, with its members; the join button asks to join
+				cell.CellButton.onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				Assert.Equal(new[] { "Bob" }, info.GetComponentsInChildren<MemberInfoCell>().Select(m => m.PlayerName));
+				Assert.Equal("ID:#" + teamId, info.transform.Find("Id").GetComponent<UnityEngine.UI.Text>().text);
+				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Join].onClick.Invoke();
+				RunTeamPage(() => Top<MessagePopup>(PopupPanel.PopupTypeEnum.Message) != null);
+				Assert.Contains("Join request sent", TopPopupText());
+				Assert.Equal(me.FriendCode, bobs.ReceiveUntil(RPCMsg.MsgOneofCase.JoinRequest).JoinRequest.PlayerId);
+
+				bobs.Send(new RPCMsg { JoinApproval = new JoinApproval { PlayerId = me.FriendCode, Approved = true } });
+				RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == "Bob's Blue Racers");
+				Assert.EndsWith("/2", ContentText("Chat/Online"));
+				Assert.Equal(teamId, GameDataManager.PlayerDataManager.TeamId);
+			}
+		}
+
+		[Fact]
+		public void TheTeamChatsAndItsLeaderSetsTheTeamMessage()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
+				RunTeamPage(() => History().Any(m => m != null && m.Contains("Bob")));
+
+				// Me talks: the chat button opens the input, the end of the edit sends it; Bob hears it
+				Button(Content, "Chat/Talk").onClick.Invoke();
+				var input = Input(Content, "Chat/Input");
+				Assert.True(input.gameObject.activeSelf);
+				input.text = "Race at eight";
+				input.onEndEdit.Invoke(input.text);
+				RunTeamPage(() => History().Contains("Race at eight"));
+				Assert.Equal("Race at eight", bobs.ReceiveUntil(RPCMsg.MsgOneofCase.TeamChatReceived).TeamChatReceived.Message);
+				bobs.Send(new RPCMsg { TeamChat = new TeamChat { Message = "See you there" } });
+				RunTeamPage(() => History().Contains("See you there"));
+				Assert.Equal("Bob", Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Single(c => c.Message == "See you there").PlayerName);
+
+				// the leader's team info has the edit button; the edit popup sets the team message
+				Button(Content, "Chat/Info").onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				Assert.Equal(new[] { "Me", "Bob" }, info.GetComponentsInChildren<MemberInfoCell>().Select(m => m.PlayerName).OrderBy(n => n != "Me"));
+				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].onClick.Invoke();
+				TeamEditPopup edit = null;
+				RunTeamPage(() => (edit = Top<TeamEditPopup>(PopupPanel.PopupTypeEnum.TeamEdit)) != null);
+				PlayerLoop.RunFrames(30);
+				Assert.False(Input(edit, "TeamName").interactable);
+				Input(edit, "TeamMessage").text = "Practice on Sunday";
+				edit.ButtonList[(int)TeamEditPopup.ButtonIdx.ConfirmEdit].onClick.Invoke();
+				RunTeamPage(() => ContentText("Chat/Message/Viewport/Text") == "Practice on Sunday");
+				Assert.Equal("Practice on Sunday", info.transform.Find("Message").GetComponent<UnityEngine.UI.Text>().text);
+				Assert.Equal("Practice on Sunday", bobs.ReceiveUntil(RPCMsg.MsgOneofCase.SetTeamMessage).SetTeamMessage.Message);
+			}
+		}
+
+		[Fact]
+		public void TheLeaderSetsTheTeamEmblem()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			var before = Content.transform.Find("Chat/Emblem").GetComponent<UnityEngine.UI.Image>().sprite;
+			Button(Content, "Chat/Info").onClick.Invoke();
+			TeamInfoPopup info = null;
+			RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+			PlayerLoop.RunFrames(30);
+			info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].onClick.Invoke();
+			TeamEditPopup edit = null;
+			RunTeamPage(() => (edit = Top<TeamEditPopup>(PopupPanel.PopupTypeEnum.TeamEdit)) != null);
+			PlayerLoop.RunFrames(30);
+
+			// the emblem popup lists the frames first; a frame picked shows on the emblem being set up
+			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.EditEmblem].onClick.Invoke();
+			EmblemEditPopup emblem = null;
+			RunTeamPage(() => (emblem = Top<EmblemEditPopup>(PopupPanel.PopupTypeEnum.EmblemEdit)) != null);
+			PlayerLoop.RunFrames(30);
+			var frames = emblem.GetComponentsInChildren<OptionCell>();
+			Assert.Equal(new[] { "EF001", "EF002", "EF003" }, frames.Select(c => c.icon.name));
+			frames[2].CellButton.onClick.Invoke();
+			Assert.Equal("EF003", emblem.transform.Find("Emblem/Frame").GetComponent<UnityEngine.UI.Image>().sprite.name);
+			emblem.ConfirmEdit();   // its confirm button's call
+			PlayerLoop.RunFrames(30);
+			edit.ButtonList[(int)TeamEditPopup.ButtonIdx.ConfirmEdit].onClick.Invoke();
+
+			RunTeamPage(() => Content.transform.Find("Chat/Emblem").GetComponent<UnityEngine.UI.Image>().sprite != before);
+			var setting = (Dictionary<string, object>)Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(GameDataManager.PlayerDataManager.TeamId, (ok, data) => done(data)))["emblem"];
+			Assert.Equal("EF003", setting["frame"]);
+			Assert.Equal(2L, Convert.ToInt64(setting["version"]));
+			Assert.Contains(TwitchyDynamicLocalizer.Get("EMBLEM_CHANGED"), History());
+		}
+
+		[Fact]
+		public void TheLeaderApprovesAJoinRequestInTheHistoryWhichShowsAgainOnTheNextVisit()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome", false);   // not public: joining needs approval
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
+				EventHistoryCell request = null;
+				RunTeamPage(() => (request = Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().FirstOrDefault(c => c.CellButtons.Length == 3)) != null);
+				Assert.Equal("Bob", request.PlayerName);
+				request.CellButtons[1].onClick.Invoke();   // accept
+				RunTeamPage(() => ContentText("Chat/Online").EndsWith("/2"));
+				Assert.True(bobs.ReceiveUntil(RPCMsg.MsgOneofCase.JoinApproval).JoinApproval.Approved);
+				Assert.False(request.gameObject.activeSelf);
+				bobs.Send(new RPCMsg { TeamChat = new TeamChat { Message = "Thanks" } });
+				RunTeamPage(() => History().Contains("Thanks"));
+
+				// back to the main page, and to the team page again: the history comes from the server
+				UI.HandleOnClickBackButton();
+				RunTeamPage(() => UI.UIFsm.ActiveStateName == "Main" && team == null);
+				PlayerLoop.RunFrames(30);
+				contentState = null;
+				OpenTeamPage();
+				RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && History().Contains("Thanks"));
+				Assert.Equal("Bob", Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Single(c => c.Message == "Thanks").PlayerName);
+				Assert.Contains(string.Format(TwitchyDynamicLocalizer.Get("JOIN_TEAM_MSG"), "Bob"), History());
+			}
+		}
+
+		static void Answer(string button)
+		{
+			Button(PopupController.GetCurrentTopPupup(), "Buttons/" + button).onClick.Invoke();
+		}
+
+		[Fact]
+		public void AMemberLeavesTheTeamFromItsInfo()
+		{
+			BootToTeamPage();
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = "Bob's Blue Racers", Emblem = MiniJsonTools.ToJson(EmblemManager.CreateRandomEmblemSetting()), Motd = "Hi" } });
+				bobs.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus);
+				// the recommended teams, shown on the page's first load; joining needs no approval here
+				TeamInfoCell cell = null;
+				RunTeamPage(() => (cell = Content.SearchPanel.GetComponentsInChildren<TeamInfoCell>().FirstOrDefault()) != null);
+				cell.CellButton.onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Join].onClick.Invoke();
+				RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == "Bob's Blue Racers");
+				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
+
+				// a member's info has the quit button; quitting asks first
+				Button(Content, "Chat/Info").onClick.Invoke();
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				Assert.False(info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].gameObject.activeSelf);
+				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Quit].onClick.Invoke();
+				RunTeamPage(() => Top<ConfirmPopup>(PopupPanel.PopupTypeEnum.Confirm) != null);
+				PlayerLoop.RunFrames(30);
+				Answer("Yes");
+				RunTeamPage(() => Content.SearchPanel.gameObject.activeSelf && !Content.TeamChatPanel.gameObject.activeSelf);
+				Assert.Equal(me.FriendCode, bobs.ReceiveUntil(RPCMsg.MsgOneofCase.PlayerLeft).PlayerLeft.PlayerId);
+				Assert.True(Util.IsNullOrEmpty(GameDataManager.PlayerDataManager.TeamId));
+			}
+		}
+
+		[Fact]
+		public void TheLeaderDisbandsTheTeamOnceItsIdIsTyped()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			string teamId = GameDataManager.PlayerDataManager.TeamId;
+			Button(Content, "Chat/Info").onClick.Invoke();
+			TeamInfoPopup info = null;
+			RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+			PlayerLoop.RunFrames(30);
+			info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Disband].onClick.Invoke();
+			RunTeamPage(() => Top<ConfirmPopup>(PopupPanel.PopupTypeEnum.Confirm) != null);
+			PlayerLoop.RunFrames(30);
+			Answer("Yes");
+			TextInputPopup confirm = null;
+			RunTeamPage(() => (confirm = Top<TextInputPopup>(PopupPanel.PopupTypeEnum.TextInput)) != null);
+			PlayerLoop.RunFrames(30);
+			confirm.InputText = "#" + teamId;
+			Answer("Yes");
+			RunTeamPage(() => Content.SearchPanel.gameObject.activeSelf && !Content.TeamChatPanel.gameObject.activeSelf);
+			Assert.Null(Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo));
+			var table = Await<Dictionary<string, object>>(done => ServerCommManager.GetTeamRankingTable((ok, data) => done(data)));
+			Assert.Empty((List<object>)table["data"]);
 		}
 
 		[Fact]
