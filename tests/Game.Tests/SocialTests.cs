@@ -321,9 +321,15 @@ namespace Game.Tests
 		void OpenTeamPage()
 		{
 			Assert.True(GameRun.RunUntil(() => EmblemManager.GetSprite("Z") != null));   // the emblem parts, the letters last
-			Assert.True(GameRun.RunUntil(() => !UI.AnyViewPlayingAnimation()));
-			UI.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.GUILD].onClick.Invoke();   // the menu's team button
-			Assert.True(GameRun.RunUntil(() => (team = UnityEngine.Object.FindObjectOfType<TeamContentController>()) != null));
+			// the main page's messages (ad reward, bonus, offers) come in their own time: put each away, then tap again
+			for (int tries = 0; team == null && tries < 5; tries++)
+			{
+				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
+				Assert.True(GameRun.RunUntil(() => !UI.AnyViewPlayingAnimation()));
+				UI.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.GUILD].onClick.Invoke();   // the menu's team button
+				GameRun.RunUntil(() => (team = UnityEngine.Object.FindObjectOfType<TeamContentController>()) != null || PopupController.IsShowingPopup);
+			}
+			Assert.NotNull(team);
 			Assert.Equal("Guild", UI.UIFsm.ActiveStateName);
 		}
 
