@@ -69,6 +69,19 @@ namespace Game.Tests
 			return true;
 		}
 
+		// The main page's own messages (the home screen ad's reward, the daily bonus, offers) come as their answers
+		// arrive: puts each away, until none has come for half a second.
+		public static void PutAwayHomeScreenMessages()
+		{
+			var quiet = System.Diagnostics.Stopwatch.StartNew();
+			while (quiet.Elapsed.TotalSeconds < 0.5)
+			{
+				PlayerLoop.Frame();
+				System.Threading.Thread.Sleep(1);
+				if (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); quiet.Restart(); }
+			}
+		}
+
 		public void Dispose()
 		{
 			Application.logMessageReceived -= OnLog;

@@ -265,7 +265,7 @@ namespace Game.Tests
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.Main) != null
 				&& ui.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown && !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunSeconds(2f);
-			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
+			GameRun.PutAwayHomeScreenMessages();
 			ui.UIFsm.SendEvent("INVENTORY");
 			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
 			Assert.Equal("InventoryParts", ui.UIFsm.ActiveStateName);
@@ -287,7 +287,7 @@ namespace Game.Tests
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
 			Assert.True(Convert.ToBoolean(GameLocalSaveManager.GetPlayerLocalUIData(GameLocalSaveManager.LocalUIDataKey.PartsFilter)["OrderReversed"]));
 			PlayerLoop.RunSeconds(2f);
-			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
+			GameRun.PutAwayHomeScreenMessages();
 			ui.UIFsm.SendEvent("INVENTORY");
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "InventoryParts"));
 			parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);

@@ -40,7 +40,7 @@ namespace Game.Tests
 			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.Main) != null && ui.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown
 				&& !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunFrames(30);
-			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
+			GameRun.PutAwayHomeScreenMessages();
 			ui.MoveToAction("OPTION");
 			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.Option) != null && ui.GetPanelView(MainUIController.PanelViewID.Option).IsPanelShown));
 			return ui.GetPanelView(MainUIController.PanelViewID.Option);

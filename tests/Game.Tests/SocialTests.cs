@@ -372,7 +372,7 @@ namespace Game.Tests
 			Assert.True(GameRun.RunUntil(() => UI.UIFsm.ActiveStateName == "Main" && UI.GetPanelView(MainUIController.PanelViewID.Main) != null && UI.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown
 				&& !UI.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunFrames(30);
-			while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }   // the home screen's messages
+			GameRun.PutAwayHomeScreenMessages();
 			StartTeams();
 			OpenTeamPage();
 		}
