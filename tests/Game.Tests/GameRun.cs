@@ -69,6 +69,16 @@ namespace Game.Tests
 			return true;
 		}
 
+		// Runs until the condition holds; else fails with the page state and the exceptions the game logged.
+		public void Until(Func<bool> condition)
+		{
+			if (RunUntil(condition)) return;
+			string log;
+			lock (Log) log = string.Join("\n", Log.Where(l => l.Contains("Exception")).Select(l => string.Join("\n", l.Split('\n').Take(6))).Distinct());
+			var ui = MainUIController.Instance;
+			Xunit.Assert.Fail("Still in " + (ui != null && ui.UIFsm != null ? ui.UIFsm.ActiveStateName : "no UI") + "; logged:\n" + log);
+		}
+
 		// The main page's own messages (the home screen ad's reward, the daily bonus, offers) come as their answers
 		// arrive: puts each away, until none has come for half a second.
 		public static void PutAwayHomeScreenMessages()

@@ -191,26 +191,17 @@ namespace Game.Tests
 
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
-		// Runs until the condition holds; else fails with the page state and the exceptions the game logged.
-		static void Until(GameRun game, Func<bool> condition)
-		{
-			if (GameRun.RunUntil(condition)) return;
-			string log;
-			lock (game.Log) log = string.Join("\n", game.Log.Where(l => l.Contains("Exception")).Select(l => string.Join("\n", l.Split('\n').Take(4))).Distinct());
-			Assert.Fail("Still in " + (UI != null && UI.UIFsm != null ? UI.UIFsm.ActiveStateName : "no UI") + "; logged:\n" + log);
-		}
-
 		// From the title, signed in by the stored credential, to the main page.
 		static GameServer.Player ReachMain(GameRun game)
 		{
 			Assert.True(game.Boot());
-			Until(game, () => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
 			var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
 			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
 			UI.TutorialDone = true;
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
-			Until(game, () => UI.UIFsm.ActiveStateName == "Main");
+			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
 			PlayerLoop.RunFrames(30);
 			return account;
 		}
@@ -223,14 +214,14 @@ namespace Game.Tests
 				var me = ReachMain(game);
 				// the race menu: the map's time-attack point
 				UI.MoveToAction("RACE");
-				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);
 				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackEvent);
 				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
-				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
+				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
 				var view = (TimeAttackPanel)UI.GetPanelView(MainUIController.PanelViewID.TimeAttack);
 				Func<string, string> text = path => view.transform.Find("Body/" + path).GetComponent<UnityEngine.UI.Text>().text;
-				Until(game, () => text("Buttons/StartRace/Label") != "");   // the page's loading is done
+				game.Until(() => text("Buttons/StartRace/Label") != "");   // the page's loading is done
 				Assert.Equal("--:--.---", text("Records/Best/Time"));
 				Assert.Equal("500", text("Buttons/StartRace/Cost"));
 				Assert.Equal("ta_s1", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "taEventId").Value);
@@ -240,7 +231,7 @@ namespace Game.Tests
 				PlayerLoop.RunFrames(60);
 				int coins = Convert.ToInt32(me.Info["coins"]);
 				view.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
-				Until(game, () => text("Buttons/StartRace/Cost") == "1");
+				game.Until(() => text("Buttons/StartRace/Cost") == "1");
 				Assert.Equal(coins - 500, Convert.ToInt32(me.Info["coins"]));
 				Assert.Equal(coins - 500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
 				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
@@ -248,7 +239,7 @@ namespace Game.Tests
 				// a run: the car is raceable, and the race starts on the time-attack stage
 				PlayerLoop.RunFrames(60);
 				view.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
-				Until(game, () => UI.UIFsm.ActiveStateName == "InGame");
+				game.Until(() => UI.UIFsm.ActiveStateName == "InGame");
 				Assert.Equal(RaceMode.TA, RaceManager.Instance.RaceMode);
 				Assert.Equal("ta_001", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
 			}
@@ -261,7 +252,7 @@ namespace Game.Tests
 			{
 				ReachMain(game);
 				UI.MoveToAction("RACE");
-				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.ActMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.ActMenu).IsPanelShown);
+				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.ActMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.ActMenu).IsPanelShown);
 				// the menu opens on the events (the event map point), listing the running one with its end date
 				Assert.True(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
 				Assert.Equal(2, ((MapPanelView)UI.GetPanelView(MainUIController.PanelViewID.MapMenu)).CurrentHighlightPoint);
@@ -273,7 +264,7 @@ namespace Game.Tests
 				game.Server.EventEnds["e1"] = DateTime.UtcNow.AddMinutes(-1);
 				string raceId = null;
 				RaceAPIHandler.StartActivityRace("e1", "e1s1", 0, new Dictionary<string, object>(), (ok, id) => raceId = ok ? id : "");
-				Until(game, () => PopupController.IsShowingPopup);
+				game.Until(() => PopupController.IsShowingPopup);
 				Assert.Null(raceId);
 				Assert.True(Await<object>(done => EventAPIHandler.LoadActivityEvents(ok => done(ok))) is true);
 				Assert.False(GameDataManager.StageDataManager.GetActivityUIData().ContainsKey("e1"));
@@ -288,20 +279,20 @@ namespace Game.Tests
 				var rival = game.Server.AddPlayer("Rival", "av_02", "pack_b");
 				var me = ReachMain(game);
 				UI.MoveToAction("RACE");
-				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);
 				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
-				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.Pvp) != null && UI.GetPanelView(MainUIController.PanelViewID.Pvp).IsPanelShown);
+				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.Pvp) != null && UI.GetPanelView(MainUIController.PanelViewID.Pvp).IsPanelShown);
 				var view = (PvpPanel)UI.GetPanelView(MainUIController.PanelViewID.Pvp);
 				Func<string, string> text = path => view.transform.Find("Body/" + path).GetComponent<UnityEngine.UI.Text>().text;
-				Until(game, () => view.ReadyButtonLable.text != "");
+				game.Until(() => view.ReadyButtonLable.text != "");
 				// no register yet: the rules instead of opponents, the player's record without a badge, a ticket to use
 				Assert.Equal("0/1", text("Data/Player/Points"));
 				Assert.True(view.transform.Find("Body/Rules").gameObject.activeSelf);
 				int tickets = Convert.ToInt32(((Dictionary<string, object>)me.Stamina["PVCTicket"])["qty"]);
 				PlayerLoop.RunFrames(60);
 				view.ButtonList[0].onClick.Invoke();
-				Until(game, () => view.transform.Find("Body/Opponents").gameObject.activeSelf);
+				game.Until(() => view.transform.Find("Body/Opponents").gameObject.activeSelf);
 				// the ticket is spent on the server; the rival's car and one of the stage's NPCs are the opponents, ready to race
 				Assert.Equal(tickets - 1, Convert.ToInt32(((Dictionary<string, object>)me.Stamina["PVCTicket"])["qty"]));
 				Assert.Equal("Rival", text("Opponents/Opponent0/Name"));

@@ -536,14 +536,6 @@ namespace Game.Tests
 
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
-		static void Until(GameRun game, Func<bool> condition)
-		{
-			if (GameRun.RunUntil(condition)) return;
-			string log;
-			lock (game.Log) log = string.Join("\n", game.Log.Where(l => l.Contains("Exception")).Select(l => string.Join("\n", l.Split('\n').Take(6))).Distinct());
-			Assert.Fail("Still in " + (UI != null && UI.UIFsm != null ? UI.UIFsm.ActiveStateName : "no UI") + "; logged:\n" + log);
-		}
-
 		[Fact]
 		public void TheTimeAttackPageRunsARaceToItsResultAndBack()
 		{
@@ -551,32 +543,32 @@ namespace Game.Tests
 			{
 				// Signed in on the main page, then the time-attack lobby: join, then start a run with the main car.
 				Assert.True(game.Boot());
-				Until(game, () => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+				game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
 				var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
 				GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 				GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
 				UI.TutorialDone = true;
 				UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
-				Until(game, () => UI.UIFsm.ActiveStateName == "Main");
+				game.Until(() => UI.UIFsm.ActiveStateName == "Main");
 				PlayerLoop.RunFrames(30);
 				UI.MoveToAction("RACE");
-				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);
 				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
-				Until(game, () => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
+				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.TimeAttack) != null && UI.GetPanelView(MainUIController.PanelViewID.TimeAttack).IsPanelShown);
 				var lobby = (TimeAttackPanel)UI.GetPanelView(MainUIController.PanelViewID.TimeAttack);
-				Until(game, () => lobby.transform.Find("Body/Buttons/StartRace/Label").GetComponent<Text>().text != "");
+				game.Until(() => lobby.transform.Find("Body/Buttons/StartRace/Label").GetComponent<Text>().text != "");
 				PlayerLoop.RunFrames(60);
 				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
-				Until(game, () => GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
+				game.Until(() => GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
 				PlayerLoop.RunFrames(60);
 				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();
 
 				// The race page loads the race and counts down; the player holds and lets go at the green light.
 				RaceStatusPanelView hud = null;
-				Until(game, () => UI.UIFsm.ActiveStateName == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);
+				game.Until(() => UI.UIFsm.ActiveStateName == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);
 				CarStatusController player = null;
-				Until(game, () => (player = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
+				game.Until(() => (player = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
 				PlayerLoop.RunFrames(300);
 				UnityEngine.Random.InitState(3);
 				hud.HandleOnPressHoldBtn();
@@ -599,8 +591,8 @@ namespace Game.Tests
 				Assert.False(RaceManager.Instance.Pause || player.Pause);
 
 				// The end: the mode's finish call takes the time on the server, the record is kept on the device, the result shows it.
-				Until(game, () => player.Goal);
-				Until(game, () => GameLocalSaveManager.GetRaceRecords("ta_s1").ContainsKey("bestRecord"));
+				game.Until(() => player.Goal);
+				game.Until(() => GameLocalSaveManager.GetRaceRecords("ta_s1").ContainsKey("bestRecord"));
 				var best = (Dictionary<string, object>)GameLocalSaveManager.GetRaceRecords("ta_s1")["bestRecord"];
 				int time = Convert.ToInt32(best["time"]);
 				Assert.True(time < 30000 && UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value);
@@ -611,7 +603,7 @@ namespace Game.Tests
 				var cameras = RaceManager.Instance.GetComponentInChildren<RaceCameraConroller>();
 				cameras.SetTarget(null);
 				hud.transform.Find("Result/Repeat").GetComponent<Button>().onClick.Invoke();
-				Until(game, () => !player.Goal && player.CarProgress == 0f && cameras.target == player.transform);
+				game.Until(() => !player.Goal && player.CarProgress == 0f && cameras.target == player.transform);
 				PlayerLoop.RunFrames(300);
 				hud.HandleOnPressHoldBtn();
 				PlayerLoop.RunSeconds(3.05f);
@@ -620,7 +612,7 @@ namespace Game.Tests
 				// Ok leaves the race for the race menu's stage page (LeaveRaceAction's way back from a mode other than PvP).
 				Assert.True(hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
 				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
-				Until(game, () => UI.UIFsm.ActiveStateName == "StageMenu");
+				game.Until(() => UI.UIFsm.ActiveStateName == "StageMenu");
 			}
 		}
 	}
