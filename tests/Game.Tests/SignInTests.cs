@@ -286,7 +286,7 @@ namespace Game.Tests
 			Assert.Contains("3000", Text(infoBar, "Full/Coin"));
 			Assert.True(CarRoomController.Instance.CustomModelCarUIInterface.gameObject.activeSelf);   // the player's car
 
-			while (PopupController.IsShowingPopup && Popup is MessagePopup) { Tap(Popup, "Buttons/Ok"); Settle(); }   // the home screen ad's message
+			GameRun.PutAwayHomeScreenMessages();   // the home screen ad's message
 			TapPanel(MainUIController.PanelViewID.Main, 4);   // the options
 			Until(() => State == "Option" && Shown(MainUIController.PanelViewID.Option) && !View(MainUIController.PanelViewID.Option).IsPlayingEnterPanelAnimation);
 			Settle();
@@ -311,8 +311,7 @@ namespace Game.Tests
 			TapPanel(MainUIController.PanelViewID.Title, 0);
 			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null
 				&& !View(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation);
-			Settle();
-			while (PopupController.IsShowingPopup && Popup is MessagePopup) { Tap(Popup, "Buttons/Ok"); Settle(); }
+			GameRun.PutAwayHomeScreenMessages();
 
 			TapPanel(MainUIController.PanelViewID.Main, 0);   // the news
 			Until(() => Shown(MainUIController.PanelViewID.News) && View(MainUIController.PanelViewID.Loader) == null);
