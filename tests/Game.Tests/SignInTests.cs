@@ -294,6 +294,7 @@ namespace Game.Tests
 			Settle();
 			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && !View(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation);
 
+			GameRun.PutAwayHomeScreenMessages();   // back on the main page, its messages come again
 			((MainPanelView)View(MainUIController.PanelViewID.Main)).onCarTapped();   // a tap on the car: the garage
 			Until(() => State == "CarSelect");
 		}
