@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -534,7 +535,189 @@ namespace Game.Tests
 		}
 	
 
+		[Fact]
+		public void ACarWhoseStabilityFailsLeavesTheTrackAtACornerAndLosesTheRace()
+		{
+			using (var game = new GameRun())
+			{
+				// Story stage a1s2 (tk_002: three laps of four corners and a wave, each draining stability, which nothing on the
+				// start parts wins back): the slow motor's car loses a little more at each, lap after lap.
+				Boot(game);
+				LoadRace(RaceMode.STORY, GameDataManager.StageDataManager.GetStoryStage("a1s2"), 0, Racer("m_001", true), Racer("m_001"));
+				var hud = (RaceStatusPanelView)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.RaceStatus);
+				CarStatusController[] cars = RaceManager.Instance.GetComponentsInChildren<CarStatusController>().OrderBy(c => c.name).ToArray();
+				CarStatusController player = cars[0];
+				Mini4WD physics = player.GetComponent<Mini4WD>();
+				// Its stability segments (safe, normal, danger, deadline) as the car's specs cut them: below the safe one a corner may throw it.
+				float safeEnd = player.carSpecs.stabSegments.Skip(1).Sum();
+				var corners = new List<float>();
+				player.OnCarStatusChanged += (car, status, value) => { if (status == CarStatus.Turn) corners.Add(physics.Stability); };
+				float failedAt = -1f;
+				int cornersBeforeFail = 0;
+				float speedAtFail = 0f;
+				player.OnCarFail += idx => { failedAt = Time.time; cornersBeforeFail = corners.Count; speedAtFail = physics.ResultSpeed; };
+				bool? won = null;
+				Dictionary<string, object> result = null;
+				RaceManager.Instance.onEndRace = (w, r) => { won = w; result = r; };
+
+				UnityEngine.Random.InitState(7);
+				bool counting = false;
+				RaceManager.Instance.SetupView(hud, () => { counting = true; RaceManager.Instance.ReadyToCountDown(); });
+				Assert.True(PlayerLoop.RunUntil(() => counting));
+				hud.HandleOnPressHoldBtn();
+				Assert.True(PlayerLoop.RunUntil(() => cars[1].IsTurnedOn));
+				float start = Time.time;
+				hud.HandleOnReleaseHoldBtn();
+				Assert.True(PlayerLoop.RunUntil(() => failedAt > 0f, 5000));
+
+				// No corner entered in the safe segment threw it; it flew off at one entered below it, in the second lap or later.
+				Assert.True(corners.Take(cornersBeforeFail - 1).Where(s => s > safeEnd).Count() > 0);
+				Assert.True(corners[cornersBeforeFail - 1] <= safeEnd, string.Join(" ", corners));
+				Assert.False(player.Goal);
+				Assert.True(player.Lap >= 2 && player.Failed);
+				// Off the track, its motor off: it flies on where it was heading, away from the lane, slowing down.
+				Vector3[] lane = player.GetComponent<MoveOnTrack>().PosPath;
+				float Off() { return lane.Min(p => Vector3.Distance(new Vector3(p.x, 0f, p.z), new Vector3(player.transform.position.x, 0f, player.transform.position.z))); }
+				float offAtFail = Off();
+				Assert.True(PlayerLoop.RunUntil(() => won != null, 500));
+				Assert.True(Off() > offAtFail + 0.5f, offAtFail + " " + Off() + " " + corners.Count+ " "+ cornersBeforeFail + " " + string.Join(" ", corners));
+				Assert.True(physics.ResultSpeed < speedAtFail);
+
+				// Lost: no stars, the last place, the time stopped when it left; the data string says failed, not at the goal.
+				Assert.False(won.Value);
+				Assert.Equal(0, result["stars"]);
+				Assert.Equal(2, result["pos"]);
+				int time = Convert.ToInt32(result["time"]);
+				Assert.InRange(time, (failedAt - start - 0.1f) * 1000f, (failedAt - start + 0.1f) * 1000f);
+				string data = string.Concat(((string)result["raceData"]).Select((c, i) => c >= 'A' ? new string(((string)result["raceData"])[i - 1], c - 'A' + 2) : c.ToString()));
+				Assert.StartsWith("110" + player.Score.ToString("000000") + "0" + time.ToString("000000") + "2", data);
+				Assert.StartsWith("10", player.GetDataString());
+			}
+		}
+
 		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		// Boots and signs a new player in from the title, as far as the main page.
+		static void SignInToMain(GameRun game)
+		{
+			Assert.True(game.Boot());
+			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+			var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			UI.TutorialDone = true;
+			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
+			PlayerLoop.RunFrames(30);
+		}
+
+		// A story race of a1s1 (the fast motor against the slow one) entered as a mode enters it: started on the server, set up
+		// (RaceManager.SetupData), the page machine's race variables set, and TEST_RACE from a page that starts races (the
+		// friends page). The race page loads it and counts down; the player holds and lets go at the green light.
+		static RaceStatusPanelView RunStoryRace(GameRun game, out CarStatusController player)
+		{
+			SignInToMain(game);
+			GameRun.PutAwayHomeScreenMessages();
+			string raceId = null;
+			RaceAPIHandler.StartStoryRace("a1s1", new Dictionary<string, object>(), (ok, id) => raceId = ok ? id : "");
+			game.Until(() => raceId != null);
+			FsmVariables variables = UI.UIFsm.FsmVariables;
+			variables.IntVariables.First(v => v.Name == "raceGroup").Value = (int)RaceMode.STORY;
+			variables.StringVariables.First(v => v.Name == "stageIDSelected").Value = "a1s1";
+			variables.StringVariables.First(v => v.Name == "actEventIDSelected").Value = "a1";
+			variables.IntVariables.First(v => v.Name == "stageIdxSelected").Value = 0;
+			variables.StringVariables.First(v => v.Name == "raceID").Value = raceId;
+			UI.MoveToAction("FRIEND");
+			game.Until(() => UI.UIFsm.ActiveStateName == "Friends");
+			PlayerLoop.RunFrames(30);
+			RaceManager.Instance.SetupData(RaceMode.STORY, new List<Dictionary<string, object>> { Racer("m_002", true), Racer("m_001") }, GameDataManager.StageDataManager.GetStoryStage("a1s1"), false, 0);
+			UI.MoveToAction("TEST_RACE");
+
+			RaceStatusPanelView hud = null;
+			game.Until(() => UI.UIFsm.ActiveStateName == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);
+			CarStatusController car = null;
+			game.Until(() => (car = RaceManager.Instance.GetComponentsInChildren<CarStatusController>().FirstOrDefault(c => c.name == "CAR00")) != null);
+			PlayerLoop.RunFrames(300);
+			UnityEngine.Random.InitState(3);
+			hud.HandleOnPressHoldBtn();
+			PlayerLoop.RunSeconds(3.05f);
+			hud.HandleOnReleaseHoldBtn();
+			Assert.True(car.IsTurnedOn);
+			player = car;
+			return hud;
+		}
+
+		[Fact]
+		public void LeavingAStoryRaceAsksFirstThenEndsItAndGoesBackToTheStages()
+		{
+			using (var game = new GameRun())
+			{
+				CarStatusController player;
+				RaceStatusPanelView hud = RunStoryRace(game, out player);
+				PlayerLoop.RunSeconds(1f);
+
+				// Leave (the pause button): the race holds and asks; yes ends it, unfinished, and the page goes back to the stages.
+				hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunFrames(10);
+				Assert.True(RaceManager.Instance.Pause && player.Pause);
+				var popup = PopupController.GetCurrentTopPupup();
+				Assert.IsType<ConfirmPopup>(popup);
+				Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("LEAVE_RACE"), popup.GetComponentsInChildren<Text>(true).Select(t => t.text));
+				popup.InternalButtonAry[0].Btn.onClick.Invoke();
+				game.Until(() => UI.UIFsm.ActiveStateName == "StageMenu");
+				Assert.False(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value);
+				Assert.False(player.Goal);
+				// the race is taken down: its cars and the race page's HUD; the server never heard of an end
+				Assert.Empty(RaceManager.Instance.GetComponentsInChildren<CarStatusController>());
+				Assert.Null(UI.GetPanelView(MainUIController.PanelViewID.RaceStatus));
+				Assert.DoesNotContain(game.Server.Log, l => l.Contains("/race/story/r"));
+			}
+		}
+
+		[Fact]
+		public void AStoryRaceWonShowsItsStarsTimeScoreExpAndRewardsInTheResult()
+		{
+			using (var game = new GameRun())
+			{
+				CarStatusController player;
+				RaceStatusPanelView hud = RunStoryRace(game, out player);
+				int level, exp, maxExp;
+				GameDataManager.PlayerDataManager.ExpToLevelData(GameDataManager.PlayerDataManager.TotalExp, out level, out exp, out maxExp);
+				// (the player's purse as the game holds it: the main page's daily bonus, taken on the server, comes in with the finish's answer)
+				int Coins() { return GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins); }
+				int coins = -1;
+				Dictionary<string, object> raced = null;
+				RaceManager.Instance.onEndRace += (won, result) => { raced = result; coins = Coins(); };
+				int score = -1;
+				RaceManager.Instance.onShowResult = () => score = player.Score;
+
+				// Won: the mode's finish call on the server gives the stage's 20 exp and 100 coins; the result counts up the time, the
+				// score, and the exp and coins the answer brought.
+				game.Until(() => raced != null);
+				Transform box = hud.transform.Find("Result/Story");
+				game.Until(() => box.gameObject.activeInHierarchy);
+				Assert.Contains(game.Server.Log, l => l.StartsWith("POST /race/story/r1 200"));
+				game.Until(() => hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				string Field(string path) { return box.Find(path).GetComponent<Text>().text; }
+				Assert.Equal(new[] { true, true, true }, Enumerable.Range(0, 3).Select(i => box.Find("Stars/Star" + i).gameObject.activeSelf));
+				int time = Convert.ToInt32(raced["time"]);
+				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), Field("Time/Value"));
+				Assert.Equal(score.ToString(), Field("Score/Value"));
+				Assert.Equal((Coins() - coins).ToString(), Field("Coins/Value"));
+				Assert.Equal("20", Field("Exp/Value"));
+				// the player's level and exp bar, now 20 further on; no items among the rewards
+				int newLevel, newExp;
+				GameDataManager.PlayerDataManager.ExpToLevelData(GameDataManager.PlayerDataManager.TotalExp, out newLevel, out newExp, out maxExp);
+				Assert.Equal("LV " + newLevel, Field("Level/Level"));
+				Assert.Equal(newExp + "/" + maxExp, Field("Level/Value"));
+				Assert.True(box.Find("NoReward").gameObject.activeSelf);
+				Assert.Equal(0, box.Find("Items").childCount - 1);
+
+				// Ok leaves for the stages.
+				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => UI.UIFsm.ActiveStateName == "StageMenu");
+			}
+		}
 
 		[Fact]
 		public void TheTimeAttackPageRunsARaceToItsResultAndBack()
@@ -542,15 +725,7 @@ namespace Game.Tests
 			using (var game = new GameRun())
 			{
 				// Signed in on the main page, then the time-attack lobby: join, then start a run with the main car.
-				Assert.True(game.Boot());
-				game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
-				var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
-				GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
-				GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
-				UI.TutorialDone = true;
-				UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
-				game.Until(() => UI.UIFsm.ActiveStateName == "Main");
-				PlayerLoop.RunFrames(30);
+				SignInToMain(game);
 				UI.MoveToAction("RACE");
 				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);

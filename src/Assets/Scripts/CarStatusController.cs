@@ -322,6 +322,7 @@ public class CarStatusController : MonoBehaviour
                 mini4WD.Landing();
                 break;
             case LaneEventType.OffTrack:
+                failed = true;
                 Destroy(trail.gameObject);
                 mini4WD.PowerOff();
                 if (OnCarFail != null)
