@@ -570,17 +570,18 @@ namespace Game.Tests
 				hud.HandleOnReleaseHoldBtn();
 				Assert.True(PlayerLoop.RunUntil(() => failedAt > 0f, 5000));
 
-				// No corner entered in the safe segment threw it; it flew off at one entered below it, in the second lap or later.
-				Assert.True(corners.Take(cornersBeforeFail - 1).Where(s => s > safeEnd).Count() > 0);
-				Assert.True(corners[cornersBeforeFail - 1] <= safeEnd, string.Join(" ", corners));
-				Assert.False(player.Goal);
-				Assert.True(player.Lap >= 2 && player.Failed);
+				// It passed the corners it entered in the safe segment (whose fail rate is nought), and flew off at one entered
+				// below it, in the second lap or later: failed, not at the goal.
+				Assert.Contains(corners.Take(cornersBeforeFail - 1), s => s > safeEnd);
+				Assert.True(corners[cornersBeforeFail - 1] <= safeEnd);
+				Assert.True(player.Lap >= 2);
+				Assert.True(player.Failed && !player.Goal);
 				// Off the track, its motor off: it flies on where it was heading, away from the lane, slowing down.
 				Vector3[] lane = player.GetComponent<MoveOnTrack>().PosPath;
 				float Off() { return lane.Min(p => Vector3.Distance(new Vector3(p.x, 0f, p.z), new Vector3(player.transform.position.x, 0f, player.transform.position.z))); }
 				float offAtFail = Off();
 				Assert.True(PlayerLoop.RunUntil(() => won != null, 500));
-				Assert.True(Off() > offAtFail + 0.5f, offAtFail + " " + Off() + " " + corners.Count+ " "+ cornersBeforeFail + " " + string.Join(" ", corners));
+				Assert.True(Off() > offAtFail + 0.5f);
 				Assert.True(physics.ResultSpeed < speedAtFail);
 
 				// Lost: no stars, the last place, the time stopped when it left; the data string says failed, not at the goal.
