@@ -101,6 +101,14 @@ namespace GameServer
 			return level;
 		}
 
+		// The best rank the player has won a stage with (0 for none), from its progress of the stage's act or event.
+		static int StageRank(Player player, string stageId)
+		{
+			foreach (Dictionary<string, object> records in player.Progress.Values)
+				if (records.TryGetValue(stageId, out var record)) return Convert.ToInt32(((Dictionary<string, object>)record)["rank"]);
+			return 0;
+		}
+
 		// The tickets as of now: each kind comes back one an interval up to its max, counted from its last update.
 		Dictionary<string, object> StaminaNow(Dictionary<string, object> state)
 		{
@@ -234,7 +242,8 @@ namespace GameServer
 		[Route("GET", "player/stamina")]
 		Response StaminaData(Request request) { return Response.Json(StaminaNow(CallerState(request))); }
 
-		// POST player/avatar {avatarId}: one the player has unlocked (AvatarData's "unlock": default, or a level reached).
+		// POST player/avatar {avatarId}: one the player has unlocked (AvatarData's "unlock_level" reached, or its
+		// "unlock_stage_id" won with rank 3; "NONE" for neither).
 		[Route("POST", "player/avatar")]
 		Response SetAvatar(Request request)
 		{
@@ -244,7 +253,8 @@ namespace GameServer
 			var avatars = (Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(path));
 			if (avatarId == null || !avatars.TryGetValue(avatarId, out var row)) return Response.Error("SRVERR_INVALID", "Unknown avatarId " + avatarId);
 			var avatar = (Dictionary<string, object>)row;
-			if ((string)avatar["unlock"] == "level" && LevelOfExp(Convert.ToInt32(info["exp"])) < Convert.ToInt32(avatar["level"]))
+			if (avatar["unlock_level"].ToString() != "NONE" && LevelOfExp(Convert.ToInt32(info["exp"])) < Convert.ToInt32(avatar["unlock_level"])
+				|| avatar["unlock_stage_id"].ToString() != "NONE" && StageRank(Caller(request), (string)avatar["unlock_stage_id"]) < 3)
 				return Response.Error("SRVERR_INVALID", "Avatar locked");
 			info["avatarId"] = avatarId;
 			return Response.Json(info);

@@ -325,5 +325,24 @@ namespace Game.Tests
 			Until(() => View(MainUIController.PanelViewID.News) == null);
 			Assert.Equal("Main", State);
 		}
+
+		[Fact]
+		public void TheInfoBarsAvatarOpensTheAvatarPageAndTheChosenAvatarIsSetOnTheServerAndShown()
+		{
+			var player = ReachMainPage();
+			GameRun.PutAwayHomeScreenMessages();
+			var infoBar = View(MainUIController.PanelViewID.PlayerInfo);
+			TapPanel(MainUIController.PanelViewID.PlayerInfo, (int)PlayerInfoBar.PlayerInfoBtn.AVATAR);
+			Until(() => State == "AvatarSelect" && Shown(MainUIController.PanelViewID.AvatarSelect));
+
+			var panel = View(MainUIController.PanelViewID.AvatarSelect);
+			panel.transform.Find("Characters").GetComponent<ListScrollerCollections.ListScroller>().AcceptFocusButton(2);   // av_03
+			PlayerLoop.RunSeconds(1f);
+			Tap(panel.InternalButtonAry[0].Btn);
+			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main));
+			Assert.Equal("av_03", player.Info["avatarId"]);
+			Assert.Equal("av_03", GameDataManager.PlayerDataManager.AvatarId);
+			Assert.Equal("av_03", infoBar.transform.Find("Full/Avatar").GetComponent<Image>().sprite.name);
+		}
 	}
 }
