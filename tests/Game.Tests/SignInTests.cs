@@ -344,5 +344,32 @@ namespace Game.Tests
 			Assert.Equal("av_03", GameDataManager.PlayerDataManager.AvatarId);
 			Assert.Equal("av_03", infoBar.transform.Find("Full/Avatar").GetComponent<Image>().sprite.name);
 		}
+
+		// A beta build's title leads its new game to the testing key page (the title action's tapStart names that event).
+		[Fact]
+		public void TheTestingKeyPageRefusesAKeyTheServerDoesNotKnow()
+		{
+			ReachTitle();
+			((TitlePanelAction)UI.UIFsm.Fsm.GetState("Title").Actions[0]).tapStart = new HutongGames.PlayMaker.FsmEvent("TESTING_KEY");
+			TapPanel(MainUIController.PanelViewID.Title, 0);
+			AgreeToTerms();
+			Choose(0);   // NEW_GAME
+			Until(() => State == "EnterTestingKey" && Shown(MainUIController.PanelViewID.EnterTestingKey));
+
+			var panel = View(MainUIController.PanelViewID.EnterTestingKey);
+			panel.transform.Find("Dialog/Key").GetComponent<InputField>().text = "guessed01";
+			Tap(panel, "Dialog/Ok");
+			Settle();
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("DISCLAIMER"), PopupText);
+			Tap(Popup, "Buttons/Yes");
+			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("BETA_KEY_ERROR"), PopupText);
+			Assert.Contains("POST /voucher/reserve 404", run.Server.Log);
+			Assert.Equal("", GameLocalSaveManager.LoadBetaKey());
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+			Assert.Equal("EnterTestingKey", State);   // no way past it without a key the server knows
+			Assert.False(GameLocalSaveManager.HasPlayerCredential());
+		}
 	}
 }
