@@ -228,17 +228,10 @@ namespace Game.Tests
 			Settle();
 		}
 
-		[Fact]
-		public void NewPlayerChoosesANameAnAvatarAndACarAndSignsUp()
+		// From the name page on to the confirm page.
+		void ChooseTheNameTheSecondAvatarAndTheFirstCar(string name)
 		{
-			StartNewGame();
-			EnterName("");
-			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EMPTY_NAME"), PopupText);
-			Tap(Popup, "Buttons/Ok");
-			Settle();
-			Assert.Equal("NewPlayerChooseName", State);
-
-			EnterName("Rin");
+			EnterName(name);
 			Until(() => State == "NewPlayerChooseAvatar" && Shown(MainUIController.PanelViewID.FirstAvatarSelect));
 			var avatars = (FirstAvatarSelectPanel)View(MainUIController.PanelViewID.FirstAvatarSelect);
 			var characters = avatars.transform.Find("Characters").GetComponent<ListScrollerCollections.ListScroller>();
@@ -249,6 +242,19 @@ namespace Game.Tests
 
 			Tap(View(MainUIController.PanelViewID.FirstCarSelect).InternalButtonAry[0].Btn);   // the first start pack
 			Until(() => State == "NewPlayerConfirm" && View(MainUIController.PanelViewID.PlayerConfirmation) != null);
+		}
+
+		[Fact]
+		public void NewPlayerChoosesANameAnAvatarAndACarAndSignsUp()
+		{
+			StartNewGame();
+			EnterName("");
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EMPTY_NAME"), PopupText);
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+			Assert.Equal("NewPlayerChooseName", State);
+
+			ChooseTheNameTheSecondAvatarAndTheFirstCar("Rin");
 			Assert.False(GameLocalSaveManager.HasPlayerCredential());
 
 			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[0].Btn);
@@ -370,6 +376,45 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal("EnterTestingKey", State);   // no way past it without a key the server knows
 			Assert.False(GameLocalSaveManager.HasPlayerCredential());
+		}
+
+		[Fact]
+		public void FacebookLoginOnTheTitleSignsInTheLinkedPlayerAndRefusesAnUnknownFacebookAccount()
+		{
+			ReachTitle();
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			player.FacebookId = "fb-1001";
+
+			Facebook.Unity.FB.SetTestUser("fb-2002", "Nobody");   // a Facebook account no player is linked to
+			TapPanel(MainUIController.PanelViewID.Title, 5);
+			AgreeToTerms();
+			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
+			Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("FB_ID_NOT_FOUND"), PopupText);
+			Assert.False(Facebook.Unity.FB.IsLoggedIn);
+			Tap(Popup, "Buttons/Ok");
+			Until(() => View(MainUIController.PanelViewID.Loader) == null);
+			Assert.Equal("Title", State);
+
+			Facebook.Unity.FB.SetTestUser("fb-1001", "Kai K");
+			TapPanel(MainUIController.PanelViewID.Title, 5);
+			Until(() => State == "PreMainLoading");
+			Assert.Equal("fb-1001", (string)GameLocalSaveManager.GetFacebookAccess()["UserId"]);
+			Assert.Equal(player.Id, run.Server.Sessions[ServerCommManager.GetSessionSecret()]);
+			Assert.Equal("Kai", GameDataManager.PlayerDataManager.PlayerName);
+		}
+
+		[Fact]
+		public void NewPlayerSignsUpWithFacebook()
+		{
+			StartNewGame();
+			ChooseTheNameTheSecondAvatarAndTheFirstCar("Rin");
+			Facebook.Unity.FB.SetTestUser("fb-3003", "Rin R");
+			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[1].Btn);   // confirm with Facebook
+			Until(() => State == "PreMainLoading");
+			var player = run.Server.Players.Values.Single(p => p.FacebookId == "fb-3003");
+			Assert.Equal("Rin", player.Info["name"]);
+			Assert.Equal(player.Id, run.Server.Sessions[ServerCommManager.GetSessionSecret()]);
+			Assert.True(GameLocalSaveManager.HasFacebookAccess());
 		}
 	}
 }
