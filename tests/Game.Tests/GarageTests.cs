@@ -575,6 +575,52 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheShellEditorsColourAndStickerPagesPaintTheBodyPlaceAStickerAndSavingStoresThem()
+		{
+			SignIn("pack_a", (srv, p) => srv.Players[p].RedeemedDays = 1);
+			LoadResources();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("SIGN_IN");
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			var body = MainCar()["body"];
+			EditMainCar();
+			OpenDetail(EditablePartTypeEnum.body, body).transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
+			var editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
+
+			// The shell editor's colour tab: the colour page, under the group's revert and save; a hue picked paints the car.
+			editor.transform.Find("Body/Tabs/Color").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "ShellColorEditor"));
+			editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
+			var group = Shown<ShellEditorGroupPanel>(MainUIController.PanelViewID.ShellEditorMiniGroup);
+			editor.transform.Find("Body/Picker/Hue").GetComponent<Slider>().value = 1f / 3f;
+			Assert.Equal((Color32)Color.green, (Color32)CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.color);
+
+			// Its sticker tab: the sticker page lists the body's stickers over the new colour; another one is placed on the car.
+			editor.transform.Find("Body/Tabs/Sticker").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "ShellStickerEditor"));
+			var stickers = Shown<ShellStickerEditorPanel>(MainUIController.PanelViewID.ShellStickerEditor);
+			var keys = ResourcesManager.GetStickerResList(Player.GetPartsData(body).resId).Keys.ToList();
+			var cells = stickers.GetComponentsInChildren<SelectableCell>();
+			Assert.Equal(keys.Select(k => k), cells.Select(c => c.ThumbnailImgs[1].sprite.name));
+			Assert.All(cells, c => Assert.Equal((Color32)Color.green, (Color32)c.ThumbnailImgs[0].color));
+			int other = keys.FindIndex(k => k != ((BodyData)Player.GetPartsData(body)).sticker);
+			cells[other].GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+			Assert.StartsWith(keys[other], CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.name);
+
+			// The group's save asks for the sticker's price; the server stores the sticker and the colour.
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			group.transform.Find("Controls/Save").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ((BodyData)Player.GetPartsData(body)).sticker == keys[other]));
+			Assert.Equal(coins - 1000, Player.GetCurrency(StoreDataManager.Currency.coins));
+			var serverBody = ((List<object>)state["parts"]).Cast<Dictionary<string, object>>().First(p => (string)p["itemId"] == body);
+			Assert.Equal((keys[other], Util.ColorToInt(Color.green)), ((string)serverBody["sticker"], Convert.ToInt32(serverBody["color"])));
+		}
+
+		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");

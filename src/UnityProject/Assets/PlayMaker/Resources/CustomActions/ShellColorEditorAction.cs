@@ -8,13 +8,13 @@ public class ShellColorEditorAction : ShellEditorMiniGroupAction
 {
 	protected void moveToShellColorEditorPage()
 	{
-		var panasShellColorEditorPanel = (ShellEditorPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.ShellEditor);
+		var panasShellColorEditorPanel = (ShellEditPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.ShellEditor);
 		
 		panasShellColorEditorPanel.OnClickPanelButton = (_btnIdx) => changeGroupAction(_btnIdx, ChangePanelSubmission.ChangeActionFlag.Default);
 		panasShellColorEditorPanel.OnClickBackButton = pageBacked;
 		panasShellColorEditorPanel.OnColorPicked = handleOnColorPicked;
 
-		panasShellColorEditorPanel.SetStartingState(CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.color);
+		panasShellColorEditorPanel.SetStartingColor(CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.color);
 	}
 
 	protected override void firstPageEntering()

@@ -59,6 +59,7 @@ public class ShellEditAction : CarEditGroupAction
 		shellEditorPanel.OnSave = atSave;
 		shellEditorPanel.OnChangeMode = handleOnChangeMode;
 		shellEditorPanel.OnClickBackButton = pageBacked;
+		shellEditorPanel.OnClickPanelButton = (_btnIdx) => changeGroupAction(_btnIdx, ChangePanelSubmission.ChangeActionFlag.Default);
 		shellEditorPanel.OnColorPicked = handleOnColorPicked;
 		shellEditorPanel.OnStickerPicked = handleOnStickerPicked;
 
