@@ -621,6 +621,73 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APartOnAnotherCarIsNotFittedAndLeavingTheMainCarWithoutACorePartAsksToRevertIt()
+		{
+			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
+			LoadResources();
+			CarRoomController.Instance.CreateModelCarRoom();
+			StartUI();
+			var ui = MainUIController.Instance;
+			var car = Player.MainCarId;
+			var parts = CarRoomController.CreateNewCarRandomData(true);
+			parts["name"] = "Second";
+			bool? created = null;
+			CustomizationAPIHandler.CreateCar(parts, ok => created = ok);
+			Assert.True(Wait(() => created == true));
+			var motor = MainCar()["motor"];
+			string PopupText() => string.Join("|", PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
+			PartSelectPanel Type(EditablePartTypeEnum type)
+			{
+				Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+				var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+				PlayerLoop.RunSeconds(1f);
+				types.ForceTypeSelect((int)type);
+				Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+				return Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			}
+			void Equip(PartSelectPanel panel, string itemId)
+			{
+				Assert.True(Wait(() => panel.GetPartCell(itemId) != null));
+				panel.GetPartCell(itemId).GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunFrames(5);
+				panel.transform.Find("Body/Buttons/Equip").GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunFrames(5);
+			}
+			var loc = new Func<string, string>(Twitchy.Localization.TwitchyDynamicLocalizer.Get);
+			void Back(string to) { PlayerLoop.RunSeconds(1f); ui.HandleOnClickBackButton(); Assert.True(Wait(() => ui.UIFsm.ActiveStateName == to)); }
+
+			// The other car's body: equipping it says it is used, and it is not fitted.
+			EditMainCar();
+			var bodies = Type(EditablePartTypeEnum.body);
+			Equip(bodies, ItemOf("sh_002"));
+			Assert.True(Wait(() => PopupController.IsShowingPopup));
+			Assert.Contains(loc("PART_WAS_USED"), PopupText());
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			PlayerLoop.RunFrames(10);
+			Assert.Equal(loc("EQUIP"), bodies.transform.Find("Body/Buttons/Equip").GetComponentInChildren<Text>().text);
+
+			// The motor taken off (its equip again): leaving the main car's pages asks to revert it, naming the motor.
+			Back("TypeSelect");
+			Equip(Type(EditablePartTypeEnum.motor), motor);
+			Back("TypeSelect");
+			Back("CarSelect");
+			PlayerLoop.RunSeconds(1f);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			Assert.Contains(string.Format(loc("MAINCAR_MISSING_PARTS"), loc(loc("motor"))), PopupText());
+			// Reverting keeps the car as it was, on the server too, and goes on to the main page.
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			Assert.Equal(motor, MainCar()["motor"]);
+			Assert.Equal(car, Player.GetPartCarId(motor));
+			Assert.NotEqual(car, Player.GetPartCarId(ItemOf("sh_002")));
+			var serverCar = ((List<object>)state["cars"]).Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == car);
+			Assert.Equal(motor, ((Dictionary<string, object>)serverCar["motor"])["itemId"]);
+			Assert.DoesNotContain(game.Server.Log, l => l.StartsWith("PUT /player/cars/" + car));
+		}
+
+		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
