@@ -688,6 +688,50 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheEmblemIsBuiltFromTheChosenLayersInTheirChosenColours()
+		{
+			Assert.True(game.Boot());
+			Assert.True(Wait(() => MainUIController.Instance != null && MainUIController.Instance.UIFsm != null && MainUIController.Instance.UIFsm.ActiveStateName == "Title"));
+			Assert.True(Wait(() => EmblemManager.GetSprite("Z") != null));
+			// The shipped layer art is blank; two layers get pixels: a pattern opaque on its left half, a core opaque all over.
+			Sprite Art(string name, int w, int h, Func<int, bool> opaque)
+			{
+				var tex = new Texture2D(w, h) { name = name };
+				tex.SetPixels(Enumerable.Range(0, w * h).Select(i => opaque(i % w) ? Color.white : Color.clear).ToArray());
+				return Sprite.Create(tex, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f));
+			}
+			EmblemManager.EmblemResourceDict["EP002"] = Art("EP002", 140, 128, x => x < 70);
+			EmblemManager.EmblemResourceDict["EC003"] = Art("EC003", 72, 64, x => true);
+
+			// The emblem popup, as the team's edit opens it: its pattern and core tabs, a layer and a colour picked on each.
+			Sprite built = null;
+			var popup = (EmblemEditPopup)PopupController.AddPopup(new Dictionary<string, object> { { "TYPE", "EmblemEdit" }, { "EMBLEM", EmblemManager.TempEmblemSetting } }, PopupController.PopupActionEnum.Overlap);
+			popup.onConfirmEdit = data => EmblemManager.LoadEmblemSprite(string.Empty, data, sp => built = sp, true);
+			PlayerLoop.RunFrames(30);
+			void Pick(string tab, int layer, float hue)
+			{
+				popup.transform.Find("Tabs/" + tab).GetComponent<Toggle>().isOn = true;
+				PlayerLoop.RunFrames(5);
+				popup.GetComponentsInChildren<OptionCell>()[layer].CellButton.onClick.Invoke();
+				foreach (var (slider, value) in new[] { ("Hue", hue), ("Saturation", 1f), ("Brightness", 1f) })
+					popup.transform.Find("Picker/" + slider).GetComponent<Slider>().value = value;
+			}
+			Pick("Pattern", 1, 1f / 3f);
+			Pick("Core", 2, 0f);
+			popup.ConfirmEdit();   // its confirm button's call
+			Assert.True(Wait(() => built != null));
+
+			// The emblem is drawn in the mask's round: the pattern green where it is opaque, the core red over it, the mask white elsewhere.
+			var emblem = built.texture;
+			Assert.Equal((256, 256), (emblem.width, emblem.height));
+			Assert.Equal(Color.clear, emblem.GetPixel(5, 5));
+			Assert.Equal(Color.white, emblem.GetPixel(128, 40));
+			Assert.Equal(Color.green, emblem.GetPixel(70, 100));
+			Assert.Equal(Color.white, emblem.GetPixel(180, 100));
+			Assert.Equal(Color.red, emblem.GetPixel(120, 120));
+		}
+
+		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
