@@ -55,9 +55,13 @@ namespace GameServer
 			return rows;
 		}
 
+		// A badge with its season-end reward: the top places gems by place, the ranges coins by their best place, none for no points.
 		static Dictionary<string, object> Badge(string name, string type, int lo, int hi)
 		{
-			return new Dictionary<string, object> { { "name", name }, { "type", type }, { "lo", lo }, { "hi", hi } };
+			var reward = new List<object>();
+			if (type == "rank") reward.Add(new Dictionary<string, object> { { "type", "gems" }, { "qty", 110 - 10 * lo } });
+			else if (type == "rankrange") reward.Add(new Dictionary<string, object> { { "type", "coins" }, { "qty", Math.Max(100, 50000 / lo) } });
+			return new Dictionary<string, object> { { "name", name }, { "type", type }, { "lo", lo }, { "hi", hi }, { "rankReward", reward } };
 		}
 
 		// The events list's entries of the ranked events of a type ("pvp", "ta"; null for all).

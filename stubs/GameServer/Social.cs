@@ -250,11 +250,17 @@ namespace GameServer
 		List<Dictionary<string, object>> Leaderboard()
 		{
 			int rank = 0;
-			return Accounts.Values.Where(p => Pvp(p).Total > 0).OrderByDescending(p => Pvp(p).RankingPts).ThenBy(p => Pvp(p).Total).ThenBy(p => p.Id)
+			var ranked = Accounts.Values.Where(p => Pvp(p).Total > 0).ToList();
+			return ranked.OrderByDescending(p => Pvp(p).RankingPts).ThenBy(p => Pvp(p).Total).ThenBy(p => p.Id)
 				.Select(p => {
 					var row = PublicProfile(p);
 					row["playerId"] = p.Id;
 					row["rank"] = ++rank;
+					// as a ranking row: the ranked players' count, the wins and losses, and the profile as its info
+					row["total"] = ranked.Count;
+					row["wins"] = pvpWins.TryGetValue(p.Id, out var wins) ? wins.Wins : 0;
+					row["losses"] = wins != null ? wins.Losses : 0;
+					row["info"] = PublicProfile(p);
 					return row;
 				}).ToList();
 		}
