@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Issue #9 job 4 from the ready step: the PvP page's track info, confirm and loading, the race against another
+	// player's car, its result, the way back, and the leaderboards and badge rewards.
+	public class PvpTests : EngineTest
+	{
+		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		static T Panel<T>(MainUIController.PanelViewID id) where T : UIPanelView { return UI.GetPanelView(id) as T; }
+
+		static string Text(Component root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
+
+		// Signed in on the main page, then the race menu's PvP point: the PvP page with its record loaded.
+		static PvpPanel ReachPvp(GameRun game, GameServer.Player account)
+		{
+			Assert.True(game.Boot());
+			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			UI.TutorialDone = true;
+			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
+			GameRun.PutAwayHomeScreenMessages();
+			UI.MoveToAction("RACE");
+			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+			PlayerLoop.RunFrames(60);
+			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
+			PvpPanel view = null;
+			game.Until(() => (view = Panel<PvpPanel>(MainUIController.PanelViewID.Pvp)) != null && view.IsPanelShown && view.ReadyButtonLable.text != "");
+			PlayerLoop.RunFrames(60);
+			return view;
+		}
+
+		static int Tickets(GameServer.Player p) { return Convert.ToInt32(((Dictionary<string, object>)p.Stamina["PVCTicket"])["qty"]); }
+
+		[Fact]
+		public void ATicketsRaceRunsFromTheTrackInfoAgainstAnotherPlayersCarToItsPointsAndBack()
+		{
+			using (var game = new GameRun())
+			{
+				var rival = game.Server.AddPlayer("Rival", "av_02", "pack_b");
+				var me = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				var pvp = ReachPvp(game, me);
+				pvp.ButtonList[0].onClick.Invoke();
+				game.Until(() => pvp.transform.Find("Body/Opponents").gameObject.activeSelf);
+				PlayerLoop.RunFrames(60);
+
+				// ready: the track of the PvP stage, its requirement, and the race button
+				pvp.ButtonList[0].onClick.Invoke();
+				PvpTrackInfoPanel track = null;
+				game.Until(() => UI.UIFsm.ActiveStateName == "PvpTrackInfo" && (track = Panel<PvpTrackInfoPanel>(MainUIController.PanelViewID.PvpTrackInfo)) != null && track.IsPanelShown);
+				var trackData = GameDataManager.StageDataManager.GetTrack("tk_002");
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get((string)trackData["name"]), Text(track, "Body/Track/Name"));
+				Assert.Equal(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("win_opp_req_first"), 1), Text(track, "Body/Track/Requirement"));
+
+				// the race starts on the server (a race of the ticket), is confirmed and loads, against the rival's car and an NPC
+				int tickets = Tickets(me);
+				PlayerLoop.RunFrames(60);
+				track.ButtonList[0].onClick.Invoke();
+				RaceStatusPanelView hud = null;
+				game.Until(() => UI.UIFsm.ActiveStateName == "InGame" && (hud = Panel<RaceStatusPanelView>(MainUIController.PanelViewID.RaceStatus)) != null);
+				Assert.Contains("POST /race/ranked/pvp_s1/race 200", game.Server.Log);
+				Assert.Equal(tickets, Tickets(me));
+				Assert.Equal(RaceMode.PVP, RaceManager.Instance.RaceMode);
+				CarStatusController[] cars = null;
+				game.Until(() => (cars = RaceManager.Instance.GetComponentsInChildren<CarStatusController>()).Length == 3);
+				// the lane list before the count down names the racers
+				var lanes = hud.transform.Find("LaneInfo/Cells");
+				game.Until(() => lanes.childCount == 3);
+				Assert.Contains("Rival", lanes.GetComponentsInChildren<RacerInfoCell>(true).Select(c => c.PlayerName));
+
+				// the race: hold, and let go at the green light
+				PlayerLoop.RunFrames(300);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+				var result = hud.transform.Find("Result/Pvp");
+				game.Until(() => result.gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+
+				// the finish on the server gives or takes the points the result shows
+				var record = game.Server.PvpRecords[me.Id];
+				Assert.Equal(1, record.Total);
+				bool won = UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value;
+				Assert.Equal(won ? 20 : 0, record.RankingPts);
+				Assert.Equal(record.RankingPts.ToString(), Text(result, "Point/Value"));
+
+				// ok leaves the race for the PvP page, with the register's next race
+				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => UI.UIFsm.ActiveStateName == "Pvp" && (pvp = Panel<PvpPanel>(MainUIController.PanelViewID.Pvp)) != null && pvp.IsPanelShown
+					&& pvp.transform.Find("Body/Opponents").gameObject.activeSelf);
+				Assert.Equal(won ? Twitchy.Localization.TwitchyDynamicLocalizer.Get("p1") : "0/1", Text(pvp, "Body/Data/Player/Points"));
+			}
+		}
+	}
+}
