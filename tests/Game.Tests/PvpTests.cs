@@ -98,5 +98,64 @@ namespace Game.Tests
 				Assert.Equal(won ? Twitchy.Localization.TwitchyDynamicLocalizer.Get("p1") : "0/1", Text(pvp, "Body/Data/Player/Points"));
 			}
 		}
+
+		[Fact]
+		public void WithNoTicketLeftTheRegisterIsRefusedWithTheCodesMessage()
+		{
+			using (var game = new GameRun())
+			{
+				game.Server.AddPlayer("Rival", "av_02", "pack_b");
+				var me = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				var ticket = (Dictionary<string, object>)me.Stamina["PVCTicket"];
+				ticket["qty"] = 0;
+				ticket["lastUpdate"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff");
+				var pvp = ReachPvp(game, me);
+				pvp.ButtonList[0].onClick.Invoke();
+				game.Until(() => PopupController.IsShowingPopup);
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("PVCTICKET_NOT_ENOUGH"), PopupController.GetCurrentTopPupup().transform.Find("Text").GetComponent<Text>().text);
+				PlayerLoop.RunFrames(30);
+				Assert.DoesNotContain(game.Server.Log, l => l.Contains("/register") && l.StartsWith("POST"));
+				Assert.False(pvp.transform.Find("Body/Opponents").gameObject.activeSelf);
+				Assert.Equal(0, Tickets(me));
+			}
+		}
+
+		[Fact]
+		public void TheRewardPageRanksThePlayersAndListsTheBadgesRewards()
+		{
+			using (var game = new GameRun())
+			{
+				// the rival has raced (40 points in 3 races); the player has not
+				var rival = game.Server.AddPlayer("Rival", "av_02", "pack_b");
+				game.Server.PvpRecords[rival.Id] = new GameServer.PvpRecord { RankingPts = 40, Total = 3 };
+				var me = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				var pvp = ReachPvp(game, me);
+
+				// the leaderboard: the rival first, with the first place's badge; the player's own row unranked
+				pvp.ButtonList[1].onClick.Invoke();
+				PvpRewardPopPanel board = null;
+				game.Until(() => (board = Panel<PvpRewardPopPanel>(MainUIController.PanelViewID.PvpReward)) != null && board.transform.Find("Body/Contents/Top/List/Content").childCount > 0
+					&& board.transform.Find("Body/Contents/Top/Player").gameObject.activeSelf);
+				var rows = board.transform.Find("Body/Contents/Top/List/Content").GetComponentsInChildren<PlayerRecordCell>();
+				Assert.Equal(new[] { "Rival" }, rows.Select(r => r.PlayerName));
+				Assert.Equal(new[] { "40" }, rows.Select(r => r.Score));
+				Assert.Equal(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RANK_NO"), 1), rows[0].Text);
+				var mine = board.transform.Find("Body/Contents/Top/Player").GetComponent<PlayerRecordCell>();
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("NO_RANK"), mine.Text);
+				Assert.Equal("0", mine.Score);
+
+				// the personal rewards: none yet for the player; each badge with its reward, the first place's 100 gems
+				PlayerLoop.RunFrames(60);
+				board.ButtonList[0].onClick.Invoke();
+				game.Until(() => PopupController.GetTopPupup(PopupPanel.PopupTypeEnum.PvpReward) != null);
+				var popup = PopupController.GetTopPupup(PopupPanel.PopupTypeEnum.PvpReward);
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("NONE_PVP_REWARD"), popup.transform.Find("Player/Title").GetComponent<Text>().text);
+				var ranks = popup.transform.Find("Ranks/Content").GetComponentsInChildren<RankRewardCell>();
+				Assert.Equal(GameDataManager.PvpDataManager.GetPvpRankData().Count, ranks.Length);
+				var first = ranks[(int)PvpDataManager.PVP_Badge.p1];
+				Assert.Equal(GameDataManager.PvpDataManager.GetPVPBadgeName(PvpDataManager.PVP_Badge.p1), first.Requirement);
+				Assert.Equal("100", first.GetComponentInChildren<PartItemCell>().Text);
+			}
+		}
 	}
 }
