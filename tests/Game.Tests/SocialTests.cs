@@ -593,6 +593,47 @@ namespace Game.Tests
 			}
 		}
 
+		// A member's cell in the team info opens their player info; the leader promotes and then kicks them there, after asking.
+		[Fact]
+		public void TheLeaderPromotesAndKicksAMemberFromTheirPlayerInfo()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
+				RunTeamPage(() => ContentText("Chat/Online").EndsWith("/2"));
+				Button(Content, "Chat/Info").onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				info.GetComponentsInChildren<MemberInfoCell>().Single(m => m.PlayerName == "Bob").CellButton.onClick.Invoke();
+				PlayerInfoPopup player = null;
+				RunTeamPage(() => (player = Top<PlayerInfoPopup>(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				Func<PlayerInfoPopup.ButtonIdx, bool> shown = b => player.ButtonList[(int)b].gameObject.activeSelf;
+				Assert.Equal("Bob", player.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+				Assert.Equal("Speed Kings", player.transform.Find("Team").GetComponent<UnityEngine.UI.Text>().text);
+				Assert.True(shown(PlayerInfoPopup.ButtonIdx.PROMOTE) && shown(PlayerInfoPopup.ButtonIdx.KICK_OUT) && !shown(PlayerInfoPopup.ButtonIdx.DEMOTE));
+
+				player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.PROMOTE].onClick.Invoke();
+				Assert.Contains(string.Format(TwitchyDynamicLocalizer.Get("PROMOTE_TO_SUB_LEADER"), "Bob"), TopPopupText());
+				Answer("Yes");
+				RunTeamPage(() => shown(PlayerInfoPopup.ButtonIdx.DEMOTE));
+				Assert.Equal(TwitchyDynamicLocalizer.Get("SUB_LEADER"), player.transform.Find("Position").GetComponent<UnityEngine.UI.Text>().text);
+				var promoted = bobs.ReceiveUntil(RPCMsg.MsgOneofCase.PlayerStatusChanged).PlayerStatusChanged;
+				Assert.Equal(bob.FriendCode + ":" + (int)TeamManager.MemberStatus.SUB_LEADER, promoted.PlayerId + ":" + promoted.Position);
+
+				player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.KICK_OUT].onClick.Invoke();
+				Assert.Contains(string.Format(TwitchyDynamicLocalizer.Get("KICK_OUT_MEMBER"), "Bob"), TopPopupText());
+				Answer("Yes");
+				RunTeamPage(() => !shown(PlayerInfoPopup.ButtonIdx.KICK_OUT) && ContentText("Chat/Online").EndsWith("/1"));
+				Assert.Equal(bob.FriendCode, bobs.ReceiveUntil(RPCMsg.MsgOneofCase.PlayerKicked).PlayerKicked.PlayerId);
+				Assert.Equal(new[] { "Me" }, ((List<object>)Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(GameDataManager.PlayerDataManager.TeamId, (ok, data) => done(data), true))["members"])
+					.Select(m => (string)((Dictionary<string, object>)m)["name"]));
+			}
+		}
+
 		[Fact]
 		public void TheLeaderDisbandsTheTeamOnceItsIdIsTyped()
 		{
