@@ -357,6 +357,13 @@ namespace Game.Tests
 		// opens the team page.
 		void BootToTeamPage()
 		{
+			BootToMain();
+			StartTeams();
+			OpenTeamPage();
+		}
+
+		void BootToMain()
+		{
 			Assert.True(game.Boot());
 			UI.TutorialDone = true;
 			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
@@ -373,8 +380,6 @@ namespace Game.Tests
 				&& !UI.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunFrames(30);
 			GameRun.PutAwayHomeScreenMessages();
-			StartTeams();
-			OpenTeamPage();
 		}
 
 		static UnityEngine.UI.Button Button(Component on, string path) { return on.transform.Find(path).GetComponent<UnityEngine.UI.Button>(); }
@@ -657,6 +662,32 @@ namespace Game.Tests
 			Assert.Null(Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo));
 			var table = Await<Dictionary<string, object>>(done => ServerCommManager.GetTeamRankingTable((ok, data) => done(data)));
 			Assert.Empty((List<object>)table["data"]);
+		}
+
+		// The menu's social button opens the society page, whose buttons lead to the friends, the team and the ranks.
+		[Fact]
+		public void TheSocietyPageLeadsToTheFriendsTheTeamAndTheRanks()
+		{
+			BootToMain();
+			var pages = new[] { "Friends", "Guild", "Ranks" };   // the page's buttons, in order
+			foreach (int i in new[] { 0, 2, 1 })   // the team page last: it is left once its content has loaded
+			{
+				UIPanelView society = null;
+				for (int tries = 0; society == null && tries < 5; tries++)
+				{
+					GameRun.PutAwayHomeScreenMessages();
+					UI.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.SOCIAL].onClick.Invoke();
+					GameRun.RunUntil(() => (society = UI.GetPanelView(MainUIController.PanelViewID.Society)) != null && !UI.AnyViewPlayingAnimation() || PopupController.IsShowingPopup);
+				}
+				Assert.Equal("Society", UI.UIFsm.ActiveStateName);
+				society.ButtonList[i].onClick.Invoke();
+				game.Until(() => UI.UIFsm.ActiveStateName == pages[i] && UI.GetPanelView(MainUIController.PanelViewID.Society) == null);
+				if (pages[i] == "Guild") return;
+				PlayerLoop.RunFrames(30);
+				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
+				UI.ReturnToMainPage();
+				game.Until(() => UI.UIFsm.ActiveStateName == "Main" && !UI.AnyViewPlayingAnimation());
+			}
 		}
 
 		[Fact]

@@ -841,6 +841,7 @@ public class MainUIController : MonoBehaviour {
 		TimeAttack,
 		MaterialDetail,
 		DownloadablePanel,
+		Society,
 	}
 
 	public enum PanelViewID {
