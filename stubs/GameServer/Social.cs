@@ -312,13 +312,11 @@ namespace GameServer
 			return Response.Json(team);
 		}
 
-		// GET team/{teamId}/ranking: the team's row of the ranking table.
+		// GET team/{teamId}/ranking: the team's row of the ranking table, as a list (empty for a team not ranked).
 		[Route("GET", "team/{teamId}/ranking")]
 		Response TeamRanking(Request request)
 		{
-			var row = Teams == null ? null : Teams.RankingView(request.Params["teamId"]).FirstOrDefault();
-			if (row == null) return Response.Error("SRVERR_NOTFOUND", "No team " + request.Params["teamId"], 404);
-			return Response.Json(row);
+			return Response.Json(Teams == null ? new List<object>() : Teams.RankingView(request.Params["teamId"]).Cast<object>().ToList());
 		}
 
 		// GET team/rankings: every team by its members' ranking points.

@@ -24,20 +24,24 @@ namespace RpcServer
 			}
 		}
 
-		// The team rankings, best first; with a team id, only that team's row (null if there is no such team).
+		// The team rankings, best first, out of how many teams are ranked; with a team id, only that team's row (none if there is no such team).
 		public List<Dictionary<string, object>> RankingView(string teamId = null)
 		{
 			lock (gate)
-				return Rankings().Where(r => teamId == null || r.TeamId == teamId.TrimStart('#')).Select(r => new Dictionary<string, object> {
+			{
+				var rankings = Rankings();
+				return rankings.Where(r => teamId == null || r.TeamId == teamId.TrimStart('#')).Select(r => new Dictionary<string, object> {
 					{ "eventId", r.EventId }, { "teamId", r.TeamId }, { "name", r.Name }, { "emblem", EmblemObject(r.Emblem) }, { "motd", r.Motd },
-					{ "rank", r.Rank }, { "rankingPts", r.RankingPts }, { "members", r.Members.Select(m => (object)MemberView(m)).ToList() } }).ToList();
+					{ "rank", r.Rank }, { "total", rankings.Count }, { "rankingPts", r.RankingPts }, { "limit", TeamLimit },
+					{ "members", r.Members.Select(m => (object)MemberView(m)).ToList() } }).ToList();
+			}
 		}
 
 		static Dictionary<string, object> MemberView(TeamMember m)
 		{
 			return new Dictionary<string, object> {
 				{ "playerId", m.PlayerId }, { "name", m.Name }, { "avatarId", m.AvatarId }, { "fbId", m.FbId }, { "rank", m.Rank },
-				{ "total", m.Total }, { "rankingPts", m.RankingPts }, { "status", m.Status.ToString() } };
+				{ "total", m.Total }, { "rankingPts", m.RankingPts }, { "status", m.Status.ToString() }, { "access", (int)m.Status } };
 		}
 
 		static Dictionary<string, object> EmblemObject(string emblem)
