@@ -126,6 +126,7 @@ namespace GameServer
 		// Everything the game reads at sign-in (PlayerDataManager.SetStartingData).
 		Dictionary<string, object> StartingData(Player player)
 		{
+			KeepTeamId(player);
 			StaminaNow(player.State);
 			return player.State;
 		}

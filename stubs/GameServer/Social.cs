@@ -94,6 +94,7 @@ namespace GameServer
 		// A player as others see them.
 		Dictionary<string, object> PublicProfile(Account p)
 		{
+			KeepTeamId(p);
 			int exp = Convert.ToInt32(InfoOf(p)["exp"]);
 			var pvp = Pvp(p);
 			var profile = new Dictionary<string, object> {
@@ -307,6 +308,14 @@ namespace GameServer
 					Rank = Leaderboard().Where(r => (string)r["playerId"] == p.Id).Select(r => (int)r["rank"]).FirstOrDefault(),
 					Car = MiniJSON.Json.Serialize(MainCar(p)) };
 			}
+		}
+
+		// The player's record names the team they are a member of, as the team server has it.
+		void KeepTeamId(Account p)
+		{
+			string teamId = Teams == null ? null : Teams.TeamIdOf(p.FriendCode);
+			if (teamId != null) InfoOf(p)["teamId"] = teamId;
+			else InfoOf(p).Remove("teamId");
 		}
 
 		// GET team/{teamId}: the team's record with its members.

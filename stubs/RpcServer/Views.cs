@@ -24,6 +24,16 @@ namespace RpcServer
 			}
 		}
 
+		// The id of the team a player (by friend code) is a member of, or null.
+		public string TeamIdOf(string playerId)
+		{
+			lock (gate)
+			{
+				var t = TeamOf(playerId);
+				return t == null ? null : t.Id;
+			}
+		}
+
 		// The team rankings, best first, out of how many teams are ranked; with a team id, only that team's row (none if there is no such team).
 		public List<Dictionary<string, object>> RankingView(string teamId = null)
 		{

@@ -362,7 +362,7 @@ namespace Game.Tests
 			OpenTeamPage();
 		}
 
-		void BootToMain()
+		void BootToMain(Action beforeSignIn = null)
 		{
 			Assert.True(game.Boot());
 			UI.TutorialDone = true;
@@ -374,6 +374,7 @@ namespace Game.Tests
 			bob = Other("Bob", "bob-secret");
 			GameLocalSaveManager.SetPlayerCredential(me.Id, me.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			if (beforeSignIn != null) beforeSignIn();
 			Assert.True(GameRun.RunUntil(() => UI.GetPanelView(MainUIController.PanelViewID.Title) != null && UI.GetPanelView(MainUIController.PanelViewID.Title).IsPanelShown));
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
 			Assert.True(GameRun.RunUntil(() => UI.UIFsm.ActiveStateName == "Main" && UI.GetPanelView(MainUIController.PanelViewID.Main) != null && UI.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown
@@ -688,6 +689,53 @@ namespace Game.Tests
 				UI.ReturnToMainPage();
 				game.Until(() => UI.UIFsm.ActiveStateName == "Main" && !UI.AnyViewPlayingAnimation());
 			}
+		}
+
+		const string Emblem = "{\"version\":1,\"frame\":\"EF001\",\"frame_color\":0,\"pattren\":\"EP001\",\"pattren_color\":0,\"core\":\"EC001\",\"core_color\":0,\"logogram\":\"A\"}";
+
+		// Me and Bob lead their own teams (Me's on its own device session), and Me opens the PvP page's rewards.
+		PvpRewardPopPanel OpenRewardsWithTeams()
+		{
+			BootToMain(() => {
+				game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Total = 4 };
+				game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Total = 9 };
+				lock (game.Server.Sessions) game.Server.Sessions["me-secret"] = me.Id;
+				StartTeams();
+				foreach (var leader in new[] { "me-secret", "bob-secret" })
+					using (var peer = new RpcPeer(teams.Port, leader))
+					{
+						peer.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = leader == "me-secret" ? "Speed Kings" : "Blue Racers", Emblem = Emblem, Motd = "Hi" } });
+						peer.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus);
+					}
+			});
+			UI.MoveToAction("RACE");
+			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+			PlayerLoop.RunFrames(60);
+			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
+			PvpPanel pvp = null;
+			game.Until(() => (pvp = (PvpPanel)UI.GetPanelView(MainUIController.PanelViewID.Pvp)) != null && pvp.IsPanelShown && pvp.ReadyButtonLable.text != "");
+			PlayerLoop.RunFrames(60);
+			pvp.ButtonList[1].onClick.Invoke();   // the rewards
+			PvpRewardPopPanel rewards = null;
+			game.Until(() => (rewards = (PvpRewardPopPanel)UI.GetPanelView(MainUIController.PanelViewID.PvpReward)) != null && rewards.GetComponentsInChildren<PlayerRecordCell>().Length > 1);
+			return rewards;
+		}
+
+		// The rewards' team tab: the player's own team, then every team by its members' points, as the server ranks them.
+		[Fact]
+		public void TheRewardsTeamTabShowsThePlayersTeamAndTheTeamRankings()
+		{
+			var rewards = OpenRewardsWithTeams();
+			Button(rewards, "Body/Tabs/Team").onClick.Invoke();
+			var own = rewards.transform.Find("Body/Contents/Team/Player").GetComponent<TeamInfoCell>();
+			game.Until(() => own.TeamName == "Speed Kings" && rewards.transform.Find("Body/Contents/Team/List").GetComponentsInChildren<TeamInfoCell>().Length == 2);
+			Assert.Equal("120", own.PvpPoint);
+			Assert.Equal("1/25", own.MemberCount);
+			Assert.True(own.IsPlayerTeam);
+			var rows = rewards.transform.Find("Body/Contents/Team/List").GetComponentsInChildren<TeamInfoCell>();
+			Assert.Equal(new[] { "Blue Racers:300", "Speed Kings:120" }, rows.Select(r => r.TeamName + ":" + r.PvpPoint));
+			Assert.Equal(new[] { false, true }, rows.Select(r => r.IsPlayerTeam));
+			Assert.Equal(string.Format(TwitchyDynamicLocalizer.Get("RANK_NO"), 2), own.TeamRank);
 		}
 
 		[Fact]
