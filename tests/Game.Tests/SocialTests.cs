@@ -275,10 +275,11 @@ namespace Game.Tests
 			Assert.Equal("PLAYER", mode(dave.FriendCode));
 		}
 
-		// The teams' RPC server, as the host starts it beside the game server, at RPCManager's port.
-		void StartTeams()
+		// The teams' RPC server, as the host starts it beside the game server, at RPCManager's port (or at any free one,
+		// when only the other players' clients and the REST side use it).
+		void StartTeams(int port = 4198)
 		{
-			teams = game.Server.TeamServerFor().Start(4198);
+			teams = game.Server.TeamServerFor().Start(port);
 		}
 
 		[Fact]
@@ -700,7 +701,7 @@ namespace Game.Tests
 				game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Total = 4 };
 				game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Total = 9 };
 				lock (game.Server.Sessions) game.Server.Sessions["me-secret"] = me.Id;
-				StartTeams();
+				StartTeams(0);
 				foreach (var leader in new[] { "me-secret", "bob-secret" })
 					using (var peer = new RpcPeer(teams.Port, leader))
 					{
@@ -736,6 +737,28 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Blue Racers:300", "Speed Kings:120" }, rows.Select(r => r.TeamName + ":" + r.PvpPoint));
 			Assert.Equal(new[] { false, true }, rows.Select(r => r.IsPlayerTeam));
 			Assert.Equal(string.Format(TwitchyDynamicLocalizer.Get("RANK_NO"), 2), own.TeamRank);
+		}
+
+		// A rank in the rewards' leaderboard opens that player's info: their profile, team and place in it, and their car.
+		[Fact]
+		public void ARankOpensThePlayersProfileTeamAndCar()
+		{
+			var rewards = OpenRewardsWithTeams();
+			var bobsRow = rewards.transform.Find("Body/Contents/Top/List").GetComponentsInChildren<PlayerRecordCell>().Single(c => c.PlayerName == "Bob");
+			bobsRow.HomeButton.onClick.Invoke();
+			PlayerInfoPopup player = null;
+			game.Until(() => (player = (PlayerInfoPopup)PopupController.GetTopPupup(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
+			PlayerLoop.RunFrames(30);
+			Func<string, string> text = path => player.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+			Assert.Equal(new[] { "Bob", "ID:" + bob.FriendCode, "Blue Racers" }, new[] { "Name", "Id", "Team" }.Select(text));
+			Assert.True(player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.ADD_FRIEND].gameObject.activeSelf);   // not a friend yet
+
+			// the car: Bob's main car, its stats beside the player's, its parts' icons, and the car room's model built as it
+			var car = bob.Cars.Cast<Dictionary<string, object>>().Single(c => Equals(c["carId"], bob.Info["carId"]));
+			Assert.Equal(car.Values.OfType<Dictionary<string, object>>().Select(p => (string)p["partId"]).OrderBy(p => p), player.TargetRaceCarData.partsDict.Values.Select(p => p.partsId).OrderBy(p => p));
+			Assert.Equal(player.TargetRaceCarData.Name, text("CarData/Name"));
+			Assert.True(player.transform.Find("CarData/DiffGraph").gameObject.activeSelf);
+			Assert.All(player.TargetRaceCarData.partsDict.Keys, part => Assert.NotNull(player.transform.Find("Parts/" + part + "/Icon").GetComponent<UnityEngine.UI.Image>().sprite));
 		}
 
 		[Fact]
