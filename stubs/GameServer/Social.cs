@@ -94,6 +94,7 @@ namespace GameServer
 		// A player as others see them.
 		Dictionary<string, object> PublicProfile(Account p)
 		{
+			KeepTeamId(p);
 			int exp = Convert.ToInt32(InfoOf(p)["exp"]);
 			var pvp = Pvp(p);
 			var profile = new Dictionary<string, object> {
@@ -309,6 +310,14 @@ namespace GameServer
 			}
 		}
 
+		// The player's record names the team they are a member of, as the team server has it.
+		void KeepTeamId(Account p)
+		{
+			string teamId = Teams == null ? null : Teams.TeamIdOf(p.FriendCode);
+			if (teamId != null) InfoOf(p)["teamId"] = teamId;
+			else InfoOf(p).Remove("teamId");
+		}
+
 		// GET team/{teamId}: the team's record with its members.
 		[Route("GET", "team/{teamId}")]
 		Response TeamInfo(Request request)
@@ -318,13 +327,11 @@ namespace GameServer
 			return Response.Json(team);
 		}
 
-		// GET team/{teamId}/ranking: the team's row of the ranking table.
+		// GET team/{teamId}/ranking: the team's row of the ranking table, as a list (empty for a team not ranked).
 		[Route("GET", "team/{teamId}/ranking")]
 		Response TeamRanking(Request request)
 		{
-			var row = Teams == null ? null : Teams.RankingView(request.Params["teamId"]).FirstOrDefault();
-			if (row == null) return Response.Error("SRVERR_NOTFOUND", "No team " + request.Params["teamId"], 404);
-			return Response.Json(row);
+			return Response.Json(Teams == null ? new List<object>() : Teams.RankingView(request.Params["teamId"]).Cast<object>().ToList());
 		}
 
 		// GET team/rankings: every team by its members' ranking points.

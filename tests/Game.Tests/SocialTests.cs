@@ -275,10 +275,11 @@ namespace Game.Tests
 			Assert.Equal("PLAYER", mode(dave.FriendCode));
 		}
 
-		// The teams' RPC server, as the host starts it beside the game server, at RPCManager's port.
-		void StartTeams()
+		// The teams' RPC server, as the host starts it beside the game server, at RPCManager's port (or at any free one,
+		// when only the other players' clients and the REST side use it).
+		void StartTeams(int port = 4198)
 		{
-			teams = game.Server.TeamServerFor().Start(4198);
+			teams = game.Server.TeamServerFor().Start(port);
 		}
 
 		[Fact]
@@ -357,6 +358,13 @@ namespace Game.Tests
 		// opens the team page.
 		void BootToTeamPage()
 		{
+			BootToMain();
+			StartTeams();
+			OpenTeamPage();
+		}
+
+		void BootToMain(Action beforeSignIn = null)
+		{
 			Assert.True(game.Boot());
 			UI.TutorialDone = true;
 			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
@@ -367,14 +375,13 @@ namespace Game.Tests
 			bob = Other("Bob", "bob-secret");
 			GameLocalSaveManager.SetPlayerCredential(me.Id, me.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			if (beforeSignIn != null) beforeSignIn();
 			Assert.True(GameRun.RunUntil(() => UI.GetPanelView(MainUIController.PanelViewID.Title) != null && UI.GetPanelView(MainUIController.PanelViewID.Title).IsPanelShown));
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
 			Assert.True(GameRun.RunUntil(() => UI.UIFsm.ActiveStateName == "Main" && UI.GetPanelView(MainUIController.PanelViewID.Main) != null && UI.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown
 				&& !UI.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunFrames(30);
 			GameRun.PutAwayHomeScreenMessages();
-			StartTeams();
-			OpenTeamPage();
 		}
 
 		static UnityEngine.UI.Button Button(Component on, string path) { return on.transform.Find(path).GetComponent<UnityEngine.UI.Button>(); }
@@ -593,6 +600,47 @@ namespace Game.Tests
 			}
 		}
 
+		// A member's cell in the team info opens their player info; the leader promotes and then kicks them there, after asking.
+		[Fact]
+		public void TheLeaderPromotesAndKicksAMemberFromTheirPlayerInfo()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
+				RunTeamPage(() => ContentText("Chat/Online").EndsWith("/2"));
+				Button(Content, "Chat/Info").onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				info.GetComponentsInChildren<MemberInfoCell>().Single(m => m.PlayerName == "Bob").CellButton.onClick.Invoke();
+				PlayerInfoPopup player = null;
+				RunTeamPage(() => (player = Top<PlayerInfoPopup>(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				Func<PlayerInfoPopup.ButtonIdx, bool> shown = b => player.ButtonList[(int)b].gameObject.activeSelf;
+				Assert.Equal("Bob", player.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+				Assert.Equal("Speed Kings", player.transform.Find("Team").GetComponent<UnityEngine.UI.Text>().text);
+				Assert.True(shown(PlayerInfoPopup.ButtonIdx.PROMOTE) && shown(PlayerInfoPopup.ButtonIdx.KICK_OUT) && !shown(PlayerInfoPopup.ButtonIdx.DEMOTE));
+
+				player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.PROMOTE].onClick.Invoke();
+				Assert.Contains(string.Format(TwitchyDynamicLocalizer.Get("PROMOTE_TO_SUB_LEADER"), "Bob"), TopPopupText());
+				Answer("Yes");
+				RunTeamPage(() => shown(PlayerInfoPopup.ButtonIdx.DEMOTE));
+				Assert.Equal(TwitchyDynamicLocalizer.Get("SUB_LEADER"), player.transform.Find("Position").GetComponent<UnityEngine.UI.Text>().text);
+				var promoted = bobs.ReceiveUntil(RPCMsg.MsgOneofCase.PlayerStatusChanged).PlayerStatusChanged;
+				Assert.Equal(bob.FriendCode + ":" + (int)TeamManager.MemberStatus.SUB_LEADER, promoted.PlayerId + ":" + promoted.Position);
+
+				player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.KICK_OUT].onClick.Invoke();
+				Assert.Contains(string.Format(TwitchyDynamicLocalizer.Get("KICK_OUT_MEMBER"), "Bob"), TopPopupText());
+				Answer("Yes");
+				RunTeamPage(() => !shown(PlayerInfoPopup.ButtonIdx.KICK_OUT) && ContentText("Chat/Online").EndsWith("/1"));
+				Assert.Equal(bob.FriendCode, bobs.ReceiveUntil(RPCMsg.MsgOneofCase.PlayerKicked).PlayerKicked.PlayerId);
+				Assert.Equal(new[] { "Me" }, ((List<object>)Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(GameDataManager.PlayerDataManager.TeamId, (ok, data) => done(data), true))["members"])
+					.Select(m => (string)((Dictionary<string, object>)m)["name"]));
+			}
+		}
+
 		[Fact]
 		public void TheLeaderDisbandsTheTeamOnceItsIdIsTyped()
 		{
@@ -616,6 +664,101 @@ namespace Game.Tests
 			Assert.Null(Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo));
 			var table = Await<Dictionary<string, object>>(done => ServerCommManager.GetTeamRankingTable((ok, data) => done(data)));
 			Assert.Empty((List<object>)table["data"]);
+		}
+
+		// The menu's social button opens the society page, whose buttons lead to the friends, the team and the ranks.
+		[Fact]
+		public void TheSocietyPageLeadsToTheFriendsTheTeamAndTheRanks()
+		{
+			BootToMain();
+			var pages = new[] { "Friends", "Guild", "Ranks" };   // the page's buttons, in order
+			foreach (int i in new[] { 0, 2, 1 })   // the team page last: it is left once its content has loaded
+			{
+				UIPanelView society = null;
+				for (int tries = 0; society == null && tries < 5; tries++)
+				{
+					GameRun.PutAwayHomeScreenMessages();
+					UI.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.SOCIAL].onClick.Invoke();
+					GameRun.RunUntil(() => (society = UI.GetPanelView(MainUIController.PanelViewID.Society)) != null && !UI.AnyViewPlayingAnimation() || PopupController.IsShowingPopup);
+				}
+				Assert.Equal("Society", UI.UIFsm.ActiveStateName);
+				society.ButtonList[i].onClick.Invoke();
+				game.Until(() => UI.UIFsm.ActiveStateName == pages[i] && UI.GetPanelView(MainUIController.PanelViewID.Society) == null);
+				if (pages[i] == "Guild") return;
+				PlayerLoop.RunFrames(30);
+				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
+				UI.ReturnToMainPage();
+				game.Until(() => UI.UIFsm.ActiveStateName == "Main" && !UI.AnyViewPlayingAnimation());
+			}
+		}
+
+		const string Emblem = "{\"version\":1,\"frame\":\"EF001\",\"frame_color\":0,\"pattren\":\"EP001\",\"pattren_color\":0,\"core\":\"EC001\",\"core_color\":0,\"logogram\":\"A\"}";
+
+		// Me and Bob lead their own teams (Me's on its own device session), and Me opens the PvP page's rewards.
+		PvpRewardPopPanel OpenRewardsWithTeams()
+		{
+			BootToMain(() => {
+				game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Total = 4 };
+				game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Total = 9 };
+				lock (game.Server.Sessions) game.Server.Sessions["me-secret"] = me.Id;
+				StartTeams(0);
+				foreach (var leader in new[] { "me-secret", "bob-secret" })
+					using (var peer = new RpcPeer(teams.Port, leader))
+					{
+						peer.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = leader == "me-secret" ? "Speed Kings" : "Blue Racers", Emblem = Emblem, Motd = "Hi" } });
+						peer.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus);
+					}
+			});
+			UI.MoveToAction("RACE");
+			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+			PlayerLoop.RunFrames(60);
+			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
+			PvpPanel pvp = null;
+			game.Until(() => (pvp = (PvpPanel)UI.GetPanelView(MainUIController.PanelViewID.Pvp)) != null && pvp.IsPanelShown && pvp.ReadyButtonLable.text != "");
+			PlayerLoop.RunFrames(60);
+			pvp.ButtonList[1].onClick.Invoke();   // the rewards
+			PvpRewardPopPanel rewards = null;
+			game.Until(() => (rewards = (PvpRewardPopPanel)UI.GetPanelView(MainUIController.PanelViewID.PvpReward)) != null && rewards.GetComponentsInChildren<PlayerRecordCell>().Length > 1);
+			return rewards;
+		}
+
+		// The rewards' team tab: the player's own team, then every team by its members' points, as the server ranks them.
+		[Fact]
+		public void TheRewardsTeamTabShowsThePlayersTeamAndTheTeamRankings()
+		{
+			var rewards = OpenRewardsWithTeams();
+			Button(rewards, "Body/Tabs/Team").onClick.Invoke();
+			var own = rewards.transform.Find("Body/Contents/Team/Player").GetComponent<TeamInfoCell>();
+			game.Until(() => own.TeamName == "Speed Kings" && rewards.transform.Find("Body/Contents/Team/List").GetComponentsInChildren<TeamInfoCell>().Length == 2);
+			Assert.Equal("120", own.PvpPoint);
+			Assert.Equal("1/25", own.MemberCount);
+			Assert.True(own.IsPlayerTeam);
+			var rows = rewards.transform.Find("Body/Contents/Team/List").GetComponentsInChildren<TeamInfoCell>();
+			Assert.Equal(new[] { "Blue Racers:300", "Speed Kings:120" }, rows.Select(r => r.TeamName + ":" + r.PvpPoint));
+			Assert.Equal(new[] { false, true }, rows.Select(r => r.IsPlayerTeam));
+			Assert.Equal(string.Format(TwitchyDynamicLocalizer.Get("RANK_NO"), 2), own.TeamRank);
+		}
+
+		// A rank in the rewards' leaderboard opens that player's info: their profile, team and place in it, and their car.
+		[Fact]
+		public void ARankOpensThePlayersProfileTeamAndCar()
+		{
+			var rewards = OpenRewardsWithTeams();
+			var bobsRow = rewards.transform.Find("Body/Contents/Top/List").GetComponentsInChildren<PlayerRecordCell>().Single(c => c.PlayerName == "Bob");
+			bobsRow.HomeButton.onClick.Invoke();
+			PlayerInfoPopup player = null;
+			game.Until(() => (player = (PlayerInfoPopup)PopupController.GetTopPupup(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
+			PlayerLoop.RunFrames(30);
+			Func<string, string> text = path => player.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+			Assert.Equal(new[] { "Bob", "ID:" + bob.FriendCode, "Blue Racers" }, new[] { "Name", "Id", "Team" }.Select(text));
+			Assert.True(player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.ADD_FRIEND].gameObject.activeSelf);   // not a friend yet
+
+			// the car: Bob's main car, its stats beside the player's, its parts' icons, and the car room's model built as it
+			var car = bob.Cars.Cast<Dictionary<string, object>>().Single(c => Equals(c["carId"], bob.Info["carId"]));
+			Assert.Equal(car.Values.OfType<Dictionary<string, object>>().Select(p => (string)p["partId"]).OrderBy(p => p), player.TargetRaceCarData.partsDict.Values.Select(p => p.partsId).OrderBy(p => p));
+			Assert.Equal(player.TargetRaceCarData.Name, text("CarData/Name"));
+			Assert.True(player.transform.Find("CarData/DiffGraph").gameObject.activeSelf);
+			Assert.All(player.TargetRaceCarData.partsDict.Keys, part => Assert.NotNull(player.transform.Find("Parts/" + part + "/Icon").GetComponent<UnityEngine.UI.Image>().sprite));
 		}
 
 		[Fact]
