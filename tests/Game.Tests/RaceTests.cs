@@ -773,6 +773,7 @@ namespace Game.Tests
 				int time = Convert.ToInt32(best["time"]);
 				Assert.True(time < 30000 && UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value);
 				Assert.Contains("POST /race/ranked/ta_s1/race 200", game.Server.Log);
+				Assert.Contains("POST /race/ranked/ta_s1/race/r1 200", game.Server.Log);
 				PlayerLoop.RunSeconds(10f);
 				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
 				// Repeat: the race starts again from the start line, the camera on the player's car, the lights counting down anew.

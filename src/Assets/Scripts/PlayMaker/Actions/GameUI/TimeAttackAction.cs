@@ -333,8 +333,13 @@ namespace HutongGames.PlayMaker.Actions
                     var participants = new List<Dictionary<string, object>>();
                     participants.Add(localPlayer);
                     
+                    RaceAPIHandler.StartTimeAttackRace(taEventId.Value, new Dictionary<string, object>(), (started, raceId) =>
+                    {
+                        if (!started) return;
+                        taRaceId.Value = raceId;
                     RaceManager.Instance.SetupData(RaceMode.TA, participants, taRaceData, false, -1);
                     changeAction("TEST_RACE", null, ChangePanelSubmission.ChangeActionFlag.HideMenuPair);
+                    });
                 }
             });
         }
