@@ -60,6 +60,24 @@ namespace Game.Tests
 			return player;
 		}
 
+		// Signs a player who has done the tutorial and had the day's bonus in with its stored credential, as the title's
+		// start does, and waits for the main page (before: a change to the player before the sign-in).
+		GameServer.Player ReachMainPage(Action<GameServer.Player> before = null)
+		{
+			Assert.True(game.Boot());
+			Until(() => UI != null && UI.UIFsm != null && State == "Title" && Shown(MainUIController.PanelViewID.Title));
+			account = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			account.Info["tutorialDone"] = true;
+			account.RedeemedDays = account.BonusDays;
+			if (before != null) before(account);
+			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			View(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			game.Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null);
+			GameRun.PutAwayHomeScreenMessages();
+			return account;
+		}
+
 		// Opens a shop category from the shop page (its button's place: draw, currency, parts, stamina, inventory).
 		ShopItemsPanelView OpenCategory(StoreDataManager.PackageType category)
 		{
@@ -373,6 +391,56 @@ namespace Game.Tests
 			GameLocalSaveManager.SaveCheckedOffers();
 			PlayerPrefs.Reload();
 			Assert.True(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
+		}
+
+		[Fact]
+		public void MailPageListsTheMailReadsRedeemsAndDeletesIt()
+		{
+			Dictionary<string, object> reward = null, note = null, old = null;
+			ReachMainPage(p =>
+			{
+				reward = game.Server.MailTo(p, "reward", Dict("reason", "pvp", "rewards", new List<object> { Dict("type", "gems", "qty", 20) }), TimeSpan.FromDays(7));
+				note = game.Server.MailTo(p, "message", Dict("title", "WELCOME", "message", "Welcome"), TimeSpan.FromDays(7));
+				old = game.Server.MailTo(p, "message", Dict("title", "WELCOME", "message", "Old news"), TimeSpan.FromDays(7));
+			});
+			var main = View(MainUIController.PanelViewID.Main);
+			Assert.Equal("3", main.transform.Find("Buttons/News/Badge/Count").GetComponent<Text>().text);   // three unread
+
+			// The mail list: one cell a mail, each new.
+			main.ButtonList[0].onClick.Invoke();
+			game.Until(() => Shown(MainUIController.PanelViewID.News) && View(MainUIController.PanelViewID.Loader) == null);
+			var cells = View(MainUIController.PanelViewID.News).GetComponentsInChildren<MailCell>().Where(c => c.gameObject.activeSelf).ToList();
+			Assert.Equal(new[] { Loc("pvp"), Loc("WELCOME"), Loc("WELCOME") }, cells.Select(c => c.Title));
+			Assert.All(cells, c => Assert.True(c.transform.Find("New").gameObject.activeSelf));
+
+			// Reading a message shows it and marks it read on the device only; its "ok" leaves it.
+			cells[1].Button.onClick.Invoke();
+			Settle();
+			Assert.Equal(Loc("Welcome"), PopupText);
+			Assert.True(GameLocalSaveManager.IsMailRead((string)note["msgId"]));
+			Assert.False(cells[1].transform.Find("New").gameObject.activeSelf);
+			Assert.Equal(0, Convert.ToInt32(note["flags"]));
+			Tap(Popup, "Buttons/Yes");
+			Settle();
+
+			// Redeeming the reward adds it, shows what was got and takes the mail off the list.
+			cells[0].Button.onClick.Invoke();
+			game.Until(() => View(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup && Popup is ItemListPopup);
+			Assert.Equal((70, 70), (Convert.ToInt32(D(account.State["info"])["gems"]), GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems)));
+			Assert.Equal("70", InfoBar("Full/Gem"));
+			Assert.False(cells[0].gameObject.activeSelf);
+			Assert.True(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
+			Tap(Popup, "Buttons/No");   // its ok
+			Settle();
+
+			// Deleting a message asks the server and takes it off the list.
+			cells[2].Button.onClick.Invoke();
+			Settle();
+			Assert.Equal(Loc("Old news"), PopupText);
+			Tap(Popup, "Buttons/No");   // delete
+			game.Until(() => !cells[2].gameObject.activeSelf);
+			Assert.DoesNotContain(old, account.Mail);
+			Assert.Contains(note, account.Mail);
 		}
 
 		[Fact]
