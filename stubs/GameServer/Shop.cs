@@ -67,11 +67,24 @@ namespace GameServer
 
 		// ----- store -----
 
-		// GET store/<storeId>: the real-money products, each with its store sku and what it gives.
+		// GET store/<storeId>: the real-money products, each with its store sku and what it gives; an offer's images
+		// (data.img, paths of this server's offers/) are answered with this server's address.
 		[Route("GET", "store/{storeId}")]
 		Response StoreList(Request request)
 		{
-			return Response.Json(StoreTable("iapPackages").Values.ToList());
+			var products = StoreTable("iapPackages").Values.Cast<Dictionary<string, object>>().ToList();
+			foreach (var product in products)
+				if (product.TryGetValue("data", out var d) && ((Dictionary<string, object>)d).TryGetValue("img", out var images))
+					foreach (Dictionary<string, object> image in (List<object>)images) image["url"] = Url + (string)image["url"];
+			return Response.Json(products);
+		}
+
+		// GET offers/<file>: an offer's image, from the data folder's offers/.
+		[Route("GET", "offers/{file}", Access = Access.Open)]
+		Response OfferImage(Request request)
+		{
+			var path = Path.Combine(DataPath, "offers", Path.GetFileName(request.Params["file"]));
+			return File.Exists(path) ? Response.Bytes(File.ReadAllBytes(path), "image/png") : NotFound("Image " + request.Params["file"]);
 		}
 
 		// POST store/<storeId> {payload, signature}: checks the receipt (the signature is Base64 of SHA-256 of the payload),
@@ -96,6 +109,16 @@ namespace GameServer
 			var rewards = new List<object>();
 			foreach (Dictionary<string, object> r in (List<object>)package["rewards"])
 				rewards.Add(Give(player, (string)r["type"], r.TryGetValue("id", out var id) ? (string)id : null, Convert.ToInt32(r["qty"])));
+			// A buy uses one of the player's offers of the product that has a limit; one used up is gone from the mail.
+			var account = Players[(string)Info(player)["playerId"]];
+			foreach (Dictionary<string, object> offer in account.Mail.Cast<Dictionary<string, object>>().Where(m => (string)m["msgType"] == "offer").ToList())
+			{
+				var terms = (Dictionary<string, object>)offer["payload"];
+				if ((string)terms["productId"] != (string)package["productId"] || !terms.ContainsKey("limit")) continue;
+				terms["limit"] = Convert.ToInt32(terms["limit"]) - 1;
+				if (Convert.ToInt32(terms["limit"]) <= 0) account.Mail.Remove(offer);
+				break;
+			}
 			return Response.Json(new Dictionary<string, object> { { "info", Info(player) }, { "rewards", rewards } });
 		}
 

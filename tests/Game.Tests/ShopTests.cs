@@ -62,7 +62,7 @@ namespace Game.Tests
 
 		// Signs a player who has done the tutorial and had the day's bonus in with its stored credential, as the title's
 		// start does, and waits for the main page (before: a change to the player before the sign-in).
-		GameServer.Player ReachMainPage(Action<GameServer.Player> before = null)
+		GameServer.Player ReachMainPage(Action<GameServer.Player> before = null, bool putAway = true)
 		{
 			Assert.True(game.Boot());
 			Until(() => UI != null && UI.UIFsm != null && State == "Title" && Shown(MainUIController.PanelViewID.Title));
@@ -74,7 +74,7 @@ namespace Game.Tests
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
 			View(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
 			game.Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null);
-			GameRun.PutAwayHomeScreenMessages();
+			if (putAway) GameRun.PutAwayHomeScreenMessages();
 			return account;
 		}
 
@@ -211,7 +211,7 @@ namespace Game.Tests
 		{
 			var player = SignIn();
 			// Login fetched the product list from the server and initialised billing with it.
-			Assert.Equal(new[] { "gems_330", "gems_60" }, VirtualStoreManager.GetStoreProductData().Keys.OrderBy(k => k));
+			Assert.Equal(new[] { "gems_330", "gems_60", "starter_pack" }, VirtualStoreManager.GetStoreProductData().Keys.OrderBy(k => k));
 			Assert.Equal("com.dorvivo.minilegend.gems60", ((Dictionary<string, object>)VirtualStoreManager.GetStoreMetaData()["gems_60"])["Sku"]);
 
 			// Billing answers unpaid: the purchase-failed path shows the store's reason and nothing is paid out.
@@ -441,6 +441,52 @@ namespace Game.Tests
 			game.Until(() => !cells[2].gameObject.activeSelf);
 			Assert.DoesNotContain(old, account.Mail);
 			Assert.Contains(note, account.Mail);
+		}
+
+		[Fact]
+		public void OffersShowWithTheirTimersAreRememberedAndBoughtThroughTheServer()
+		{
+			Dictionary<string, object> offer = null;
+			ReachMainPage(p => offer = game.Server.MailTo(p, "offer", Dict("offerType", "starterpack", "productId", "starter_pack", "limit", 1, "total", 1), TimeSpan.FromHours(5)), false);
+			string id = (string)offer["msgId"];
+			Func<string, string> text = path => Popup.transform.Find(path).GetComponent<Text>().text;
+			Func<List<OfferCell>> offers = () => View(MainUIController.PanelViewID.Main).transform.Find("Offers/Grid").GetComponentsInChildren<OfferCell>().Where(c => c.gameObject.activeSelf).ToList();
+
+			// After the day's bonus the main page shows its new offers once: the offer's picture from the server, price,
+			// limit and time left; the page keeps a button for the offers of its kind.
+			game.Until(() => { if (PopupController.IsShowingPopup && !(Popup is PromoPackagePopup)) PopupController.RemoveTopPopup(); return Popup is PromoPackagePopup; });
+			Settle();
+			Assert.Equal("starter_pack", Popup.transform.Find("Image").GetComponent<RawImage>().texture.name);
+			Assert.Equal(((string)VirtualStoreManager.GetProductMetaData("starter_pack")["Price"]).Replace(".00", ""), text("Price"));
+			Assert.Equal(string.Format(Loc("OFFER_LIMIT"), "1/1"), text("Limit"));
+			Assert.Equal(string.Format(Loc("HOURS_FORMAT"), 4), text("Timer"));
+			Assert.Single(offers());
+			Tap(Popup, "Buttons/Close");
+			GameRun.PutAwayHomeScreenMessages();   // the others that come after
+			PlayerPrefs.Reload();   // the checked offers were saved on the device
+			Assert.True(GameLocalSaveManager.IsOfferChecked(id));
+
+			// Its button opens it again; bought, billing answers unpaid and nothing is paid out.
+			offers()[0].CellButton.onClick.Invoke();
+			Settle();
+			Tap(Assert.IsType<PromoPackagePopup>(Popup), "Buttons/Buy");
+			game.Until(() => View(MainUIController.PanelViewID.Loader) == null && Popup is MessagePopup && !(Popup is PromoPackagePopup));
+			Assert.Equal(Util.GetName(UnityEngine.Purchasing.PurchaseFailureReason.PaymentDeclined), text("Text"));
+			Assert.DoesNotContain(game.Server.Log, l => l.StartsWith("POST /store/google"));
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+
+			// Paid: the server checks the receipt, pays out the package and uses the offer up; its button goes.
+			UnityEngine.Purchasing.UnityPurchasing.SetPurchasesPaid(true);
+			offers()[0].CellButton.onClick.Invoke();
+			Settle();
+			Tap(Assert.IsType<PromoPackagePopup>(Popup), "Buttons/Buy");
+			game.Until(() => View(MainUIController.PanelViewID.Loader) == null && Popup is MessagePopup && !(Popup is PromoPackagePopup));
+			Assert.Equal(Loc("PURCHASE_SUCCESSFUL"), text("Text"));
+			Assert.Equal((150, 8000), (Convert.ToInt32(account.Info["gems"]), Convert.ToInt32(account.Info["coins"])));
+			Assert.Equal(("8000", "150"), (InfoBar("Full/Coin"), InfoBar("Full/Gem")));
+			Assert.DoesNotContain(offer, account.Mail);
+			Assert.Empty(offers());
 		}
 
 		[Fact]
