@@ -4,6 +4,7 @@
 # (a blank 4x4 image) and Ref/<id>.txt (the part's mount points, "[x,y,z;...][x,y,z;...]" positions then rotations:
 # a chassis places every part of the car, by PartsID; a stay places its two rollers). Names follow resData's table
 # (mesh and texture are the part id; a body's stickers are textures too), and Textures/<track id>.png, the tracks' mini maps.
+# Also Textures/<banner>.png, the main page's banners.
 # Run it after changing PartsData or TrackData.
 import json, os, struct, zlib
 here = os.path.dirname(os.path.abspath(__file__))
@@ -53,3 +54,8 @@ for part_type, rows in parts.items():
 # The tracks' mini maps (ResourcesManager.GetTrackMiniMapSprite reads the texture named by the track id): blank images too.
 for track_id in json.load(open(os.path.join(here, "bundles", "stageData", "TrackData.json"), encoding="utf-8-sig")):
     open(os.path.join(out, "Textures", track_id + ".png"), "wb").write(png())
+
+# The main page's banners (SystemData's Banners; MainPageAction loads each by its img through ResourcesManager.GetSprites).
+for rows in json.load(open(os.path.join(here, "bundles", "gameData", "SystemData.json"), encoding="utf-8-sig"))["Banners"].values():
+    for row in rows:
+        open(os.path.join(out, "Textures", row["img"] + ".png"), "wb").write(png(16, 8))

@@ -461,6 +461,8 @@ namespace Game.Tests
 			Assert.Equal(string.Format(Loc("OFFER_LIMIT"), "1/1"), text("Limit"));
 			Assert.Equal(string.Format(Loc("HOURS_FORMAT"), 4), text("Timer"));
 			Assert.Single(offers());
+			// (and its banner, the shipped one of the player's language)
+			Assert.All(View(MainUIController.PanelViewID.Main).transform.Find("Banner/Holder").GetComponentsInChildren<Image>().Where(b => b.gameObject.activeSelf), b => Assert.Equal("banner_pvp", b.sprite.name));
 			Tap(Popup, "Buttons/Close");
 			GameRun.PutAwayHomeScreenMessages();   // the others that come after
 			PlayerPrefs.Reload();   // the checked offers were saved on the device
