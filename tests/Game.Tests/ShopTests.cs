@@ -323,74 +323,37 @@ namespace Game.Tests
 		[Fact]
 		public void DailyBonusShowsTheDaysRewardClaimingAddsItAndASecondClaimIsRefused()
 		{
-			var player = SignIn();
-			// The pre-main loading's bonus step: the waiting day's record, then its claim.
-			bool? waiting = null, claimed = null;
-			PlayerAPIHandler.GetDailyBonusData(ok => waiting = ok);
-			Until(() => waiting != null);
-			Assert.True(waiting);
-			PlayerAPIHandler.GetDailyBonusItem(ok => claimed = ok);
-			Until(() => claimed != null);
-			Assert.Equal(3000 + 500, Convert.ToInt32(D(player["info"])["coins"]));
-
-			// The main page shows the week with the day's reward, then what was got; closing it reloads the player's info.
-			bool closed = false;
-			MainUIController.MenuPair.ShowDailyBonus(0f, () => closed = true);
+			// A player with the day's bonus waiting: the pre-main loading claims it; the main page then shows the week with
+			// the day's reward, and what was got.
+			ReachMainPage(p => p.RedeemedDays = 0, false);
+			Assert.Equal(3000 + 500, Convert.ToInt32(account.Info["coins"]));
 			DailyBonusPanel panel = null;
-			Until(() => (panel = (DailyBonusPanel)View(MainUIController.PanelViewID.DailyBonus)) != null && panel.IsPanelShown);
+			game.Until(() => (panel = (DailyBonusPanel)View(MainUIController.PanelViewID.DailyBonus)) != null && panel.IsPanelShown);
 			Assert.Equal(new[] { "x500", "x10", "x10" }, new[] { 1, 2, 3 }.Select(d => panel.transform.Find("Week/Day" + d + "/Value").GetComponent<Text>().text));
 			Assert.Equal((true, false), (panel.transform.Find("Week/Day1/Got/Mark").gameObject.activeSelf, panel.transform.Find("Week/Day2/Got/Mark").gameObject.activeSelf));
-			Until(() => PopupController.IsShowingPopup && Popup is ItemListPopup);
+			game.Until(() => { if (PopupController.IsShowingPopup && !(Popup is ItemListPopup)) PopupController.RemoveTopPopup(); return Popup is ItemListPopup; });
 			Assert.Equal(Loc("GOT_DAILYBONUS"), PopupText);
-			Tap(Popup, "Buttons/No");   // its ok
-			Until(() => closed);
+			Tap(Popup, "Buttons/No");   // its ok: the player's info is reloaded
+			game.Until(() => InfoBar("Full/Coin") == "3500");
 			Assert.Equal(3500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
-			Assert.Equal("3500", InfoBar("Full/Coin"));
+			View(MainUIController.PanelViewID.PopPanelDimBackground).InternalButtonAry[0].Btn.onClick.Invoke();   // a tap beside it closes it
+			game.Until(() => View(MainUIController.PanelViewID.DailyBonus) == null);
+			GameRun.PutAwayHomeScreenMessages();
+
+			// The main page's bonus button shows the week again, with nothing more to get.
+			Assert.True(View(MainUIController.PanelViewID.Main).ButtonList[1].gameObject.activeSelf);
+			View(MainUIController.PanelViewID.Main).ButtonList[1].onClick.Invoke();
+			game.Until(() => (panel = (DailyBonusPanel)View(MainUIController.PanelViewID.DailyBonus)) != null && panel.IsPanelShown);
+			Settle();
+			Assert.True(panel.transform.Find("Week/Day1/Got/Mark").gameObject.activeSelf);
+			Assert.False(PopupController.IsShowingPopup);
 
 			// A second claim the same day is refused by the server.
 			bool? again = null;
 			ServerCommManager.GetDailyBonusItem((ok, data) => again = ok);
-			Until(() => again != null);
+			game.Until(() => again != null);
 			Assert.False(again);
-			Assert.Equal(3500, Convert.ToInt32(D(player["info"])["coins"]));
-		}
-
-		[Fact]
-		public void MailIsListedReadLocallyRedeemedOnceAndOffersAreRemembered()
-		{
-			var player = SignIn();
-			var reward = game.Server.MailTo(account, "reward", Dict("reason", "pvp", "rewards", new List<object> { Dict("type", "gems", "qty", 20) }), TimeSpan.FromDays(7));
-			var note = game.Server.MailTo(account, "message", Dict("message", "Welcome"), TimeSpan.FromDays(7));
-			var offer = game.Server.MailTo(account, "offer", Dict("offerType", "iap", "productId", "gems_60"), TimeSpan.FromDays(1));
-
-			// The list from the server; reading marks a mail read on the device only.
-			bool? listed = null;
-			PlayerAPIHandler.GetMailMessages(ok => listed = ok);
-			Until(() => listed != null);
-			Assert.Equal(new[] { reward["msgId"], note["msgId"], offer["msgId"] }, GameDataManager.PlayerDataManager.MailData.Select(m => D(m)["msgId"]));
-			GameDataManager.PlayerDataManager.ReadMail(new List<string> { (string)note["msgId"] });
-			Assert.True(GameLocalSaveManager.IsMailRead((string)note["msgId"]));
-			Assert.False(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
-			Assert.Equal(0, Convert.ToInt32(note["flags"]));
-
-			// Redeeming adds the rewards (and marks it read); a second redeem is refused.
-			List<object> got = null;
-			PlayerAPIHandler.RedeemMail(new List<string> { (string)reward["msgId"] }, (ok, rewards) => got = rewards);
-			Until(() => got != null);
-			Assert.Equal(70, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
-			Assert.Equal(70, Convert.ToInt32(D(player["info"])["gems"]));
-			Assert.True(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
-			bool? again = null;
-			ServerCommManager.MailAction("redeem", new List<string> { (string)reward["msgId"] }, (ok, data) => again = ok);
-			Until(() => again != null);
-			Assert.False(again);
-
-			// A checked offer is remembered on the device.
-			Assert.False(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
-			GameLocalSaveManager.AddCheckedOffer((string)offer["msgId"]);
-			GameLocalSaveManager.SaveCheckedOffers();
-			PlayerPrefs.Reload();
-			Assert.True(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
+			Assert.Equal(3500, Convert.ToInt32(account.Info["coins"]));
 		}
 
 		[Fact]
@@ -432,6 +395,10 @@ namespace Game.Tests
 			Assert.True(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
 			Tap(Popup, "Buttons/No");   // its ok
 			Settle();
+			bool? again = null;   // (once only: the server refuses a second redeem)
+			ServerCommManager.MailAction("redeem", new List<string> { (string)reward["msgId"] }, (ok, data) => again = ok);
+			game.Until(() => again != null);
+			Assert.False(again);
 
 			// Deleting a message asks the server and takes it off the list.
 			cells[2].Button.onClick.Invoke();
