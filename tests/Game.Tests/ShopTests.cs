@@ -60,6 +60,24 @@ namespace Game.Tests
 			return player;
 		}
 
+		// Signs a player who has done the tutorial and had the day's bonus in with its stored credential, as the title's
+		// start does, and waits for the main page (before: a change to the player before the sign-in).
+		GameServer.Player ReachMainPage(Action<GameServer.Player> before = null, bool putAway = true)
+		{
+			Assert.True(game.Boot());
+			Until(() => UI != null && UI.UIFsm != null && State == "Title" && Shown(MainUIController.PanelViewID.Title));
+			account = game.Server.AddPlayer("Kai", "av_02", "pack_a");
+			account.Info["tutorialDone"] = true;
+			account.RedeemedDays = account.BonusDays;
+			if (before != null) before(account);
+			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			View(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			game.Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main) && View(MainUIController.PanelViewID.Loader) == null);
+			if (putAway) GameRun.PutAwayHomeScreenMessages();
+			return account;
+		}
+
 		// Opens a shop category from the shop page (its button's place: draw, currency, parts, stamina, inventory).
 		ShopItemsPanelView OpenCategory(StoreDataManager.PackageType category)
 		{
@@ -193,7 +211,7 @@ namespace Game.Tests
 		{
 			var player = SignIn();
 			// Login fetched the product list from the server and initialised billing with it.
-			Assert.Equal(new[] { "gems_330", "gems_60" }, VirtualStoreManager.GetStoreProductData().Keys.OrderBy(k => k));
+			Assert.Equal(new[] { "gems_330", "gems_60", "starter_pack" }, VirtualStoreManager.GetStoreProductData().Keys.OrderBy(k => k));
 			Assert.Equal("com.dorvivo.minilegend.gems60", ((Dictionary<string, object>)VirtualStoreManager.GetStoreMetaData()["gems_60"])["Sku"]);
 
 			// Billing answers unpaid: the purchase-failed path shows the store's reason and nothing is paid out.
@@ -305,74 +323,139 @@ namespace Game.Tests
 		[Fact]
 		public void DailyBonusShowsTheDaysRewardClaimingAddsItAndASecondClaimIsRefused()
 		{
-			var player = SignIn();
-			// The pre-main loading's bonus step: the waiting day's record, then its claim.
-			bool? waiting = null, claimed = null;
-			PlayerAPIHandler.GetDailyBonusData(ok => waiting = ok);
-			Until(() => waiting != null);
-			Assert.True(waiting);
-			PlayerAPIHandler.GetDailyBonusItem(ok => claimed = ok);
-			Until(() => claimed != null);
-			Assert.Equal(3000 + 500, Convert.ToInt32(D(player["info"])["coins"]));
-
-			// The main page shows the week with the day's reward, then what was got; closing it reloads the player's info.
-			bool closed = false;
-			MainUIController.MenuPair.ShowDailyBonus(0f, () => closed = true);
+			// A player with the day's bonus waiting: the pre-main loading claims it; the main page then shows the week with
+			// the day's reward, and what was got.
+			ReachMainPage(p => p.RedeemedDays = 0, false);
+			Assert.Equal(3000 + 500, Convert.ToInt32(account.Info["coins"]));
 			DailyBonusPanel panel = null;
-			Until(() => (panel = (DailyBonusPanel)View(MainUIController.PanelViewID.DailyBonus)) != null && panel.IsPanelShown);
+			game.Until(() => (panel = (DailyBonusPanel)View(MainUIController.PanelViewID.DailyBonus)) != null && panel.IsPanelShown);
 			Assert.Equal(new[] { "x500", "x10", "x10" }, new[] { 1, 2, 3 }.Select(d => panel.transform.Find("Week/Day" + d + "/Value").GetComponent<Text>().text));
 			Assert.Equal((true, false), (panel.transform.Find("Week/Day1/Got/Mark").gameObject.activeSelf, panel.transform.Find("Week/Day2/Got/Mark").gameObject.activeSelf));
-			Until(() => PopupController.IsShowingPopup && Popup is ItemListPopup);
+			game.Until(() => { if (PopupController.IsShowingPopup && !(Popup is ItemListPopup)) PopupController.RemoveTopPopup(); return Popup is ItemListPopup; });
 			Assert.Equal(Loc("GOT_DAILYBONUS"), PopupText);
-			Tap(Popup, "Buttons/No");   // its ok
-			Until(() => closed);
+			Tap(Popup, "Buttons/No");   // its ok: the player's info is reloaded
+			game.Until(() => InfoBar("Full/Coin") == "3500");
 			Assert.Equal(3500, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
-			Assert.Equal("3500", InfoBar("Full/Coin"));
+			View(MainUIController.PanelViewID.PopPanelDimBackground).InternalButtonAry[0].Btn.onClick.Invoke();   // a tap beside it closes it
+			game.Until(() => View(MainUIController.PanelViewID.DailyBonus) == null);
+			GameRun.PutAwayHomeScreenMessages();
+
+			// The main page's bonus button shows the week again, with nothing more to get.
+			Assert.True(View(MainUIController.PanelViewID.Main).ButtonList[1].gameObject.activeSelf);
+			View(MainUIController.PanelViewID.Main).ButtonList[1].onClick.Invoke();
+			game.Until(() => (panel = (DailyBonusPanel)View(MainUIController.PanelViewID.DailyBonus)) != null && panel.IsPanelShown);
+			Settle();
+			Assert.True(panel.transform.Find("Week/Day1/Got/Mark").gameObject.activeSelf);
+			Assert.False(PopupController.IsShowingPopup);
 
 			// A second claim the same day is refused by the server.
 			bool? again = null;
 			ServerCommManager.GetDailyBonusItem((ok, data) => again = ok);
-			Until(() => again != null);
+			game.Until(() => again != null);
 			Assert.False(again);
-			Assert.Equal(3500, Convert.ToInt32(D(player["info"])["coins"]));
+			Assert.Equal(3500, Convert.ToInt32(account.Info["coins"]));
 		}
 
 		[Fact]
-		public void MailIsListedReadLocallyRedeemedOnceAndOffersAreRemembered()
+		public void MailPageListsTheMailReadsRedeemsAndDeletesIt()
 		{
-			var player = SignIn();
-			var reward = game.Server.MailTo(account, "reward", Dict("reason", "pvp", "rewards", new List<object> { Dict("type", "gems", "qty", 20) }), TimeSpan.FromDays(7));
-			var note = game.Server.MailTo(account, "message", Dict("message", "Welcome"), TimeSpan.FromDays(7));
-			var offer = game.Server.MailTo(account, "offer", Dict("offerType", "iap", "productId", "gems_60"), TimeSpan.FromDays(1));
+			Dictionary<string, object> reward = null, note = null, old = null;
+			ReachMainPage(p =>
+			{
+				reward = game.Server.MailTo(p, "reward", Dict("reason", "pvp", "rewards", new List<object> { Dict("type", "gems", "qty", 20) }), TimeSpan.FromDays(7));
+				note = game.Server.MailTo(p, "message", Dict("title", "WELCOME", "message", "Welcome"), TimeSpan.FromDays(7));
+				old = game.Server.MailTo(p, "message", Dict("title", "WELCOME", "message", "Old news"), TimeSpan.FromDays(7));
+			});
+			var main = View(MainUIController.PanelViewID.Main);
+			Assert.Equal("3", main.transform.Find("Buttons/News/Badge/Count").GetComponent<Text>().text);   // three unread
 
-			// The list from the server; reading marks a mail read on the device only.
-			bool? listed = null;
-			PlayerAPIHandler.GetMailMessages(ok => listed = ok);
-			Until(() => listed != null);
-			Assert.Equal(new[] { reward["msgId"], note["msgId"], offer["msgId"] }, GameDataManager.PlayerDataManager.MailData.Select(m => D(m)["msgId"]));
-			GameDataManager.PlayerDataManager.ReadMail(new List<string> { (string)note["msgId"] });
+			// The mail list: one cell a mail, each new.
+			main.ButtonList[0].onClick.Invoke();
+			game.Until(() => Shown(MainUIController.PanelViewID.News) && View(MainUIController.PanelViewID.Loader) == null);
+			var cells = View(MainUIController.PanelViewID.News).GetComponentsInChildren<MailCell>().Where(c => c.gameObject.activeSelf).ToList();
+			Assert.Equal(new[] { Loc("pvp"), Loc("WELCOME"), Loc("WELCOME") }, cells.Select(c => c.Title));
+			Assert.All(cells, c => Assert.True(c.transform.Find("New").gameObject.activeSelf));
+
+			// Reading a message shows it and marks it read on the device only; its "ok" leaves it.
+			cells[1].Button.onClick.Invoke();
+			Settle();
+			Assert.Equal(Loc("Welcome"), PopupText);
 			Assert.True(GameLocalSaveManager.IsMailRead((string)note["msgId"]));
-			Assert.False(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
+			Assert.False(cells[1].transform.Find("New").gameObject.activeSelf);
 			Assert.Equal(0, Convert.ToInt32(note["flags"]));
+			Tap(Popup, "Buttons/Yes");
+			Settle();
 
-			// Redeeming adds the rewards (and marks it read); a second redeem is refused.
-			List<object> got = null;
-			PlayerAPIHandler.RedeemMail(new List<string> { (string)reward["msgId"] }, (ok, rewards) => got = rewards);
-			Until(() => got != null);
-			Assert.Equal(70, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
-			Assert.Equal(70, Convert.ToInt32(D(player["info"])["gems"]));
+			// Redeeming the reward adds it, shows what was got and takes the mail off the list.
+			cells[0].Button.onClick.Invoke();
+			game.Until(() => View(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup && Popup is ItemListPopup);
+			Assert.Equal((70, 70), (Convert.ToInt32(D(account.State["info"])["gems"]), GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems)));
+			Assert.Equal("70", InfoBar("Full/Gem"));
+			Assert.False(cells[0].gameObject.activeSelf);
 			Assert.True(GameLocalSaveManager.IsMailRead((string)reward["msgId"]));
-			bool? again = null;
+			Tap(Popup, "Buttons/No");   // its ok
+			Settle();
+			bool? again = null;   // (once only: the server refuses a second redeem)
 			ServerCommManager.MailAction("redeem", new List<string> { (string)reward["msgId"] }, (ok, data) => again = ok);
-			Until(() => again != null);
+			game.Until(() => again != null);
 			Assert.False(again);
 
-			// A checked offer is remembered on the device.
-			Assert.False(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
-			GameLocalSaveManager.AddCheckedOffer((string)offer["msgId"]);
-			GameLocalSaveManager.SaveCheckedOffers();
-			PlayerPrefs.Reload();
-			Assert.True(GameLocalSaveManager.IsOfferChecked((string)offer["msgId"]));
+			// Deleting a message asks the server and takes it off the list.
+			cells[2].Button.onClick.Invoke();
+			Settle();
+			Assert.Equal(Loc("Old news"), PopupText);
+			Tap(Popup, "Buttons/No");   // delete
+			game.Until(() => !cells[2].gameObject.activeSelf);
+			Assert.DoesNotContain(old, account.Mail);
+			Assert.Contains(note, account.Mail);
+		}
+
+		[Fact]
+		public void OffersShowWithTheirTimersAreRememberedAndBoughtThroughTheServer()
+		{
+			Dictionary<string, object> offer = null;
+			ReachMainPage(p => offer = game.Server.MailTo(p, "offer", Dict("offerType", "starterpack", "productId", "starter_pack", "limit", 1, "total", 1), TimeSpan.FromHours(5)), false);
+			string id = (string)offer["msgId"];
+			Func<string, string> text = path => Popup.transform.Find(path).GetComponent<Text>().text;
+			Func<List<OfferCell>> offers = () => View(MainUIController.PanelViewID.Main).transform.Find("Offers/Grid").GetComponentsInChildren<OfferCell>().Where(c => c.gameObject.activeSelf).ToList();
+
+			// After the day's bonus the main page shows its new offers once: the offer's picture from the server, price,
+			// limit and time left; the page keeps a button for the offers of its kind.
+			game.Until(() => { if (PopupController.IsShowingPopup && !(Popup is PromoPackagePopup)) PopupController.RemoveTopPopup(); return Popup is PromoPackagePopup; });
+			Settle();
+			Assert.Equal("starter_pack", Popup.transform.Find("Image").GetComponent<RawImage>().texture.name);
+			Assert.Equal(((string)VirtualStoreManager.GetProductMetaData("starter_pack")["Price"]).Replace(".00", ""), text("Price"));
+			Assert.Equal(string.Format(Loc("OFFER_LIMIT"), "1/1"), text("Limit"));
+			Assert.Equal(string.Format(Loc("HOURS_FORMAT"), 4), text("Timer"));
+			Assert.Single(offers());
+			// (and its banner, the shipped one of the player's language)
+			Assert.All(View(MainUIController.PanelViewID.Main).transform.Find("Banner/Holder").GetComponentsInChildren<Image>().Where(b => b.gameObject.activeSelf), b => Assert.Equal("banner_pvp", b.sprite.name));
+			Tap(Popup, "Buttons/Close");
+			GameRun.PutAwayHomeScreenMessages();   // the others that come after
+			PlayerPrefs.Reload();   // the checked offers were saved on the device
+			Assert.True(GameLocalSaveManager.IsOfferChecked(id));
+
+			// Its button opens it again; bought, billing answers unpaid and nothing is paid out.
+			offers()[0].CellButton.onClick.Invoke();
+			Settle();
+			Tap(Assert.IsType<PromoPackagePopup>(Popup), "Buttons/Buy");
+			game.Until(() => View(MainUIController.PanelViewID.Loader) == null && Popup is MessagePopup && !(Popup is PromoPackagePopup));
+			Assert.Equal(Util.GetName(UnityEngine.Purchasing.PurchaseFailureReason.PaymentDeclined), text("Text"));
+			Assert.DoesNotContain(game.Server.Log, l => l.StartsWith("POST /store/google"));
+			Tap(Popup, "Buttons/Ok");
+			Settle();
+
+			// Paid: the server checks the receipt, pays out the package and uses the offer up; its button goes.
+			UnityEngine.Purchasing.UnityPurchasing.SetPurchasesPaid(true);
+			offers()[0].CellButton.onClick.Invoke();
+			Settle();
+			Tap(Assert.IsType<PromoPackagePopup>(Popup), "Buttons/Buy");
+			game.Until(() => View(MainUIController.PanelViewID.Loader) == null && Popup is MessagePopup && !(Popup is PromoPackagePopup));
+			Assert.Equal(Loc("PURCHASE_SUCCESSFUL"), text("Text"));
+			Assert.Equal((150, 8000), (Convert.ToInt32(account.Info["gems"]), Convert.ToInt32(account.Info["coins"])));
+			Assert.Equal(("8000", "150"), (InfoBar("Full/Coin"), InfoBar("Full/Gem")));
+			Assert.DoesNotContain(offer, account.Mail);
+			Assert.Empty(offers());
 		}
 
 		[Fact]
