@@ -342,6 +342,7 @@ public class RaceCarSelect3DWorldAction : RaceCarSelectGroupAction
 		carSelect3DWorldPanel.OnEnterAnimComplete += handleOnEnterAnimComplete;
 		MainUIController.Instance.Main3DCamera.gameObject.SetActive(false);
 
+		raceEntryAction.Value = groupEntryDict[Fsm.ActiveState.Name].Name;
 		checkgateIsGroupSet(CreateWorld);
 		raceMode = (RaceMode)raceGroup.Value;
 
@@ -555,6 +556,21 @@ public class RaceCarSelectGroupAction : WDGroupedAction
 			});
 	}
 	
+	// The race of a stage, as RaceManager runs it: the player's selected car against the stage's enemies.
+	protected void setupStageRace(RaceMode _mode, Dictionary<string, object> _stageData)
+	{
+		var racers = new List<Dictionary<string, object>>();
+		var player = GameDataManager.PlayerDataManager.BasicData;
+		player["car"] = GameDataManager.PlayerDataManager.GetCar(selectedCarID.Value);
+		player["player"] = true;
+		racers.Add(player);
+		foreach (object enemyId in (List<object>)_stageData["enemy_id"])
+		{
+			racers.Add(GameDataManager.StageDataManager.GetEnemyInfo((string)enemyId));
+		}
+		RaceManager.Instance.SetupData(_mode, racers, _stageData, false);
+	}
+
 	protected void atStartRace(FsmEvent _startRaceEvent, Dictionary<string, object> extraData)
 	{
 		addPage(MainUIController.PageEnum.Loader, () =>
@@ -569,6 +585,7 @@ public class RaceCarSelectGroupAction : WDGroupedAction
 					if (_isSuccess)
 					{
 						raceID.Value = _raceId;
+						setupStageRace(RaceMode.STORY, GameDataManager.StageDataManager.GetStoryStage(stageIDSelected.Value));
 						changeAction(_startRaceEvent, null, ChangePanelSubmission.ChangeActionFlag.HideMenuPair);
 					}
 					else
@@ -600,6 +617,7 @@ public class RaceCarSelectGroupAction : WDGroupedAction
 								if (_isSuccess)
 								{
 									raceID.Value = _raceId;
+									setupStageRace(RaceMode.ACTIVITY, GameDataManager.StageDataManager.GetActivityStage(stageIDSelected.Value));
 									changeAction(_startRaceEvent, null, ChangePanelSubmission.ChangeActionFlag.HideMenuPair);
 								}
 								else
