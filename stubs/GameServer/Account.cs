@@ -398,21 +398,21 @@ namespace GameServer
 				foreach (var act in stages.Values.Cast<Dictionary<string, object>>().GroupBy(s => (string)s["act_id"]).Where(a => EventEnd(a.Key) > DateTime.UtcNow))
 					events.Add(new Dictionary<string, object> {
 						{ "eventId", act.Key }, { "type", source[0] }, { "startDate", Stamp(eventsStart) }, { "endDate", Stamp(EventEnd(act.Key)) },
-						{ "stages", act.Select(s => (object)StageActivation(source[0], act.ToList(), s)).ToList() } });
+						{ "stages", act.Select(s => (object)StageActivation(source[0], stages.Values.Cast<Dictionary<string, object>>().ToList(), s)).ToList() } });
 			}
 			if (type == null) events.AddRange(RankedEventList(null));
 			return events;
 		}
 
 		// A stage as its event lists it: its cost in Stamina (EventKey for a race event), its rewards (one group: the stage's
-		// coins and exp), and, in the story, the act's stage before it as the one to clear first.
-		static Dictionary<string, object> StageActivation(string type, List<Dictionary<string, object>> act, Dictionary<string, object> stage)
+		// coins and exp), and, in the story, the stage before it in the story's table as the one to clear first.
+		static Dictionary<string, object> StageActivation(string type, List<Dictionary<string, object>> table, Dictionary<string, object> stage)
 		{
 			var activation = new Dictionary<string, object> { { "stageId", stage["stage_id"] }, { "cost", stage["stam_value"] }, { "costType", type == "story" ? "Stamina" : "EventKey" },
 				{ "rewards", new List<object> { new List<object> {
 					new Dictionary<string, object> { { "rewardType", "coins" }, { "qty", stage["coins"] } }, new Dictionary<string, object> { { "rewardType", "exp" }, { "qty", stage["exp"] } } } } } };
-			int index = act.IndexOf(stage);
-			if (type == "story" && index > 0) activation["prereqId"] = act[index - 1]["stage_id"];
+			int index = table.IndexOf(stage);
+			if (type == "story" && index > 0) activation["prereqId"] = table[index - 1]["stage_id"];
 			return activation;
 		}
 

@@ -609,10 +609,10 @@ namespace Game.Tests
 				PlayerLoop.RunSeconds(3.05f);
 				hud.HandleOnReleaseHoldBtn();
 				Assert.True(player.IsTurnedOn);
-				// Ok leaves the race for the race menu's stage page (LeaveRaceAction's way back from a mode other than PvP).
+				// Ok leaves the race for the race menu (LeaveRaceAction's way back from a mode other than PvP, through GoToStageMenu).
 				Assert.True(hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
 				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
-				game.Until(() => UI.UIFsm.ActiveStateName == "StageMenu");
+				game.Until(() => UI.UIFsm.ActiveStateName == "ActEventMenu");
 			}
 		}
 	}

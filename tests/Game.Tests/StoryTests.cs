@@ -19,39 +19,188 @@ namespace Game.Tests
 			return (T)UI.GetPanelView(id);
 		}
 
-		// A player past the tutorial, signed in on the main page, then the race menu's map switched to the story and an act chosen.
-		static GameServer.Player ReachStageMenu(GameRun game, string act)
+		static string State { get { return UI.UIFsm.ActiveStateName; } }
+
+		// A player past the tutorial (a0s1 cleared), the car carrying the faster double-shaft motor on its chassis; `more`
+		// changes the player's state on the server before the sign-in.
+		static GameServer.Player NewPlayer(GameRun game, Action<GameServer.Player> more = null)
 		{
-			Assert.True(game.Boot());
-			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
 			var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
 			account.Info["tutorialDone"] = true;
+			account.Progress["a0"] = new Dictionary<string, object> { { "a0s1", new Dictionary<string, object> { { "rank", 3 } } } };
+			var car = (Dictionary<string, object>)((List<object>)account.State["cars"])[0];
+			foreach (var partId in new[] { "m_002", "c_002" })
+			{
+				var part = game.Server.GivePart(account.Id, partId);
+				part["carId"] = car["carId"];
+				car[(string)part["partType"]] = part;
+			}
+			if (more != null) more(account);
+			return account;
+		}
+
+		// Signed in on the main page, then the race menu's map switched to the story and the act a1 chosen: its stage menu.
+		static StageMenuView ReachStageMenu(GameRun game, GameServer.Player account)
+		{
+			Assert.True(game.Boot());
+			game.Until(() => UI != null && UI.UIFsm != null && State == "Title");
 			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
 			UI.TutorialDone = true;
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
-			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
+			game.Until(() => State == "Main");
 			GameRun.PutAwayHomeScreenMessages();
 			UI.MoveToAction("RACE");
 			var map = Shown<MapPanelView>(game, MainUIController.PanelViewID.MapMenu);
 			map.ButtonList[0].onClick.Invoke();
 			game.Until(() => !UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
+			return ChooseAct(game);
+		}
+
+		// The story's act menu: a1 chosen, its stage menu.
+		static StageMenuView ChooseAct(GameRun game)
+		{
 			var acts = Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
 			var order = GameDataManager.StageDataManager.GetStoryUIData().OrderBy(a => Convert.ToInt32(((Dictionary<string, object>)a.Value)["ORDER"])).Select(a => a.Key).ToList();
-			acts.ForceActSelect(order.IndexOf(act));
-			game.Until(() => UI.UIFsm.ActiveStateName == "StageMenu");
-			return account;
+			acts.ForceActSelect(order.IndexOf("a1"));
+			game.Until(() => State == "StageMenu");
+			return Shown<StageMenuView>(game, MainUIController.PanelViewID.StageMenu);
+		}
+
+		static List<string> ListedStages()
+		{
+			var act = (Dictionary<string, object>)GameDataManager.StageDataManager.GetStoryUIData()["a1"];
+			return ((List<object>)act["STAGES"]).Select(s => (string)((Dictionary<string, object>)s)["STAGE_ID"]).ToList();
+		}
+
+		// The stage's car-select page; its select starts the race.
+		static void SelectStageAndStart(GameRun game, StageMenuView stages, string stageId)
+		{
+			stages.ForceStageSelect(ListedStages().IndexOf(stageId));
+			var cars = Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
+			Assert.Equal("RaceCarSelect3DWorld", State);
+			cars.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
+		}
+
+		// Taps the dialog on until it ends.
+		static List<string> PlayDialog(GameRun game)
+		{
+			var dialog = Shown<DialogPanel>(game, MainUIController.PanelViewID.Dialog);
+			var said = new List<string>();
+			string state = State;
+			while (State == state)
+			{
+				string speak = dialog.transform.Find("Speak").GetComponent<Text>().text;
+				if (speak != "" && (said.Count == 0 || said[said.Count - 1] != speak)) said.Add(speak);
+				dialog.transform.Find("Next").GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunSeconds(0.5f);
+			}
+			return said;
 		}
 
 		[Fact]
-		public void AStoryStageIsRacedFromTheMapForItsStaminaAndAWinUnlocksTheNext()
+		public void AStoryStageIsRacedFromTheMapForItsStaminaAndAWinShowsTheResultPlaysTheEndDialogAndUnlocksTheNext()
 		{
 			using (var game = new GameRun())
 			{
-				var me = ReachStageMenu(game, "a1");
-				var stages = Shown<StageMenuView>(game, MainUIController.PanelViewID.StageMenu);
-				Func<string, string> track = path => stages.transform.Find("Track/Info/" + path).GetComponent<Text>().text;
-				Assert.Equal("TK_001", track("Name"));
+				var me = NewPlayer(game);
+				var stages = ReachStageMenu(game, me);
+				var player = GameDataManager.PlayerDataManager;
+				// a0s1 is cleared, so a1s1 is open; a1s2 waits for a1s1
+				Assert.Equal(new[] { "a1s1" }, ListedStages());
+				Assert.False(player.IsStageUnlock("a1s2"));
+				Assert.Equal("TK_001", stages.transform.Find("Track/Info/Name").GetComponent<Text>().text);
+				int stamina = player.GetStamina(StaminaType.Stamina), exp = player.TotalExp;
+
+				// a1s1 on the car-select page: the race starts on the server for the stage's 2 stamina (no start dialog: straight in)
+				SelectStageAndStart(game, stages, "a1s1");
+				RaceStatusPanelView hud = null;
+				game.Until(() => State == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);
+				Assert.Equal(stamina - 2, player.GetStamina(StaminaType.Stamina));
+				Assert.Equal(stamina - 2, Convert.ToInt32(((Dictionary<string, object>)me.Stamina["Stamina"])["qty"]));
+
+				// the race against the stage's enemy: the player holds, lets go at the green light, and wins
+				CarStatusController car = null;
+				game.Until(() => (car = RaceManager.Instance.GetComponentsInChildren<CarStatusController>().FirstOrDefault(c => c.name == "CAR00")) != null);
+				Assert.Equal(RaceMode.STORY, RaceManager.Instance.RaceMode);
+				Assert.Equal(2, RaceManager.Instance.RacerInfoList.Count);
+				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(3);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+
+				// the result: its stars, and the stage's 20 exp from the server; the stage's record on the server and in the game
+				Transform result = hud.transform.Find("Result/Story");
+				game.Until(() => result.gameObject.activeInHierarchy);
+				Assert.True(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value);
+				game.Until(() => hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				int stars = player.GetStageRank("a1s1");
+				Assert.InRange(stars, 1, 3);
+				Assert.Equal(stars, Enumerable.Range(0, 3).Count(i => result.Find("Stars/Star" + i).gameObject.activeSelf));
+				Assert.Equal("20", result.Find("Exp/Value").GetComponent<Text>().text);
+				Assert.Equal(exp + 20, player.TotalExp);
+				Assert.Equal(stars, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)me.Progress["a1"])["a1s1"])["rank"]));
+
+				// ok: the end dialog, then the race menu; a1s2 is open now
+				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => State == "StoryAfterRace");
+				Assert.Equal(new[] { Twitchy.Localization.TwitchyDynamicLocalizer.Get("DLG_A1S1_END_1") }, PlayDialog(game));
+				game.Until(() => State == "ActEventMenu");
+				Assert.True(player.IsStageUnlock("a1s2"));
+				ChooseAct(game);
+				Assert.Equal(new[] { "a1s1", "a1s2" }, ListedStages());
+			}
+		}
+
+		[Fact]
+		public void TooLittleStaminaForAStageIsRefusedWithTheRefillMessage()
+		{
+			using (var game = new GameRun())
+			{
+				var me = NewPlayer(game, p => ((Dictionary<string, object>)p.Stamina["Stamina"])["qty"] = 1);
+				var stages = ReachStageMenu(game, me);
+				stages.ForceStageSelect(0);
+				game.Until(() => PopupController.IsShowingPopup);
+				var popup = PopupController.GetCurrentTopPupup();
+				Assert.Contains(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("STAMINA_NOT_ENOUGH"), Twitchy.Localization.TwitchyDynamicLocalizer.Get("Stamina")),
+					popup.GetComponentsInChildren<Text>(true).Select(x => x.text));
+				PlayerLoop.RunSeconds(1f);
+				Assert.Equal("StageMenu", State);
+				Assert.DoesNotContain(game.Server.Log, l => l.Contains("/race/story"));
+			}
+		}
+
+		[Fact]
+		public void TheStartDialogIsSkippedOnlyForAClearedStageWithTheSkipOptionOn()
+		{
+			using (var game = new GameRun())
+			{
+				// a1s2, which has a start dialog, cleared; the skip option on (as the option page saves it)
+				var me = NewPlayer(game, p => p.Progress["a1"] = new Dictionary<string, object> { { "a1s1", new Dictionary<string, object> { { "rank", 2 } } }, { "a1s2", new Dictionary<string, object> { { "rank", 1 } } } });
+				GameLocalSaveManager.GetOptionData()["SKIP_DIALOG"] = true;
+				GameLocalSaveManager.SaveOptionData();
+				var stages = ReachStageMenu(game, me);
+				bool dialogShown = false;
+				SelectStageAndStart(game, stages, "a1s2");
+				game.Until(() => { dialogShown |= UI.GetPanelView(MainUIController.PanelViewID.Dialog) != null; return State == "InGame"; });
+				Assert.False(dialogShown);
+
+				// left (pause, yes), back on the stages with the option off: now the dialog plays before the race
+				RaceStatusPanelView hud = null;
+				game.Until(() => (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null && hud.gameObject.activeSelf);
+				PlayerLoop.RunSeconds(1f);
+				hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
+				PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+				game.Until(() => State == "ActEventMenu");
+				GameLocalSaveManager.GetOptionData()["SKIP_DIALOG"] = false;
+				GameLocalSaveManager.SaveOptionData();
+				stages = ChooseAct(game);
+				SelectStageAndStart(game, stages, "a1s2");
+				game.Until(() => State == "StoryBeforeRace");
+				Assert.Equal(new[] { Twitchy.Localization.TwitchyDynamicLocalizer.Get("DLG_A1S2_1") }, PlayDialog(game));
+				game.Until(() => State == "InGame");
 			}
 		}
 	}
