@@ -203,5 +203,66 @@ namespace Game.Tests
 				game.Until(() => State == "InGame");
 			}
 		}
+
+		[Fact]
+		public void TheRaceCarSelectShowsTheCarsDataRefusesACarThatCannotRaceAndItsDetailPageShowsItsStats()
+		{
+			using (var game = new GameRun())
+			{
+				// a second car with no motor
+				var me = NewPlayer(game, p =>
+				{
+					var spare = new Dictionary<string, object> { { "carId", "car_spare" }, { "name", "Spare" } };
+					foreach (var partId in new[] { "sh_002", "c_001", "gr_001", "wh_001", "tr_001", "rr_001" })
+					{
+						var part = game.Server.GivePart(p.Id, partId);
+						part["carId"] = "car_spare";
+						spare[(string)part["partType"] == "roller" ? "frontroller" : (string)part["partType"]] = part;
+					}
+					((List<object>)p.State["cars"]).Add(spare);
+				});
+				var stages = ReachStageMenu(game, me);
+				var player = GameDataManager.PlayerDataManager;
+				stages.ForceStageSelect(0);
+				var panel = Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
+				Func<Transform, string, string> value = (data, stat) => data.Find("Values/" + stat).GetComponent<Text>().text;
+				Transform shown = panel.transform.Find("Body/Detail/CarData");
+				var main = new CarSpecs(player.GetRaceCarData(player.MainCarId), GameDataManager.PartsDataManager.RaceStaticFactors);
+				Assert.Equal(main.CarSpeed().ToString(), value(shown, "Speed"));
+				Assert.Equal(Mathf.FloorToInt(main.CarWeight()).ToString(), value(shown, "Weight"));
+
+				// the spare car tapped in the world: its data; its select is refused with the code's message
+				var cam = UnityEngine.Object.FindObjectOfType<CarSelect3DWorld>().GetComponentInChildren<Camera>();
+				Action tapSpare = () =>
+				{
+					// the world lays the cars out from the origin in the list's order: the main car there, the spare beside it
+					var car = UnityEngine.Object.FindObjectsOfType<CarSelect3DWorld_VisualCarObjInterface>().First(v => v.transform.position != Vector3.zero);
+					Input.mousePosition = cam.WorldToScreenPoint(car.transform.position);
+					panel.GetComponentInChildren<TouchScript.Gestures.TapGesture>().Tap(Input.mousePosition);
+					PlayerLoop.RunSeconds(0.5f);
+				};
+				tapSpare();
+				var spareSpecs = new CarSpecs(player.GetRaceCarData("car_spare"), GameDataManager.PartsDataManager.RaceStaticFactors);
+				game.Until(() => value(shown, "Weight") == Mathf.FloorToInt(spareSpecs.CarWeight()).ToString());
+				panel.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => PopupController.IsShowingPopup);
+				Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("CAT_NOT_RACEABLE"), PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(x => x.text));
+				PopupController.RemoveTopPopup();
+				PlayerLoop.RunSeconds(1f);
+				Assert.DoesNotContain(game.Server.Log, l => l.Contains("/race/story"));
+
+				// a second tap opens its detail page, with its stats; its select there shows the not-raceable pop panel
+				tapSpare();
+				var detail = Shown<RaceCarDetailPanel>(game, MainUIController.PanelViewID.RaceCarDetail);
+				Assert.Equal("RaceCarDetail", State);
+				Transform stats = detail.transform.Find("Body/CarData");
+				Assert.Equal(spareSpecs.CarSpeed().ToString(), value(stats, "Speed"));
+				Assert.Equal(Mathf.FloorToInt(spareSpecs.CarWeight()).ToString(), value(stats, "Weight"));
+				detail.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
+				var refusal = Shown<ConfirmPopPanel>(game, MainUIController.PanelViewID.CarNotRaceablePopPanel);
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("CAT_NOT_RACEABLE"), refusal.transform.Find("Message").GetComponent<Text>().text);
+				Assert.DoesNotContain(game.Server.Log, l => l.Contains("/race/story"));
+			}
+		}
 	}
 }
