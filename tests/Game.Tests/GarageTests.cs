@@ -575,6 +575,163 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheShellEditorsColourAndStickerPagesPaintTheBodyPlaceAStickerAndSavingStoresThem()
+		{
+			SignIn("pack_a", (srv, p) => srv.Players[p].RedeemedDays = 1);
+			LoadResources();
+			var ui = MainUIController.Instance;
+			ui.UIFsm.SendEvent("SIGN_IN");
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			var body = MainCar()["body"];
+			EditMainCar();
+			OpenDetail(EditablePartTypeEnum.body, body).transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
+			var editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
+
+			// The shell editor's colour tab: the colour page, under the group's revert and save; a hue picked paints the car.
+			editor.transform.Find("Body/Tabs/Color").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "ShellColorEditor"));
+			editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
+			var group = Shown<ShellEditorGroupPanel>(MainUIController.PanelViewID.ShellEditorMiniGroup);
+			editor.transform.Find("Body/Picker/Hue").GetComponent<Slider>().value = 1f / 3f;
+			Assert.Equal((Color32)Color.green, (Color32)CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.color);
+
+			// Its sticker tab: the sticker page lists the body's stickers over the new colour; another one is placed on the car.
+			editor.transform.Find("Body/Tabs/Sticker").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "ShellStickerEditor"));
+			var stickers = Shown<ShellStickerEditorPanel>(MainUIController.PanelViewID.ShellStickerEditor);
+			var keys = ResourcesManager.GetStickerResList(Player.GetPartsData(body).resId).Keys.ToList();
+			var cells = stickers.GetComponentsInChildren<SelectableCell>();
+			Assert.Equal(keys.Select(k => k), cells.Select(c => c.ThumbnailImgs[1].sprite.name));
+			Assert.All(cells, c => Assert.Equal((Color32)Color.green, (Color32)c.ThumbnailImgs[0].color));
+			int other = keys.FindIndex(k => k != ((BodyData)Player.GetPartsData(body)).sticker);
+			cells[other].GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+			Assert.StartsWith(keys[other], CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial.name);
+
+			// The group's save asks for the sticker's price; the server stores the sticker and the colour.
+			int coins = Player.GetCurrency(StoreDataManager.Currency.coins);
+			group.transform.Find("Controls/Save").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ((BodyData)Player.GetPartsData(body)).sticker == keys[other]));
+			Assert.Equal(coins - 1000, Player.GetCurrency(StoreDataManager.Currency.coins));
+			var serverBody = ((List<object>)state["parts"]).Cast<Dictionary<string, object>>().First(p => (string)p["itemId"] == body);
+			Assert.Equal((keys[other], Util.ColorToInt(Color.green)), ((string)serverBody["sticker"], Convert.ToInt32(serverBody["color"])));
+		}
+
+		[Fact]
+		public void APartOnAnotherCarIsNotFittedAndLeavingTheMainCarWithoutACorePartAsksToRevertIt()
+		{
+			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
+			LoadResources();
+			CarRoomController.Instance.CreateModelCarRoom();
+			StartUI();
+			var ui = MainUIController.Instance;
+			var car = Player.MainCarId;
+			var parts = CarRoomController.CreateNewCarRandomData(true);
+			parts["name"] = "Second";
+			bool? created = null;
+			CustomizationAPIHandler.CreateCar(parts, ok => created = ok);
+			Assert.True(Wait(() => created == true));
+			var motor = MainCar()["motor"];
+			string PopupText() => string.Join("|", PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
+			PartSelectPanel Type(EditablePartTypeEnum type)
+			{
+				Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
+				var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
+				PlayerLoop.RunSeconds(1f);
+				types.ForceTypeSelect((int)type);
+				Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
+				return Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
+			}
+			void Equip(PartSelectPanel panel, string itemId)
+			{
+				Assert.True(Wait(() => panel.GetPartCell(itemId) != null));
+				panel.GetPartCell(itemId).GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunFrames(5);
+				panel.transform.Find("Body/Buttons/Equip").GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunFrames(5);
+			}
+			var loc = new Func<string, string>(Twitchy.Localization.TwitchyDynamicLocalizer.Get);
+			void Back(string to) { PlayerLoop.RunSeconds(1f); ui.HandleOnClickBackButton(); Assert.True(Wait(() => ui.UIFsm.ActiveStateName == to)); }
+
+			// The other car's body: equipping it says it is used, and it is not fitted.
+			EditMainCar();
+			var bodies = Type(EditablePartTypeEnum.body);
+			Equip(bodies, ItemOf("sh_002"));
+			Assert.True(Wait(() => PopupController.IsShowingPopup));
+			Assert.Contains(loc("PART_WAS_USED"), PopupText());
+			PopupController.GetCurrentTopPupup().BackButtonClose();
+			PlayerLoop.RunFrames(10);
+			Assert.Equal(loc("EQUIP"), bodies.transform.Find("Body/Buttons/Equip").GetComponentInChildren<Text>().text);
+
+			// The motor taken off (its equip again): leaving the main car's pages asks to revert it, naming the motor.
+			Back("TypeSelect");
+			Equip(Type(EditablePartTypeEnum.motor), motor);
+			Back("TypeSelect");
+			Back("CarSelect");
+			PlayerLoop.RunSeconds(1f);
+			ui.HandleOnClickBackButton();
+			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
+			PlayerLoop.RunFrames(5);
+			Assert.Contains(string.Format(loc("MAINCAR_MISSING_PARTS"), loc(loc("motor"))), PopupText());
+			// Reverting keeps the car as it was, on the server too, and goes on to the main page.
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			Assert.Equal(motor, MainCar()["motor"]);
+			Assert.Equal(car, Player.GetPartCarId(motor));
+			Assert.NotEqual(car, Player.GetPartCarId(ItemOf("sh_002")));
+			var serverCar = ((List<object>)state["cars"]).Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == car);
+			Assert.Equal(motor, ((Dictionary<string, object>)serverCar["motor"])["itemId"]);
+			Assert.DoesNotContain(game.Server.Log, l => l.StartsWith("PUT /player/cars/" + car));
+		}
+
+		[Fact]
+		public void TheEmblemIsBuiltFromTheChosenLayersInTheirChosenColours()
+		{
+			Assert.True(game.Boot());
+			Assert.True(Wait(() => MainUIController.Instance != null && MainUIController.Instance.UIFsm != null && MainUIController.Instance.UIFsm.ActiveStateName == "Title"));
+			Assert.True(Wait(() => EmblemManager.GetSprite("Z") != null));
+			// The shipped layer art is blank; two layers get pixels: a pattern opaque on its left half, a core opaque all over.
+			Sprite Art(string name, int w, int h, Func<int, bool> opaque)
+			{
+				var tex = new Texture2D(w, h) { name = name };
+				tex.SetPixels(Enumerable.Range(0, w * h).Select(i => opaque(i % w) ? Color.white : Color.clear).ToArray());
+				return Sprite.Create(tex, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f));
+			}
+			EmblemManager.EmblemResourceDict["EP002"] = Art("EP002", 140, 128, x => x < 70);
+			EmblemManager.EmblemResourceDict["EC003"] = Art("EC003", 72, 64, x => true);
+
+			// The emblem popup, as the team's edit opens it: its pattern and core tabs, a layer and a colour picked on each.
+			Sprite built = null;
+			var popup = (EmblemEditPopup)PopupController.AddPopup(new Dictionary<string, object> { { "TYPE", "EmblemEdit" }, { "EMBLEM", EmblemManager.TempEmblemSetting } }, PopupController.PopupActionEnum.Overlap);
+			popup.onConfirmEdit = data => EmblemManager.LoadEmblemSprite(string.Empty, data, sp => built = sp, true);
+			PlayerLoop.RunFrames(30);
+			void Pick(string tab, int layer, float hue)
+			{
+				popup.transform.Find("Tabs/" + tab).GetComponent<Toggle>().isOn = true;
+				PlayerLoop.RunFrames(5);
+				popup.GetComponentsInChildren<OptionCell>()[layer].CellButton.onClick.Invoke();
+				foreach (var (slider, value) in new[] { ("Hue", hue), ("Saturation", 1f), ("Brightness", 1f) })
+					popup.transform.Find("Picker/" + slider).GetComponent<Slider>().value = value;
+			}
+			Pick("Pattern", 1, 1f / 3f);
+			Pick("Core", 2, 0f);
+			popup.ConfirmEdit();   // its confirm button's call
+			Assert.True(Wait(() => built != null));
+
+			// The emblem is drawn in the mask's round: the pattern green where it is opaque, the core red over it, the mask white elsewhere.
+			var emblem = built.texture;
+			Assert.Equal((256, 256), (emblem.width, emblem.height));
+			Assert.Equal(Color.clear, emblem.GetPixel(5, 5));
+			Assert.Equal(Color.white, emblem.GetPixel(128, 40));
+			Assert.Equal(Color.green, emblem.GetPixel(70, 100));
+			Assert.Equal(Color.white, emblem.GetPixel(180, 100));
+			Assert.Equal(Color.red, emblem.GetPixel(120, 120));
+		}
+
+		[Fact]
 		public void CarsAreCreatedSavedMadeMainAndDeletedOnTheServer()
 		{
 			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
