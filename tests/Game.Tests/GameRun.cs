@@ -25,6 +25,8 @@ namespace Game.Tests
 			// A new start of the program: AdManager's static state as a fresh process has it.
 			typeof(AdManager).GetField("mediationReady", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			typeof(AdManager).GetField("UID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			// ... and the race menu's (the race group it showed last).
+			typeof(RaceMenuGroupAction).GetField("currentRaceGroup", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, RaceMode.NULL);
 			// ... and the page submissions' (a page action that an earlier run left entered still listens to them).
 			foreach (var f in typeof(ChangePanelSubmission).GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
 				if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType == typeof(HashSet<string>) ? new HashSet<string>() : null);

@@ -657,7 +657,7 @@ namespace Game.Tests
 				RaceStatusPanelView hud = RunStoryRace(game, out player);
 				PlayerLoop.RunSeconds(1f);
 
-				// Leave (the pause button): the race holds and asks; yes ends it, unfinished, and the page goes back to the stages.
+				// Leave (the pause button): the race holds and asks; yes ends it, unfinished, and the page goes back to the race menu.
 				hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
 				PlayerLoop.RunFrames(10);
 				Assert.True(RaceManager.Instance.Pause && player.Pause);
@@ -665,7 +665,7 @@ namespace Game.Tests
 				Assert.IsType<ConfirmPopup>(popup);
 				Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("LEAVE_RACE"), popup.GetComponentsInChildren<Text>(true).Select(t => t.text));
 				popup.InternalButtonAry[0].Btn.onClick.Invoke();
-				game.Until(() => UI.UIFsm.ActiveStateName == "StageMenu");
+				game.Until(() => UI.UIFsm.ActiveStateName == "ActEventMenu");
 				Assert.False(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value);
 				Assert.False(player.Goal);
 				// the race is taken down: its cars and the race page's HUD; the server never heard of an end
@@ -714,9 +714,12 @@ namespace Game.Tests
 				Assert.True(box.Find("NoReward").gameObject.activeSelf);
 				Assert.Equal(0, box.Find("Items").childCount - 1);
 
-				// Ok leaves for the stages.
+				// Ok: the stage's end dialog (one line, tapped on), then the race menu.
 				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
-				game.Until(() => UI.UIFsm.ActiveStateName == "StageMenu");
+				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.Dialog) != null && UI.GetPanelView(MainUIController.PanelViewID.Dialog).IsPanelShown);
+				PlayerLoop.RunSeconds(1f);
+				UI.GetPanelView(MainUIController.PanelViewID.Dialog).transform.Find("Next").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => UI.UIFsm.ActiveStateName == "ActEventMenu");
 			}
 		}
 
