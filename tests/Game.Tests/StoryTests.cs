@@ -88,7 +88,7 @@ namespace Game.Tests
 			var dialog = Shown<DialogPanel>(game, MainUIController.PanelViewID.Dialog);
 			var said = new List<string>();
 			string state = State;
-			while (State == state)
+			for (int taps = 0; taps < 20 && State == state; taps++)
 			{
 				string speak = dialog.transform.Find("Speak").GetComponent<Text>().text;
 				if (speak != "" && (said.Count == 0 || said[said.Count - 1] != speak)) said.Add(speak);
