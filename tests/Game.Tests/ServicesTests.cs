@@ -159,6 +159,107 @@ namespace Game.Tests
 			Assert.Equal(0.3f, music.volume, 3);
 		}
 
+		// A player who has not done the tutorial signs in from the title (the tutorial step a former run saved, if any)
+		// and reaches the main page, where the tutorial starts.
+		static TutorialPopup StartTutorialRun(GameRun run, int savedStep)
+		{
+			Assert.True(run.Boot(), "the game data loads");
+			var ui = MainUIController.Instance;
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			GameLocalSaveManager.SaveTutorialStep(savedStep);
+			run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Title) != null && ui.GetPanelView(MainUIController.PanelViewID.Title).IsPanelShown);
+			ui.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			TutorialPopup tutorial = null;
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main" && (tutorial = ui.GetPanelView(MainUIController.PanelViewID.Tutorial) as TutorialPopup) != null);
+			return tutorial;
+		}
+
+		static string TutorialText(TutorialPopup tutorial) { return tutorial.transform.Find("Dialog/Message").GetComponent<Text>().text; }
+
+		// Waits for the tutorial's dialog to show the line, and taps its button.
+		static void Dialog(GameRun run, TutorialPopup tutorial, string line)
+		{
+			var next = tutorial.ButtonList[0];
+			run.Until(() => TutorialText(tutorial) == TwitchyDynamicLocalizer.Get(line) && next.gameObject.activeSelf && next.interactable);
+			next.onClick.Invoke();
+		}
+
+		// Taps the highlighted copy of the page's button that the tutorial puts over it; returns the button it copies.
+		static Button TapHighlighted(GameRun run, TutorialPopup tutorial)
+		{
+			Button copy = null;
+			run.Until(() => (copy = tutorial.btnHolder.GetComponentsInChildren<Button>().LastOrDefault()) != null);
+			copy.onClick.Invoke();
+			return copy;
+		}
+
+		[Fact]
+		public void ANewPlayersFirstRunWalksTheTutorialFromTheMainPageToTheRace()
+		{
+			using var run = new GameRun();
+			var tutorial = StartTutorialRun(run, 0);
+			var ui = MainUIController.Instance;
+
+			// the welcome, on the dimmed main page
+			Dialog(run, tutorial, "TUT_WELCOME");
+			Assert.True(tutorial.DimBackground.gameObject.activeSelf);
+			Assert.Equal(1, GameLocalSaveManager.LoadTutorialStep());
+
+			// then the shortcut menu's race button, highlighted; its tap leads on to the acts, where the first is highlighted
+			var race = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.RACE];
+			Assert.Equal(race.name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "ActEventMenu");
+			Assert.Equal(2, GameLocalSaveManager.LoadTutorialStep());
+			var act = (ActMenuView)ui.GetPanelView(MainUIController.PanelViewID.ActMenu);
+			Assert.Equal(act.GetFocusActButton().name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "StageMenu");
+			Assert.Equal(3, GameLocalSaveManager.LoadTutorialStep());
+			Assert.False(ui.TutorialDone);
+		}
+
+		[Fact]
+		public void TheTutorialResumesFromItsSavedSectionAndItsEndIsLogged()
+		{
+			// the former run stopped in the shop's section (steps 54-59): it starts again at the section's first step
+			using var run = new GameRun();
+			var tutorial = StartTutorialRun(run, 57);
+			var ui = MainUIController.Instance;
+			Assert.Equal(54, TutorialController.Instance.TutorialStep);
+			Assert.Equal(TwitchyDynamicLocalizer.Get("CONTINUE_TUTORIAL"), TutorialText(tutorial));
+
+			// the shop button, the draw button, the first package's draw, then its confirmation
+			var shop = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.SHOP];
+			Assert.Equal(shop.name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && GameLocalSaveManager.LoadTutorialStep() == 55);
+			TapHighlighted(run, tutorial);
+			run.Until(() => ui.UIFsm.ActiveStateName == "DrawMenu" && GameLocalSaveManager.LoadTutorialStep() == 56);
+			TapHighlighted(run, tutorial);
+			DrawConfirmPopPanel pop = null;
+			run.Until(() => (pop = (DrawConfirmPopPanel)ui.GetPanelView(MainUIController.PanelViewID.DrawConfirmPopPanel)) != null && pop.transform.Find("Buttons/Confirm").gameObject.activeSelf);
+			pop.transform.Find("Buttons/Confirm").GetComponent<Button>().onClick.Invoke();
+			run.Until(() => pop.transform.Find("Buttons/Ok").gameObject.activeSelf);
+			pop.transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+
+			// the draw's two dialogs; the rest is told on the main page, where the player goes next
+			Dialog(run, tutorial, "TUT_DRAWN");
+			Dialog(run, tutorial, "TUT_INVENTORY");
+			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 60);
+			Assert.False(ui.TutorialDone);
+			ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
+			foreach (var line in new[] { "TUT_MAIN_MENU", "TUT_EVENTS", "TUT_FRIENDS", "TUT_END" })
+				Dialog(run, tutorial, line);
+
+			// its end: the analytics event, the page machine's flag, the tutorial page gone, and the player's steps all done
+			run.Until(() => ui.TutorialDone);
+			Assert.Contains(AetherNative.Events, e => e.Name == "tutorial" && e.Params["finished"] == "true");
+			Assert.Null(ui.GetPanelView(MainUIController.PanelViewID.Tutorial));
+			Assert.Equal(64, GameLocalSaveManager.LoadTutorialStep());
+			Assert.True(GameDataManager.PlayerDataManager.TutorialDone);
+		}
+
 		[Fact]
 		public void TheDebugConsoleKeepsTheLogAndTheDictionaries()
 		{

@@ -463,9 +463,10 @@ public class MainPageAction : TwitchyAction
 				GameDataManager.PlayerDataManager.CheckAndRedeemRewardMail();
 			}
 		}
-		else
+		else if (TutorialController.Instance.TutorialData == null)
 		{
 			TutorialController.Instance.StartTutorial();
+			MainUIController.Instance.onPanelsAdded();
 		}
 	}
 
