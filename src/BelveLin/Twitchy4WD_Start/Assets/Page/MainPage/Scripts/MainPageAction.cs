@@ -465,6 +465,7 @@ public class MainPageAction : TwitchyAction
 		}
 		else if (TutorialController.Instance.TutorialData == null)
 		{
+			// once a run (it resumes at the saved step's section); then it takes the page it starts on, as after a page change
 			TutorialController.Instance.StartTutorial();
 			MainUIController.Instance.onPanelsAdded();
 		}
