@@ -136,6 +136,50 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheOptionPagesFacebookButtonConnectsAndDisconnectsTheAccount()
+		{
+			using var run = new GameRun();
+			var page = OpenOptions(run);
+			var player = run.Server.Players.Values.Single(p => p.Info["name"].Equals("Kai"));
+			var facebook = page.transform.Find("Buttons/Facebook").GetComponent<Button>();
+			var ui = MainUIController.Instance;
+			try
+			{
+				// logged out: the login dialog is cancelled, and nothing is linked
+				facebook.onClick.Invoke();
+				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+				Assert.False(GameLocalSaveManager.HasFacebookAccess());
+				Assert.Null(player.FacebookId);
+				Assert.True(page.transform.Find("Buttons/Facebook/Connect").gameObject.activeSelf);
+
+				// with an account on the device: linked on the server, kept on the device, the button says connected
+				Facebook.Unity.FB.SetTestUser("fb-1001", "Kai");
+				facebook.onClick.Invoke();
+				run.Until(() => GameLocalSaveManager.HasFacebookAccess() && ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+				Assert.Equal("fb-1001", player.FacebookId);
+				Assert.True(page.transform.Find("Buttons/Facebook/Connected").gameObject.activeSelf);
+				Assert.False(page.transform.Find("Buttons/Facebook/Connect").gameObject.activeSelf);
+
+				// the second tap asks first, then unlinks and logs Facebook out
+				facebook.onClick.Invoke();
+				PlayerLoop.RunFrames(10);
+				Assert.Equal(TwitchyDynamicLocalizer.Get("DISCONNECT_FB_CONFIRM_MSG"), PopupController.GetCurrentTopPupup().transform.Find("Text").GetComponent<Text>().text);
+				PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+				run.Until(() => !GameLocalSaveManager.HasFacebookAccess() && ui.GetPanelView(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
+				PlayerLoop.RunFrames(10);
+				Assert.Equal(TwitchyDynamicLocalizer.Get("FB_DISCONNECTED_MSG"), PopupController.GetCurrentTopPupup().transform.Find("Text").GetComponent<Text>().text);
+				Assert.Null(player.FacebookId);
+				Assert.False(Facebook.Unity.FB.IsLoggedIn);
+				Assert.True(page.transform.Find("Buttons/Facebook/Connect").gameObject.activeSelf);
+			}
+			finally
+			{
+				Facebook.Unity.FB.SetTestUser(null, null);
+				Facebook.Unity.FB.LogOut();
+			}
+		}
+
+		[Fact]
 		public void SoundPlaysAtTheSavedVolumesAndSwitches()
 		{
 			using var run = new GameRun();
