@@ -56,6 +56,8 @@ namespace AetherAndroid
 		public static bool EventsSuppressed { get; private set; }
 		// The placements' settings on the mediation server (a placement's data is these plus the game's own opt data).
 		public static readonly Dictionary<string, Dictionary<string, object>> PlacementSettings = new Dictionary<string, Dictionary<string, object>>();
+		// The placements the mediation has no ad to fill (set by a test): their preload fails.
+		public static readonly HashSet<string> Unfilled = new HashSet<string>();
 
 		static readonly Dictionary<string, List<AndroidJavaObject>> listeners = new Dictionary<string, List<AndroidJavaObject>>();
 		static readonly HashSet<string> loaded = new HashSet<string>();
@@ -250,6 +252,7 @@ namespace AetherAndroid
 					break;
 				case "preloadEvent":
 					Preloads.Add(placement);
+					if (Unfilled.Contains(placement)) { Send("mediation", "didFailToPreload", placement); break; }
 					var data = PlacementSettings.TryGetValue(placement, out var settings) ? new Dictionary<string, object>(settings) : new Dictionary<string, object>();
 					if (args.Length > 1 && args[1] != null)
 						foreach (var kv in JsonConvert.DeserializeObject<Dictionary<string, object>>((string)args[1])) data[kv.Key] = kv.Value;

@@ -24,8 +24,8 @@ namespace Game.Tests
 			GameLocalSaveManager.SaveOptionData();
 		}
 
-		// Boots the game, signs a player in from the title to the main page and opens the option page from it.
-		static UIPanelView OpenOptions(GameRun run)
+		// Boots the game and signs a player in from the title to the main page.
+		static void ReachMain(GameRun run)
 		{
 			Assert.True(run.Boot(), "the game data loads");
 			var ui = MainUIController.Instance;
@@ -41,6 +41,13 @@ namespace Game.Tests
 				&& !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunFrames(30);
 			GameRun.PutAwayHomeScreenMessages();
+		}
+
+		// ... and opens the option page from it.
+		static UIPanelView OpenOptions(GameRun run)
+		{
+			ReachMain(run);
+			var ui = MainUIController.Instance;
 			ui.MoveToAction("OPTION");
 			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.Option) != null && ui.GetPanelView(MainUIController.PanelViewID.Option).IsPanelShown));
 			return ui.GetPanelView(MainUIController.PanelViewID.Option);
@@ -94,6 +101,64 @@ namespace Game.Tests
 			Assert.Equal(new[] { "homepagevideo" }, rewarded);
 			Assert.Equal(new[] { "homepagevideo" }, AetherNative.Rewards);
 			Assert.False(AdManager.IsAdReady("homepagevideo"));
+		}
+
+		// A time-attack run from the lobby to its result: the race asks for the "finishrace" ad as it loads, and shows it
+		// at the result only if it is ready; its reward is sent to the mail, as the race page's popup says.
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void ATimeAttackResultShowsTheFinishRaceAdOnlyWhenOneIsReady(bool filled)
+		{
+			using var run = new GameRun();
+			if (!filled) AetherNative.Unfilled.Add("finishrace");
+			try
+			{
+				ReachMain(run);
+				var ui = MainUIController.Instance;
+				ui.MoveToAction("RACE");
+				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && ui.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				PlayerLoop.RunFrames(60);
+				ui.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
+				TimeAttackPanel lobby = null;
+				run.Until(() => (lobby = ui.GetPanelView(MainUIController.PanelViewID.TimeAttack) as TimeAttackPanel) != null && lobby.IsPanelShown
+					&& lobby.transform.Find("Body/Buttons/StartRace/Label").GetComponent<Text>().text != "");
+				PlayerLoop.RunFrames(60);
+				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();   // joins
+				run.Until(() => GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
+				PlayerLoop.RunFrames(60);
+				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();   // a run
+				RaceStatusPanelView hud = null;
+				CarStatusController car = null;
+				run.Until(() => ui.UIFsm.ActiveStateName == "InGame" && (hud = ui.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null
+					&& (car = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
+				Assert.Contains("finishrace", AetherNative.Preloads);
+				PlayerLoop.RunFrames(300);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+				run.Until(() => car.Goal && GameLocalSaveManager.GetRaceRecords("ta_s1").ContainsKey("bestRecord"));   // the server took the time: the result shows
+				PlayerLoop.RunFrames(10);
+
+				if (filled)
+				{
+					run.Until(() => PopupController.IsShowingPopup);
+					Assert.Contains("finishrace", AetherNative.Shows);
+					Assert.Contains("finishrace", AetherNative.Rewards);
+					var popup = PopupController.GetCurrentTopPupup();
+					Assert.Equal(TwitchyDynamicLocalizer.Get("AD_REWARD_TO_MAIL"), popup.transform.Find("Text").GetComponent<Text>().text);
+					popup.transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+					run.Until(() => ui.UIFsm.ActiveStateName != "InGame");
+				}
+				else
+				{
+					Assert.False(AdManager.IsAdReady("finishrace"));
+					Assert.DoesNotContain("finishrace", AetherNative.Shows);
+					Assert.False(PopupController.IsShowingPopup);
+					Assert.Equal("InGame", ui.UIFsm.ActiveStateName);
+				}
+			}
+			finally { AetherNative.Unfilled.Clear(); }
 		}
 
 		[Fact]
