@@ -173,6 +173,46 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AGemPurchaseLogsItsSuccessToAnalyticsOnlyOnceItIsPaid()
+		{
+			using var run = new GameRun();
+			ReachMain(run);
+			var ui = MainUIController.Instance;
+			ui.MoveToAction("SHOP");
+			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && ui.GetPanelView(MainUIController.PanelViewID.Shop) != null && ui.GetPanelView(MainUIController.PanelViewID.Shop).IsPanelShown);
+			ui.GetPanelView(MainUIController.PanelViewID.Shop).ButtonList[(int)StoreDataManager.PackageType.CURRENCY].onClick.Invoke();
+			ShopItemsPanelView page = null;
+			run.Until(() => ui.UIFsm.ActiveStateName == "ShopItems" && (page = ui.GetPanelView(MainUIController.PanelViewID.ShopItems) as ShopItemsPanelView) != null
+				&& page.IsPanelShown && ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+			var gems60 = page.transform.Find("Scroll/Content/IAP").GetComponentsInChildren<StoreCell>().First(c => c.gameObject.activeSelf && c.Text == TwitchyDynamicLocalizer.Get("gems_60"));
+			Func<bool> done = () => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup;
+
+			// billing declines it: nothing is logged as bought
+			gems60.BuyButton.onClick.Invoke();
+			run.Until(done);
+			Assert.DoesNotContain(AetherNative.Events, e => e.Name == "IAP Success" || e.Name == "af_purchase");
+			PopupController.RemoveTopPopup();
+			PlayerLoop.RunFrames(10);
+
+			// paid: the success with the gems after it, and the purchase's price in the product's currency
+			try
+			{
+				UnityEngine.Purchasing.UnityPurchasing.SetPurchasesPaid(true);
+				gems60.BuyButton.onClick.Invoke();
+				run.Until(done);
+			}
+			finally { UnityEngine.Purchasing.UnityPurchasing.SetPurchasesPaid(false); }
+			var success = Assert.Single(AetherNative.Events, e => e.Name == "IAP Success");
+			Assert.Equal("gems_60", success.Params["Package Id"]);
+			Assert.Equal(GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems).ToString(), success.Params["Gems"]);
+			var metadata = VirtualStoreManager.GetProductMetaData((string)VirtualStoreManager.GetProductData("gems_60")["productId"]);
+			var purchase = Assert.Single(AetherNative.Events, e => e.Name == "af_purchase");
+			Assert.Equal(new Dictionary<string, string> { { "af_content_id", "gems_60" }, { "af_content_type", "gem" }, { "af_currency", (string)metadata["CurrencyCode"] },
+				{ "af_revenue", (string)metadata["PriceValue"] }, { "af_quantity", "1" } }, purchase.Params);
+			Assert.Equal(-1, AetherNative.LogEventFilter);
+		}
+
+		[Fact]
 		public void OptionsShowTheSavedSettingsAndSaveTheirChanges()
 		{
 			using var run = new GameRun();
