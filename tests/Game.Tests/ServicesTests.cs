@@ -129,15 +129,17 @@ namespace Game.Tests
 				PlayerLoop.RunFrames(60);
 				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();   // a run
 				RaceStatusPanelView hud = null;
-				CarStatusController car = null;
 				run.Until(() => ui.UIFsm.ActiveStateName == "InGame" && (hud = ui.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null
-					&& (car = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
+					&& RaceManager.Instance.GetComponentInChildren<CarStatusController>() != null);
 				Assert.Contains("finishrace", AetherNative.Preloads);
 				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(3);
 				hud.HandleOnPressHoldBtn();
 				PlayerLoop.RunSeconds(3.05f);
 				hud.HandleOnReleaseHoldBtn();
-				run.Until(() => car.Goal && GameLocalSaveManager.GetRaceRecords("ta_s1").ContainsKey("bestRecord"));   // the server took the time: the result shows
+				// the server takes the run; with its answer the result shows and the loader goes
+				run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains("POST /race/ranked/ta_s1/race 200"); });
+				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
 				PlayerLoop.RunFrames(10);
 
 				if (filled)
