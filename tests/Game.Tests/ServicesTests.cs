@@ -24,8 +24,8 @@ namespace Game.Tests
 			GameLocalSaveManager.SaveOptionData();
 		}
 
-		// Boots the game, signs a player in from the title to the main page and opens the option page from it.
-		static UIPanelView OpenOptions(GameRun run)
+		// Boots the game and signs a player in from the title to the main page.
+		static void ReachMain(GameRun run)
 		{
 			Assert.True(run.Boot(), "the game data loads");
 			var ui = MainUIController.Instance;
@@ -41,6 +41,13 @@ namespace Game.Tests
 				&& !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunFrames(30);
 			GameRun.PutAwayHomeScreenMessages();
+		}
+
+		// ... and opens the option page from it.
+		static UIPanelView OpenOptions(GameRun run)
+		{
+			ReachMain(run);
+			var ui = MainUIController.Instance;
 			ui.MoveToAction("OPTION");
 			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.Option) != null && ui.GetPanelView(MainUIController.PanelViewID.Option).IsPanelShown));
 			return ui.GetPanelView(MainUIController.PanelViewID.Option);
@@ -96,6 +103,66 @@ namespace Game.Tests
 			Assert.False(AdManager.IsAdReady("homepagevideo"));
 		}
 
+		// A time-attack run from the lobby to its result: the race asks for the "finishrace" ad as it loads, and shows it
+		// at the result only if it is ready; its reward is sent to the mail, as the race page's popup says.
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void ATimeAttackResultShowsTheFinishRaceAdOnlyWhenOneIsReady(bool filled)
+		{
+			using var run = new GameRun();
+			if (!filled) AetherNative.Unfilled.Add("finishrace");
+			try
+			{
+				ReachMain(run);
+				var ui = MainUIController.Instance;
+				ui.MoveToAction("RACE");
+				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && ui.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+				PlayerLoop.RunFrames(60);
+				ui.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
+				TimeAttackPanel lobby = null;
+				run.Until(() => (lobby = ui.GetPanelView(MainUIController.PanelViewID.TimeAttack) as TimeAttackPanel) != null && lobby.IsPanelShown
+					&& lobby.transform.Find("Body/Buttons/StartRace/Label").GetComponent<Text>().text != "");
+				PlayerLoop.RunFrames(60);
+				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();   // joins
+				run.Until(() => GameDataManager.PvpDataManager.HasTimeAttackTicketRecord);
+				PlayerLoop.RunFrames(60);
+				lobby.ButtonList[(int)TimeAttackPanel.ButtonAction.StartRace].onClick.Invoke();   // a run
+				RaceStatusPanelView hud = null;
+				run.Until(() => ui.UIFsm.ActiveStateName == "InGame" && (hud = ui.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null
+					&& RaceManager.Instance.GetComponentInChildren<CarStatusController>() != null);
+				Assert.Contains("finishrace", AetherNative.Preloads);
+				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(3);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+				// the server takes the run; with its answer the result shows and the loader goes
+				run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains("POST /race/ranked/ta_s1/race 200"); });
+				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+				PlayerLoop.RunFrames(10);
+
+				if (filled)
+				{
+					run.Until(() => PopupController.IsShowingPopup);
+					Assert.Contains("finishrace", AetherNative.Shows);
+					Assert.Contains("finishrace", AetherNative.Rewards);
+					var popup = PopupController.GetCurrentTopPupup();
+					Assert.Equal(TwitchyDynamicLocalizer.Get("AD_REWARD_TO_MAIL"), popup.transform.Find("Text").GetComponent<Text>().text);
+					popup.transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+					run.Until(() => ui.UIFsm.ActiveStateName != "InGame");
+				}
+				else
+				{
+					Assert.False(AdManager.IsAdReady("finishrace"));
+					Assert.DoesNotContain("finishrace", AetherNative.Shows);
+					Assert.False(PopupController.IsShowingPopup);
+					Assert.Equal("InGame", ui.UIFsm.ActiveStateName);
+				}
+			}
+			finally { AetherNative.Unfilled.Clear(); }
+		}
+
 		[Fact]
 		public void PagesLogTheirEntryToAnalytics()
 		{
@@ -105,6 +172,46 @@ namespace Game.Tests
 			Assert.Contains(AetherNative.Events, e => e.Name == "Game Version" && e.Params != null && e.Params["Version"] == Application.version);
 			Assert.Contains(AetherNative.Events, e => e.Name == "Enter Page" && e.Params != null && e.Params["page"] == "Option");
 			Assert.Contains(AetherNative.Events, e => e.Name == "Enter Option" && e.Params != null && e.Params["subPage"] == "Main");
+		}
+
+		[Fact]
+		public void AGemPurchaseLogsItsSuccessToAnalyticsOnlyOnceItIsPaid()
+		{
+			using var run = new GameRun();
+			ReachMain(run);
+			var ui = MainUIController.Instance;
+			ui.MoveToAction("SHOP");
+			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && ui.GetPanelView(MainUIController.PanelViewID.Shop) != null && ui.GetPanelView(MainUIController.PanelViewID.Shop).IsPanelShown);
+			ui.GetPanelView(MainUIController.PanelViewID.Shop).ButtonList[(int)StoreDataManager.PackageType.CURRENCY].onClick.Invoke();
+			ShopItemsPanelView page = null;
+			run.Until(() => ui.UIFsm.ActiveStateName == "ShopItems" && (page = ui.GetPanelView(MainUIController.PanelViewID.ShopItems) as ShopItemsPanelView) != null
+				&& page.IsPanelShown && ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+			var gems60 = page.transform.Find("Scroll/Content/IAP").GetComponentsInChildren<StoreCell>().First(c => c.gameObject.activeSelf && c.Text == TwitchyDynamicLocalizer.Get("gems_60"));
+			Func<bool> done = () => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup;
+
+			// billing declines it: nothing is logged as bought
+			gems60.BuyButton.onClick.Invoke();
+			run.Until(done);
+			Assert.DoesNotContain(AetherNative.Events, e => e.Name == "IAP Success" || e.Name == "af_purchase");
+			PopupController.RemoveTopPopup();
+			PlayerLoop.RunFrames(10);
+
+			// paid: the success with the gems after it, and the purchase's price in the product's currency
+			try
+			{
+				UnityEngine.Purchasing.UnityPurchasing.SetPurchasesPaid(true);
+				gems60.BuyButton.onClick.Invoke();
+				run.Until(done);
+			}
+			finally { UnityEngine.Purchasing.UnityPurchasing.SetPurchasesPaid(false); }
+			var success = Assert.Single(AetherNative.Events, e => e.Name == "IAP Success");
+			Assert.Equal("gems_60", success.Params["Package Id"]);
+			Assert.Equal(GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems).ToString(), success.Params["Gems"]);
+			var metadata = VirtualStoreManager.GetProductMetaData((string)VirtualStoreManager.GetProductData("gems_60")["productId"]);
+			var purchase = Assert.Single(AetherNative.Events, e => e.Name == "af_purchase");
+			Assert.Equal(new Dictionary<string, string> { { "af_content_id", "gems_60" }, { "af_content_type", "gem" }, { "af_currency", (string)metadata["CurrencyCode"] },
+				{ "af_revenue", (string)metadata["PriceValue"] }, { "af_quantity", "1" } }, purchase.Params);
+			Assert.Equal(-1, AetherNative.LogEventFilter);
 		}
 
 		[Fact]
@@ -136,6 +243,50 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheOptionPagesFacebookButtonConnectsAndDisconnectsTheAccount()
+		{
+			using var run = new GameRun();
+			var page = OpenOptions(run);
+			var player = run.Server.Players.Values.Single(p => p.Info["name"].Equals("Kai"));
+			var facebook = page.transform.Find("Buttons/Facebook").GetComponent<Button>();
+			var ui = MainUIController.Instance;
+			try
+			{
+				// logged out: the login dialog is cancelled, and nothing is linked
+				facebook.onClick.Invoke();
+				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+				Assert.False(GameLocalSaveManager.HasFacebookAccess());
+				Assert.Null(player.FacebookId);
+				Assert.True(page.transform.Find("Buttons/Facebook/Connect").gameObject.activeSelf);
+
+				// with an account on the device: linked on the server, kept on the device, the button says connected
+				Facebook.Unity.FB.SetTestUser("fb-1001", "Kai");
+				facebook.onClick.Invoke();
+				run.Until(() => GameLocalSaveManager.HasFacebookAccess() && ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+				Assert.Equal("fb-1001", player.FacebookId);
+				Assert.True(page.transform.Find("Buttons/Facebook/Connected").gameObject.activeSelf);
+				Assert.False(page.transform.Find("Buttons/Facebook/Connect").gameObject.activeSelf);
+
+				// the second tap asks first, then unlinks and logs Facebook out
+				facebook.onClick.Invoke();
+				PlayerLoop.RunFrames(10);
+				Assert.Equal(TwitchyDynamicLocalizer.Get("DISCONNECT_FB_CONFIRM_MSG"), PopupController.GetCurrentTopPupup().transform.Find("Text").GetComponent<Text>().text);
+				PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
+				run.Until(() => !GameLocalSaveManager.HasFacebookAccess() && ui.GetPanelView(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
+				PlayerLoop.RunFrames(10);
+				Assert.Equal(TwitchyDynamicLocalizer.Get("FB_DISCONNECTED_MSG"), PopupController.GetCurrentTopPupup().transform.Find("Text").GetComponent<Text>().text);
+				Assert.Null(player.FacebookId);
+				Assert.False(Facebook.Unity.FB.IsLoggedIn);
+				Assert.True(page.transform.Find("Buttons/Facebook/Connect").gameObject.activeSelf);
+			}
+			finally
+			{
+				Facebook.Unity.FB.SetTestUser(null, null);
+				Facebook.Unity.FB.LogOut();
+			}
+		}
+
+		[Fact]
 		public void SoundPlaysAtTheSavedVolumesAndSwitches()
 		{
 			using var run = new GameRun();
@@ -157,6 +308,107 @@ namespace Game.Tests
 			Assert.Equal(AudioManager.BGMEnum.RacingStory, AudioManager.CurrentBGMEnum);
 			Assert.True(music.isPlaying);
 			Assert.Equal(0.3f, music.volume, 3);
+		}
+
+		// A player who has not done the tutorial signs in from the title (the tutorial step a former run saved, if any)
+		// and reaches the main page, where the tutorial starts.
+		static TutorialPopup StartTutorialRun(GameRun run, int savedStep)
+		{
+			Assert.True(run.Boot(), "the game data loads");
+			var ui = MainUIController.Instance;
+			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			GameLocalSaveManager.SaveTutorialStep(savedStep);
+			run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Title) != null && ui.GetPanelView(MainUIController.PanelViewID.Title).IsPanelShown);
+			ui.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			TutorialPopup tutorial = null;
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main" && (tutorial = ui.GetPanelView(MainUIController.PanelViewID.Tutorial) as TutorialPopup) != null);
+			return tutorial;
+		}
+
+		static string TutorialText(TutorialPopup tutorial) { return tutorial.transform.Find("Dialog/Message").GetComponent<Text>().text; }
+
+		// Waits for the tutorial's dialog to show the line, and taps its button.
+		static void Dialog(GameRun run, TutorialPopup tutorial, string line)
+		{
+			var next = tutorial.ButtonList[0];
+			run.Until(() => TutorialText(tutorial) == TwitchyDynamicLocalizer.Get(line) && next.gameObject.activeSelf && next.interactable);
+			next.onClick.Invoke();
+		}
+
+		// Taps the highlighted copy of the page's button that the tutorial puts over it; returns the button it copies.
+		static Button TapHighlighted(GameRun run, TutorialPopup tutorial)
+		{
+			Button copy = null;
+			run.Until(() => (copy = tutorial.btnHolder.GetComponentsInChildren<Button>().LastOrDefault()) != null);
+			copy.onClick.Invoke();
+			return copy;
+		}
+
+		[Fact]
+		public void ANewPlayersFirstRunWalksTheTutorialFromTheMainPageToTheRace()
+		{
+			using var run = new GameRun();
+			var tutorial = StartTutorialRun(run, 0);
+			var ui = MainUIController.Instance;
+
+			// the welcome, on the dimmed main page
+			Dialog(run, tutorial, "TUT_WELCOME");
+			Assert.True(tutorial.DimBackground.gameObject.activeSelf);
+			Assert.Equal(1, GameLocalSaveManager.LoadTutorialStep());
+
+			// then the shortcut menu's race button, highlighted; its tap leads on to the acts, where the first is highlighted
+			var race = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.RACE];
+			Assert.Equal(race.name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "ActEventMenu");
+			Assert.Equal(2, GameLocalSaveManager.LoadTutorialStep());
+			var act = (ActMenuView)ui.GetPanelView(MainUIController.PanelViewID.ActMenu);
+			Assert.Equal(act.GetFocusActButton().name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "StageMenu");
+			Assert.Equal(3, GameLocalSaveManager.LoadTutorialStep());
+			Assert.False(ui.TutorialDone);
+		}
+
+		[Fact]
+		public void TheTutorialResumesFromItsSavedSectionAndItsEndIsLogged()
+		{
+			// the former run stopped in the shop's section (steps 54-59): it starts again at the section's first step
+			using var run = new GameRun();
+			var tutorial = StartTutorialRun(run, 57);
+			var ui = MainUIController.Instance;
+			Assert.Equal(54, TutorialController.Instance.TutorialStep);
+			Assert.Equal(TwitchyDynamicLocalizer.Get("CONTINUE_TUTORIAL"), TutorialText(tutorial));
+
+			// the shop button, the draw button, the first package's draw, then its confirmation
+			var shop = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.SHOP];
+			Assert.Equal(shop.name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && GameLocalSaveManager.LoadTutorialStep() == 55);
+			TapHighlighted(run, tutorial);
+			run.Until(() => ui.UIFsm.ActiveStateName == "DrawMenu" && GameLocalSaveManager.LoadTutorialStep() == 56);
+			TapHighlighted(run, tutorial);
+			DrawConfirmPopPanel pop = null;
+			run.Until(() => (pop = (DrawConfirmPopPanel)ui.GetPanelView(MainUIController.PanelViewID.DrawConfirmPopPanel)) != null && pop.transform.Find("Buttons/Confirm").gameObject.activeSelf);
+			pop.transform.Find("Buttons/Confirm").GetComponent<Button>().onClick.Invoke();
+			run.Until(() => pop.transform.Find("Buttons/Ok").gameObject.activeSelf);
+			pop.transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+
+			// the draw's two dialogs; the rest is told on the main page, where the player goes next
+			Dialog(run, tutorial, "TUT_DRAWN");
+			Dialog(run, tutorial, "TUT_INVENTORY");
+			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 60);
+			Assert.False(ui.TutorialDone);
+			ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
+			foreach (var line in new[] { "TUT_MAIN_MENU", "TUT_EVENTS", "TUT_FRIENDS", "TUT_END" })
+				Dialog(run, tutorial, line);
+
+			// its end: the analytics event, the page machine's flag, the tutorial page gone, and the player's steps all done
+			run.Until(() => ui.TutorialDone);
+			Assert.Contains(AetherNative.Events, e => e.Name == "tutorial" && e.Params["finished"] == "true");
+			Assert.Null(ui.GetPanelView(MainUIController.PanelViewID.Tutorial));
+			Assert.Equal(64, GameLocalSaveManager.LoadTutorialStep());
+			Assert.True(GameDataManager.PlayerDataManager.TutorialDone);
 		}
 
 		[Fact]
