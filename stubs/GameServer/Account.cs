@@ -80,7 +80,7 @@ namespace GameServer
 			lock (gate)
 			{
 				var player = new Player { Id = (nextAccountNumber++).ToString(), Secret = NewSecret(10) };
-				player.FriendCode = "F" + player.Id;
+				player.FriendCode = player.Id;   // one id space: the client compares a player's id, friend code and team member id as one
 				player.State = NewPlayerState(player.Id, name, avatarId, packId);
 				player.Info["friendCode"] = player.FriendCode;
 				// stamina goes up to the player level's "stamina"

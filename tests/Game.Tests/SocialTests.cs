@@ -750,7 +750,7 @@ namespace Game.Tests
 			game.Until(() => (player = (PlayerInfoPopup)PopupController.GetTopPupup(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
 			PlayerLoop.RunFrames(30);
 			Func<string, string> text = path => player.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text;
-			Assert.Equal(new[] { "Bob", "ID:" + bob.FriendCode, "Blue Racers" }, new[] { "Name", "Id", "Team" }.Select(text));
+			Assert.Equal(new[] { "Bob", "ID:" + bob.FriendCode, "Blue Racers", TwitchyDynamicLocalizer.Get("LEADER") }, new[] { "Name", "Id", "Team", "Position" }.Select(text));
 			Assert.True(player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.ADD_FRIEND].gameObject.activeSelf);   // not a friend yet
 
 			// the car: Bob's main car, its stats beside the player's, its parts' icons, and the car room's model built as it
