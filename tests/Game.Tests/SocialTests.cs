@@ -136,6 +136,37 @@ namespace Game.Tests
 			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "Friends"));
 		}
 
+		// A friend's home button opens their info with their car beside the player's; its race button starts a test race against it.
+		[Fact]
+		public void AFriendsCarOpensInItsDetailAndATestRaceStartsAgainstIt()
+		{
+			BootToMain(() => game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2)));
+			UI.MoveToAction("FRIEND");
+			SocialFriendPanel panel = null;
+			game.Until(() => (panel = (SocialFriendPanel)UI.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady);
+			PlayerLoop.RunFrames(30);
+			Tap(Cell(panel, "Bob"), FriendInfoCell.ButtonIdx.Home);
+			PlayerInfoPopup player = null;
+			game.Until(() => (player = Top<PlayerInfoPopup>(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
+			PlayerLoop.RunFrames(30);
+			Assert.Equal("Bob", player.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.True(player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.DEL_FRIEND].gameObject.activeSelf);
+			var car = bob.Cars.Cast<Dictionary<string, object>>().Single(c => Equals(c["carId"], bob.Info["carId"]));
+			Assert.Equal(car.Values.OfType<Dictionary<string, object>>().Select(p => (string)p["partId"]).OrderBy(p => p), player.TargetRaceCarData.partsDict.Values.Select(p => p.partsId).OrderBy(p => p));
+			Assert.True(player.transform.Find("CarData/DiffGraph").gameObject.activeSelf);
+
+			// the race group reads the page machine's race variables, which FriendsAction leaves as the session's last race set them
+			// (a fresh session's empty stage stops StoryAction.cs:99): here a test race on the PvP stage
+			var variables = UI.UIFsm.FsmVariables;
+			variables.IntVariables.First(v => v.Name == "raceGroup").Value = (int)RaceMode.TEST_TA;
+			variables.StringVariables.First(v => v.Name == "stageIDSelected").Value = GameDataManager.PvpDataManager.GetCurrentPvpStageId();
+			player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.RACE].onClick.Invoke();
+			game.Until(() => UI.UIFsm.ActiveStateName == "InGame" && RaceManager.Instance.GetComponentsInChildren<CarStatusController>().Length == 2);
+			Assert.Equal(RaceMode.TEST_TA, RaceManager.Instance.RaceMode);
+			Assert.Null(Top<PlayerInfoPopup>(PopupPanel.PopupTypeEnum.PlayerInfo));
+			Assert.Equal(new[] { false, true }, RaceManager.Instance.GetComponentsInChildren<ModelCar>().Select(m => m.shadowCar).OrderBy(s => s));   // the friend's car races as a shadow
+		}
+
 		static FriendInfoCell Cell(UIPanelView panel, string name) { return Cells(panel).Single(c => c.PlayerName == name); }
 		static void Tap(FriendInfoCell cell, FriendInfoCell.ButtonIdx button) { cell.CellButtons[(int)button].onClick.Invoke(); }
 
