@@ -1,4 +1,4 @@
-// Stand-in for PlayMaker's FunctionCall: the method a SendMessage action calls.
+// Stand-in for PlayMaker's FunctionCall: the method a SendMessage action calls, and its parameter ("None" or "string").
 using System;
 
 namespace HutongGames.PlayMaker
@@ -7,5 +7,7 @@ namespace HutongGames.PlayMaker
 	public class FunctionCall
 	{
 		public string FunctionName = "";
+		public string ParameterType = "None";
+		public string StringParameter = "";
 	}
 }

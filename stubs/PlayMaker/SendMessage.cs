@@ -1,4 +1,4 @@
-// Stand-in for PlayMaker's stock SendMessage action: on entering its state, sends a message (a method name) to the machine's own GameObject, then finishes.
+// Stand-in for PlayMaker's stock SendMessage action: on entering its state, sends a message (a method name, with its parameter if any) to the machine's own GameObject, then finishes.
 using UnityEngine;
 
 namespace HutongGames.PlayMaker.Actions
@@ -9,7 +9,7 @@ namespace HutongGames.PlayMaker.Actions
 
 		public override void OnEnter()
 		{
-			Fsm.Owner.gameObject.SendMessage(functionCall.FunctionName, SendMessageOptions.DontRequireReceiver);
+			Fsm.Owner.gameObject.SendMessage(functionCall.FunctionName, functionCall.ParameterType == "string" ? functionCall.StringParameter : null, SendMessageOptions.DontRequireReceiver);
 			Finish();
 		}
 	}

@@ -346,9 +346,8 @@ namespace Game.Tests
 		}
 
 		// The team page (the Guild state) with its content, Team: its own page machine's states call the content controller
-		// (Init, InitComplete on entering, OnWaitForActions once waiting, SwitchUI on a switch), as the content's prefab does.
+		// (Init, InitComplete on entering, OnWaitForActions once waiting, SwitchUI on a switch).
 		TeamContentController team;
-		string contentState;
 
 		void OpenTeamPage()
 		{
@@ -367,19 +366,7 @@ namespace Game.Tests
 
 		void RunTeamPage(Func<bool> until)
 		{
-			Assert.True(GameRun.RunUntil(() =>
-			{
-				string state = team.Fsm.ActiveStateName;
-				if (state != contentState)
-				{
-					contentState = state;
-					if (state == "Init") team.Init("LOADED");
-					else if (state == "Enter") team.InitComplete();
-					else if (state == "Wait") team.OnWaitForActions();
-					else if (state == "Switch") team.SwitchUI("SWITCHED");
-				}
-				return until();
-			}));
+			Assert.True(GameRun.RunUntil(until));
 		}
 
 		TeamContent Content { get { return (TeamContent)team.TargetContent; } }
@@ -423,7 +410,7 @@ namespace Game.Tests
 		// The option button opens the team edit popup; its create button makes the team, which the chat panel then shows.
 		void CreateTeamFromPage(string name, string message, bool isPublic = true)
 		{
-			RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
+			RunTeamPage(() => team.Fsm.ActiveStateName == "Wait" && Content.SearchPanel.gameObject.activeSelf);
 			Assert.False(Content.TeamChatPanel.gameObject.activeSelf);
 			Button(UI.transform.GetComponentsInChildren<MenuShortcut>(true).Single(), "OptionButton").onClick.Invoke();
 			TeamEditPopup edit = null;
@@ -458,7 +445,7 @@ namespace Game.Tests
 			{
 				bobs.Send(new RPCMsg { CreateTeam = new CreateTeam { Name = "Bob's Blue Racers", Emblem = MiniJsonTools.ToJson(EmblemManager.CreateRandomEmblemSetting()), Approval = true, Motd = "Hi" } });
 				string teamId = bobs.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus).TeamStatus.TeamId;
-				RunTeamPage(() => contentState == "Wait" && Content.SearchPanel.gameObject.activeSelf);
+				RunTeamPage(() => team.Fsm.ActiveStateName == "Wait" && Content.SearchPanel.gameObject.activeSelf);
 
 				Input(Content, "Search/Input").text = "blue";
 				Button(Content, "Search/Find").onClick.Invoke();
@@ -584,7 +571,6 @@ namespace Game.Tests
 				UI.HandleOnClickBackButton();
 				RunTeamPage(() => UI.UIFsm.ActiveStateName == "Main" && team == null);
 				PlayerLoop.RunFrames(30);
-				contentState = null;
 				OpenTeamPage();
 				RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && History().Contains("Thanks"));
 				Assert.Equal("Bob", Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Single(c => c.Message == "Thanks").PlayerName);
@@ -703,7 +689,7 @@ namespace Game.Tests
 		{
 			BootToMain();
 			var pages = new[] { "Friends", "Guild", "Ranks" };   // the page's buttons, in order
-			foreach (int i in new[] { 0, 2, 1 })   // the team page last: it is left once its content has loaded
+			for (int i = 0; i < pages.Length; i++)   // the team page is left before its content loads (no team server here)
 			{
 				UIPanelView society = null;
 				for (int tries = 0; society == null && tries < 5; tries++)
@@ -715,7 +701,6 @@ namespace Game.Tests
 				Assert.Equal("Society", UI.UIFsm.ActiveStateName);
 				society.ButtonList[i].onClick.Invoke();
 				game.Until(() => UI.UIFsm.ActiveStateName == pages[i] && UI.GetPanelView(MainUIController.PanelViewID.Society) == null);
-				if (pages[i] == "Guild") return;
 				PlayerLoop.RunFrames(30);
 				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
 				UI.ReturnToMainPage();
