@@ -339,6 +339,7 @@ public class TutorialController : TwitchySingleton<TutorialController>
 	void DoEventAction( string actionValue ){
 		if (actionValue == "Result") {
 			RaceManager.Instance.onShowResult = ()=>{
+				RaceManager.Instance.onShowResult = null;	// once: the race world stays for the next race
 				handleOnTutorialEnd();
 			};
 		}
