@@ -312,11 +312,15 @@ namespace Game.Tests
 
 		// A player who has not done the tutorial signs in from the title (the tutorial step a former run saved, if any)
 		// and reaches the main page, where the tutorial starts.
-		static TutorialPopup StartTutorialRun(GameRun run, int savedStep)
+		static readonly HashSet<Button> tapped = new HashSet<Button>();
+
+		static TutorialPopup StartTutorialRun(GameRun run, int savedStep, Action<GameServer.Player> more = null)
 		{
 			Assert.True(run.Boot(), "the game data loads");
 			var ui = MainUIController.Instance;
 			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
+			if (more != null) more(player);
+			tapped.Clear();
 			GameLocalSaveManager.SetPlayerCredential(player.Id, player.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
 			GameLocalSaveManager.SaveTutorialStep(savedStep);
@@ -337,11 +341,12 @@ namespace Game.Tests
 			next.onClick.Invoke();
 		}
 
-		// Taps the highlighted copy of the page's button that the tutorial puts over it; returns the button it copies.
+		// Taps the highlighted copy of the page's button that the tutorial puts over it (a new one); returns the copy.
 		static Button TapHighlighted(GameRun run, TutorialPopup tutorial)
 		{
 			Button copy = null;
-			run.Until(() => (copy = tutorial.btnHolder.GetComponentsInChildren<Button>().LastOrDefault()) != null);
+			run.Until(() => (copy = tutorial.btnHolder.GetComponentsInChildren<Button>().LastOrDefault()) != null && !tapped.Contains(copy));
+			tapped.Add(copy);
 			copy.onClick.Invoke();
 			return copy;
 		}
@@ -368,6 +373,83 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "StageMenu");
 			Assert.Equal(3, GameLocalSaveManager.LoadTutorialStep());
 			Assert.False(ui.TutorialDone);
+
+			// the first stage, then the car-select page, which asks for the "modpage" ad as it opens and shows it once in;
+			// its Select, highlighted, starts the race
+			TapHighlighted(run, tutorial);
+			run.Until(() => ui.UIFsm.ActiveStateName == "RaceCarSelect3DWorld");
+			Assert.Contains("modpage", AetherNative.Preloads);
+			var select = ((CarSelect3DWorldPanel)ui.GetPanelView(MainUIController.PanelViewID.CarSelect3DWorld)).InternalButtonAry[4].Btn;
+			Assert.Equal(select.name + "(Clone)", TapHighlighted(run, tutorial).name);
+			Assert.Contains("modpage", AetherNative.Shows);
+
+			// the dash start is told, then raced: its result is the race section's end
+			Race(run, tutorial, "TUT_DASH_START");
+			Assert.Equal(8, GameLocalSaveManager.LoadTutorialStep());
+			Dialog(run, tutorial, "TUT_NEXT_RACE");
+		}
+
+		// In the race (after its dialog, if any): holds the start button and lets go after the lights, then waits for the
+		// result; its Ok leads back to the race menu, and the player goes to the main page, where the tutorial goes on.
+		static void Race(GameRun run, TutorialPopup tutorial, string dialog)
+		{
+			var ui = MainUIController.Instance;
+			RaceStatusPanelView hud = null;
+			run.Until(() => ui.UIFsm.ActiveStateName == "InGame" && (hud = ui.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null
+				&& RaceManager.Instance.GetComponentInChildren<CarStatusController>() != null);
+			if (dialog != null) Dialog(run, tutorial, dialog);
+			PlayerLoop.RunFrames(300);
+			hud.HandleOnPressHoldBtn();
+			PlayerLoop.RunSeconds(3.05f);
+			hud.HandleOnReleaseHoldBtn();
+			var ok = hud.transform.Find("Result/Ok");
+			run.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && ok.gameObject.activeInHierarchy);
+			ok.GetComponent<Button>().onClick.Invoke();
+			run.Until(() => ui.UIFsm.ActiveStateName == "ActEventMenu");
+			PlayerLoop.RunSeconds(1f);
+			ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
+			PlayerLoop.RunSeconds(1f);
+		}
+
+		[Fact]
+		public void TheTutorialsSecondRaceLeadsToTheGarageWhereTheNewMotorIsFitted()
+		{
+			// the former run stopped in the second race's section (steps 8-13); the player has a spare motor
+			using var run = new GameRun();
+			var tutorial = StartTutorialRun(run, 10, player => run.Server.GivePart(player.Id, "m_001"));
+			var ui = MainUIController.Instance;
+			Assert.Equal(8, TutorialController.Instance.TutorialStep);
+
+			// the race button, the act, the stage and the car's Select, each highlighted; then a race with a normal start
+			Dialog(run, tutorial, "TUT_NEXT_RACE");
+			foreach (var state in new[] { "ActEventMenu", "StageMenu", "RaceCarSelect3DWorld", "InGame" })
+			{
+				TapHighlighted(run, tutorial);
+				run.Until(() => ui.UIFsm.ActiveStateName == state);
+			}
+			Race(run, tutorial, null);
+			Assert.Equal(14, GameLocalSaveManager.LoadTutorialStep());
+
+			// the garage: the customize button opens the cars, whose Edit leads to the part types, where the motor is chosen
+			Dialog(run, tutorial, "TUT_CUSTOMIZE");
+			var customize = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.CUSTOMIZE];
+			Assert.Equal(customize.name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "CustomizeCarSelect" && GameLocalSaveManager.LoadTutorialStep() == 16);
+			Assert.Equal("Edit(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "TypeSelect" && GameLocalSaveManager.LoadTutorialStep() == 17);
+			TapHighlighted(run, tutorial);
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartSelect" && GameLocalSaveManager.LoadTutorialStep() == 18);
+
+			// the newest spare motor, then Equip: the motor goes on the car
+			var motor = GameDataManager.PlayerDataManager.GetFreeParts(PartsType.motor).Last();
+			TapHighlighted(run, tutorial);
+			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 19);
+			Assert.Equal("Equip(Clone)", TapHighlighted(run, tutorial).name);
+			Dialog(run, tutorial, "TUT_EQUIPPED");
+			Dialog(run, tutorial, "TUT_UPGRADE_INTRO");
+			Assert.Equal(22, GameLocalSaveManager.LoadTutorialStep());
+			Assert.Equal(motor, ((PartSelectPanel)ui.GetPanelView(MainUIController.PanelViewID.PartSelect)).partIDEquipped);
 		}
 
 		[Fact]

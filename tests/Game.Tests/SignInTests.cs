@@ -302,7 +302,7 @@ namespace Game.Tests
 
 			GameRun.PutAwayHomeScreenMessages();   // back on the main page, its messages come again
 			((MainPanelView)View(MainUIController.PanelViewID.Main)).onCarTapped();   // a tap on the car: the garage
-			Until(() => State == "CarSelect");
+			Until(() => State == "CustomizeCarSelect");
 		}
 
 		[Fact]

@@ -176,18 +176,18 @@ public class TutorialController : TwitchySingleton<TutorialController>
 				typeSelPanel.ForceTypeSelect( 2 );
 
 			} else if (actionValue == "LastNewPart") {
-				PartsSelectPanel partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartsSelectPanel;
+				PartSelectPanel partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartSelectPanel;
 				var currentParts = GameDataManager.PlayerDataManager.GetFreeParts (PartsType.motor);
-				PartSelectCell cell = partsSelPanel.GetPartCell (currentParts [currentParts.Count - 1]);
-				cell.InvokeClickButton ();
+				PartSelectableCell cell = partsSelPanel.GetPartCell (currentParts [currentParts.Count - 1]);
+				cell.GetComponent<UnityEngine.UI.Button> ().onClick.Invoke ();
 
 			} else if (actionValue == "EquipPart") {
-				PartsSelectPanel partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartsSelectPanel;
+				PartSelectPanel partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartSelectPanel;
 				partsSelPanel.InternalButtonAry [0].AtClick ();
 
 			} else if( actionValue == "EditPart" )
 			{
-				PartsSelectPanel partsSelPanel = MainUIController.Instance.GetPanelView ( MainUIController.PanelViewID.PartSelect ) as PartsSelectPanel ;
+				PartSelectPanel partsSelPanel = MainUIController.Instance.GetPanelView ( MainUIController.PanelViewID.PartSelect ) as PartSelectPanel ;
 				partsSelPanel.InternalButtonAry[1].AtClick () ;
 
 			} else if (actionValue == "UpgradePart") {
@@ -440,16 +440,16 @@ public class TutorialController : TwitchySingleton<TutorialController>
 
 		} else if (actionValue == "LastNewPart") {
 			ShowDimPanel ();
-			var partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartsSelectPanel;
+			var partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartSelectPanel;
 			partsSelPanel.OnEnterAnimComplete += ()=>{
 				var currentParts = GameDataManager.PlayerDataManager.GetFreeParts (PartsType.motor);
 				var cell = partsSelPanel.GetPartCell (currentParts [currentParts.Count - 1]);
-				tutPopup.RunButtonTutorial (cell.Button);
+				tutPopup.RunButtonTutorial (cell.GetComponent<UnityEngine.UI.Button> ());
 			};
 
 		} else if (actionValue == "EquipPart") {
 			ShowDimPanel ();
-			var partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartsSelectPanel;
+			var partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartSelectPanel;
 
 			if (partsSelPanel.IsViewReady) {
 				tutPopup.RunButtonTutorial (partsSelPanel.InternalButtonAry [0].Btn, true);
@@ -458,7 +458,7 @@ public class TutorialController : TwitchySingleton<TutorialController>
 		} else if( actionValue == "EditPart" )
 		{
 			ShowDimPanel ();
-			var partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartsSelectPanel;
+			var partsSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.PartSelect) as PartSelectPanel;
 
 			if (partsSelPanel.IsViewReady) {
 				tutPopup.RunButtonTutorial ( partsSelPanel.InternalButtonAry[1].Btn , true) ;
