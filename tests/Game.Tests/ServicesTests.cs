@@ -409,15 +409,16 @@ namespace Game.Tests
 			PlayerLoop.RunSeconds(1f);
 			ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
 			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
-			PlayerLoop.RunSeconds(1f);
+			GameRun.PutAwayHomeScreenMessages();   // the race's ad reward message among them
+			PlayerLoop.RunSeconds(0.5f);
 		}
 
 		[Fact]
-		public void TheTutorialsSecondRaceLeadsToTheGarageWhereTheNewMotorIsFitted()
+		public void TheTutorialsSecondRaceLeadsToTheGarageWhereTheNewMotorIsFittedAndUpgraded()
 		{
-			// the former run stopped in the second race's section (steps 8-13); the player has a spare motor
+			// the former run stopped in the second race's section (steps 8-13); the player has two spare motors
 			using var run = new GameRun();
-			var tutorial = StartTutorialRun(run, 10, player => run.Server.GivePart(player.Id, "m_001"));
+			var tutorial = StartTutorialRun(run, 10, player => { run.Server.GivePart(player.Id, "m_001"); run.Server.GivePart(player.Id, "m_001"); });
 			var ui = MainUIController.Instance;
 			Assert.Equal(8, TutorialController.Instance.TutorialStep);
 
@@ -450,6 +451,22 @@ namespace Game.Tests
 			Dialog(run, tutorial, "TUT_UPGRADE_INTRO");
 			Assert.Equal(22, GameLocalSaveManager.LoadTutorialStep());
 			Assert.Equal(motor, ((PartSelectPanel)ui.GetPanelView(MainUIController.PanelViewID.PartSelect)).partIDEquipped);
+
+			// its upgrade: its detail's Upgrade, a spare motor as the material, the upgrade and its confirmation
+			Assert.Equal("Modify(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartDetail" && GameLocalSaveManager.LoadTutorialStep() == 23);
+			TapHighlighted(run, tutorial);
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartUpgrade" && GameLocalSaveManager.LoadTutorialStep() == 24);
+			TapHighlighted(run, tutorial);
+			Dialog(run, tutorial, "TUT_UPGRADE");
+			TapHighlighted(run, tutorial);
+			run.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
+			PlayerLoop.RunSeconds(0.5f);
+			PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+			foreach (var line in new[] { "TUT_UPGRADED", "TUT_UPGRADE_AGAIN", "TUT_BACK_TO_PARTS" })
+				Dialog(run, tutorial, line);
+			Assert.Equal(31, GameLocalSaveManager.LoadTutorialStep());
+			Assert.Contains("POST /player/parts/" + motor + "/upgrade 200", run.Server.Log);
 		}
 
 		[Fact]
