@@ -12,7 +12,7 @@ namespace Game.Tests
 	{
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
-		static T Shown<T>(GameRun game, MainUIController.PanelViewID id) where T : UIPanelView
+		internal static T Shown<T>(GameRun game, MainUIController.PanelViewID id) where T : UIPanelView
 		{
 			game.Until(() => UI.GetPanelView(id) != null && UI.GetPanelView(id).IsPanelShown);
 			PlayerLoop.RunSeconds(1f);
@@ -23,7 +23,7 @@ namespace Game.Tests
 
 		// A player past the tutorial (a0s1 cleared), the car carrying the faster double-shaft motor on its chassis; `more`
 		// changes the player's state on the server before the sign-in.
-		static GameServer.Player NewPlayer(GameRun game, Action<GameServer.Player> more = null)
+		internal static GameServer.Player NewPlayer(GameRun game, Action<GameServer.Player> more = null)
 		{
 			var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
 			account.Info["tutorialDone"] = true;

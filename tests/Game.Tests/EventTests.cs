@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Issue #9: an activity event's race from the race menu's event list, for its event keys, and back.
+	public class EventTests : EngineTest
+	{
+		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		static string State { get { return UI.UIFsm.ActiveStateName; } }
+
+		static int Keys(Dictionary<string, object> stamina) { return Convert.ToInt32(((Dictionary<string, object>)stamina["EventKey"])["qty"]); }
+
+		// Signed in on the main page, then the race menu, which opens on the events: the event e1 chosen, its stage menu.
+		static StageMenuView ReachEventStages(GameRun game, GameServer.Player account)
+		{
+			Assert.True(game.Boot());
+			game.Until(() => UI != null && UI.UIFsm != null && State == "Title");
+			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			UI.TutorialDone = true;
+			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			game.Until(() => State == "Main");
+			GameRun.PutAwayHomeScreenMessages();
+			UI.MoveToAction("RACE");
+			var acts = StoryTests.Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
+			Assert.True(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
+			var events = GameDataManager.StageDataManager.GetActivityUIData();
+			acts.ForceActSelect(Convert.ToInt32(((Dictionary<string, object>)events["e1"])["ORDER"]));
+			game.Until(() => State == "StageMenu");
+			return StoryTests.Shown<StageMenuView>(game, MainUIController.PanelViewID.StageMenu);
+		}
+
+		[Fact]
+		public void AnOpenEventsStageIsRacedForItsEventKeyAndAWinShowsTheResultAndRecordsTheStage()
+		{
+			using (var game = new GameRun())
+			{
+				var me = StoryTests.NewPlayer(game);
+				var stages = ReachEventStages(game, me);
+				var player = GameDataManager.PlayerDataManager;
+				int keys = Keys(player.StaminaData), exp = player.TotalExp;
+
+				// e1s1 (e1s2 waits for it), its car select: the race starts on the server for the stage's one key
+				stages.ForceStageSelect(0);
+				var cars = StoryTests.Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
+				cars.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
+				RaceStatusPanelView hud = null;
+				game.Until(() => State == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);
+				Assert.Contains(game.Server.Log, l => l.StartsWith("POST /race/events/e1 200"));
+				Assert.Equal(keys - 1, Keys(player.StaminaData));
+				Assert.Equal(keys - 1, Keys(me.Stamina));
+
+				// the race against the stage's enemy, won
+				game.Until(() => RaceManager.Instance.GetComponentsInChildren<CarStatusController>().Any(c => c.name == "CAR00"));
+				Assert.Equal(RaceMode.ACTIVITY, RaceManager.Instance.RaceMode);
+				Assert.Equal("e1s1", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
+				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(2);
+				hud.HandleOnPressHoldBtn();
+				PlayerLoop.RunSeconds(3.05f);
+				hud.HandleOnReleaseHoldBtn();
+
+				// finished on the server: the result with the stage's 30 exp; the stage's record in the event
+				Transform result = hud.transform.Find("Result/Story");
+				game.Until(() => result.gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				Assert.Contains(game.Server.Log, l => l.StartsWith("POST /race/events/e1/"));
+				Assert.Equal("30", result.Find("Exp/Value").GetComponent<Text>().text);
+				Assert.Equal(exp + 30, player.TotalExp);
+				int stars = player.GetStageRank("e1s1");
+				Assert.InRange(stars, 1, 3);
+				Assert.Equal(stars, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)me.Progress["e1"])["e1s1"])["rank"]));
+
+				// ok: back to the event list
+				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => State == "ActEventMenu");
+			}
+		}
+	}
+}
