@@ -76,9 +76,42 @@ namespace Game.Tests
 				Assert.InRange(stars, 1, 3);
 				Assert.Equal(stars, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)me.Progress["e1"])["e1s1"])["rank"]));
 
-				// ok: back to the event list
+				// ok: back to the event list, where e1s2 is open now
 				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
 				game.Until(() => State == "ActEventMenu");
+				var e1 = (Dictionary<string, object>)GameDataManager.StageDataManager.GetActivityUIData()["e1"];
+				Assert.Equal(new[] { "e1s1", "e1s2" }, ((List<object>)e1["STAGES"]).Select(s => (string)((Dictionary<string, object>)s)["STAGE_ID"]));
+			}
+		}
+
+		[Fact]
+		public void AStageIsRefusedWithoutTheEventKeyItCostsAndTheEventsEndPutsThePlayerBackOnTheRaceMenu()
+		{
+			using (var game = new GameRun())
+			{
+				// no key left; the event ends a few seconds on
+				var me = StoryTests.NewPlayer(game, p => ((Dictionary<string, object>)p.Stamina["EventKey"])["qty"] = 0);
+				DateTime end = DateTime.UtcNow.AddSeconds(6);
+				game.Server.EventEnds["e1"] = end;
+				var stages = ReachEventStages(game, me);
+				Func<string> message = () => PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).First(t => t.name == "Text").text;
+
+				// the stage: the refill message for the event key, and the player stays on the stages
+				stages.ForceStageSelect(0);
+				game.Until(() => PopupController.IsShowingPopup);
+				Assert.Equal(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("STAMINA_NOT_ENOUGH"), Twitchy.Localization.TwitchyDynamicLocalizer.Get("EventKey")), message());
+				PopupController.GetCurrentTopPupup().InternalButtonAry[1].Btn.onClick.Invoke();
+				PlayerLoop.RunSeconds(1f);
+				Assert.Equal("StageMenu", State);
+
+				// the event's end, as the stage menu's timer reaches it: its message, then the race menu without the event
+				game.Until(() => PopupController.IsShowingPopup);
+				Assert.True(DateTime.UtcNow >= end.AddSeconds(-2));
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EVENT_EXPIRE"), message());
+				game.Until(() => DateTime.UtcNow > end);   // (the timer goes in the event's last second; the player reads the message)
+				PopupController.GetCurrentTopPupup().transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => State == "ActEventMenu" && !GameDataManager.StageDataManager.GetActivityUIData().ContainsKey("e1"));
+				Assert.DoesNotContain(game.Server.Log, l => l.Contains("/race/events"));
 			}
 		}
 	}
