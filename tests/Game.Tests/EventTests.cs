@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AetherAndroid;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -36,6 +37,28 @@ namespace Game.Tests
 			return StoryTests.Shown<StageMenuView>(game, MainUIController.PanelViewID.StageMenu);
 		}
 
+		// The menu's first stage, on the car-select page with the main car: its race, loaded.
+		static RaceStatusPanelView StartRace(GameRun game, StageMenuView stages)
+		{
+			stages.ForceStageSelect(0);
+			var cars = StoryTests.Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
+			cars.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
+			RaceStatusPanelView hud = null;
+			game.Until(() => State == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null
+				&& RaceManager.Instance.GetComponentsInChildren<CarStatusController>().Any(c => c.name == "CAR00"));
+			return hud;
+		}
+
+		// The player holds, lets go at the green light, and (on e1s1) wins.
+		static void Win(RaceStatusPanelView hud)
+		{
+			PlayerLoop.RunFrames(300);
+			UnityEngine.Random.InitState(2);
+			hud.HandleOnPressHoldBtn();
+			PlayerLoop.RunSeconds(3.05f);
+			hud.HandleOnReleaseHoldBtn();
+		}
+
 		[Fact]
 		public void AnOpenEventsStageIsRacedForItsEventKeyAndAWinShowsTheResultAndRecordsTheStage()
 		{
@@ -47,24 +70,15 @@ namespace Game.Tests
 				int keys = Keys(player.StaminaData), exp = player.TotalExp;
 
 				// e1s1 (e1s2 waits for it), its car select: the race starts on the server for the stage's one key
-				stages.ForceStageSelect(0);
-				var cars = StoryTests.Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
-				cars.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
-				RaceStatusPanelView hud = null;
-				game.Until(() => State == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);
+				var hud = StartRace(game, stages);
 				Assert.Contains(game.Server.Log, l => l.StartsWith("POST /race/events/e1 200"));
 				Assert.Equal(keys - 1, Keys(player.StaminaData));
 				Assert.Equal(keys - 1, Keys(me.Stamina));
-
-				// the race against the stage's enemy, won
-				game.Until(() => RaceManager.Instance.GetComponentsInChildren<CarStatusController>().Any(c => c.name == "CAR00"));
 				Assert.Equal(RaceMode.ACTIVITY, RaceManager.Instance.RaceMode);
 				Assert.Equal("e1s1", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
-				PlayerLoop.RunFrames(300);
-				UnityEngine.Random.InitState(2);
-				hud.HandleOnPressHoldBtn();
-				PlayerLoop.RunSeconds(3.05f);
-				hud.HandleOnReleaseHoldBtn();
+
+				// the race against the stage's enemy, won
+				Win(hud);
 
 				// finished on the server: the result with the stage's 30 exp; the stage's record in the event
 				Transform result = hud.transform.Find("Result/Story");
@@ -112,6 +126,57 @@ namespace Game.Tests
 				PopupController.GetCurrentTopPupup().transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
 				game.Until(() => State == "ActEventMenu" && !GameDataManager.StageDataManager.GetActivityUIData().ContainsKey("e1"));
 				Assert.DoesNotContain(game.Server.Log, l => l.Contains("/race/events"));
+			}
+		}
+
+		// #12: the mode's bonus ad after a race, requested with the race's id as the race page enters. Ready, and with its
+		// placement's prompt on: offered, shown, rewarded, and its reward goes to the mail; not ready: no offer, no ad.
+		[Fact]
+		public void AfterARaceItsModesBonusAdIsOfferedOnlyWhenReadyAndItsRewardGoesToTheMail()
+		{
+			using (var game = new GameRun())
+			{
+				AetherNative.Unfilled.Add("finishrace");   // the result's own ad aside
+				AetherNative.PlacementSettings["eventbonus"] = new Dictionary<string, object> { { "prompt", true } };
+				try
+				{
+					var me = StoryTests.NewPlayer(game);
+					var hud = StartRace(game, ReachEventStages(game, me));
+					string raceId = UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "raceID").Value;
+					game.Until(() => AdManager.IsAdReady("eventbonus"));
+					Assert.Equal(raceId, AdManager.GetPlacementData("eventbonus")["extra"]);
+					Win(hud);
+					game.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+					hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+
+					// the offer (won), yes: the ad plays; its reward: the mail message, then the race menu
+					game.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
+					Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EVENT_RACE_AD"), PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
+					PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+					game.Until(() => AetherNative.Rewards.Contains("eventbonus") && PopupController.IsShowingPopup
+						&& PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Any(t => t.text == Twitchy.Localization.TwitchyDynamicLocalizer.Get("AD_REWARD_TO_MAIL")));
+					Assert.Equal("InGame", State);
+					PopupController.GetCurrentTopPupup().transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+					game.Until(() => State == "ActEventMenu");
+
+					// a story race, left, with no story bonus ad to fill: straight back to the menu
+					AetherNative.Unfilled.Add("storybonus");
+					StoryTests.Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
+					UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[0].onClick.Invoke();
+					game.Until(() => !UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
+					hud = StartRace(game, StoryTests.ChooseAct(game));
+					Assert.Equal(RaceMode.STORY, RaceManager.Instance.RaceMode);
+					Assert.Contains("storybonus", AetherNative.Preloads);
+					game.Until(() => hud.gameObject.activeSelf);
+					PlayerLoop.RunSeconds(1f);
+					hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+					game.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
+					PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+					game.Until(() => State == "ActEventMenu");
+					Assert.False(PopupController.IsShowingPopup);
+					Assert.DoesNotContain("storybonus", AetherNative.Shows);
+				}
+				finally { AetherNative.Unfilled.Clear(); AetherNative.PlacementSettings.Clear(); }
 			}
 		}
 	}

@@ -58,7 +58,7 @@ namespace Game.Tests
 		}
 
 		// The story's act menu: a1 chosen, its stage menu.
-		static StageMenuView ChooseAct(GameRun game)
+		internal static StageMenuView ChooseAct(GameRun game)
 		{
 			var acts = Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
 			var order = GameDataManager.StageDataManager.GetStoryUIData().OrderBy(a => Convert.ToInt32(((Dictionary<string, object>)a.Value)["ORDER"])).Select(a => a.Key).ToList();
