@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue #9: an activity event's race from the race menu's event list, for its event keys, and back.
+	// Issue #9: an activity event's race from the race menu's event list, for its event keys, and back; #12: the bonus ads after a race.
 	public class EventTests : EngineTest
 	{
 		static MainUIController UI { get { return MainUIController.Instance; } }
