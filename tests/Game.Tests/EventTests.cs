@@ -105,7 +105,7 @@ namespace Game.Tests
 			{
 				// no key left; the event ends a few seconds on
 				var me = StoryTests.NewPlayer(game, p => ((Dictionary<string, object>)p.Stamina["EventKey"])["qty"] = 0);
-				DateTime end = DateTime.UtcNow.AddSeconds(6);
+				DateTime end = DateTime.UtcNow.AddSeconds(10);
 				game.Server.EventEnds["e1"] = end;
 				var stages = ReachEventStages(game, me);
 				Func<string> message = () => PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).First(t => t.name == "Text").text;
