@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AetherAndroid;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Issue #9: an activity event's race from the race menu's event list, for its event keys, and back; #12: the bonus ads after a race.
+	public class EventTests : EngineTest
+	{
+		static MainUIController UI { get { return MainUIController.Instance; } }
+
+		static string State { get { return UI.UIFsm.ActiveStateName; } }
+
+		static int Keys(Dictionary<string, object> stamina) { return Convert.ToInt32(((Dictionary<string, object>)stamina["EventKey"])["qty"]); }
+
+		// Signed in on the main page, then the race menu, which opens on the events: the event e1 chosen, its stage menu.
+		static StageMenuView ReachEventStages(GameRun game, GameServer.Player account)
+		{
+			Assert.True(game.Boot());
+			game.Until(() => UI != null && UI.UIFsm != null && State == "Title");
+			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			UI.TutorialDone = true;
+			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			game.Until(() => State == "Main");
+			GameRun.PutAwayHomeScreenMessages();
+			UI.MoveToAction("RACE");
+			var acts = StoryTests.Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
+			Assert.True(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
+			var events = GameDataManager.StageDataManager.GetActivityUIData();
+			acts.ForceActSelect(Convert.ToInt32(((Dictionary<string, object>)events["e1"])["ORDER"]));
+			game.Until(() => State == "StageMenu");
+			return StoryTests.Shown<StageMenuView>(game, MainUIController.PanelViewID.StageMenu);
+		}
+
+		// The menu's first stage, on the car-select page with the main car: its race, loaded.
+		static RaceStatusPanelView StartRace(GameRun game, StageMenuView stages)
+		{
+			stages.ForceStageSelect(0);
+			var cars = StoryTests.Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
+			cars.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
+			RaceStatusPanelView hud = null;
+			game.Until(() => State == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null
+				&& RaceManager.Instance.GetComponentsInChildren<CarStatusController>().Any(c => c.name == "CAR00"));
+			return hud;
+		}
+
+		// The player holds, lets go at the green light, and (on e1s1) wins.
+		static void Win(RaceStatusPanelView hud)
+		{
+			PlayerLoop.RunFrames(300);
+			UnityEngine.Random.InitState(2);
+			hud.HandleOnPressHoldBtn();
+			PlayerLoop.RunSeconds(3.05f);
+			hud.HandleOnReleaseHoldBtn();
+		}
+
+		[Fact]
+		public void AnOpenEventsStageIsRacedForItsEventKeyAndAWinShowsTheResultAndRecordsTheStage()
+		{
+			using (var game = new GameRun())
+			{
+				var me = StoryTests.NewPlayer(game);
+				var stages = ReachEventStages(game, me);
+				var player = GameDataManager.PlayerDataManager;
+				int keys = Keys(player.StaminaData), exp = player.TotalExp;
+
+				// e1s1 (e1s2 waits for it), its car select: the race starts on the server for the stage's one key
+				var hud = StartRace(game, stages);
+				Assert.Contains(game.Server.Log, l => l.StartsWith("POST /race/events/e1 200"));
+				Assert.Equal(keys - 1, Keys(player.StaminaData));
+				Assert.Equal(keys - 1, Keys(me.Stamina));
+				Assert.Equal(RaceMode.ACTIVITY, RaceManager.Instance.RaceMode);
+				Assert.Equal("e1s1", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
+
+				// the race against the stage's enemy, won
+				Win(hud);
+
+				// finished on the server: the result with the stage's 30 exp; the stage's record in the event
+				Transform result = hud.transform.Find("Result/Story");
+				game.Until(() => result.gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				Assert.Contains(game.Server.Log, l => l.StartsWith("POST /race/events/e1/"));
+				Assert.Equal("30", result.Find("Exp/Value").GetComponent<Text>().text);
+				Assert.Equal(exp + 30, player.TotalExp);
+				int stars = player.GetStageRank("e1s1");
+				Assert.InRange(stars, 1, 3);
+				Assert.Equal(stars, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)me.Progress["e1"])["e1s1"])["rank"]));
+
+				// ok: back to the event list, where e1s2 is open now
+				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => State == "ActEventMenu");
+				var e1 = (Dictionary<string, object>)GameDataManager.StageDataManager.GetActivityUIData()["e1"];
+				Assert.Equal(new[] { "e1s1", "e1s2" }, ((List<object>)e1["STAGES"]).Select(s => (string)((Dictionary<string, object>)s)["STAGE_ID"]));
+			}
+		}
+
+		[Fact]
+		public void AStageIsRefusedWithoutTheEventKeyItCostsAndTheEventsEndPutsThePlayerBackOnTheRaceMenu()
+		{
+			using (var game = new GameRun())
+			{
+				// no key left; the event ends a few seconds on
+				var me = StoryTests.NewPlayer(game, p => ((Dictionary<string, object>)p.Stamina["EventKey"])["qty"] = 0);
+				DateTime end = DateTime.UtcNow.AddSeconds(10);
+				game.Server.EventEnds["e1"] = end;
+				var stages = ReachEventStages(game, me);
+				Func<string> message = () => PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).First(t => t.name == "Text").text;
+
+				// the stage: the refill message for the event key, and the player stays on the stages
+				stages.ForceStageSelect(0);
+				game.Until(() => PopupController.IsShowingPopup);
+				Assert.Equal(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("STAMINA_NOT_ENOUGH"), Twitchy.Localization.TwitchyDynamicLocalizer.Get("EventKey")), message());
+				PopupController.GetCurrentTopPupup().InternalButtonAry[1].Btn.onClick.Invoke();
+				PlayerLoop.RunSeconds(1f);
+				Assert.Equal("StageMenu", State);
+
+				// the event's end, as the stage menu's timer reaches it: its message, then the race menu without the event
+				game.Until(() => PopupController.IsShowingPopup);
+				Assert.True(DateTime.UtcNow >= end.AddSeconds(-2));
+				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EVENT_EXPIRE"), message());
+				game.Until(() => DateTime.UtcNow > end);   // (the timer goes in the event's last second; the player reads the message)
+				PopupController.GetCurrentTopPupup().transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => State == "ActEventMenu" && !GameDataManager.StageDataManager.GetActivityUIData().ContainsKey("e1"));
+				Assert.DoesNotContain(game.Server.Log, l => l.Contains("/race/events"));
+			}
+		}
+
+		// #12: the mode's bonus ad after a race, requested with the race's id as the race page enters. Ready, and with its
+		// placement's prompt on: offered, shown, rewarded, and its reward goes to the mail; not ready: no offer, no ad.
+		[Fact]
+		public void AfterARaceItsModesBonusAdIsOfferedOnlyWhenReadyAndItsRewardGoesToTheMail()
+		{
+			using (var game = new GameRun())
+			{
+				AetherNative.Unfilled.Add("finishrace");   // the result's own ad aside
+				AetherNative.PlacementSettings["eventbonus"] = new Dictionary<string, object> { { "prompt", true } };
+				try
+				{
+					var me = StoryTests.NewPlayer(game);
+					var hud = StartRace(game, ReachEventStages(game, me));
+					string raceId = UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "raceID").Value;
+					game.Until(() => AdManager.IsAdReady("eventbonus"));
+					Assert.Equal(raceId, AdManager.GetPlacementData("eventbonus")["extra"]);
+					Win(hud);
+					game.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+					hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+
+					// the offer (won), yes: the ad plays; its reward: the mail message, then the race menu
+					game.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
+					Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EVENT_RACE_AD"), PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
+					PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+					game.Until(() => AetherNative.Rewards.Contains("eventbonus") && PopupController.IsShowingPopup
+						&& PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Any(t => t.text == Twitchy.Localization.TwitchyDynamicLocalizer.Get("AD_REWARD_TO_MAIL")));
+					Assert.Equal("InGame", State);
+					PopupController.GetCurrentTopPupup().transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+					game.Until(() => State == "ActEventMenu");
+
+					// a story race, left, with no story bonus ad to fill: straight back to the menu
+					AetherNative.Unfilled.Add("storybonus");
+					StoryTests.Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
+					UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[0].onClick.Invoke();
+					game.Until(() => !UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
+					hud = StartRace(game, StoryTests.ChooseAct(game));
+					Assert.Equal(RaceMode.STORY, RaceManager.Instance.RaceMode);
+					Assert.Contains("storybonus", AetherNative.Preloads);
+					game.Until(() => hud.gameObject.activeSelf);
+					PlayerLoop.RunSeconds(1f);
+					hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+					game.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
+					PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+					game.Until(() => State == "ActEventMenu");
+					Assert.False(PopupController.IsShowingPopup);
+					Assert.DoesNotContain("storybonus", AetherNative.Shows);
+				}
+				finally { AetherNative.Unfilled.Clear(); AetherNative.PlacementSettings.Clear(); }
+			}
+		}
+	}
+}
