@@ -20,15 +20,7 @@ namespace Game.Tests
 		// Signed in on the main page, then the race menu, which opens on the events: the event e1 chosen, its stage menu.
 		static StageMenuView ReachEventStages(GameRun game, GameServer.Player account)
 		{
-			Assert.True(game.Boot());
-			game.Until(() => UI != null && UI.UIFsm != null && State == "Title");
-			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
-			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
-			UI.TutorialDone = true;
-			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
-			game.Until(() => State == "Main");
-			GameRun.PutAwayHomeScreenMessages();
-			UI.MoveToAction("RACE");
+			StoryTests.ReachRaceMenu(game, account);
 			var acts = StoryTests.Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
 			Assert.True(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
 			var events = GameDataManager.StageDataManager.GetActivityUIData();

@@ -39,8 +39,8 @@ namespace Game.Tests
 			return account;
 		}
 
-		// Signed in on the main page, then the race menu's map switched to the story and the act a1 chosen: its stage menu.
-		static StageMenuView ReachStageMenu(GameRun game, GameServer.Player account)
+		// Signed in on the main page, then the race menu.
+		internal static void ReachRaceMenu(GameRun game, GameServer.Player account)
 		{
 			Assert.True(game.Boot());
 			game.Until(() => UI != null && UI.UIFsm != null && State == "Title");
@@ -51,6 +51,12 @@ namespace Game.Tests
 			game.Until(() => State == "Main");
 			GameRun.PutAwayHomeScreenMessages();
 			UI.MoveToAction("RACE");
+		}
+
+		// Signed in on the main page, then the race menu's map switched to the story and the act a1 chosen: its stage menu.
+		static StageMenuView ReachStageMenu(GameRun game, GameServer.Player account)
+		{
+			ReachRaceMenu(game, account);
 			var map = Shown<MapPanelView>(game, MainUIController.PanelViewID.MapMenu);
 			map.ButtonList[0].onClick.Invoke();
 			game.Until(() => !UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
