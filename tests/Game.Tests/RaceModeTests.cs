@@ -192,7 +192,7 @@ namespace Game.Tests
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
 		// From the title, signed in by the stored credential, to the main page.
-		static GameServer.Player ReachMain(GameRun game)
+		internal static GameServer.Player ReachMain(GameRun game)
 		{
 			Assert.True(game.Boot());
 			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");

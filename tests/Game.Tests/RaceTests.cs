@@ -601,15 +601,7 @@ namespace Game.Tests
 		// Boots and signs a new player in from the title, as far as the main page.
 		static void SignInToMain(GameRun game)
 		{
-			Assert.True(game.Boot());
-			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
-			var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
-			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
-			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
-			UI.TutorialDone = true;
-			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
-			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
-			PlayerLoop.RunFrames(30);
+			RaceModeTests.ReachMain(game);
 		}
 
 		// A story race of a1s1 (the fast motor against the slow one) entered as a mode enters it: started on the server, set up
