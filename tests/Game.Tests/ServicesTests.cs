@@ -434,13 +434,7 @@ namespace Game.Tests
 
 			// the garage: the customize button opens the cars, whose Edit leads to the part types, where the motor is chosen
 			Dialog(run, tutorial, "TUT_CUSTOMIZE");
-			var customize = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.CUSTOMIZE];
-			Assert.Equal(customize.name + "(Clone)", TapHighlighted(run, tutorial).name);
-			run.Until(() => ui.UIFsm.ActiveStateName == "CustomizeCarSelect" && GameLocalSaveManager.LoadTutorialStep() == 16);
-			Assert.Equal("Edit(Clone)", TapHighlighted(run, tutorial).name);
-			run.Until(() => ui.UIFsm.ActiveStateName == "TypeSelect" && GameLocalSaveManager.LoadTutorialStep() == 17);
-			TapHighlighted(run, tutorial);
-			run.Until(() => ui.UIFsm.ActiveStateName == "PartSelect" && GameLocalSaveManager.LoadTutorialStep() == 18);
+			ToTheParts(run, tutorial, 18);
 
 			// the newest spare motor, then Equip: the motor goes on the car
 			var motor = GameDataManager.PlayerDataManager.GetFreeParts(PartsType.motor).Last();
@@ -457,16 +451,131 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartDetail" && GameLocalSaveManager.LoadTutorialStep() == 23);
 			TapHighlighted(run, tutorial);
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartUpgrade" && GameLocalSaveManager.LoadTutorialStep() == 24);
+			Upgrade(run, tutorial);
+			Dialog(run, tutorial, "TUT_UPGRADED");
+			Assert.Contains("POST /player/parts/" + motor + "/upgrade 200", run.Server.Log);
+
+			// back is off in the tutorial: the way back to the parts is the customize button again
+			ToTheParts(run, tutorial, 31);
+		}
+
+		// From the highlighted customize button through the car's Edit and the motor type to the parts, where the tutorial
+		// has saved the step.
+		static void ToTheParts(GameRun run, TutorialPopup tutorial, int step)
+		{
+			var ui = MainUIController.Instance;
+			PlayerLoop.RunSeconds(1f);   // the page's server answer is in
+			var customize = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.CUSTOMIZE];
+			Assert.Equal(customize.name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "CustomizeCarSelect" && GameLocalSaveManager.LoadTutorialStep() == step - 2);
+			Assert.Equal("Edit(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "TypeSelect" && GameLocalSaveManager.LoadTutorialStep() == step - 1);
 			TapHighlighted(run, tutorial);
-			Dialog(run, tutorial, "TUT_UPGRADE");
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartSelect" && GameLocalSaveManager.LoadTutorialStep() == step);
+		}
+
+		// On the upgrade page: the highlighted material, the highlighted Upgrade, and yes in its confirmation.
+		static void Upgrade(GameRun run, TutorialPopup tutorial)
+		{
+			TapHighlighted(run, tutorial);
 			TapHighlighted(run, tutorial);
 			run.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
 			PlayerLoop.RunSeconds(0.5f);
-			PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
-			foreach (var line in new[] { "TUT_UPGRADED", "TUT_UPGRADE_AGAIN", "TUT_BACK_TO_PARTS" })
+			Assert.False(PopupController.GetCurrentTopPupup().InternalButtonAry[(int)ConfirmPopup.e_InternalButton.No].Btn.interactable);
+			PopupController.GetCurrentTopPupup().InternalButtonAry[(int)ConfirmPopup.e_InternalButton.Yes].Btn.onClick.Invoke();
+		}
+
+		[Fact]
+		public void TheTutorialsGarageSectionsUpgradeDecomposeAndModThenLeadToTheShop()
+		{
+			// the former run stopped in the second upgrade's section (steps 31-38): it goes on from the main page to the
+			// parts; the player has two spare motors, the newer one won in that run (so marked new on the device)
+			using var run = new GameRun();
+			var tutorial = StartTutorialRun(run, 33, player => {
+				run.Server.GivePart(player.Id, "m_001");
+				GameLocalSaveManager.AddNewParts((string)run.Server.GivePart(player.Id, "m_001")["itemId"]);
+			});
+			var ui = MainUIController.Instance;
+			Assert.Equal(31, TutorialController.Instance.TutorialStep);
+			Dialog(run, tutorial, "CONTINUE_TUTORIAL");
+			run.Until(() => ui.UIFsm.ActiveStateName == "CustomizeCarSelect");
+			Assert.Equal("Edit(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "TypeSelect");
+			TapHighlighted(run, tutorial);
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartSelect");
+			var fitted = ((PartSelectPanel)ui.GetPanelView(MainUIController.PanelViewID.PartSelect)).partIDEquipped;
+
+			// the second upgrade, with the new spare as the material; then back to the parts
+			Assert.Equal("Modify(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartDetail" && GameLocalSaveManager.LoadTutorialStep() == 32);
+			TapHighlighted(run, tutorial);
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartUpgrade" && GameLocalSaveManager.LoadTutorialStep() == 33);
+			Upgrade(run, tutorial);
+			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 36);
+			Assert.Contains("POST /player/parts/" + fitted + "/upgrade 200", run.Server.Log);
+			ToTheParts(run, tutorial, 39);
+
+			// the decompose: the other spare, its Modify, Decompose and yes (no is off); the materials' popup
+			PlayerLoop.RunSeconds(1f);   // the parts' list is in
+			TapHighlighted(run, tutorial);
+			Dialog(run, tutorial, "TUT_DECOMPOSE_INTRO");
+			Assert.Equal("Modify(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartDetail" && GameLocalSaveManager.LoadTutorialStep() == 42);
+			TapHighlighted(run, tutorial);
+			run.Until(() => PopupController.GetCurrentTopPupup() is ItemListPopup);
+			PlayerLoop.RunSeconds(0.5f);
+			Assert.False(PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.No].Btn.interactable);
+			PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.Yes].Btn.onClick.Invoke();
+			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 44);
+			run.Until(() => PopupController.GetCurrentTopPupup() is ItemListPopup);
+			PlayerLoop.RunSeconds(0.5f);
+			PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.onClick.Invoke();
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartSelect");
+			Assert.Contains("POST /player/parts 200", run.Server.Log);
+			Assert.Empty(GameDataManager.PlayerDataManager.GetFreeParts(PartsType.motor));
+			foreach (var line in new[] { "TUT_DECOMPOSED", "TUT_MOD_INTRO", "TUT_PART_DETAIL" })
 				Dialog(run, tutorial, line);
-			Assert.Equal(31, GameLocalSaveManager.LoadTutorialStep());
-			Assert.Contains("POST /player/parts/" + motor + "/upgrade 200", run.Server.Log);
+
+			// the mod: Modify, Mod, the first slot and yes in its confirmation
+			Assert.Equal("Modify(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartDetail" && GameLocalSaveManager.LoadTutorialStep() == 48);
+			TapHighlighted(run, tutorial);
+			Dialog(run, tutorial, "TUT_MOD");
+			TapHighlighted(run, tutorial);
+			ModPartConfirmPopPanel confirm = null;
+			run.Until(() => (confirm = ui.GetPanelView(MainUIController.PanelViewID.ModPartConfirmPopPanel) as ModPartConfirmPopPanel) != null && confirm.IsPanelShown);
+			PlayerLoop.RunSeconds(0.5f);
+			Assert.False(confirm.InternalButtonAry[0].Btn.interactable);
+			confirm.InternalButtonAry[1].Btn.onClick.Invoke();
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartModdingAnim");
+			Dialog(run, tutorial, "TUT_MODDED");
+			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 54);
+			Assert.Contains("POST /player/parts/" + fitted + "/mod 200", run.Server.Log);
+			Assert.Equal(1, GameDataManager.PlayerDataManager.GetPartsData(fitted).modSlots[0].count);
+
+			// the dim is off: the player closes the animation and goes home, where the shop's button is highlighted
+			Assert.False(tutorial.DimBackground.gameObject.activeSelf);
+			var anim = ui.GetPanelView(MainUIController.PanelViewID.PartModdingAnim);
+			run.Until(() => anim.transform.Find("Success").gameObject.activeSelf);
+			anim.transform.Find("Success/Ok").GetComponent<Button>().onClick.Invoke();
+			run.Until(() => ui.UIFsm.ActiveStateName == "PartDetail");
+			ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
+			GameRun.PutAwayHomeScreenMessages();
+			var shop = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.SHOP];
+			Assert.Equal(shop.name + "(Clone)", TapHighlighted(run, tutorial).name);
+			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && GameLocalSaveManager.LoadTutorialStep() == 55);
+		}
+
+		// A run that stopped in the mod's section goes back to the decompose while a spare motor is left to decompose.
+		[Theory]
+		[InlineData(true, 39)]
+		[InlineData(false, 47)]
+		public void TheModSectionResumesAtTheDecomposeWhileASpareMotorIsLeft(bool spare, int resumedAt)
+		{
+			using var run = new GameRun();
+			StartTutorialRun(run, 49, player => { if (spare) run.Server.GivePart(player.Id, "m_001"); });
+			Assert.Equal(resumedAt, TutorialController.Instance.TutorialStep);
 		}
 
 		[Fact]

@@ -15,8 +15,8 @@ public partial class AdvancePopup
 
 	public new enum e_InternalButton
 	{
-		Yes,
 		No,
+		Yes,
 		Ok = No,
 	}
 
