@@ -530,19 +530,24 @@ namespace Game.Tests
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
 		}
 
-		[Fact]
-		public void TheShellEditorPaintsTheBodyAndChangesItsStickerAndSavingStoresThem()
+		// Signed in on the main page: the main car's body detail, then its shell editor.
+		ShellEditPanel OpenShellEditor(out string body)
 		{
 			SignIn("pack_a", (srv, p) => srv.Players[p].RedeemedDays = 1);
 			LoadResources();
-			var ui = MainUIController.Instance;
-			ui.UIFsm.SendEvent("SIGN_IN");
-			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
-			var body = MainCar()["body"];
+			MainUIController.Instance.UIFsm.SendEvent("SIGN_IN");
+			Assert.True(Wait(() => MainUIController.Instance.UIFsm.ActiveStateName == "Main"));
+			body = MainCar()["body"];
 			EditMainCar();
-			var detail = OpenDetail(EditablePartTypeEnum.body, body);
-			detail.transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
-			var editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
+			OpenDetail(EditablePartTypeEnum.body, body).transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
+			return Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
+		}
+
+		[Fact]
+		public void TheShellEditorPaintsTheBodyAndChangesItsStickerAndSavingStoresThem()
+		{
+			var editor = OpenShellEditor(out string body);
+			var ui = MainUIController.Instance;
 			Assert.Equal("ShellEdit", ui.UIFsm.ActiveStateName);
 			var paint = CarRoomController.Instance.CustomModelCar.GetPart(PartsID.Body).PartsMaterial;
 
@@ -577,15 +582,8 @@ namespace Game.Tests
 		[Fact]
 		public void TheShellEditorsColourAndStickerPagesPaintTheBodyPlaceAStickerAndSavingStoresThem()
 		{
-			SignIn("pack_a", (srv, p) => srv.Players[p].RedeemedDays = 1);
-			LoadResources();
+			var editor = OpenShellEditor(out string body);
 			var ui = MainUIController.Instance;
-			ui.UIFsm.SendEvent("SIGN_IN");
-			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
-			var body = MainCar()["body"];
-			EditMainCar();
-			OpenDetail(EditablePartTypeEnum.body, body).transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
-			var editor = Shown<ShellEditPanel>(MainUIController.PanelViewID.ShellEditor);
 
 			// The shell editor's colour tab: the colour page, under the group's revert and save; a hue picked paints the car.
 			editor.transform.Find("Body/Tabs/Color").GetComponent<Button>().onClick.Invoke();
