@@ -34,8 +34,6 @@ namespace GameServer
 		readonly Dictionary<string, RankedSession> rankedSessions = new Dictionary<string, RankedSession>();
 		readonly Dictionary<string, RankedRace> rankedRaces = new Dictionary<string, RankedRace>();
 		readonly Dictionary<string, TimeRecord> timeRecords = new Dictionary<string, TimeRecord>();
-		// PvP wins and losses by player id (PvpRecord holds the points and race count).
-		readonly Dictionary<string, TimeRecord> pvpWins = new Dictionary<string, TimeRecord>();
 
 		void InitPvp()
 		{
@@ -96,18 +94,24 @@ namespace GameServer
 			return e;
 		}
 
+		// The ids of the players ranked in an event, best first: PvP's ranking, or the time attack's by best time.
+		List<string> Ranked(RankedEvent e)
+		{
+			return e.Type == "pvp"
+				? PvpRanked().Select(p => p.Id).ToList()
+				: timeRecords.Where(t => t.Key.StartsWith(e.Id + "/")).OrderBy(t => t.Value.Best).Select(t => t.Key.Substring(e.Id.Length + 1)).ToList();
+		}
+
 		// The player's ranking in an event: {rank, total, eventId, playerId, rankingPts, wins, losses} (rank -1: unranked).
 		Dictionary<string, object> Ranking(RankedEvent e, string playerId)
 		{
-			var board = e.Type == "pvp"
-				? Leaderboard().Select(r => (string)r["playerId"]).ToList()
-				: timeRecords.Where(t => t.Key.StartsWith(e.Id + "/")).OrderBy(t => t.Value.Best).Select(t => t.Key.Substring(e.Id.Length + 1)).ToList();
-			TimeRecord wins;
-			if (e.Type == "pvp") pvpWins.TryGetValue(playerId, out wins); else timeRecords.TryGetValue(e.Id + "/" + playerId, out wins);
+			var board = Ranked(e);
+			var pvp = Pvp(Accounts[playerId]);
+			timeRecords.TryGetValue(e.Id + "/" + playerId, out var time);
 			int rank = board.IndexOf(playerId);
 			return new Dictionary<string, object> { { "rank", rank < 0 ? -1 : rank + 1 }, { "total", board.Count }, { "eventId", e.Id }, { "playerId", playerId },
-				{ "rankingPts", e.Type == "pvp" ? Pvp(Accounts[playerId]).RankingPts : (wins == null ? 0 : wins.Best) },
-				{ "wins", wins == null ? 0 : wins.Wins }, { "losses", wins == null ? 0 : wins.Losses } };
+				{ "rankingPts", e.Type == "pvp" ? pvp.RankingPts : (time == null ? 0 : time.Best) },
+				{ "wins", e.Type == "pvp" ? pvp.Wins : (time == null ? 0 : time.Wins) }, { "losses", e.Type == "pvp" ? pvp.Losses : (time == null ? 0 : time.Losses) } };
 		}
 
 		// The register as the game reads it: {eventId, playerId, startTime, racesLeft, opponents [{info, friendCode, car, rank}]}.
@@ -225,19 +229,16 @@ namespace GameServer
 				{
 					PvpRecord record;
 					if (!PvpRecords.TryGetValue(request.PlayerId, out record)) PvpRecords[request.PlayerId] = record = new PvpRecord();
-					TimeRecord wins;
-					if (!pvpWins.TryGetValue(request.PlayerId, out wins)) pvpWins[request.PlayerId] = wins = new TimeRecord();
-					record.Total++;
 					if (pos == 1)
 					{
-						wins.Wins++;
+						record.Wins++;
 						record.RankingPts += e.WinPoints;
 						info["coins"] = Convert.ToInt32(info["coins"]) + e.WinCoins;
 						rewards.Add(new Dictionary<string, object> { { "type", "coins" }, { "qty", e.WinCoins } });
 					}
 					else
 					{
-						wins.Losses++;
+						record.Losses++;
 						record.RankingPts = Math.Max(0, record.RankingPts - e.WinPoints / 2);
 					}
 				}

@@ -1,5 +1,5 @@
 // Stand-in for the game server's social service: players' public profiles (search by friend code, random players),
-// friend requests (send, accept, refuse or withdraw), friend lists (gift points, remove), the PvP leaderboard
+// friend requests (send, accept, refuse or withdraw), friend lists (gift points, remove), the ranked events' leaderboards
 // (race/ranked/{event}/board) and the teams' REST views (team/{id}, its ranking, the ranking table).
 // Accounts are the server's signed-up players (Accounts); a friendship and a request are stored once and show on both
 // players' lists. A player's friend limit is their info's friendLimit (their level's, from PlayerData's PlayerLevel table).
@@ -10,11 +10,12 @@ using System.Linq;
 
 namespace GameServer
 {
-	// A player's PvP record: ranking points and the number of ranked races run.
+	// A player's PvP record: ranking points, the ranked races won and lost, and so the number run.
 	public sealed class PvpRecord
 	{
 		public int RankingPts;
-		public int Total;
+		public int Wins, Losses;
+		public int Total { get { return Wins + Losses; } }
 	}
 
 	public partial class Server
@@ -247,30 +248,38 @@ namespace GameServer
 			return Response.Json(new Dictionary<string, object> { { "requestId", r.Id } });
 		}
 
-		// The PvP leaderboard: every player with races, by ranking points (then fewer races), ranked from 1.
-		List<Dictionary<string, object>> Leaderboard()
+		// The PvP ranking: every player with races, by ranking points (then fewer races).
+		List<Account> PvpRanked()
 		{
-			int rank = 0;
-			var ranked = Accounts.Values.Where(p => Pvp(p).Total > 0).ToList();
-			return ranked.OrderByDescending(p => Pvp(p).RankingPts).ThenBy(p => Pvp(p).Total).ThenBy(p => p.Id)
-				.Select(p => {
-					var row = PublicProfile(p);
-					row["playerId"] = p.Id;
-					row["rank"] = ++rank;
-					// as a ranking row: the ranked players' count, the wins and losses, and the profile as its info
-					row["total"] = ranked.Count;
-					row["wins"] = pvpWins.TryGetValue(p.Id, out var wins) ? wins.Wins : 0;
-					row["losses"] = wins != null ? wins.Losses : 0;
-					row["info"] = PublicProfile(p);
-					return row;
-				}).ToList();
+			return Accounts.Values.Where(p => Pvp(p).Total > 0).OrderByDescending(p => Pvp(p).RankingPts).ThenBy(p => Pvp(p).Total).ThenBy(p => p.Id).ToList();
 		}
 
-		// GET race/ranked/{eventId}/board: the leaderboard.
+		// A ranked event's leaderboard (PvP's ranking, or the time attack's by best time), ranked from 1: each row the
+		// player's profile with their own ranking in the event (rank, the ranked players' count, points or best time, wins
+		// and losses), and the profile as its info.
+		List<Dictionary<string, object>> Leaderboard(RankedEvent e)
+		{
+			return Ranked(e).Select(id => {
+				var row = PublicProfile(Accounts[id]);
+				foreach (var r in Ranking(e, id)) row[r.Key] = r.Value;
+				row["info"] = PublicProfile(Accounts[id]);
+				return row;
+			}).ToList();
+		}
+
+		// The leaderboard of the request's event, or null (error: not found).
+		List<Dictionary<string, object>> RequestedBoard(Request request, out Response error)
+		{
+			error = RankedEvents.TryGetValue(request.Params["eventId"], out var e) ? null : NotFound("Event " + request.Params["eventId"]);
+			return e == null ? null : Leaderboard(e);
+		}
+
+		// GET race/ranked/{eventId}/board: the event's leaderboard.
 		[Route("GET", "race/ranked/{eventId}/board")]
 		Response RankedBoard(Request request)
 		{
-			return Response.Json(Leaderboard().Cast<object>().ToList());
+			var board = RequestedBoard(request, out var error);
+			return board == null ? error : Response.Json(board.Cast<object>().ToList());
 		}
 
 		// POST race/ranked/{eventId}/board [ids]: the records of the players named (friend codes or ids), with their ranks.
@@ -279,7 +288,8 @@ namespace GameServer
 		{
 			var asked = MiniJSON.Json.Deserialize(request.Body) as List<object> ?? new List<object>();
 			var names = new HashSet<string>(asked.Select(a => a as string));
-			return Response.Json(Leaderboard().Where(r => names.Contains((string)r["playerId"]) || names.Contains((string)r["friendCode"])).Cast<object>().ToList());
+			var board = RequestedBoard(request, out var error);
+			return board == null ? error : Response.Json(board.Where(r => names.Contains((string)r["playerId"]) || names.Contains((string)r["friendCode"])).Cast<object>().ToList());
 		}
 
 		// ----- teams -----
@@ -289,10 +299,17 @@ namespace GameServer
 
 		// A team server whose sessions are this server's: a session secret names a player, seen through their profile.
 		// On the team channel a player goes by their friend code (TeamController and the popups compare ids with it).
+		// A new team costs its maker what the game's data names (SystemData's LevelLock CreateTeam).
 		public RpcServer.TeamServer TeamServerFor()
 		{
-			Teams = new RpcServer.TeamServer(TeamPlayer);
+			Teams = new RpcServer.TeamServer(TeamPlayer) { PayForTeam = PayForTeam };
 			return Teams;
+		}
+
+		bool PayForTeam(RpcServer.Player player)
+		{
+			var cost = (Dictionary<string, object>)((Dictionary<string, object>)ReadGameData("SystemData.json")["LevelLock"])["CreateTeam"];
+			lock (gate) return Pay(PlayerStates[ByFriendCode(player.Id).Id], (string)cost["currency"], Convert.ToInt32(cost["cost"]));
 		}
 
 		RpcServer.Player TeamPlayer(string secret)
@@ -305,7 +322,7 @@ namespace GameServer
 				var pvp = Pvp(p);
 				return new RpcServer.Player { Id = p.FriendCode, Name = (string)InfoOf(p)["name"], AvatarId = (string)InfoOf(p)["avatarId"], FbId = p.FacebookId ?? "",
 					Exp = Convert.ToInt32(InfoOf(p)["exp"]), RankingPts = pvp.RankingPts, Total = pvp.Total,
-					Rank = Leaderboard().Where(r => (string)r["playerId"] == p.Id).Select(r => (int)r["rank"]).FirstOrDefault(),
+					Rank = PvpRanked().IndexOf(p) + 1,
 					Car = MiniJSON.Json.Serialize(MainCar(p)) };
 			}
 		}

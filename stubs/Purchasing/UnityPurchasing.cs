@@ -1,8 +1,10 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): the store initialises; a purchase answers unpaid unless a test's own call lets it be paid.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): the store initialises with each product's price as the store lists it
+// (its catalogue: the shipped StoreData's real-money packages, by sku); a purchase answers unpaid unless a test's own call lets it be paid.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -90,7 +92,7 @@ namespace UnityEngine.Purchasing
 		{
 			this.definition = definition;
 			this.metadata = metadata;
-			availableToPurchase = true;
+			availableToPurchase = metadata != null;
 		}
 	}
 
@@ -156,8 +158,17 @@ namespace UnityEngine.Purchasing
 				listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
 				return;
 			}
-			var products = builder.products.Select(d => new Product(d, new ProductMetadata(0m, "USD"))).ToList();
+			var prices = Catalogue();
+			var products = builder.products.Select(d => new Product(d, prices.TryGetValue(d.storeSpecificId, out var price) ? new ProductMetadata(price, "USD") : null)).ToList();
 			listener.OnInitialized(new StoreController(listener, new ProductCollection(products)), new ExtensionProvider());
+		}
+
+		// The store's catalogue, kept apart from the game: each product's price in US dollars by its sku, as the shipped StoreData lists it.
+		static Dictionary<string, decimal> Catalogue()
+		{
+			var path = Path.Combine(GameServer.Server.FindDataFolder(), "bundles", "gameData", "StoreData.json");
+			var packages = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path))["iapPackages"];
+			return packages.Properties().ToDictionary(p => (string)p.Value["sku"], p => decimal.Parse((string)p.Value["price"], CultureInfo.InvariantCulture));
 		}
 
 		class ExtensionProvider : IExtensionProvider { }

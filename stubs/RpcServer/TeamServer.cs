@@ -187,7 +187,10 @@ namespace RpcServer
 						Write(s, new RPCMsg { RpcError = new RpcError { Code = AuthenticationFailed, Msg = e.Message } });
 						continue;
 					}
-					lock (gate) Handle(s, msg);
+					// a new team is paid for before the teams are locked (PayForTeam may lock its game server)
+					if (msg.MsgCase == RPCMsg.MsgOneofCase.CreateTeam && PayForTeam != null && TeamIdOf(s.Player.Id) == null && !PayForTeam(s.Player))
+						Error(s, TeamErrorCode.InsufficientFunds, "Cannot pay for a team");
+					else lock (gate) Handle(s, msg);
 				}
 			}
 			catch (IOException) { }

@@ -29,7 +29,6 @@ namespace RpcServer
 				case RPCMsg.MsgOneofCase.CreateTeam:
 				{
 					if (team != null) { Error(s, TeamErrorCode.InTeam, "Already in a team"); break; }
-					if (PayForTeam != null && !PayForTeam(s.Player)) { Error(s, TeamErrorCode.InsufficientFunds, "Cannot pay for a team"); break; }
 					var t = new Team { Id = NewTeamId(), Name = msg.CreateTeam.Name, Emblem = msg.CreateTeam.Emblem, Motd = msg.CreateTeam.Motd, Approval = msg.CreateTeam.Approval };
 					foreach (var other in teams) other.Requests.RemoveAll(r => r.Id == me);
 					t.Members.Add(new Member { Player = s.Player, State = MemberState.Leader });

@@ -127,7 +127,7 @@ namespace Game.Tests
 			{
 				// the rival has raced (40 points in 3 races); the player has not
 				var rival = game.Server.AddPlayer("Rival", "av_02", "pack_b");
-				game.Server.PvpRecords[rival.Id] = new GameServer.PvpRecord { RankingPts = 40, Total = 3 };
+				game.Server.PvpRecords[rival.Id] = new GameServer.PvpRecord { RankingPts = 40, Wins = 2, Losses = 1 };
 				var me = game.Server.AddPlayer("Racer", "av_01", "pack_a");
 				var pvp = ReachPvp(game, me);
 
@@ -138,7 +138,7 @@ namespace Game.Tests
 					&& board.transform.Find("Body/Contents/Top/Player").gameObject.activeSelf);
 				var rows = board.transform.Find("Body/Contents/Top/List/Content").GetComponentsInChildren<PlayerRecordCell>();
 				Assert.Equal(new[] { "Rival" }, rows.Select(r => r.PlayerName));
-				Assert.Equal(new[] { "40" }, rows.Select(r => r.Score));
+				Assert.Equal(new[] { "40:3" }, rows.Select(r => r.Score + ":" + r.Total));   // its points and races
 				Assert.Equal(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RANK_NO"), 1), rows[0].Text);
 				var mine = board.transform.Find("Body/Contents/Top/Player").GetComponent<PlayerRecordCell>();
 				Assert.Equal(Twitchy.Localization.TwitchyDynamicLocalizer.Get("NO_RANK"), mine.Text);

@@ -293,8 +293,12 @@ namespace Game.Tests
 				PlayerLoop.RunFrames(60);
 				view.ButtonList[0].onClick.Invoke();
 				game.Until(() => view.transform.Find("Body/Opponents").gameObject.activeSelf);
-				// the ticket is spent on the server; the rival's car and one of the stage's NPCs are the opponents, ready to race
+				// the ticket is spent on the server, and the info bar counts one fewer at once; the rival's car and one of the
+				// stage's NPCs are the opponents, ready to race
 				Assert.Equal(tickets - 1, Convert.ToInt32(((Dictionary<string, object>)me.Stamina["PVCTicket"])["qty"]));
+				PlayerLoop.RunFrames(10);
+				Assert.Equal((tickets - 1) + "/" + ((Dictionary<string, object>)me.Stamina["PVCTicket"])["max"],
+					UI.GetPanelView(MainUIController.PanelViewID.PlayerInfo).transform.Find("Full/Energy").GetComponent<UnityEngine.UI.Text>().text);
 				Assert.Equal("Rival", text("Opponents/Opponent0/Name"));
 				var npc = (string)((Dictionary<string, object>)((List<object>)GameDataManager.PvpDataManager.GetTicketRecord("pvp_s1")["opponents"])[1])["id"];
 				Assert.Equal(GameDataManager.StageDataManager.GetEnemy(npc)["name"], text("Opponents/Opponent1/Name"));

@@ -214,8 +214,10 @@ namespace Game.Tests
 			Assert.Equal(new[] { "gems_330", "gems_60", "starter_pack" }, VirtualStoreManager.GetStoreProductData().Keys.OrderBy(k => k));
 			Assert.Equal("com.dorvivo.minilegend.gems60", ((Dictionary<string, object>)VirtualStoreManager.GetStoreMetaData()["gems_60"])["Sku"]);
 
-			// Billing answers unpaid: the purchase-failed path shows the store's reason and nothing is paid out.
+			// The price is the store's (its catalogue's $0.99). Billing answers unpaid: the purchase-failed path shows the
+			// store's reason and nothing is paid out.
 			var page = OpenCategory(StoreDataManager.PackageType.CURRENCY);
+			Assert.Equal("0.99 USD", Cell(page, "IAP", Loc("gems_60")).CostText.text);
 			Cell(page, "IAP", Loc("gems_60")).BuyButton.onClick.Invoke();
 			Until(() => View(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
 			Settle();
@@ -266,6 +268,14 @@ namespace Game.Tests
 			Assert.Contains((string)((Dictionary<string, object>)((List<object>)player["parts"]).Last())["partId"], new[] { "sh_001", "m_001", "gr_002" });
 			Assert.Equal(2000, Convert.ToInt32(D(player["info"])["coins"]));
 			Assert.Equal("2000", InfoBar("Full/Coin"));
+
+			// Beside ok, the draw's coupon: the next normal draw at its discount, 500 coins; that one gives no coupon.
+			Assert.Equal("500", pop.transform.Find("Cost").GetComponent<Text>().text);
+			Tap(pop, "Buttons/Confirm");
+			Until(() => !pop.transform.Find("Buttons/Ok").gameObject.activeSelf);
+			Until(() => pop.transform.Find("Buttons/Ok").gameObject.activeSelf);
+			Assert.Equal((1500, parts + 2), (Convert.ToInt32(D(player["info"])["coins"]), GameDataManager.PlayerDataManager.GetPartsList().Count));
+			Assert.False(pop.transform.Find("Buttons/Confirm").gameObject.activeSelf);
 			Tap(pop, "Buttons/Ok");
 			Until(() => View(MainUIController.PanelViewID.DrawConfirmPopPanel) == null);
 

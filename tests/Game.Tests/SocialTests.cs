@@ -26,10 +26,11 @@ namespace Game.Tests
 
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
-		// Another player, signed in on their own device with that session secret.
+		// Another player, signed in on their own device with that session secret, with the coins a team costs.
 		GameServer.Account Other(string name, string secret)
 		{
 			var p = game.Server.AddPlayer(name, "av_01", "pack_b");
+			p.Info["coins"] = 5000;
 			lock (game.Server.Sessions) game.Server.Sessions[secret] = p.Id;
 			return p;
 		}
@@ -42,8 +43,8 @@ namespace Game.Tests
 			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
 			bob = Other("Bob", "bob-secret");
 			carl = Other("Carl", "carl-secret");
-			game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Total = 4 };
-			game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Total = 9 };
+			game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Wins = 3, Losses = 1 };
+			game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Wins = 6, Losses = 3 };
 			GameLocalSaveManager.SetPlayerCredential(me.Id, me.Secret);
 			Assert.True(Await<bool>(done => PlayerAPIHandler.Login(done)));
 			Assert.Equal("Me", GameDataManager.PlayerDataManager.PlayerName);
@@ -431,7 +432,7 @@ namespace Game.Tests
 			Assert.Equal("Welcome", ContentText("Chat/Message/Viewport/Text"));
 			Assert.Equal("1/1", ContentText("Chat/Online"));
 			Assert.NotNull(((UnityEngine.UI.Image)Content.transform.Find("Chat/Emblem").GetComponent<UnityEngine.UI.Image>()).sprite);
-			Assert.Equal(1000, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins));
+			Assert.Equal((1000, 1000), (GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.coins), Convert.ToInt32(me.Info["coins"])));   // on the server too
 			var info = Await<Dictionary<string, object>>(done => TeamManager.GetTeamInfo(GameDataManager.PlayerDataManager.TeamId, (ok, data) => done(data)));
 			Assert.Equal("Speed Kings", info["name"]);
 			Assert.Equal(me.FriendCode, ((Dictionary<string, object>)((List<object>)info["members"]).Single())["playerId"]);
@@ -714,8 +715,8 @@ namespace Game.Tests
 		PvpRewardPopPanel OpenRewardsWithTeams()
 		{
 			BootToMain(() => {
-				game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Total = 4 };
-				game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Total = 9 };
+				game.Server.PvpRecords[me.Id] = new GameServer.PvpRecord { RankingPts = 120, Wins = 3, Losses = 1 };
+				game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Wins = 6, Losses = 3 };
 				lock (game.Server.Sessions) game.Server.Sessions["me-secret"] = me.Id;
 				StartTeams(0);
 				foreach (var leader in new[] { "me-secret", "bob-secret" })
@@ -781,7 +782,7 @@ namespace Game.Tests
 		public void TheRanksShowTheLeaderboardFromTheServer()
 		{
 			Boot();
-			var board = Await<List<object>>(done => GameDataManager.PvpDataManager.GetLeaderboard("PVP01", (ok, list) => done(list)));
+			var board = Await<List<object>>(done => GameDataManager.PvpDataManager.GetLeaderboard("pvp_s1", (ok, list) => done(list)));
 			var rows = board.Select(r => new PlayerData((Dictionary<string, object>)r)).ToList();
 			Assert.Equal(new[] { "Bob", "Me" }, rows.Select(r => r.Name));
 			Assert.Equal(new[] { 1, 2 }, rows.Select(r => r.Rank));
@@ -789,6 +790,28 @@ namespace Game.Tests
 			var cell = UnityEngine.Object.Instantiate(Resources.Load<RankCell>("Prefabs/UI/Cell/RankCell"));
 			cell.AcceptSetData(rows[0]);
 			Assert.Equal(new[] { "Bob", "LV 1", "300" }, cell.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
+		}
+
+		// The time attack's leaderboard is its own event's: Bob's best time there (not his PvP points), from its page.
+		[Fact]
+		public void TheTimeAttacksLeaderboardRanksItsBestTimes()
+		{
+			BootToMain(() => game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Wins = 6, Losses = 3 });
+			As("bob-secret", "POST", "race/ranked/ta_s1/register");
+			var raceId = (string)As("bob-secret", "POST", "race/ranked/ta_s1/race")["raceId"];
+			As("bob-secret", "POST", "race/ranked/ta_s1/race/" + raceId, "{\"pos\":1,\"data\":\"{\\\"time\\\":29500}\"}");
+			UI.MoveToAction("RACE");
+			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
+			PlayerLoop.RunFrames(60);
+			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
+			TimeAttackPanel ta = null;
+			game.Until(() => (ta = (TimeAttackPanel)UI.GetPanelView(MainUIController.PanelViewID.TimeAttack)) != null && ta.IsPanelShown && ta.ReadyButtonLable.text != "");
+			PlayerLoop.RunFrames(60);
+			ta.ButtonList[(int)TimeAttackPanel.ButtonAction.Leaderboard].onClick.Invoke();
+			PvpRewardPopPanel board = null;
+			game.Until(() => (board = (PvpRewardPopPanel)UI.GetPanelView(MainUIController.PanelViewID.PvpReward)) != null && board.transform.Find("Body/Contents/Top/List/Content").childCount > 0);
+			var rows = board.transform.Find("Body/Contents/Top/List/Content").GetComponentsInChildren<PlayerRecordCell>();
+			Assert.Equal(new[] { "Bob 00:29.500" }, rows.Select(r => r.PlayerName + " " + r.Time));
 		}
 	}
 }

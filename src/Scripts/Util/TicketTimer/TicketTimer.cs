@@ -78,7 +78,7 @@ public class TicketTimer {
       if (lastValue >= maxValue) {
         return (int)Math.Floor(lastValue);
       }
-      return (int)Math.Floor(Math.Min(maxValue, lastValue + deltaT / interval));
+      return (int)Math.Floor(Math.Min(maxValue, lastValue + Math.Max(0, deltaT) / interval));
     }
   }
   

@@ -7,7 +7,8 @@ using Twitchy.Localization;
 
 /// <summary>
 /// The draw's pop panel: it shows the package and its price and asks to confirm (onSelected),
-/// then plays the draw animation and shows what was won; its ok button ends it (OnDrawFinished).
+/// then plays the draw animation and shows what was won; its ok button ends it (OnDrawFinished). A draw that
+/// gave a discount (its discountInfo) offers the next draw at the discount's cost beside ok, by the confirm button.
 /// internalButtonAry: 0 cancel, 1 confirm, 2 ok.
 /// </summary>
 public class DrawConfirmPopPanel : ConfirmPopPanel {
@@ -19,6 +20,7 @@ public class DrawConfirmPopPanel : ConfirmPopPanel {
     [SerializeField] private RankedItemCell itemPrefab;
 
     private List<object> rewards = new List<object>();
+    private Dictionary<string, object> discountInfo;
 
     protected override void Set()
     {
@@ -55,6 +57,7 @@ public class DrawConfirmPopPanel : ConfirmPopPanel {
     public void SetStartingState(Dictionary<string, object> returnData)
     {
         rewards = returnData.ContainsKey("rewards") ? (List<object>)returnData["rewards"] : new List<object>();
+        discountInfo = returnData.ContainsKey("discountInfo") ? (Dictionary<string, object>)returnData["discountInfo"] : null;
         SetButtonsVisible(false, false);
         drawAnim.CurrentStateIndex = 0;
     }
@@ -67,6 +70,11 @@ public class DrawConfirmPopPanel : ConfirmPopPanel {
             itemListBox.OpenItems(() =>
             {
                 SetButtonsVisible(false, true);
+                if (discountInfo != null)
+                {
+                    valueAry[1].text = Convert.ToInt32(discountInfo["cost"]).ToString();
+                    internalButtonAry[1].gameObject.SetActive(true);
+                }
             });
         });
     }
