@@ -318,6 +318,7 @@ namespace Game.Tests
 		public void ATeamMadeOverTheChannelShowsInTheTeamInfoAndRankings()
 		{
 			Boot();
+			me.Info["coins"] = 5000;   // what a team costs
 			StartTeams();
 			TeamManager.TeamInfo made = null;
 			EventHandler<TeamManager.TeamInfoEventArgs> created = (sender, e) => made = e.teams[0];
