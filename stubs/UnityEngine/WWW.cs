@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's WWW: real HTTP through HttpClient, and file:// reads. A WWW is a yield instruction
 // (`yield return www` waits until it is done). The answer is handed to the player loop's thread and the WWW
-// becomes done at the start of a frame, so nothing of the game runs on HttpClient's threads. Only the loopback
+// becomes done at the start of a frame, so nothing of the game runs on HttpClient's threads; a file read too
+// becomes done at the next frame's start, as no WWW is done when it is made. Only the loopback
 // host (127.0.0.1 / localhost) is reached; any other host fails as on a device without a connection.
 using System;
 using System.IO;
@@ -73,7 +74,7 @@ namespace UnityEngine
 			if (!Path.IsPathRooted(path) && !File.Exists(path)) path = "/" + path;
 			if (File.Exists(path)) data = File.ReadAllBytes(path);
 			else error = "Couldn't open file " + path;
-			done = true;
+			PlayerLoop.Post(() => done = true);
 		}
 
 		void Send()

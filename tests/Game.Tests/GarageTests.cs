@@ -862,7 +862,7 @@ namespace Game.Tests
 				panel.GetComponentInChildren<TouchScript.Gestures.TapGesture>().Tap(Input.mousePosition);
 				PlayerLoop.RunSeconds(0.5f);
 			}
-			Assert.Equal("Blue Comet", ShownName());
+			Assert.True(Wait(() => ShownName() == "Blue Comet"));
 
 			// The only car is not deleted.
 			Action("Delete").onClick.Invoke();

@@ -229,7 +229,7 @@ namespace Game.Tests
 		}
 
 		// From the name page on to the confirm page.
-		void ChooseTheNameTheSecondAvatarAndTheFirstCar(string name)
+		void ChooseTheNameTheSecondAvatarAndTheSecondCar(string name)
 		{
 			EnterName(name);
 			Until(() => State == "NewPlayerChooseAvatar" && Shown(MainUIController.PanelViewID.FirstAvatarSelect));
@@ -240,7 +240,14 @@ namespace Game.Tests
 			Tap(avatars.InternalButtonAry[0].Btn);
 			Until(() => State == "NewPlayerChooseCar" && Shown(MainUIController.PanelViewID.FirstCarSelect));
 
-			Tap(View(MainUIController.PanelViewID.FirstCarSelect).InternalButtonAry[0].Btn);   // the first start pack
+			// the car strip dragged to the left, to the second start pack
+			var cars = View(MainUIController.PanelViewID.FirstCarSelect);
+			Until(() => !cars.IsPlayingEnterPanelAnimation);
+			var strip = cars.transform.Find("Drag").GetComponent<DragDropEventListener>();
+			for (int i = 0; i < 4; i++) { strip.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(-30f, 0f) }); PlayerLoop.RunFrames(1); }
+			strip.OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null));
+			PlayerLoop.RunSeconds(0.5f);
+			Tap(cars.InternalButtonAry[0].Btn);
 			Until(() => State == "NewPlayerConfirm" && View(MainUIController.PanelViewID.PlayerConfirmation) != null);
 		}
 
@@ -254,7 +261,7 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal("NewPlayerChooseName", State);
 
-			ChooseTheNameTheSecondAvatarAndTheFirstCar("Rin");
+			ChooseTheNameTheSecondAvatarAndTheSecondCar("Rin");
 			Assert.False(GameLocalSaveManager.HasPlayerCredential());
 
 			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[0].Btn);
@@ -263,7 +270,9 @@ namespace Game.Tests
 			var info = (System.Collections.Generic.Dictionary<string, object>)run.Server.PlayerStates[id]["info"];
 			Assert.Equal("Rin", info["name"]);
 			Assert.Equal("av_02", info["avatarId"]);
-			Assert.Single((System.Collections.Generic.List<object>)run.Server.PlayerStates[id]["cars"]);
+			var car = (System.Collections.Generic.Dictionary<string, object>)Assert.Single((System.Collections.Generic.List<object>)run.Server.PlayerStates[id]["cars"]);
+			Assert.Equal("Red Arrow", car["name"]);   // pack_b's car
+			lock (run.Log) Assert.DoesNotContain(run.Log, l => l.Contains("Exception"));
 		}
 
 		// Signs a player who has done the tutorial and had the day's bonus in with its stored credential and waits for
@@ -407,7 +416,7 @@ namespace Game.Tests
 		public void NewPlayerSignsUpWithFacebook()
 		{
 			StartNewGame();
-			ChooseTheNameTheSecondAvatarAndTheFirstCar("Rin");
+			ChooseTheNameTheSecondAvatarAndTheSecondCar("Rin");
 			Facebook.Unity.FB.SetTestUser("fb-3003", "Rin R");
 			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[1].Btn);   // confirm with Facebook
 			Until(() => State == "PreMainLoading");
