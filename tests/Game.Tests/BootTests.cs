@@ -60,6 +60,14 @@ namespace Game.Tests
 			Assert.False(game.Boot());
 			Assert.True(game.Logged("Game data failed: DATA_CHECK_ERROR"));
 			Assert.False(GameDataManager.PvpDataManager.IsInitialized);
+			// The error's message over the title; its OK ends the game there.
+			game.Until(() => PopupController.IsShowingPopup);
+			var popup = PopupController.GetCurrentTopPupup();
+			Assert.Equal("The game data on this device has been changed or is damaged. The game cannot start.", popup.transform.Find("Text").GetComponent<UnityEngine.UI.Text>().text);
+			popup.transform.Find("Buttons/Ok").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+			Assert.True(Application.quitting);
+			Assert.Equal("Title", MainUIController.Instance.UIFsm.ActiveStateName);
 		}
 
 		[Fact]

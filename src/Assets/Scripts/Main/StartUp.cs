@@ -27,6 +27,9 @@ public class StartUp : MonoBehaviour {
                     AudioManager.SetSFXVolume(System.Convert.ToSingle(options["SFXVolume"]));
                     // The race's world: RaceManager with its track builder, cameras and environment holder.
                     Instantiate(Resources.Load<GameObject>("Prefabs/Race/Race"));
+                } else {
+                    // the error's message (altered or missing data), and the game goes no further
+                    PopupController.AddErrorPopup(new System.Collections.Generic.Dictionary<string, object> { { "error", error } }).onResponded += response => Application.Quit();
                 }
             },
             step => Debug.Log("Loading " + step)));
