@@ -423,6 +423,19 @@ namespace Game.Tests
 			RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == name);
 		}
 
+		// Issue #21: the title plays the opening music, the menus the menu music and the team page its own.
+		[Fact]
+		public void TheTitleTheMenusAndTheTeamPagePlayTheirMusic()
+		{
+			BootToTeamPage();
+			var music = UnityEngine.Object.FindObjectOfType<AudioManager>().GetComponent<AudioSource>();
+			Assert.True(GameRun.RunUntil(() => music.played.Count == 3));
+			Assert.Equal(new[] { "bgm_opening", "bgm_menu", "bgm_team" }, music.played.Select(c => c.name));
+			UI.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => music.played.Count == 4));
+			Assert.Equal("bgm_menu", music.played[3].name);
+		}
+
 		[Fact]
 		public void ATeamIsCreatedFromTheTeamPage()
 		{
