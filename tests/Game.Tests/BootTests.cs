@@ -70,6 +70,42 @@ namespace Game.Tests
 			Assert.Equal("Title", MainUIController.Instance.UIFsm.ActiveStateName);
 		}
 
+		// Issue #21: every key that the shipped tables hand the localizer has a text in each language.
+		[Fact]
+		public void TheKeysInTheShippedTablesHaveTextsInEachLanguage()
+		{
+			Assert.True(game.Boot());
+			Dictionary<string, object> Table(string bundle, string name) =>
+				(Dictionary<string, object>)MiniJSON.Json.Deserialize(File.ReadAllText(Path.Combine(game.Server.DataPath, "bundles", bundle, name + ".json")));
+			IEnumerable<Dictionary<string, object>> Rows(object table) => ((IDictionary<string, object>)table).Values.OfType<Dictionary<string, object>>();
+			var keys = new List<string>();
+			foreach (var stage in Rows(Table("stageData", "ActData")).Concat(Rows(Table("stageData", "EventData"))))
+				keys.AddRange(new[] { (string)stage["act_id"], (string)stage["stage_id"], stage["stage_id"] + "_DECS" });
+			keys.AddRange(((Dictionary<string, object>)Table("stageData", "PvpData")["stages"]).Keys.Select(id => id + "_DECS"));
+			foreach (var track in Rows(Table("stageData", "TrackData"))) keys.AddRange(new[] { (string)track["name"], (string)track["type"] });
+			foreach (var line in Table("stageData", "DialogData").Values.Cast<List<object>>().SelectMany(l => l).Cast<Dictionary<string, object>>())
+				keys.AddRange(new[] { (string)line["SPEAK"], (string)line["AVATAR_ID"] }.Where(k => k != "PLAYER"));
+			keys.AddRange(Rows(Table("gameData", "PartsData")).SelectMany(type => type.Keys));
+			var mods = Table("gameData", "ModData");
+			keys.AddRange(((Dictionary<string, object>)mods["Materials"]).Keys);
+			foreach (var mod in Rows(mods["Mod"]))
+				keys.AddRange(((List<object>)mod["modAttribute"]).Select(a => (string)((Dictionary<string, object>)a)["attribute"]));
+			keys.AddRange(((Dictionary<string, object>)mods["Mod"]).Keys);
+			keys.AddRange(Table("gameData", "AvatarData").Keys.SelectMany(id => new[] { id, id + "_DESC" }));
+			var store = Table("gameData", "StoreData");
+			foreach (var section in new[] { "LimitCost", "StaminaRefill", "CoinsPackages", "iapPackages" }) keys.AddRange(((Dictionary<string, object>)store[section]).Keys);
+			foreach (var item in ((List<object>)((Dictionary<string, object>)store["itemPackages"])["items"]).Cast<Dictionary<string, object>>()) keys.AddRange(new[] { (string)item["sku"], (string)item["itemId"] });
+			keys.AddRange(Table("gameData", "DrawList").Keys);
+			foreach (var popup in Rows(Table("gameData", "PopupData"))) keys.AddRange(new[] { "TITLE", "MSG", "OK_LABEL", "CANCEL_LABEL" }.Where(popup.ContainsKey).Select(f => (string)popup[f]));
+
+			foreach (var language in new[] { "EN", "ZH-HK" })
+			{
+				DynamicLocalizer.Language = language;
+				Assert.Equal(language, DynamicLocalizer.Language);
+				Assert.Empty(keys.Where(k => !Twitchy.Localization.TwitchyLocalizeBase.Exists(k)).Distinct());
+			}
+		}
+
 		[Fact]
 		public void PartsDataManagerLooksUpPartsAndComputesTheirStats()
 		{

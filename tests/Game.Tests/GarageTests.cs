@@ -73,10 +73,10 @@ namespace Game.Tests
 			string hint;
 			Assert.True(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("m_001")), car, out hint));
 			Assert.False(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("m_002")), car, out hint));
-			Assert.Contains("DOUBLESHAFT_SUPPORT_NOT_SAME", hint);
+			Assert.Contains("does not fit the shaft type of your Chassis", hint);
 			Assert.False(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("gr_002")), car, out hint));
 			Assert.False(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("str_002")), car, out hint));
-			Assert.Contains("DOES_NOT_SUPPORT", hint);
+			Assert.Contains("Your Chassis has no place for a Rear stay", hint);
 			Assert.True(CarRoomController.CheckPartEquiptable(Player.GetPartsData(ItemOf("rr_002")), car, out hint));
 			Dictionary<int, string> locked;
 			CarRoomController.RetrieveUneditablePartType(car, out locked);
@@ -102,7 +102,7 @@ namespace Game.Tests
 			Assert.True(stripped["chassis"] == null && stripped["motor"] == null && stripped["gearset"] == null && stripped["body"] != null);
 			Assert.False(CarRoomController.CheckIsCarRaceable(stripped));
 			Assert.Equal(4, CarRoomController.GetMissingCoreParts(stripped).Count);
-			Assert.Contains(CarRoomController.GetMissingCoreParts(stripped), m => m.Contains("OR"));
+			Assert.Contains(CarRoomController.GetMissingCoreParts(stripped), m => m.Contains(" or "));
 			CarRoomController.RetrieveUneditablePartType(stripped, out locked);
 			Assert.Contains((int)EditablePartTypeEnum.motor, locked.Keys);
 			// Without a rear bumper, the mid roller is a core part.
@@ -940,7 +940,7 @@ namespace Game.Tests
 			parts.GetPartCell(ItemOf("m_002")).GetComponent<Button>().onClick.Invoke();
 			PlayerLoop.RunFrames(5);
 			Assert.False(parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().interactable);
-			Assert.Contains("DOUBLESHAFT_SUPPORT_NOT_SAME", parts.transform.Find("Body/Hint/Text").GetComponent<Text>().text);
+			Assert.Contains("does not fit the shaft type of your Chassis", parts.transform.Find("Body/Hint/Text").GetComponent<Text>().text);
 			ui.HandleOnClickBackButton();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
 			types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);

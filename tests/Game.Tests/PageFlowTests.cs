@@ -262,7 +262,7 @@ namespace Game.Tests
 			Assert.Equal("LV.1", Value("Mini/Level"));
 			Assert.Equal("3/10", Value("Full/Energy"));
 			Assert.Matches(@"^09:\d\d$", Value("Full/ReplenishTime"));
-			Assert.Equal("SHOP", ui.TitleBoxString);
+			Assert.Equal("Shop", ui.TitleBoxString);
 
 			// a race's reward, as the server reports it, and a purchase of gems
 			player.UpdateInfo(Info(1500, 375));

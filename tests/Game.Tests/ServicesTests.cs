@@ -453,7 +453,7 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartUpgrade" && GameLocalSaveManager.LoadTutorialStep() == 24);
 			Upgrade(run, tutorial);
 			Dialog(run, tutorial, "TUT_UPGRADED");
-			Assert.Contains("POST /player/parts/" + motor + "/upgrade 200", run.Server.Log);
+			run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains("POST /player/parts/" + motor + "/upgrade 200"); });
 
 			// back is off in the tutorial: the way back to the parts is the customize button again
 			ToTheParts(run, tutorial, 31);

@@ -126,7 +126,7 @@ namespace Game.Tests
 
 			// removing Bob, after the confirmation; it shows on his list too
 			Tap(Cell(panel, "Bob"), FriendInfoCell.ButtonIdx.Remove);
-			Assert.Contains("Delete friend comfirm Bob", TopPopupText());
+			Assert.Contains("Remove Bob from your friends?", TopPopupText());
 			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			Assert.True(GameRun.RunUntil(() => !Cells(panel).Any(c => c.PlayerName == "Bob")));
 			Assert.Empty(FriendNamesOf("bob-secret"));
@@ -198,7 +198,7 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(30);
 			search.transform.Find("Body/Input").GetComponent<UnityEngine.UI.InputField>().text = "NOBODY";
 			search.transform.Find("Body/Search").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
+			Assert.Contains("Could not search for players.", TopPopupText());
 			Assert.Contains("GET /players/NOBODY 404", game.Server.Log);
 			PopupController.RemoveAllPopup();
 			PlayerLoop.RunFrames(30);
@@ -250,7 +250,7 @@ namespace Game.Tests
 			var unknown = As(MySecret, "GET", "players/NOBODY");
 			Assert.Equal("SRVERR_IDNOTFOUND", unknown["error"]);
 			social.SearchPlayerByFriendCode("NOBODY", (ok, data) => { });
-			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
+			Assert.Contains("Could not search for players.", TopPopupText());
 
 			PopupController.RemoveAllPopup();
 			var codes = new List<string>();
@@ -266,7 +266,7 @@ namespace Game.Tests
 			var full = As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + bob.FriendCode + "\"}");
 			Assert.Equal("SRVERR_FRIENDLIMIT", full["error"]);
 			social.SendFriendRequest(bob.FriendCode, ok => { });
-			Assert.Contains("SEND_REQUESTS_FAIL", TopPopupText());
+			Assert.Contains("Could not send the friend request.", TopPopupText());
 		}
 
 		// SocialManager's rules for where a player stands with the player: self, friend, pending (they asked), sent
@@ -476,7 +476,7 @@ namespace Game.Tests
 				Assert.Equal("ID:#" + teamId, info.transform.Find("Id").GetComponent<UnityEngine.UI.Text>().text);
 				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Join].onClick.Invoke();
 				RunTeamPage(() => Top<MessagePopup>(PopupPanel.PopupTypeEnum.Message) != null);
-				Assert.Contains("Join request sent", TopPopupText());
+				Assert.Contains("Your request to join has been sent.", TopPopupText());
 				Assert.Equal(me.FriendCode, bobs.ReceiveUntil(RPCMsg.MsgOneofCase.JoinRequest).JoinRequest.PlayerId);
 
 				bobs.Send(new RPCMsg { JoinApproval = new JoinApproval { PlayerId = me.FriendCode, Approved = true } });

@@ -115,7 +115,8 @@ namespace Game.Tests
 				// a0s1 is cleared, so a1s1 is open; a1s2 waits for a1s1
 				Assert.Equal(new[] { "a1s1" }, ListedStages());
 				Assert.False(player.IsStageUnlock("a1s2"));
-				Assert.Equal("TK_001", stages.transform.Find("Track/Info/Name").GetComponent<Text>().text);
+				// the stage's track and description in words, not their keys
+				Assert.Equal(("Oval Park", "Your first race. Beat the rookie!"), (stages.transform.Find("Track/Info/Name").GetComponent<Text>().text, stages.transform.Find("Track/Info/Description").GetComponent<Text>().text));
 				int stamina = player.GetStamina(StaminaType.Stamina), exp = player.TotalExp;
 
 				// a1s1 on the car-select page: the race starts on the server for the stage's 2 stamina (no start dialog: straight in)
