@@ -127,7 +127,7 @@ namespace Game.Tests
 
 			// removing Bob, after the confirmation; it shows on his list too
 			Tap(Cell(panel, "Bob"), FriendInfoCell.ButtonIdx.Remove);
-			Assert.Contains("Delete friend comfirm Bob", TopPopupText());
+			Assert.Contains("Remove Bob from your friends?", TopPopupText());
 			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			Assert.True(GameRun.RunUntil(() => !Cells(panel).Any(c => c.PlayerName == "Bob")));
 			Assert.Empty(FriendNamesOf("bob-secret"));
@@ -199,7 +199,7 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(30);
 			search.transform.Find("Body/Input").GetComponent<UnityEngine.UI.InputField>().text = "NOBODY";
 			search.transform.Find("Body/Search").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
+			Assert.Contains("Could not search for players.", TopPopupText());
 			Assert.Contains("GET /players/NOBODY 404", game.Server.Log);
 			PopupController.RemoveAllPopup();
 			PlayerLoop.RunFrames(30);
@@ -251,7 +251,7 @@ namespace Game.Tests
 			var unknown = As(MySecret, "GET", "players/NOBODY");
 			Assert.Equal("SRVERR_IDNOTFOUND", unknown["error"]);
 			social.SearchPlayerByFriendCode("NOBODY", (ok, data) => { });
-			Assert.Contains("SEARCH_FRIENDS_FAIL", TopPopupText());
+			Assert.Contains("Could not search for players.", TopPopupText());
 
 			PopupController.RemoveAllPopup();
 			var codes = new List<string>();
@@ -267,7 +267,7 @@ namespace Game.Tests
 			var full = As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + bob.FriendCode + "\"}");
 			Assert.Equal("SRVERR_FRIENDLIMIT", full["error"]);
 			social.SendFriendRequest(bob.FriendCode, ok => { });
-			Assert.Contains("SEND_REQUESTS_FAIL", TopPopupText());
+			Assert.Contains("Could not send the friend request.", TopPopupText());
 		}
 
 		// SocialManager's rules for where a player stands with the player: self, friend, pending (they asked), sent
@@ -425,6 +425,19 @@ namespace Game.Tests
 			RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == name);
 		}
 
+		// Issue #21: the title plays the opening music, the menus the menu music and the team page its own.
+		[Fact]
+		public void TheTitleTheMenusAndTheTeamPagePlayTheirMusic()
+		{
+			BootToTeamPage();
+			var music = UnityEngine.Object.FindObjectOfType<AudioManager>().GetComponent<AudioSource>();
+			Assert.True(GameRun.RunUntil(() => music.played.Count == 3));
+			Assert.Equal(new[] { "bgm_opening", "bgm_menu", "bgm_team" }, music.played.Select(c => c.name));
+			UI.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
+			Assert.True(GameRun.RunUntil(() => music.played.Count == 4));
+			Assert.Equal("bgm_menu", music.played[3].name);
+		}
+
 		[Fact]
 		public void ATeamIsCreatedFromTheTeamPage()
 		{
@@ -465,7 +478,7 @@ namespace Game.Tests
 				Assert.Equal("ID:#" + teamId, info.transform.Find("Id").GetComponent<UnityEngine.UI.Text>().text);
 				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Join].onClick.Invoke();
 				RunTeamPage(() => Top<MessagePopup>(PopupPanel.PopupTypeEnum.Message) != null);
-				Assert.Contains("Join request sent", TopPopupText());
+				Assert.Contains("Your request to join has been sent.", TopPopupText());
 				Assert.Equal(me.FriendCode, bobs.ReceiveUntil(RPCMsg.MsgOneofCase.JoinRequest).JoinRequest.PlayerId);
 
 				bobs.Send(new RPCMsg { JoinApproval = new JoinApproval { PlayerId = me.FriendCode, Approved = true } });
