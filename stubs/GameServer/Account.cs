@@ -30,6 +30,8 @@ namespace GameServer
 		// Daily bonus: the days the player has earned (one a UTC day played) and redeemed.
 		public int BonusDays = 1, RedeemedDays;
 		public DateTime LastPlayDay = DateTime.UtcNow.Date;
+		// The tutorial's races the player has finished.
+		public int TutorialRaces;
 	}
 
 	// The name the economy routes give an account.

@@ -1,7 +1,8 @@
 // Stand-in for the game server's story and event races: a race starts on a stage of ActData (the story) or of an
 // event's EventData act, costing the stage's "stam_value" of the player's Stamina tickets (EventKey tickets for an
 // event), and finishes with the rank the game sends: a won race (rank > 0) gives the stage's exp and coins and keeps
-// the stage's best rank in the player's progress of its act or event.
+// the stage's best rank in the player's progress of its act or event. The tutorial's races (a player's first stage races
+// while their tutorial isn't done) give, won or not, the parts of BeginningData's "tutorialRewards", one entry a race.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,6 +95,10 @@ namespace GameServer
 				int best = records.TryGetValue(race.StageId, out var old) ? Convert.ToInt32(((Dictionary<string, object>)old)["rank"]) : 0;
 				records[race.StageId] = new Dictionary<string, object> { { "rank", Math.Max(best, rank) } };
 			}
+			var player = Caller(request);
+			var tutorialRewards = beginningTable.TryGetValue("tutorialRewards", out var t) ? (List<object>)t : new List<object>();
+			if (!Convert.ToBoolean(info["tutorialDone"]) && player.TutorialRaces < tutorialRewards.Count)
+				foreach (Dictionary<string, object> reward in (List<object>)tutorialRewards[player.TutorialRaces++]) rewards.Add(Grant(player, (Dictionary<string, object>)DeepCopy(reward)));
 			return Response.Json(new Dictionary<string, object> { { "info", info }, { "stamina", StaminaNow(state) }, { "rewards", rewards } });
 		}
 	}

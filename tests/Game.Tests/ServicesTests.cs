@@ -331,6 +331,29 @@ namespace Game.Tests
 			return tutorial;
 		}
 
+		// A new player signs up from the title (new game, a name, an avatar, a car, confirmed) and reaches the main page,
+		// where the tutorial starts.
+		static TutorialPopup SignUp(GameRun run)
+		{
+			Assert.True(run.Boot(), "the game data loads");
+			var ui = MainUIController.Instance;
+			tapped.Clear();
+			run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Title) != null && ui.GetPanelView(MainUIController.PanelViewID.Title).IsPanelShown);
+			ui.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			SignInTests.AgreeToTerms();
+			SignInTests.Choose(0);
+			run.Until(() => ui.UIFsm.ActiveStateName == "NewPlayerChooseName" && ui.GetPanelView(MainUIController.PanelViewID.FirstNameSelect) != null
+				&& ui.GetPanelView(MainUIController.PanelViewID.FirstNameSelect).IsPanelShown);
+			SignInTests.ChooseTheNameTheSecondAvatarAndTheFirstCar(run, "Rin");
+			ui.GetPanelView(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[0].Btn.onClick.Invoke();
+			TutorialPopup tutorial = null;
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main" && (tutorial = ui.GetPanelView(MainUIController.PanelViewID.Tutorial) as TutorialPopup) != null);
+			return tutorial;
+		}
+
+		// Waits for the server to have answered the request.
+		static void Answered(GameRun run, string line) { run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains(line); }); }
+
 		static string TutorialText(TutorialPopup tutorial) { return tutorial.transform.Find("Dialog/Message").GetComponent<Text>().text; }
 
 		// Waits for the tutorial's dialog to show the line, and taps its button.
@@ -352,10 +375,10 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ANewPlayersFirstRunWalksTheTutorialFromTheMainPageToTheRace()
+		public void ANewPlayerSignsUpAndWalksTheWholeTutorialToItsEnd()
 		{
 			using var run = new GameRun();
-			var tutorial = StartTutorialRun(run, 0);
+			var tutorial = SignUp(run);
 			var ui = MainUIController.Instance;
 
 			// the welcome, on the dimmed main page
@@ -383,10 +406,15 @@ namespace Game.Tests
 			Assert.Equal(select.name + "(Clone)", TapHighlighted(run, tutorial).name);
 			Assert.Contains("modpage", AetherNative.Shows);
 
-			// the dash start is told, then raced: its result is the race section's end
+			// the dash start is told, then raced: its result is the race section's end; the tutorial's first race gives three motors
 			Race(run, tutorial, "TUT_DASH_START");
 			Assert.Equal(8, GameLocalSaveManager.LoadTutorialStep());
-			Dialog(run, tutorial, "TUT_NEXT_RACE");
+			Assert.Equal(3, GameDataManager.PlayerDataManager.GetFreeParts(PartsType.motor).Count);
+
+			// the next race, which gives the motor that is fitted; the garage's sections; the shop; the end
+			SecondRace(run, tutorial);
+			GarageSections(run, tutorial);
+			ShopToTheEnd(run, tutorial);
 		}
 
 		// In the race (after its dialog, if any): holds the start button and lets go after the lights, then waits for the
@@ -416,11 +444,18 @@ namespace Game.Tests
 		[Fact]
 		public void TheTutorialsSecondRaceLeadsToTheGarageWhereTheNewMotorIsFittedAndUpgraded()
 		{
-			// the former run stopped in the second race's section (steps 8-13); the player has two spare motors
+			// the former run stopped in the second race's section (steps 8-13)
 			using var run = new GameRun();
-			var tutorial = StartTutorialRun(run, 10, player => { run.Server.GivePart(player.Id, "m_001"); run.Server.GivePart(player.Id, "m_001"); });
-			var ui = MainUIController.Instance;
+			var tutorial = StartTutorialRun(run, 10);
 			Assert.Equal(8, TutorialController.Instance.TutorialStep);
+			SecondRace(run, tutorial);
+		}
+
+		// The second race's section, from its dialog on the main page: the race gives a motor, fitted and upgraded with the
+		// spare one; then to the parts again.
+		static void SecondRace(GameRun run, TutorialPopup tutorial)
+		{
+			var ui = MainUIController.Instance;
 
 			// the race button, the act, the stage and the car's Select, each highlighted; then a race with a normal start
 			Dialog(run, tutorial, "TUT_NEXT_RACE");
@@ -453,7 +488,7 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartUpgrade" && GameLocalSaveManager.LoadTutorialStep() == 24);
 			Upgrade(run, tutorial);
 			Dialog(run, tutorial, "TUT_UPGRADED");
-			Assert.Contains("POST /player/parts/" + motor + "/upgrade 200", run.Server.Log);
+			Answered(run, "POST /player/parts/" + motor + "/upgrade 200");
 
 			// back is off in the tutorial: the way back to the parts is the customize button again
 			ToTheParts(run, tutorial, 31);
@@ -486,15 +521,12 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheTutorialsGarageSectionsUpgradeDecomposeAndModThenLeadToTheShop()
+		public void TheTutorialsGarageSectionsResumeThroughTheCustomizeButtonToTheParts()
 		{
 			// the former run stopped in the second upgrade's section (steps 31-38): it goes on from the main page to the
-			// parts; the player has two spare motors, the newer one won in that run (so marked new on the device)
+			// parts, where the fitted motor's Modify is highlighted
 			using var run = new GameRun();
-			var tutorial = StartTutorialRun(run, 33, player => {
-				run.Server.GivePart(player.Id, "m_001");
-				GameLocalSaveManager.AddNewParts((string)run.Server.GivePart(player.Id, "m_001")["itemId"]);
-			});
+			var tutorial = StartTutorialRun(run, 33);
 			var ui = MainUIController.Instance;
 			Assert.Equal(31, TutorialController.Instance.TutorialStep);
 			Dialog(run, tutorial, "CONTINUE_TUTORIAL");
@@ -503,6 +535,14 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "TypeSelect");
 			TapHighlighted(run, tutorial);
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartSelect");
+			run.Until(() => tutorial.btnHolder.GetComponentsInChildren<Button>().LastOrDefault()?.name == "Modify(Clone)");
+		}
+
+		// The garage's sections, from the parts (step 31) with two spare motors won, the newer marked new: the second
+		// upgrade, the decompose and the mod; then home, where the shop's button is highlighted.
+		static void GarageSections(GameRun run, TutorialPopup tutorial)
+		{
+			var ui = MainUIController.Instance;
 			var fitted = ((PartSelectPanel)ui.GetPanelView(MainUIController.PanelViewID.PartSelect)).partIDEquipped;
 
 			// the second upgrade, with the new spare as the material; then back to the parts
@@ -512,7 +552,7 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartUpgrade" && GameLocalSaveManager.LoadTutorialStep() == 33);
 			Upgrade(run, tutorial);
 			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 36);
-			Assert.Contains("POST /player/parts/" + fitted + "/upgrade 200", run.Server.Log);
+			Answered(run, "POST /player/parts/" + fitted + "/upgrade 200");
 			ToTheParts(run, tutorial, 39);
 
 			// the decompose: the other spare, its Modify, Decompose and yes (no is off); the materials' popup
@@ -531,7 +571,7 @@ namespace Game.Tests
 			PlayerLoop.RunSeconds(0.5f);
 			PopupController.GetCurrentTopPupup().InternalButtonAry[(int)AdvancePopup.e_InternalButton.Ok].Btn.onClick.Invoke();
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartSelect");
-			Assert.Contains("POST /player/parts 200", run.Server.Log);
+			Answered(run, "POST /player/parts 200");
 			Assert.Empty(GameDataManager.PlayerDataManager.GetFreeParts(PartsType.motor));
 			foreach (var line in new[] { "TUT_DECOMPOSED", "TUT_MOD_INTRO", "TUT_PART_DETAIL" })
 				Dialog(run, tutorial, line);
@@ -550,7 +590,7 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartModdingAnim");
 			Dialog(run, tutorial, "TUT_MODDED");
 			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 54);
-			Assert.Contains("POST /player/parts/" + fitted + "/mod 200", run.Server.Log);
+			Answered(run, "POST /player/parts/" + fitted + "/mod 200");
 			Assert.Equal(1, GameDataManager.PlayerDataManager.GetPartsData(fitted).modSlots[0].count);
 
 			// the dim is off: the player closes the animation and goes home, where the shop's button is highlighted
@@ -588,10 +628,18 @@ namespace Game.Tests
 			Assert.Equal(54, TutorialController.Instance.TutorialStep);
 			Assert.Equal(TwitchyDynamicLocalizer.Get("CONTINUE_TUTORIAL"), TutorialText(tutorial));
 
-			// the shop button, the draw button, the first package's draw, then its confirmation
+			// the shop button
 			var shop = ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.SHOP];
 			Assert.Equal(shop.name + "(Clone)", TapHighlighted(run, tutorial).name);
 			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && GameLocalSaveManager.LoadTutorialStep() == 55);
+			ShopToTheEnd(run, tutorial);
+		}
+
+		// The shop's section, from the shop (step 55) to the tutorial's end: the draw button, the first package's draw, then
+		// its confirmation.
+		static void ShopToTheEnd(GameRun run, TutorialPopup tutorial)
+		{
+			var ui = MainUIController.Instance;
 			TapHighlighted(run, tutorial);
 			run.Until(() => ui.UIFsm.ActiveStateName == "DrawMenu" && GameLocalSaveManager.LoadTutorialStep() == 56);
 			TapHighlighted(run, tutorial);

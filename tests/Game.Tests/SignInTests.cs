@@ -48,13 +48,13 @@ namespace Game.Tests
 		static void TapPanel(MainUIController.PanelViewID id, int idx) { Tap(View(id).ButtonList[idx]); }
 
 		// Answers the privacy and terms prompt, if it shows, with "agree".
-		void AgreeToTerms()
+		internal static void AgreeToTerms()
 		{
 			Settle();
 			if (PopupController.IsShowingPopup && Popup is SelectionPopup) { Tap(Popup, "Buttons/Yes"); Settle(); }
 		}
 
-		void Choose(int option)
+		internal static void Choose(int option)
 		{
 			var grid = Popup.transform.Find("Options/Grid");
 			Tap(grid.GetChild(option).GetComponent<OptionCell>().CellButton);
@@ -229,19 +229,19 @@ namespace Game.Tests
 		}
 
 		// From the name page on to the confirm page.
-		void ChooseTheNameTheSecondAvatarAndTheFirstCar(string name)
+		internal static void ChooseTheNameTheSecondAvatarAndTheFirstCar(GameRun run, string name)
 		{
 			EnterName(name);
-			Until(() => State == "NewPlayerChooseAvatar" && Shown(MainUIController.PanelViewID.FirstAvatarSelect));
+			run.Until(() => State == "NewPlayerChooseAvatar" && Shown(MainUIController.PanelViewID.FirstAvatarSelect));
 			var avatars = (FirstAvatarSelectPanel)View(MainUIController.PanelViewID.FirstAvatarSelect);
 			var characters = avatars.transform.Find("Characters").GetComponent<ListScrollerCollections.ListScroller>();
 			characters.AcceptFocusButton(1);   // the second of the start avatars
 			PlayerLoop.RunSeconds(1f);
 			Tap(avatars.InternalButtonAry[0].Btn);
-			Until(() => State == "NewPlayerChooseCar" && Shown(MainUIController.PanelViewID.FirstCarSelect));
+			run.Until(() => State == "NewPlayerChooseCar" && Shown(MainUIController.PanelViewID.FirstCarSelect));
 
 			Tap(View(MainUIController.PanelViewID.FirstCarSelect).InternalButtonAry[0].Btn);   // the first start pack
-			Until(() => State == "NewPlayerConfirm" && View(MainUIController.PanelViewID.PlayerConfirmation) != null);
+			run.Until(() => State == "NewPlayerConfirm" && View(MainUIController.PanelViewID.PlayerConfirmation) != null);
 		}
 
 		[Fact]
@@ -254,7 +254,7 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal("NewPlayerChooseName", State);
 
-			ChooseTheNameTheSecondAvatarAndTheFirstCar("Rin");
+			ChooseTheNameTheSecondAvatarAndTheFirstCar(run, "Rin");
 			Assert.False(GameLocalSaveManager.HasPlayerCredential());
 
 			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[0].Btn);
@@ -407,7 +407,7 @@ namespace Game.Tests
 		public void NewPlayerSignsUpWithFacebook()
 		{
 			StartNewGame();
-			ChooseTheNameTheSecondAvatarAndTheFirstCar("Rin");
+			ChooseTheNameTheSecondAvatarAndTheFirstCar(run, "Rin");
 			Facebook.Unity.FB.SetTestUser("fb-3003", "Rin R");
 			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[1].Btn);   // confirm with Facebook
 			Until(() => State == "PreMainLoading");
