@@ -25,6 +25,8 @@ static class Program
 		}
 		// The game's server stand-in, on 127.0.0.1, as ServerCommManager's setting names it.
 		using var server = new GameServer.Server().Start();
+		// which the ads' mediation tells of the ads watched to their end
+		AetherAndroid.AetherNative.AdWatched = server.AdRewarded;
 		// and its team server, at RPCManager's port
 		using var teams = server.TeamServerFor().Start(4198);
 		if (scene != null)

@@ -1,7 +1,9 @@
 // Stand-in for the Android side of the Aether SDK (com.dorvivo.aether.AetherSDK, its services, and the
 // com.dorvivo.aethersdkbridgeandroid bridge), reached through the AndroidJavaObject/AndroidJavaClass stand-in.
 // It answers the calls of the SDK's C# side and calls back as the bridge does, by sending "dispatch" with a
-// "svc://call#a|b|c" message to the game object that setGameObjectName named, on a later frame.
+// "svc://call#a|b|c" message to the game object that setGameObjectName named, on a later frame. An ad watched to its
+// end is told to the game's server (AdWatched, which the host and the tests set where they start the server), as the
+// ad network tells it; a test's own call (CloseAd) closes a showing ad before its end, as the user may.
 // The accounts live as long as the process (the Aether server); what the game asked is kept from the
 // bridge's start (setGameObjectName) on, for tests to read.
 using System;
@@ -58,10 +60,13 @@ namespace AetherAndroid
 		public static readonly Dictionary<string, Dictionary<string, object>> PlacementSettings = new Dictionary<string, Dictionary<string, object>>();
 		// The placements the mediation has no ad to fill (set by a test): their preload fails.
 		public static readonly HashSet<string> Unfilled = new HashSet<string>();
+		// Told of each ad watched to its end: the player's id (the account's custom identity), the placement and its extra.
+		public static Action<string, string, string> AdWatched;
 
 		static readonly Dictionary<string, List<AndroidJavaObject>> listeners = new Dictionary<string, List<AndroidJavaObject>>();
 		static readonly HashSet<string> loaded = new HashSet<string>();
 		static readonly HashSet<string> showing = new HashSet<string>();
+		static readonly Dictionary<string, string> extras = new Dictionary<string, string>();
 
 #pragma warning disable CA2255 // the handlers are in place before any call reaches the bridge
 		[ModuleInitializer]
@@ -88,7 +93,7 @@ namespace AetherAndroid
 				LogEventFilter = -1;
 				EventsSuppressed = false;
 				Events.Clear(); Preloads.Clear(); Shows.Clear(); Rewards.Clear();
-				listeners.Clear(); loaded.Clear(); showing.Clear();
+				listeners.Clear(); loaded.Clear(); showing.Clear(); extras.Clear();
 			}
 			return null;
 		}
@@ -257,6 +262,7 @@ namespace AetherAndroid
 					if (args.Length > 1 && args[1] != null)
 						foreach (var kv in JsonConvert.DeserializeObject<Dictionary<string, object>>((string)args[1])) data[kv.Key] = kv.Value;
 					loaded.Add(placement);
+					extras[placement] = data.TryGetValue("extra", out var extra) ? extra as string : null;
 					Send("mediation", "didPreload", placement, JsonConvert.SerializeObject(data));
 					break;
 				case "startEvent":
@@ -269,8 +275,16 @@ namespace AetherAndroid
 						Later(() =>
 						{
 							bool finished;
-							lock (gate) { finished = showing.Remove(placement); if (finished) Rewards.Add(placement); }
+							string player, extra;
+							lock (gate)
+							{
+								finished = showing.Remove(placement);
+								if (finished) Rewards.Add(placement);
+								player = Account?.Identities.FirstOrDefault(i => i.IdType == "custom")?.Id;
+								extras.TryGetValue(placement, out extra);
+							}
 							if (!finished) return;
+							if (player != null) AdWatched?.Invoke(player, placement, extra);
 							Deliver("mediation", "didConfirmReward", placement);
 							Deliver("mediation", "didStop", placement);
 						});
@@ -281,6 +295,12 @@ namespace AetherAndroid
 					break;
 			}
 			return null;
+		}
+
+		// The user closes the showing ad before its end: it stops with no reward.
+		public static void CloseAd(string placement)
+		{
+			lock (gate) if (showing.Remove(placement)) Send("mediation", "didStop", placement);
 		}
 
 		// ----- calling back: as the bridge's listeners do, on a later frame -----

@@ -11,7 +11,7 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		sealed class StageRace { public string PlayerId, StageId, Table; }
+		sealed class StageRace { public string PlayerId, StageId, Table; public bool Finished; }
 
 		readonly Dictionary<string, StageRace> stageRaces = new Dictionary<string, StageRace>();
 		int nextRaceNumber = 1;
@@ -73,9 +73,9 @@ namespace GameServer
 		// {rank, data}: the race's end. A win gives the stage's exp and coins and records the rank.
 		Response FinishStageRace(Request request)
 		{
-			if (!stageRaces.TryGetValue(request.Params["raceId"], out var race) || race.PlayerId != request.PlayerId)
+			if (!stageRaces.TryGetValue(request.Params["raceId"], out var race) || race.PlayerId != request.PlayerId || race.Finished)
 				return Response.Error("SRVERR_NOTFOUND", "No race " + request.Params["raceId"], 404);
-			stageRaces.Remove(request.Params["raceId"]);
+			race.Finished = true;
 			var stage = Stage(race.Table, race.StageId);
 			var state = CallerState(request);
 			var info = (Dictionary<string, object>)state["info"];

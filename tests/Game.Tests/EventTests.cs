@@ -8,7 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue #9: an activity event's race from the race menu's event list, for its event keys, and back; #12: the bonus ads after a race.
+	// Issue #9: an activity event's race from the race menu's event list, for its event keys, and back; #12: the bonus ads after a race;
+	// #19: a bonus ad closed early, the bonus's mail, the race's start in the analytics.
 	public class EventTests : EngineTest
 	{
 		static MainUIController UI { get { return MainUIController.Instance; } }
@@ -51,6 +52,21 @@ namespace Game.Tests
 			hud.HandleOnReleaseHoldBtn();
 		}
 
+		// The event's first stage won; the result's Ok, the bonus ad's offer, and yes.
+		static void WinAndTakeTheBonusAd(GameRun game, GameServer.Player me)
+		{
+			var hud = StartRace(game, ReachEventStages(game, me));
+			string raceId = UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "raceID").Value;
+			game.Until(() => AdManager.IsAdReady("eventbonus"));
+			Assert.Equal(raceId, AdManager.GetPlacementData("eventbonus")["extra"]);
+			Win(hud);
+			game.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+			hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+			game.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
+			Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EVENT_RACE_AD"), PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
+			PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+		}
+
 		[Fact]
 		public void AnOpenEventsStageIsRacedForItsEventKeyAndAWinShowsTheResultAndRecordsTheStage()
 		{
@@ -69,8 +85,12 @@ namespace Game.Tests
 				Assert.Equal(RaceMode.ACTIVITY, RaceManager.Instance.RaceMode);
 				Assert.Equal("e1s1", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
 
-				// the race against the stage's enemy, won
+				// the race against the stage's enemy, won; its start (the car let go after the lights) logged
+				Assert.DoesNotContain(AetherNative.Events, e => e.Name == "Start Race");
 				Win(hud);
+				var start = Assert.Single(AetherNative.Events, e => e.Name == "Start Race");
+				Assert.Equal(("ACTIVITY", "e1s1"), (start.Params["Mode"], start.Params["Stage"]));
+				Assert.InRange(float.Parse(start.Params["Time"]), 0f, 0.1f);   // a perfect start
 
 				// finished on the server: the result with the stage's 30 exp; the stage's record in the event
 				Transform result = hud.transform.Find("Result/Story");
@@ -132,22 +152,16 @@ namespace Game.Tests
 				AetherNative.PlacementSettings["eventbonus"] = new Dictionary<string, object> { { "prompt", true } };
 				try
 				{
+					// the offer (won), yes: the ad plays; its reward: the mail message, then the race menu; the server, told by
+					// the mediation of the ad watched for this race (its extra), has mailed the stage's coins once more
 					var me = StoryTests.NewPlayer(game);
-					var hud = StartRace(game, ReachEventStages(game, me));
-					string raceId = UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "raceID").Value;
-					game.Until(() => AdManager.IsAdReady("eventbonus"));
-					Assert.Equal(raceId, AdManager.GetPlacementData("eventbonus")["extra"]);
-					Win(hud);
-					game.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
-					hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
-
-					// the offer (won), yes: the ad plays; its reward: the mail message, then the race menu
-					game.Until(() => PopupController.GetCurrentTopPupup() is ConfirmPopup);
-					Assert.Contains(Twitchy.Localization.TwitchyDynamicLocalizer.Get("EVENT_RACE_AD"), PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
-					PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+					WinAndTakeTheBonusAd(game, me);
 					game.Until(() => AetherNative.Rewards.Contains("eventbonus") && PopupController.IsShowingPopup
 						&& PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Any(t => t.text == Twitchy.Localization.TwitchyDynamicLocalizer.Get("AD_REWARD_TO_MAIL")));
 					Assert.Equal("InGame", State);
+					var payload = (Dictionary<string, object>)((Dictionary<string, object>)Assert.Single(me.Mail))["payload"];
+					var reward = (Dictionary<string, object>)Assert.Single((List<object>)payload["rewards"]);
+					Assert.Equal(("coins", 300), ((string)reward["type"], Convert.ToInt32(reward["qty"])));
 					PopupController.GetCurrentTopPupup().transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
 					game.Until(() => State == "ActEventMenu");
 
@@ -156,7 +170,7 @@ namespace Game.Tests
 					StoryTests.Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
 					UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[0].onClick.Invoke();
 					game.Until(() => !UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
-					hud = StartRace(game, StoryTests.ChooseAct(game));
+					var hud = StartRace(game, StoryTests.ChooseAct(game));
 					Assert.Equal(RaceMode.STORY, RaceManager.Instance.RaceMode);
 					Assert.Contains("storybonus", AetherNative.Preloads);
 					game.Until(() => hud.gameObject.activeSelf);
@@ -167,6 +181,30 @@ namespace Game.Tests
 					game.Until(() => State == "ActEventMenu");
 					Assert.False(PopupController.IsShowingPopup);
 					Assert.DoesNotContain("storybonus", AetherNative.Shows);
+				}
+				finally { AetherNative.Unfilled.Clear(); AetherNative.PlacementSettings.Clear(); }
+			}
+		}
+
+		// #19: the bonus ad closed by the player before its end: no reward and no mail; the loader goes, and the player goes on
+		// to the race menu as after no.
+		[Fact]
+		public void ABonusAdClosedBeforeItsEndGivesNoRewardAndLetsThePlayerGoOn()
+		{
+			using (var game = new GameRun())
+			{
+				AetherNative.Unfilled.Add("finishrace");
+				AetherNative.PlacementSettings["eventbonus"] = new Dictionary<string, object> { { "prompt", true } };
+				try
+				{
+					var me = StoryTests.NewPlayer(game);
+					WinAndTakeTheBonusAd(game, me);
+					game.Until(() => AetherNative.Shows.Contains("eventbonus"));
+					AetherNative.CloseAd("eventbonus");
+					game.Until(() => State == "ActEventMenu");
+					Assert.False(PopupController.IsShowingPopup);
+					Assert.DoesNotContain("eventbonus", AetherNative.Rewards);
+					Assert.Empty(me.Mail);
 				}
 				finally { AetherNative.Unfilled.Clear(); AetherNative.PlacementSettings.Clear(); }
 			}

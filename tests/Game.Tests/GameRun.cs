@@ -1,5 +1,5 @@
-// Runs the game as the host does: the game server stand-in on 127.0.0.1, a fresh data folder and PlayerPrefs,
-// and the first scene (ServerCommManager pointed at the server, then StartUp). Keeps the console lines it prints.
+// Runs the game as the host does: the game server stand-in on 127.0.0.1 (told of the ads watched), a fresh data folder
+// and PlayerPrefs, and the first scene (ServerCommManager pointed at the server, then StartUp). Keeps the console lines it prints.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +18,7 @@ namespace Game.Tests
 		public GameRun()
 		{
 			Server = new GameServer.Server().Start();
+			AetherAndroid.AetherNative.AdWatched = Server.AdRewarded;
 			DataPath = Path.Combine(Path.GetTempPath(), "minilegend-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataPath);
 			Application.persistentDataPath = DataPath;
@@ -97,6 +98,7 @@ namespace Game.Tests
 		public void Dispose()
 		{
 			Application.logMessageReceived -= OnLog;
+			AetherAndroid.AetherNative.AdWatched = null;
 			Server.Dispose();
 			try { Directory.Delete(DataPath, true); } catch (IOException) { }
 		}

@@ -103,6 +103,36 @@ namespace Game.Tests
 			Assert.False(AdManager.IsAdReady("homepagevideo"));
 		}
 
+		// The main page's video: watched to its end, the mediation tells the server, which mails the placement's reward; the
+		// game reads the mail, says so, and the player redeems it on the mail page.
+		[Fact]
+		public void AWatchedVideosRewardComesByMailAndIsRedeemed()
+		{
+			using var run = new GameRun();
+			ReachMain(run);
+			var ui = MainUIController.Instance;
+			var main = ui.GetPanelView(MainUIController.PanelViewID.Main);
+			var player = run.Server.Players.Values.Single();
+			int gems = GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems);
+			run.Until(() => main.ButtonList[3].gameObject.activeSelf);   // the video's button, once its ad is in
+			main.ButtonList[3].onClick.Invoke();
+			run.Until(() => AetherNative.Rewards.Contains("homepagevideo") && ui.GetPanelView(MainUIController.PanelViewID.Loader) == null && PopupController.IsShowingPopup);
+			Assert.Equal(TwitchyDynamicLocalizer.Get("AD_REWARD_TO_MAIL"), PopupController.GetCurrentTopPupup().transform.Find("Text").GetComponent<Text>().text);
+			Assert.Single(player.Mail);
+			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Ok").GetComponent<Button>().onClick.Invoke();
+			PlayerLoop.RunFrames(10);
+
+			main.ButtonList[0].onClick.Invoke();
+			run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.News) != null && ui.GetPanelView(MainUIController.PanelViewID.News).IsPanelShown
+				&& ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+			var cell = ui.GetPanelView(MainUIController.PanelViewID.News).GetComponentsInChildren<MailCell>().Single(c => c.gameObject.activeSelf);
+			Assert.Equal(TwitchyDynamicLocalizer.Get("AD_REWARD"), cell.Title);
+			cell.Button.onClick.Invoke();
+			run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null && PopupController.GetCurrentTopPupup() is ItemListPopup);
+			Assert.Equal(gems + 5, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
+			Assert.Equal(gems + 5, Convert.ToInt32(player.Info["gems"]));
+		}
+
 		// A time-attack run from the lobby to its result: the race asks for the "finishrace" ad as it loads, and shows it
 		// at the result only if it is ready; its reward is sent to the mail, as the race page's popup says.
 		[Theory]

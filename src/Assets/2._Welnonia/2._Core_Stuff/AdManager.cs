@@ -393,6 +393,7 @@ public class AdManager : MonoBehaviour
         if (startedList.Contains(e.PlacementId))
         {
             startedList.Remove(e.PlacementId);
+            Delegate.SafeCall(AdClosed, e.PlacementId);
         }
 
         Delegate.SafeCall(AdStopped, e.PlacementId);

@@ -899,6 +899,7 @@ public class RaceManager : TwitchySingleton<RaceManager>
         if (startRace)
         {
 			this.statePanelView.HideStartButton ();
+            FlurryTopManager.LogStartRace(GameDataManager.PlayerDataManager.PlayerLevel, raceMode, stageId, overTime.ToString("F2"));
             float boostVal = 0;
 
             if (overTime < 0)

@@ -441,6 +441,7 @@ public class InGameAction : RaceGroupAction
 
     void HandleAdClosed(string placementId)
     {
+        TriggerRewardFail();
     }
 
     #endregion
