@@ -407,9 +407,10 @@ namespace Game.Tests
 		{
 			using (var game = new GameRun())
 			{
-				// A player of the server's, signed in by the stored credential as the title's start does.
+				// A player of the server's (past the tutorial), signed in by the stored credential as the title's start does.
 				Assert.True(game.Boot());
 				var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				account.Info["tutorialDone"] = true;
 				GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 				bool? signedIn = null;
 				PlayerAPIHandler.Login(ok => signedIn = ok);
@@ -598,10 +599,11 @@ namespace Game.Tests
 
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
-		// Boots and signs a new player in from the title, as far as the main page.
+		// Boots and signs a new player in from the title, as far as the main page; past the tutorial on the server too (so its
+		// races are not the tutorial's).
 		static void SignInToMain(GameRun game)
 		{
-			RaceModeTests.ReachMain(game);
+			RaceModeTests.ReachMain(game).Info["tutorialDone"] = true;
 		}
 
 		// A story race of a1s1 (the fast motor against the slow one) entered as a mode enters it: started on the server, set up
