@@ -48,6 +48,8 @@ namespace AetherAndroid
 		public static string ApiKey { get; private set; }
 		public static string[] AuthorizedServices { get; private set; } = new string[0];
 		public static AetherAccountRecord Account { get; private set; }
+		// The game's own id for its player (the custom identity it asked to link last).
+		public static string PlayerId { get; private set; }
 		public static Dictionary<string, string> AnalyticsSession { get; private set; }
 		public static int LogEventFilter { get; private set; } = -1;
 		public static string CustomerId { get; private set; }
@@ -60,7 +62,7 @@ namespace AetherAndroid
 		public static readonly Dictionary<string, Dictionary<string, object>> PlacementSettings = new Dictionary<string, Dictionary<string, object>>();
 		// The placements the mediation has no ad to fill (set by a test): their preload fails.
 		public static readonly HashSet<string> Unfilled = new HashSet<string>();
-		// Told of each ad watched to its end: the player's id (the account's custom identity), the placement and its extra.
+		// Told of each ad watched to its end: the player's id (PlayerId), the placement and its extra.
 		public static Action<string, string, string> AdWatched;
 
 		static readonly Dictionary<string, List<AndroidJavaObject>> listeners = new Dictionary<string, List<AndroidJavaObject>>();
@@ -86,7 +88,7 @@ namespace AetherAndroid
 			lock (gate)
 			{
 				GameObjectName = (string)args[0];
-				Endpoint = ApiKey = CustomerId = null;
+				Endpoint = ApiKey = CustomerId = PlayerId = null;
 				AuthorizedServices = new string[0];
 				Account = null;
 				AnalyticsSession = null;
@@ -163,6 +165,7 @@ namespace AetherAndroid
 					break;
 				case "linkIdentity":
 					var alt = ReadIdentity((string)args[0]);
+					if (alt.IdType == "custom") PlayerId = alt.Id;
 					if (Account == null) { Send("auth", "onLinkIdentityFailed", "401", "401", "nil", "not authenticated"); break; }
 					var owner = Find(alt);
 					if (owner != null && owner != Account) { Send("auth", "onLinkIdentityFailed", "409", "409", "nil", "identity linked to another account"); break; }
@@ -280,7 +283,7 @@ namespace AetherAndroid
 							{
 								finished = showing.Remove(placement);
 								if (finished) Rewards.Add(placement);
-								player = Account?.Identities.FirstOrDefault(i => i.IdType == "custom")?.Id;
+								player = PlayerId;
 								extras.TryGetValue(placement, out extra);
 							}
 							if (!finished) return;
