@@ -19,6 +19,7 @@ namespace GameServer
 			adRewards = system.TryGetValue("AdRewards", out var rows) ? (Dictionary<string, object>)rows : new Dictionary<string, object>();
 		}
 
+		// The mediation's word of an ad watched to its end (AetherNative.AdWatched, set where the server starts).
 		public void AdRewarded(string playerId, string placement, string extra)
 		{
 			lock (gate)
@@ -28,7 +29,8 @@ namespace GameServer
 				if (adRewards.TryGetValue(placement, out var row)) rewards = (List<object>)DeepCopy(row);
 				else if (extra != null && stageRaces.TryGetValue(extra, out var race) && race.PlayerId == playerId)
 					rewards = new List<object> { new Dictionary<string, object> { { "type", "coins" }, { "qty", Stage(race.Table, race.StageId)["coins"] } } };
-				if (rewards != null) MailTo(player, "reward", new Dictionary<string, object> { { "reason", "AD_REWARD" }, { "rewards", rewards } }, TimeSpan.FromDays(7));
+				if (rewards != null)
+					MailTo(player, "reward", new Dictionary<string, object> { { "reason", "AD_REWARD" }, { "rewards", rewards } }, TimeSpan.FromDays(7));
 			}
 		}
 	}

@@ -98,7 +98,8 @@ namespace GameServer
 			var player = Caller(request);
 			var tutorialRewards = beginningTable.TryGetValue("tutorialRewards", out var t) ? (List<object>)t : new List<object>();
 			if (!Convert.ToBoolean(info["tutorialDone"]) && player.TutorialRaces < tutorialRewards.Count)
-				foreach (Dictionary<string, object> reward in (List<object>)tutorialRewards[player.TutorialRaces++]) rewards.Add(Grant(player, (Dictionary<string, object>)DeepCopy(reward)));
+				foreach (Dictionary<string, object> reward in (List<object>)tutorialRewards[player.TutorialRaces++])
+					rewards.Add(Grant(player, (Dictionary<string, object>)DeepCopy(reward)));
 			return Response.Json(new Dictionary<string, object> { { "info", info }, { "stamina", StaminaNow(state) }, { "rewards", rewards } });
 		}
 	}

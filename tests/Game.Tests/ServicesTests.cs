@@ -436,7 +436,8 @@ namespace Game.Tests
 			Assert.Equal(select.name + "(Clone)", TapHighlighted(run, tutorial).name);
 			Assert.Contains("modpage", AetherNative.Shows);
 
-			// the dash start is told, then raced: its result is the race section's end; the tutorial's first race gives three motors
+			// the dash start is told, then raced: its result is the race section's end; the tutorial's first race gives three
+			// motors
 			Race(run, tutorial, "TUT_DASH_START");
 			Assert.Equal(8, GameLocalSaveManager.LoadTutorialStep());
 			Assert.Equal(3, GameDataManager.PlayerDataManager.GetFreeParts(PartsType.motor).Count);
