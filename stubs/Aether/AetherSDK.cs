@@ -1,7 +1,9 @@
 // Stand-in for the Android side of the Aether SDK (com.dorvivo.aether.AetherSDK, its services, and the
 // com.dorvivo.aethersdkbridgeandroid bridge), reached through the AndroidJavaObject/AndroidJavaClass stand-in.
 // It answers the calls of the SDK's C# side and calls back as the bridge does, by sending "dispatch" with a
-// "svc://call#a|b|c" message to the game object that setGameObjectName named, on a later frame.
+// "svc://call#a|b|c" message to the game object that setGameObjectName named, on a later frame. An ad watched to its
+// end is told to the game's server (AdWatched, which the host and the tests set where they start the server), as the
+// ad network tells it; a test's own call (CloseAd) closes a showing ad before its end, as the user may.
 // The accounts live as long as the process (the Aether server); what the game asked is kept from the
 // bridge's start (setGameObjectName) on, for tests to read.
 using System;
@@ -46,6 +48,8 @@ namespace AetherAndroid
 		public static string ApiKey { get; private set; }
 		public static string[] AuthorizedServices { get; private set; } = new string[0];
 		public static AetherAccountRecord Account { get; private set; }
+		// The game's own id for its player (the custom identity it asked to link last).
+		public static string PlayerId { get; private set; }
 		public static Dictionary<string, string> AnalyticsSession { get; private set; }
 		public static int LogEventFilter { get; private set; } = -1;
 		public static string CustomerId { get; private set; }
@@ -58,10 +62,13 @@ namespace AetherAndroid
 		public static readonly Dictionary<string, Dictionary<string, object>> PlacementSettings = new Dictionary<string, Dictionary<string, object>>();
 		// The placements the mediation has no ad to fill (set by a test): their preload fails.
 		public static readonly HashSet<string> Unfilled = new HashSet<string>();
+		// Told of each ad watched to its end: the player's id (PlayerId), the placement and its extra.
+		public static Action<string, string, string> AdWatched;
 
 		static readonly Dictionary<string, List<AndroidJavaObject>> listeners = new Dictionary<string, List<AndroidJavaObject>>();
 		static readonly HashSet<string> loaded = new HashSet<string>();
 		static readonly HashSet<string> showing = new HashSet<string>();
+		static readonly Dictionary<string, string> extras = new Dictionary<string, string>();
 
 #pragma warning disable CA2255 // the handlers are in place before any call reaches the bridge
 		[ModuleInitializer]
@@ -81,14 +88,14 @@ namespace AetherAndroid
 			lock (gate)
 			{
 				GameObjectName = (string)args[0];
-				Endpoint = ApiKey = CustomerId = null;
+				Endpoint = ApiKey = CustomerId = PlayerId = null;
 				AuthorizedServices = new string[0];
 				Account = null;
 				AnalyticsSession = null;
 				LogEventFilter = -1;
 				EventsSuppressed = false;
 				Events.Clear(); Preloads.Clear(); Shows.Clear(); Rewards.Clear();
-				listeners.Clear(); loaded.Clear(); showing.Clear();
+				listeners.Clear(); loaded.Clear(); showing.Clear(); extras.Clear();
 			}
 			return null;
 		}
@@ -158,6 +165,7 @@ namespace AetherAndroid
 					break;
 				case "linkIdentity":
 					var alt = ReadIdentity((string)args[0]);
+					if (alt.IdType == "custom") PlayerId = alt.Id;
 					if (Account == null) { Send("auth", "onLinkIdentityFailed", "401", "401", "nil", "not authenticated"); break; }
 					var owner = Find(alt);
 					if (owner != null && owner != Account) { Send("auth", "onLinkIdentityFailed", "409", "409", "nil", "identity linked to another account"); break; }
@@ -257,6 +265,7 @@ namespace AetherAndroid
 					if (args.Length > 1 && args[1] != null)
 						foreach (var kv in JsonConvert.DeserializeObject<Dictionary<string, object>>((string)args[1])) data[kv.Key] = kv.Value;
 					loaded.Add(placement);
+					extras[placement] = data.TryGetValue("extra", out var extra) ? extra as string : null;
 					Send("mediation", "didPreload", placement, JsonConvert.SerializeObject(data));
 					break;
 				case "startEvent":
@@ -269,8 +278,16 @@ namespace AetherAndroid
 						Later(() =>
 						{
 							bool finished;
-							lock (gate) { finished = showing.Remove(placement); if (finished) Rewards.Add(placement); }
+							string player, extra;
+							lock (gate)
+							{
+								finished = showing.Remove(placement);
+								if (finished) Rewards.Add(placement);
+								player = PlayerId;
+								extras.TryGetValue(placement, out extra);
+							}
 							if (!finished) return;
+							if (player != null) AdWatched?.Invoke(player, placement, extra);
 							Deliver("mediation", "didConfirmReward", placement);
 							Deliver("mediation", "didStop", placement);
 						});
@@ -281,6 +298,12 @@ namespace AetherAndroid
 					break;
 			}
 			return null;
+		}
+
+		// The user closes the showing ad before its end: it stops with no reward.
+		public static void CloseAd(string placement)
+		{
+			lock (gate) if (showing.Remove(placement)) Send("mediation", "didStop", placement);
 		}
 
 		// ----- calling back: as the bridge's listeners do, on a later frame -----
