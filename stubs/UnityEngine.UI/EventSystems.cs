@@ -1,5 +1,8 @@
-// Stand-in for UnityEngine.EventSystems: UIBehaviour, the EventSystem, pointer event data and the pointer handler interfaces.
-// Pointer events are not raised by input here: a handler's method is called by whoever delivers the event.
+// Stand-in for UnityEngine.EventSystems: UIBehaviour, the EventSystem, pointer event data, the pointer handler interfaces
+// and EventTrigger. Pointer events are not raised by input here: a handler's method is called by whoever delivers the event.
+using System;
+using System.Collections.Generic;
+
 namespace UnityEngine.EventSystems
 {
 	public abstract class UIBehaviour : MonoBehaviour
@@ -24,10 +27,15 @@ namespace UnityEngine.EventSystems
 		protected override void OnDisable() { if (current == this) current = null; base.OnDisable(); }
 	}
 
-	// What a pointer handler is told: where the pointer is and how far it moved since the last event.
-	public class PointerEventData
+	public class BaseEventData
 	{
-		public PointerEventData(EventSystem eventSystem) { }
+		public BaseEventData(EventSystem eventSystem) { }
+	}
+
+	// What a pointer handler is told: where the pointer is and how far it moved since the last event.
+	public class PointerEventData : BaseEventData
+	{
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
@@ -42,4 +50,27 @@ namespace UnityEngine.EventSystems
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 	public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
+
+	public enum EventTriggerType { PointerDown = 2, PointerUp = 3 }
+
+	// The entries a prefab gives it: each pointer event it receives runs the callbacks (persistent calls) of its type.
+	public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
+	{
+		[Serializable] public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+		[Serializable] public class Entry
+		{
+			public EventTriggerType eventID = EventTriggerType.PointerDown;
+			public TriggerEvent callback = new TriggerEvent();
+		}
+
+		public List<Entry> triggers = new List<Entry>();
+
+		void Execute(EventTriggerType id, BaseEventData eventData)
+		{
+			foreach (var entry in triggers) if (entry.eventID == id && entry.callback != null) entry.callback.Invoke(eventData);
+		}
+
+		public virtual void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
+		public virtual void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
+	}
 }

@@ -1,22 +1,65 @@
-// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners.
+// Stand-in for UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners, and the persistent
+// calls that a prefab sets (Unity's inspector): { "calls": [ { "target": { "ref": "Path", "component": "Class" },
+// "method": "Name", "argument": value } ] }.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	// The runtime listeners are not serialized, so Instantiate gives a copy a fresh event without them.
+	// A call that the prefab sets: the target's public method of that name, given the call's own argument, or else
+	// the event's (a method that takes it), or nothing. A destroyed target is skipped, as in Unity.
+	[Serializable]
+	public class PersistentCall
+	{
+		public Object target;
+		public string method;
+		public object argument;
+
+		internal void Invoke(object[] eventArgs)
+		{
+			if (target == null) return;
+			var methods = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == method).ToArray();
+			var m = argument != null ? methods.FirstOrDefault(x => x.GetParameters().Length == 1)
+				: methods.FirstOrDefault(x => x.GetParameters().Select(p => p.ParameterType).SequenceEqual(eventArgs.Select(a => a?.GetType() ?? typeof(object)), new Assignable()))
+				?? methods.FirstOrDefault(x => x.GetParameters().Length == 0);
+			if (m == null) throw new MissingMethodException(target.GetType().Name, method);
+			var type = argument == null ? null : m.GetParameters()[0].ParameterType;
+			var args = argument == null ? (m.GetParameters().Length == 0 ? null : eventArgs)
+				: new[] { type.IsEnum ? (argument is string s ? Enum.Parse(type, s) : Enum.ToObject(type, argument)) : Convert.ChangeType(argument, type) };
+			// as a direct call: the method's own exception
+			try { m.Invoke(target, args); }
+			catch (TargetInvocationException ex) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
+		}
+
+		class Assignable : IEqualityComparer<Type>
+		{
+			public bool Equals(Type parameter, Type argument) { return parameter.IsAssignableFrom(argument); }
+			public int GetHashCode(Type t) { return 0; }
+		}
+	}
+
+	// The runtime listeners are not serialized, so Instantiate gives a copy a fresh event without them; the persistent
+	// calls are, and run first, as in Unity.
 	[Serializable]
 	public abstract class UnityEventBase
 	{
 		[NonSerialized] readonly List<System.Delegate> listeners = new List<System.Delegate>();
+		[SerializeField] List<PersistentCall> calls = new List<PersistentCall>();
 
 		protected void AddCall(System.Delegate call) { if (call != null) listeners.Add(call); }
 		protected void RemoveCall(System.Delegate call) { listeners.Remove(call); }
 		// A snapshot: listeners added or removed while the event runs take effect on the next Invoke.
-		protected System.Delegate[] Calls() { return listeners.ToArray(); }
+		protected System.Delegate[] Calls(params object[] args)
+		{
+			var runtime = listeners.ToArray();
+			foreach (var call in calls.ToArray()) call.Invoke(args);
+			return runtime;
+		}
 
 		public void RemoveAllListeners() { listeners.Clear(); }
 	}
@@ -34,6 +77,6 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction<T0> call) { AddCall(call); }
 		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Calls()) call(arg0); }
+		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Calls(arg0)) call(arg0); }
 	}
 }

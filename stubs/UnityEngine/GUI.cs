@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's immediate-mode GUI (GUI, GUILayout), used by debug screens in OnGUI.
-// Nothing is drawn and no pointer reaches it, so a button is never pressed; a window runs its contents.
+// Nothing is drawn and no pointer reaches it; a window runs its contents. A test's own call (GUILayout.Press) presses
+// the button of that text in the next frame's OnGUI, which the player loop sends after LateUpdate.
 namespace UnityEngine
 {
 	public sealed class GUILayoutOption
@@ -17,7 +18,15 @@ namespace UnityEngine
 	{
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption("Width", width); }
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption("Height", height); }
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+		static string pressed;
+		public static void Press(string text) { pressed = text; }
+		internal static void EndFrame() { pressed = null; }
+		public static bool Button(string text, params GUILayoutOption[] options)
+		{
+			if (text != pressed) return false;
+			pressed = null;
+			return true;
+		}
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop: Time, coroutines, yield instructions, Invoke and deferred Destroy.
-// PlayerLoop.Frame() runs one frame: Start, FixedUpdate, Update, coroutines and invokes, LateUpdate,
+// PlayerLoop.Frame() runs one frame: Start, FixedUpdate, Update, coroutines and invokes, LateUpdate, OnGUI,
 // end-of-frame coroutines, destroys; then Time moves on by one fixed step.
 using System;
 using System.Collections;
@@ -108,6 +108,8 @@ namespace UnityEngine
 			RunRoutines(false);
 			RunInvokes();
 			foreach (var mb in Live()) if (mb.started) mb.Message("LateUpdate");
+			foreach (var mb in Live()) if (mb.started) mb.Message("OnGUI");
+			GUILayout.EndFrame();
 			RunRoutines(true);
 
 			foreach (var d in destroys.ToArray())

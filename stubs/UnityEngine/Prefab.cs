@@ -13,6 +13,8 @@
 // prefab is { "ref": "Child/Path" } (the empty path is the root), with "component": "ClassName" for a
 // component of it; { "asset": "Resources/path" } is a Resources.Load; { "sprite": "name" } is a blank sprite;
 // { "clip": "name", "length": seconds } is a blank audio clip; { "material": "name", "shader": "name" } a blank material.
+// A UnityEvent (a Button's m_OnClick, an EventTrigger entry's callback) holds the persistent calls that Unity's inspector
+// sets: { "calls": [ { "target": { "ref": "Path", "component": "Class" }, "method": "Name", "argument": value } ] } (Events.cs).
 // A ScriptableObject asset (<path>.asset) is { "type": "ClassName", "fields": { "field": value, ... } }.
 // An ISerializationCallbackReceiver (e.g. a pseudo-serializable dictionary of keys and values lists) gets
 // OnAfterDeserialize once its fields are read, and on Instantiate, as in Unity. A component's serialized array,
@@ -83,7 +85,7 @@ namespace UnityEngine
 		public static Type FindType(string name, Type baseType)
 		{
 			if (types.TryGetValue(baseType.Name + ":" + name, out var t)) return t;
-			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Concat(Referenced()))
 			{
 				Type[] all;
 				try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types.Where(x => x != null).ToArray(); }
@@ -92,6 +94,14 @@ namespace UnityEngine
 			}
 			if (t == null) throw new ArgumentException("Prefab: no " + baseType.Name + " type " + name);
 			return types[baseType.Name + ":" + name] = t;
+		}
+
+		// The program's references that nothing has loaded yet (the game's, when the host reads a prefab first), as Unity's player has them all.
+		static IEnumerable<Assembly> Referenced()
+		{
+			var entry = Assembly.GetEntryAssembly();
+			if (entry == null) yield break;
+			foreach (var name in entry.GetReferencedAssemblies()) yield return Assembly.Load(name);
 		}
 
 		// Builds the tree as an asset: it is not in the scene, and no message reaches it.

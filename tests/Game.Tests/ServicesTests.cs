@@ -453,7 +453,7 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartUpgrade" && GameLocalSaveManager.LoadTutorialStep() == 24);
 			Upgrade(run, tutorial);
 			Dialog(run, tutorial, "TUT_UPGRADED");
-			Assert.Contains("POST /player/parts/" + motor + "/upgrade 200", run.Server.Log);
+			run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains("POST /player/parts/" + motor + "/upgrade 200"); });
 
 			// back is off in the tutorial: the way back to the parts is the customize button again
 			ToTheParts(run, tutorial, 31);
@@ -512,7 +512,7 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartUpgrade" && GameLocalSaveManager.LoadTutorialStep() == 33);
 			Upgrade(run, tutorial);
 			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 36);
-			Assert.Contains("POST /player/parts/" + fitted + "/upgrade 200", run.Server.Log);
+			run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains("POST /player/parts/" + fitted + "/upgrade 200"); });
 			ToTheParts(run, tutorial, 39);
 
 			// the decompose: the other spare, its Modify, Decompose and yes (no is off); the materials' popup
@@ -550,7 +550,7 @@ namespace Game.Tests
 			run.Until(() => ui.UIFsm.ActiveStateName == "PartModdingAnim");
 			Dialog(run, tutorial, "TUT_MODDED");
 			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 54);
-			Assert.Contains("POST /player/parts/" + fitted + "/mod 200", run.Server.Log);
+			run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains("POST /player/parts/" + fitted + "/mod 200"); });
 			Assert.Equal(1, GameDataManager.PlayerDataManager.GetPartsData(fitted).modSlots[0].count);
 
 			// the dim is off: the player closes the animation and goes home, where the shop's button is highlighted

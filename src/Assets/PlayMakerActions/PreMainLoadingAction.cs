@@ -106,6 +106,8 @@ public class PreMainLoadingAction : TwitchyAction
                     playerGems.Value = Convert.ToInt32(playerBasicData["gems"]);
                     playerExp.Value = Convert.ToInt32(playerBasicData["exp"]);
                     playerIsTutorialDone.Value = (bool)playerBasicData["tutorialDone"];
+                    // the menu's back button works once the tutorial is done (its end sets it for a new player)
+                    MainUIController.Instance.TutorialDone = GameDataManager.PlayerDataManager.TutorialDone;
 
                     if (_completionRatioCallback != null)
                     {
