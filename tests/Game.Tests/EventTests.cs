@@ -24,7 +24,7 @@ namespace Game.Tests
 			var acts = StoryTests.Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
 			Assert.True(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
 			var events = GameDataManager.StageDataManager.GetActivityUIData();
-			acts.ForceActSelect(Convert.ToInt32(((Dictionary<string, object>)events["e1"])["ORDER"]));
+			GameRun.TapListItem(acts, Convert.ToInt32(((Dictionary<string, object>)events["e1"])["ORDER"]));
 			game.Until(() => State == "StageMenu");
 			return StoryTests.Shown<StageMenuView>(game, MainUIController.PanelViewID.StageMenu);
 		}
@@ -32,7 +32,7 @@ namespace Game.Tests
 		// The menu's first stage, on the car-select page with the main car: its race, loaded.
 		static RaceStatusPanelView StartRace(GameRun game, StageMenuView stages)
 		{
-			stages.ForceStageSelect(0);
+			GameRun.TapListItem(stages, 0);
 			var cars = StoryTests.Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
 			cars.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
 			RaceStatusPanelView hud = null;
@@ -46,9 +46,7 @@ namespace Game.Tests
 		{
 			PlayerLoop.RunFrames(300);
 			UnityEngine.Random.InitState(2);
-			hud.HandleOnPressHoldBtn();
-			PlayerLoop.RunSeconds(3.05f);
-			hud.HandleOnReleaseHoldBtn();
+			GameRun.DashStart(hud);
 		}
 
 		[Fact]
@@ -103,7 +101,7 @@ namespace Game.Tests
 				Func<string> message = () => PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).First(t => t.name == "Text").text;
 
 				// the stage: the refill message for the event key, and the player stays on the stages
-				stages.ForceStageSelect(0);
+				GameRun.TapListItem(stages, 0);
 				game.Until(() => PopupController.IsShowingPopup);
 				Assert.Equal(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("STAMINA_NOT_ENOUGH"), Twitchy.Localization.TwitchyDynamicLocalizer.Get("EventKey")), message());
 				PopupController.GetCurrentTopPupup().InternalButtonAry[1].Btn.onClick.Invoke();

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Game.Tests
 {
@@ -92,6 +93,53 @@ namespace Game.Tests
 				System.Threading.Thread.Sleep(1);
 				if (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); quiet.Restart(); }
 			}
+		}
+
+		// Taps the top menu's button (a WDButton of MenuShortcut, which MenuPair hands on) once the pages stand still, or its back button.
+		public static void TapMenu(MenuShortcut.MenuBtnIdx button)
+		{
+			var ui = MainUIController.Instance;
+			Xunit.Assert.True(RunUntil(() => !ui.AnyViewPlayingAnimation()));
+			ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)button].onClick.Invoke();
+		}
+
+		public static void TapBack()
+		{
+			MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).transform.Find("BackButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		}
+
+		// Taps a list's item (an act, a stage, a part type) as a person does: its shown button, which brings it to the front
+		// unless it is there, then the front one, which chooses it.
+		public static void TapListItem(UIPanelView view, int index)
+		{
+			var list = view.GetComponentInChildren<ListScrollerCollections.ListScroller>().ButtonContainer;
+			bool AtFront() { return list.CurrentFocusButton != null && list.RetrieveRealButtonIndex(list.CurrentFocusButton) == index; }
+			if (!AtFront())
+			{
+				list.Buttons.First(b => b.IsVisible && list.RetrieveRealButtonIndex(b) == index).Btn.onClick.Invoke();
+				Xunit.Assert.True(RunUntil(AtFront));
+				PlayerLoop.RunSeconds(0.5f);
+			}
+			Xunit.Assert.True(list.CurrentFocusButton.Btn.interactable);
+			list.CurrentFocusButton.Btn.onClick.Invoke();
+		}
+
+		// A finger down on (or up from) the race HUD's start button: the pointer event as the event system hands it to the
+		// button's active handlers (its EventTrigger, whose entries call the HUD).
+		public static void StartButton(UIPanelView hud, bool down)
+		{
+			var data = new PointerEventData(EventSystem.current);
+			foreach (var h in hud.transform.Find("Start/StartButton").GetComponents<IEventSystemHandler>())
+				if (((Behaviour)h).isActiveAndEnabled)
+					if (down && h is IPointerDownHandler d) d.OnPointerDown(data); else if (!down && h is IPointerUpHandler u) u.OnPointerUp(data);
+		}
+
+		// The dash start: the start button held through the lights and let go on the green.
+		public static void DashStart(UIPanelView hud)
+		{
+			StartButton(hud, true);
+			PlayerLoop.RunSeconds(3.05f);
+			StartButton(hud, false);
 		}
 
 		public void Dispose()

@@ -36,6 +36,21 @@ namespace Game.Tests
 			state = game.Server.PlayerStates[player.Id];
 		}
 
+		// A player past the tutorial, whose daily bonus is taken today.
+		static void Returning(GameServer.Server srv, string p) { srv.Players[p].Info["tutorialDone"] = true; srv.Players[p].RedeemedDays = srv.Players[p].BonusDays; }
+
+		// To the main page as the title's start goes there (the pre-main loading sets up the menus and the car room).
+		static void ReachMain()
+		{
+			var ui = MainUIController.Instance;
+			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
+			ui.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
+			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.Main) != null
+				&& ui.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown && !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
+			PlayerLoop.RunSeconds(2f);
+			GameRun.PutAwayHomeScreenMessages();
+		}
+
 		// The signed-in player's state on the server.
 		Dictionary<string, object> state;
 
@@ -255,17 +270,10 @@ namespace Game.Tests
 		[Fact]
 		public void InventoryListsThePartsMaterialsAndFragmentsAndMakesAPartFromFragments()
 		{
-			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 4); srv.GiveFragments(p, "m_002", 25); srv.GiveFragments(p, "sh_003", 5);
-				srv.Players[p].Info["tutorialDone"] = true; srv.Players[p].RedeemedDays = srv.Players[p].BonusDays; }, "m_002", "rr_002");
+			SignIn("pack_a", (srv, p) => { srv.GiveMaterials(p, "mat_02", 4); srv.GiveFragments(p, "m_002", 25); srv.GiveFragments(p, "sh_003", 5); Returning(srv, p); }, "m_002", "rr_002");
 			LoadResources();
 			var ui = MainUIController.Instance;
-			// to the main page as the title's start goes there (the pre-main loading sets up the menus and the car room)
-			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
-			ui.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
-			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.Main) != null
-				&& ui.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown && !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
-			PlayerLoop.RunSeconds(2f);
-			GameRun.PutAwayHomeScreenMessages();
+			ReachMain();
 			ui.UIFsm.SendEvent("INVENTORY");
 			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
 			Assert.Equal("InventoryParts", ui.UIFsm.ActiveStateName);
@@ -281,9 +289,8 @@ namespace Game.Tests
 			group.transform.Find("Body/Filters/Order").GetComponent<Button>().onClick.Invoke();
 			PlayerLoop.RunFrames(5);
 			Assert.Equal(byType.AsEnumerable().Reverse().ToList(), Types());
-			// Leaving the inventory (the back key) saves the order on the device; it is there on the way back.
-			ui.TutorialDone = true;
-			ui.HandleOnClickBackButton();
+			// Leaving the inventory (the back button) saves the order on the device; it is there on the way back.
+			GameRun.TapBack();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
 			Assert.True(Convert.ToBoolean(GameLocalSaveManager.GetPlayerLocalUIData(GameLocalSaveManager.LocalUIDataKey.PartsFilter)["OrderReversed"]));
 			PlayerLoop.RunSeconds(2f);
@@ -395,12 +402,11 @@ namespace Game.Tests
 			Assert.Equal(mats + 1, Player.GetMaterialQty("mat_01"));
 		}
 
-		// The car's pages from the main page: the 3D car select's Edit, the car's page and its Edit, to the part types.
+		// The car's pages from the main page (the menu's car button): the 3D car select's Edit, the car's page and its Edit, to the part types.
 		static void EditMainCar()
 		{
 			var ui = MainUIController.Instance;
-			ui.TutorialDone = true;
-			ui.UIFsm.SendEvent("CAR");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CAR);
 			var world = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
 			PlayerLoop.RunSeconds(1f);
 			world.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
@@ -414,11 +420,11 @@ namespace Game.Tests
 		static PartDetailPanel OpenDetail(EditablePartTypeEnum type, string itemId)
 		{
 			var ui = MainUIController.Instance;
-			if (ui.UIFsm.ActiveStateName == "PartSelect") { PlayerLoop.RunSeconds(1f); ui.HandleOnClickBackButton(); }
+			if (ui.UIFsm.ActiveStateName == "PartSelect") { PlayerLoop.RunSeconds(1f); GameRun.TapBack(); }
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
 			var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
 			PlayerLoop.RunSeconds(1f);
-			types.ForceTypeSelect((int)type);
+			GameRun.TapListItem(types, (int)type);
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
 			var parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
 			Assert.True(Wait(() => parts.GetPartCell(itemId) != null));
@@ -432,12 +438,11 @@ namespace Game.Tests
 		[Fact]
 		public void APartsDetailLocksUpgradesSellsAndDecomposesIt()
 		{
-			// A player with 150 coins whose daily bonus is taken today.
-			SignIn("pack_a", (srv, p) => { ((Dictionary<string, object>)srv.PlayerStates[p]["info"])["coins"] = 150; srv.Players[p].RedeemedDays = 1; srv.GiveMaterials(p, "mat_02", 1); }, "m_001", "m_001", "m_001", "rr_002", "sh_002");
+			// A player with 150 coins past the tutorial, whose daily bonus is taken today.
+			SignIn("pack_a", (srv, p) => { ((Dictionary<string, object>)srv.PlayerStates[p]["info"])["coins"] = 150; Returning(srv, p); srv.GiveMaterials(p, "mat_02", 1); }, "m_001", "m_001", "m_001", "rr_002", "sh_002");
 			LoadResources();
 			var ui = MainUIController.Instance;
-			ui.UIFsm.SendEvent("SIGN_IN");
-			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "Main"));
+			ReachMain();
 			EditMainCar();
 
 			// A free motor's detail: its name and level; locking it turns sell and decompose off, and the device keeps it.
@@ -479,8 +484,7 @@ namespace Game.Tests
 			Assert.Equal("Lv.1", Cell(motors[2]).level);
 
 			// Back on the detail, the motor sold for its price; the page goes back to the part list.
-			ui.TutorialDone = true;
-			ui.HandleOnClickBackButton();
+			GameRun.TapBack();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartDetail"));
 			detail = Shown<PartDetailPanel>(MainUIController.PanelViewID.PartDetail);
 			int price = Player.GetPartsData(motors[0]).sellPrice;
@@ -533,10 +537,9 @@ namespace Game.Tests
 		// Signed in on the main page: the main car's body detail, then its shell editor.
 		ShellEditPanel OpenShellEditor(out string body)
 		{
-			SignIn("pack_a", (srv, p) => srv.Players[p].RedeemedDays = 1);
+			SignIn("pack_a", Returning);
 			LoadResources();
-			MainUIController.Instance.UIFsm.SendEvent("SIGN_IN");
-			Assert.True(Wait(() => MainUIController.Instance.UIFsm.ActiveStateName == "Main"));
+			ReachMain();
 			body = MainCar()["body"];
 			EditMainCar();
 			OpenDetail(EditablePartTypeEnum.body, body).transform.Find("Details/Menu/ShellEdit").GetComponent<Button>().onClick.Invoke();
@@ -621,10 +624,9 @@ namespace Game.Tests
 		[Fact]
 		public void APartOnAnotherCarIsNotFittedAndLeavingTheMainCarWithoutACorePartAsksToRevertIt()
 		{
-			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
+			SignIn("pack_a", Returning, "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002");
 			LoadResources();
-			CarRoomController.Instance.CreateModelCarRoom();
-			StartUI();
+			ReachMain();
 			var ui = MainUIController.Instance;
 			var car = Player.MainCarId;
 			var parts = CarRoomController.CreateNewCarRandomData(true);
@@ -639,7 +641,7 @@ namespace Game.Tests
 				Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
 				var types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
 				PlayerLoop.RunSeconds(1f);
-				types.ForceTypeSelect((int)type);
+				GameRun.TapListItem(types, (int)type);
 				Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
 				return Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
 			}
@@ -652,7 +654,7 @@ namespace Game.Tests
 				PlayerLoop.RunFrames(5);
 			}
 			var loc = new Func<string, string>(Twitchy.Localization.TwitchyDynamicLocalizer.Get);
-			void Back(string to) { PlayerLoop.RunSeconds(1f); ui.HandleOnClickBackButton(); Assert.True(Wait(() => ui.UIFsm.ActiveStateName == to)); }
+			void Back(string to) { PlayerLoop.RunSeconds(1f); GameRun.TapBack(); Assert.True(Wait(() => ui.UIFsm.ActiveStateName == to)); }
 
 			// The other car's body: equipping it says it is used, and it is not fitted.
 			EditMainCar();
@@ -670,7 +672,7 @@ namespace Game.Tests
 			Back("TypeSelect");
 			Back("CarSelect");
 			PlayerLoop.RunSeconds(1f);
-			ui.HandleOnClickBackButton();
+			GameRun.TapBack();
 			Assert.True(Wait(() => PopupController.GetCurrentTopPupup() is ConfirmPopup));
 			PlayerLoop.RunFrames(5);
 			Assert.Contains(string.Format(loc("MAINCAR_MISSING_PARTS"), loc(loc("motor"))), PopupText());
@@ -911,15 +913,13 @@ namespace Game.Tests
 			[Fact]
 		public void PartsAreFittedUnderTheCarRulesChangeTheStatsAndTheCarIsSavedOnTheServer()
 		{
-			SignIn("pack_a", "sh_002", "m_002");
+			SignIn("pack_a", Returning, "sh_002", "m_002");
 			LoadResources();
-			CarRoomController.Instance.CreateModelCarRoom();
-			StartUI();
+			ReachMain();
 			var ui = MainUIController.Instance;
-			ui.TutorialDone = true;
 			var car = Player.MainCarId;
 			var newBody = ItemOf("sh_002");
-			ui.UIFsm.SendEvent("CAR");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CAR);
 			var world = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
 			PlayerLoop.RunSeconds(1f);
 			world.transform.Find("Body/Buttons/Edit").GetComponent<Button>().onClick.Invoke();
@@ -933,7 +933,7 @@ namespace Game.Tests
 			PlayerLoop.RunSeconds(1f);
 
 			// The motor: the double-shaft motor doesn't fit the start car's chassis; its equip is off and the hint says why.
-			types.ForceTypeSelect((int)EditablePartTypeEnum.motor);
+			GameRun.TapListItem(types, (int)EditablePartTypeEnum.motor);
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
 			var parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
 			Assert.True(Wait(() => parts.GetPartCell(ItemOf("m_002")) != null));
@@ -941,13 +941,13 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(5);
 			Assert.False(parts.transform.Find("Body/Buttons/Equip").GetComponent<Button>().interactable);
 			Assert.Contains("DOUBLESHAFT_SUPPORT_NOT_SAME", parts.transform.Find("Body/Hint/Text").GetComponent<Text>().text);
-			ui.HandleOnClickBackButton();
+			GameRun.TapBack();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
 			types = Shown<TypeSelectPanel>(MainUIController.PanelViewID.TypeSelect);
 			PlayerLoop.RunSeconds(1f);
 
 			// The body: the free body fitted; the part's details show it.
-			types.ForceTypeSelect((int)EditablePartTypeEnum.body);
+			GameRun.TapListItem(types, (int)EditablePartTypeEnum.body);
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "PartSelect"));
 			parts = Shown<PartSelectPanel>(MainUIController.PanelViewID.PartSelect);
 			Assert.True(Wait(() => parts.GetPartCell(newBody) != null));
@@ -959,15 +959,15 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(5);
 
 			// Back on the car's page its stats are the new body's; leaving the car saves it on the server.
-			ui.HandleOnClickBackButton();
+			GameRun.TapBack();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "TypeSelect"));
 			PlayerLoop.RunSeconds(1f);
-			ui.HandleOnClickBackButton();
+			GameRun.TapBack();
 			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "CarSelect"));
 			detail = Shown<CarDetailPanel>(MainUIController.PanelViewID.CarDetail);
 			Assert.Equal((int.Parse(weight) - 2).ToString(), Weight());   // sh_002 weighs 18, sh_001 20
 			PlayerLoop.RunSeconds(1f);
-			ui.HandleOnClickBackButton();
+			GameRun.TapBack();
 			Assert.True(Wait(() => Player.GetPartCarId(newBody) == car));
 			var serverCar = ((List<object>)state["cars"]).Cast<Dictionary<string, object>>().First(c => (string)c["carId"] == car);
 			Assert.Equal(newBody, ((Dictionary<string, object>)serverCar["body"])["itemId"]);

@@ -78,9 +78,7 @@ namespace Game.Tests
 
 				// the race: hold, and let go at the green light
 				PlayerLoop.RunFrames(300);
-				hud.HandleOnPressHoldBtn();
-				PlayerLoop.RunSeconds(3.05f);
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.DashStart(hud);
 				var result = hud.transform.Find("Result/Pvp");
 				game.Until(() => result.gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
 

@@ -290,11 +290,11 @@ namespace Game.Tests
 			var lights = new List<string>();
 			Image[] lamps = hud.transform.Find("Top/CountDown").GetComponentsInChildren<Image>();
 			string Lamps() { return string.Join(" ", lamps.Select(l => l.sprite == null ? "-" : l.sprite.name.Replace("race_light_", ""))); }
-			hud.HandleOnPressHoldBtn();
+			GameRun.StartButton(hud, true);
 			PlayerLoop.RunUntil(() => { if (lights.Count == 0 || lights[lights.Count - 1] != Lamps()) lights.Add(Lamps()); return started; });
 			Assert.Equal(new[] { "red off off off", "red red off off", "red red red off", "green green green green" }, lights);
 			Assert.True(Time.time > 3f);
-			hud.HandleOnReleaseHoldBtn();
+			GameRun.StartButton(hud, false);
 			Assert.True(released >= 0f && released < 0.1f);
 
 			// What the race reports shows: speed, lap, lap times, score, time, the bars and the cars' places.
@@ -515,10 +515,10 @@ namespace Game.Tests
 				bool counting = false;
 				RaceManager.Instance.SetupView(hud, () => { counting = true; RaceManager.Instance.ReadyToCountDown(); });
 				Assert.True(PlayerLoop.RunUntil(() => counting));
-				hud.HandleOnPressHoldBtn();
+				GameRun.StartButton(hud, true);
 				Assert.True(PlayerLoop.RunUntil(() => cars[1].IsTurnedOn));
 				Assert.True(Time.time > 3f && !cars[0].IsTurnedOn);
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.StartButton(hud, false);
 				Assert.True(cars[0].IsTurnedOn);
 
 				// Two laps; the faster car wins with all three stars, and the slower one comes in later.
@@ -564,10 +564,10 @@ namespace Game.Tests
 				bool counting = false;
 				RaceManager.Instance.SetupView(hud, () => { counting = true; RaceManager.Instance.ReadyToCountDown(); });
 				Assert.True(PlayerLoop.RunUntil(() => counting));
-				hud.HandleOnPressHoldBtn();
+				GameRun.StartButton(hud, true);
 				Assert.True(PlayerLoop.RunUntil(() => cars[1].IsTurnedOn));
 				float start = Time.time;
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.StartButton(hud, false);
 				Assert.True(PlayerLoop.RunUntil(() => failedAt > 0f, 5000));
 
 				// It passed the corners it entered in the safe segment (whose fail rate is nought), and flew off at one entered
@@ -632,9 +632,7 @@ namespace Game.Tests
 			game.Until(() => (car = RaceManager.Instance.GetComponentsInChildren<CarStatusController>().FirstOrDefault(c => c.name == "CAR00")) != null);
 			PlayerLoop.RunFrames(300);
 			UnityEngine.Random.InitState(3);
-			hud.HandleOnPressHoldBtn();
-			PlayerLoop.RunSeconds(3.05f);
-			hud.HandleOnReleaseHoldBtn();
+			GameRun.DashStart(hud);
 			Assert.True(car.IsTurnedOn);
 			player = car;
 			return hud;
@@ -742,9 +740,7 @@ namespace Game.Tests
 				game.Until(() => (player = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
 				PlayerLoop.RunFrames(300);
 				UnityEngine.Random.InitState(3);
-				hud.HandleOnPressHoldBtn();
-				PlayerLoop.RunSeconds(3.05f);
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.DashStart(hud);
 				Assert.True(player.IsTurnedOn);
 
 				// Pause: the race holds and the leave confirmation shows; "no" resumes it.
@@ -777,9 +773,7 @@ namespace Game.Tests
 				hud.transform.Find("Result/Repeat").GetComponent<Button>().onClick.Invoke();
 				game.Until(() => !player.Goal && player.CarProgress == 0f && cameras.target == player.transform);
 				PlayerLoop.RunFrames(300);
-				hud.HandleOnPressHoldBtn();
-				PlayerLoop.RunSeconds(3.05f);
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.DashStart(hud);
 				Assert.True(player.IsTurnedOn);
 				// Ok leaves the race for the race menu (LeaveRaceAction's way back from a mode other than PvP, through GoToStageMenu).
 				Assert.True(hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);

@@ -134,9 +134,7 @@ namespace Game.Tests
 				Assert.Contains("finishrace", AetherNative.Preloads);
 				PlayerLoop.RunFrames(300);
 				UnityEngine.Random.InitState(3);
-				hud.HandleOnPressHoldBtn();
-				PlayerLoop.RunSeconds(3.05f);
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.DashStart(hud);
 				// the server takes the run; with its answer the result shows and the loader goes
 				run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains("POST /race/ranked/ta_s1/race 200"); });
 				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
@@ -399,9 +397,7 @@ namespace Game.Tests
 				&& RaceManager.Instance.GetComponentInChildren<CarStatusController>() != null);
 			if (dialog != null) Dialog(run, tutorial, dialog);
 			PlayerLoop.RunFrames(300);
-			hud.HandleOnPressHoldBtn();
-			PlayerLoop.RunSeconds(3.05f);
-			hud.HandleOnReleaseHoldBtn();
+			GameRun.DashStart(hud);
 			var ok = hud.transform.Find("Result/Ok");
 			run.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && ok.gameObject.activeInHierarchy);
 			ok.GetComponent<Button>().onClick.Invoke();

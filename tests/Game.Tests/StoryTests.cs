@@ -46,11 +46,10 @@ namespace Game.Tests
 			game.Until(() => UI != null && UI.UIFsm != null && State == "Title");
 			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
-			UI.TutorialDone = true;
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
 			game.Until(() => State == "Main");
 			GameRun.PutAwayHomeScreenMessages();
-			UI.MoveToAction("RACE");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);   // the race menu (the menu's race button stands for the main page)
 		}
 
 		// Signed in on the main page, then the race menu's map switched to the story and the act a1 chosen: its stage menu.
@@ -68,7 +67,7 @@ namespace Game.Tests
 		{
 			var acts = Shown<ActMenuView>(game, MainUIController.PanelViewID.ActMenu);
 			var order = GameDataManager.StageDataManager.GetStoryUIData().OrderBy(a => Convert.ToInt32(((Dictionary<string, object>)a.Value)["ORDER"])).Select(a => a.Key).ToList();
-			acts.ForceActSelect(order.IndexOf("a1"));
+			GameRun.TapListItem(acts, order.IndexOf("a1"));
 			game.Until(() => State == "StageMenu");
 			return Shown<StageMenuView>(game, MainUIController.PanelViewID.StageMenu);
 		}
@@ -82,7 +81,7 @@ namespace Game.Tests
 		// The stage's car-select page; its select starts the race.
 		static void SelectStageAndStart(GameRun game, StageMenuView stages, string stageId)
 		{
-			stages.ForceStageSelect(ListedStages().IndexOf(stageId));
+			GameRun.TapListItem(stages, ListedStages().IndexOf(stageId));
 			var cars = Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
 			Assert.Equal("RaceCarSelect3DWorld", State);
 			cars.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
@@ -132,9 +131,7 @@ namespace Game.Tests
 				Assert.Equal(2, RaceManager.Instance.RacerInfoList.Count);
 				PlayerLoop.RunFrames(300);
 				UnityEngine.Random.InitState(3);
-				hud.HandleOnPressHoldBtn();
-				PlayerLoop.RunSeconds(3.05f);
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.DashStart(hud);
 
 				// the result: its stars, and the stage's 20 exp from the server; the stage's record on the server and in the game
 				Transform result = hud.transform.Find("Result/Story");
@@ -166,7 +163,7 @@ namespace Game.Tests
 			{
 				var me = NewPlayer(game, p => ((Dictionary<string, object>)p.Stamina["Stamina"])["qty"] = 1);
 				var stages = ReachStageMenu(game, me);
-				stages.ForceStageSelect(0);
+				GameRun.TapListItem(stages, 0);
 				game.Until(() => PopupController.IsShowingPopup);
 				var popup = PopupController.GetCurrentTopPupup();
 				Assert.Contains(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("STAMINA_NOT_ENOUGH"), Twitchy.Localization.TwitchyDynamicLocalizer.Get("Stamina")),
@@ -229,7 +226,7 @@ namespace Game.Tests
 				});
 				var stages = ReachStageMenu(game, me);
 				var player = GameDataManager.PlayerDataManager;
-				stages.ForceStageSelect(0);
+				GameRun.TapListItem(stages, 0);
 				var panel = Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
 				Func<Transform, string, string> value = (data, stat) => data.Find("Values/" + stat).GetComponent<Text>().text;
 				Transform shown = panel.transform.Find("Body/Detail/CarData");
