@@ -110,7 +110,7 @@ namespace Game.Tests
 			game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2));
 			As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + carl.FriendCode + "\"}");
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("FRIEND");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.FRIEND);
 			SocialFriendPanel panel = null;
 			Assert.True(GameRun.RunUntil(() => (panel = (SocialFriendPanel)ui.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady));
 			PlayerLoop.RunFrames(5);
@@ -141,7 +141,7 @@ namespace Game.Tests
 		public void AFriendsCarOpensInItsDetailAndATestRaceStartsAgainstIt()
 		{
 			BootToMain(() => game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2)));
-			UI.MoveToAction("FRIEND");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.FRIEND);
 			SocialFriendPanel panel = null;
 			game.Until(() => (panel = (SocialFriendPanel)UI.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady);
 			PlayerLoop.RunFrames(30);
@@ -167,21 +167,25 @@ namespace Game.Tests
 			Assert.Equal(new[] { false, true }, RaceManager.Instance.GetComponentsInChildren<ModelCar>().Select(m => m.shadowCar).OrderBy(s => s));   // the friend's car races as a shadow
 		}
 
+		// The friend pages' tab, once the pages stand still.
+		static void Tab(string name)
+		{
+			Assert.True(GameRun.RunUntil(() => !UI.AnyViewPlayingAnimation()));
+			Button(UI.GetPanelView(MainUIController.PanelViewID.SocialGroup), "Body/Tabs/" + name).onClick.Invoke();
+		}
 		static FriendInfoCell Cell(UIPanelView panel, string name) { return Cells(panel).Single(c => c.PlayerName == name); }
 		static void Tap(FriendInfoCell cell, FriendInfoCell.ButtonIdx button) { cell.CellButtons[(int)button].onClick.Invoke(); }
 
 		[Fact]
 		public void TheAddFriendPageAcceptsRequestsAsksPlayersAndSearchesByCode()
 		{
-			Boot();
-			ShowMenuPair();
-			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			BootToMain(() => { carl = Other("Carl", "carl-secret"); As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}"); });
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("FRIEND");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.FRIEND);
 			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.SocialFriend) is SocialFriendPanel f && f.DataReady));
-			ui.MoveToAction("ADD_FRIENDS");
+			Tab("AddFriends");
 			UIPanelView page = null;
-			Assert.True(GameRun.RunUntil(() => (page = ui.GetPanelView(MainUIController.PanelViewID.SocialAddFriend)) != null && Cells(page).Count == 2));
+			game.Until(() => (page = ui.GetPanelView(MainUIController.PanelViewID.SocialAddFriend)) != null && Cells(page).Count == 2);
 			Assert.Equal("AddFriends", ui.UIFsm.ActiveStateName);
 			Assert.Equal(new[] { "Carl", "Bob" }, Cells(page).Select(c => c.PlayerName));   // Carl's request, then Bob among the other players
 
@@ -203,8 +207,11 @@ namespace Game.Tests
 			PopupController.RemoveAllPopup();
 			PlayerLoop.RunFrames(30);
 
+			Tab("Friends");
+			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName == "Friends" && ui.GetPanelView(MainUIController.PanelViewID.SocialAddFriend) == null));
+			PlayerLoop.RunFrames(30);
 			ui.ReturnToMainPage();
-			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "AddFriends"));
+			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "Friends" && ui.GetPanelView(MainUIController.PanelViewID.SocialGroup) == null));
 		}
 
 		[Fact]
@@ -384,7 +391,6 @@ namespace Game.Tests
 		void BootToMain(Action beforeSignIn = null)
 		{
 			Assert.True(game.Boot());
-			UI.TutorialDone = true;
 			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
 			me.Info["tutorialDone"] = true;
 			me.Info["exp"] = 4600;
@@ -725,7 +731,7 @@ namespace Game.Tests
 						peer.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus);
 					}
 			});
-			UI.MoveToAction("RACE");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 			PlayerLoop.RunFrames(60);
 			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();

@@ -9,6 +9,7 @@ using UnityEngine;
 public class SocialGroupAction : WDGroupedAction
 {
 	protected static int currentTab = 0;
+	protected static SocialGroupPanel socialGroupPanel;
 
 	public override void OnClickMenuOption()
 	{
@@ -20,6 +21,7 @@ public class SocialGroupAction : WDGroupedAction
 		if (_idx != currentTab)
 		{
 			currentTab = _idx;
+			socialGroupPanel.ChangeSelectedTab(_idx);
 			changeGroupAction(_idx, ChangePanelSubmission.ChangeActionFlag.IgnoreTitle);
 		}
 	}
@@ -27,16 +29,26 @@ public class SocialGroupAction : WDGroupedAction
 	protected override void firstPageEntering()
 	{
 		base.firstPageEntering();
+
+		socialGroupPanel.OnClickTab += handleOnClickTab;
 	}
 		
 	protected override void atBeginLeave(string _executingEvent)
 	{	
+		socialGroupPanel.OnClickTab -= handleOnClickTab;
 		base.atBeginLeave(_executingEvent);
 	}
 		
 	protected override void groupFirstPageEntering()
 	{
 		MainUIController.MenuPair.PlayerInfo.ShowGiftPoints(GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.giftpoints));
+		addGroupPage(MainUIController.PageEnum.SocialGroup,
+							() => {
+								socialGroupPanel = (SocialGroupPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.SocialGroup);
+								socialGroupPanel.ChangeSelectedTab(currentTab);
+							},
+							null, ChangePanelSubmission.ChangeActionFlag.IgnoreTitle
+		);
 		base.groupFirstPageEntering();
 	}
 		
