@@ -21,21 +21,25 @@ namespace Game.Tests
 			return ui = MainUIController.Instance;
 		}
 
+		// ... and a player past the tutorial signed in from the title, on the main page with the menu pair (its back button works).
+		static MainUIController SignIn(GameRun run)
+		{
+			RaceModeTests.ReachMain(run);
+			return ui = MainUIController.Instance;
+		}
+
 		static UIPanelView View(MainUIController.PanelViewID id) { return ui.GetPanelView(id); }
 		static void Tap(Component c, string path) { c.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
 		// the device's back key, which the menu pair hands to MainUIController.HandleOnClickBackButton; it acts once the
-		// tutorial is done (ui.TutorialDone, which the tutorial's end sets)
+		// tutorial is done
 		static void Back() { Input.Press(KeyCode.Escape); PlayerLoop.Frame(); Input.Release(KeyCode.Escape); }
 
 		[Fact]
 		public void PagesEnterLeaveAndGoBackAlongTheViewSequence()
 		{
 			using var run = new GameRun();
-			Boot(run);
-			Assert.Equal("Title", ui.UIFsm.ActiveStateName);
-
-			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.MenuPair);
-			ChangePanelSubmission.NewEnterPanelSubmission(MainUIController.PageEnum.Loading);
+			SignIn(run);
+			new ChangePanelSubmission(MainUIController.PageEnum.Loading, MainUIController.PageEnum.Main);
 			PlayerLoop.RunFrames(30);
 			Assert.True(View(MainUIController.PanelViewID.Loading).IsPanelShown);
 			var infoBar = View(MainUIController.PanelViewID.PlayerInfo);
@@ -52,7 +56,6 @@ namespace Game.Tests
 			new ChangePanelSubmission(MainUIController.PageEnum.Loader, MainUIController.PageEnum.NumberPopPanel);
 			PlayerLoop.RunFrames(30);
 			Assert.True(View(MainUIController.PanelViewID.Loader).IsPanelShown);
-			ui.TutorialDone = true;
 			Back();
 			PlayerLoop.RunFrames(30);
 			Assert.Null(View(MainUIController.PanelViewID.Loader));
@@ -66,7 +69,7 @@ namespace Game.Tests
 		public void PopupsAnswerQueueAndCloseWithTheBackButton()
 		{
 			using var run = new GameRun();
-			Boot(run);
+			SignIn(run);
 			var answers = new List<PopupPanel.ResponseEnum>();
 			var message = PopupController.AddMessagePopup("TITLE", "HELLO", "", PopupController.PopupActionEnum.Queue, r => answers.Add(r));
 			var confirm = PopupController.AddConfirmPopup("TITLE", "SURE", "YES", "NO", PopupController.PopupActionEnum.Queue, r => answers.Add(r));
@@ -85,8 +88,7 @@ namespace Game.Tests
 
 			PopupController.AddTextInputPopup("TITLE", "NAME", "YES", "NO");
 			PlayerLoop.RunFrames(10);
-			ui.TutorialDone = true;
-			ui.HandleOnClickBackButton();	// the top menu's back button (on the title page the device key is the title's own)
+			GameRun.TapBack();	// the top menu's back button
 			PlayerLoop.RunFrames(10);
 			Assert.False(PopupController.IsShowingPopup);
 			Assert.Null(PopupController.GetDimBackground());
@@ -125,7 +127,7 @@ namespace Game.Tests
 			PlayerLoop.RunFrames(10);
 			selection.GetComponentsInChildren<OptionCell>()[1].GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(1, picked);
-			ui.HandleOnClickBackButton();
+			GameRun.TapBack();
 			PlayerLoop.RunFrames(10);
 			Assert.False(PopupController.IsShowingPopup);
 		}
@@ -146,7 +148,7 @@ namespace Game.Tests
 		public void PageActionsEnterTheirPagesAndMoveTheMachineInsideAndOutOfTheirGroup()
 		{
 			using var run = new GameRun();
-			Boot(run);
+			SignIn(run);
 			var group = new[] { "Loading", "Count" };
 			var events = new[] { new FsmEvent("NEXT"), new FsmEvent("BACK") };
 			var loading = new GroupPageAction { startingPage = MainUIController.PageEnum.Loading, sharedPage = MainUIController.PageEnum.Loader, groupStatesNames = group, groupInternalEvents = events };
@@ -156,7 +158,7 @@ namespace Game.Tests
 			fsm.AddState(new FsmState("Count") { Actions = new FsmStateAction[] { count }, Transitions = new[] { new FsmTransition("BACK", "Loading") } });
 			fsm.GlobalTransitions = fsm.GlobalTransitions.Append(new FsmTransition("LOAD", "Loading")).ToArray();
 
-			// entering the group from the title page: its first page and the group's shared page
+			// entering the group from the main page: its first page and the group's shared page
 			ui.MoveToAction("LOAD");
 			PlayerLoop.RunFrames(30);
 			Assert.Equal("Loading", ui.UIFsm.ActiveStateName);
@@ -170,7 +172,6 @@ namespace Game.Tests
 			Assert.Equal("Count", ui.UIFsm.ActiveStateName);
 			Assert.Null(View(MainUIController.PanelViewID.Loading));
 			Assert.True(View(MainUIController.PanelViewID.NumberPopPanel).IsPanelShown);
-			ui.TutorialDone = true;
 			Back();
 			PlayerLoop.RunFrames(30);
 			Assert.Equal("Loading", ui.UIFsm.ActiveStateName);

@@ -17,18 +17,19 @@ namespace Game.Tests
 
 		static string Text(Component root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
 
-		// Signed in on the main page, then the race menu's PvP point: the PvP page with its record loaded.
+		// Signed in on the main page (a player past the tutorial), then the race menu's PvP point: the PvP page with its record loaded.
 		static PvpPanel ReachPvp(GameRun game, GameServer.Player account)
 		{
 			Assert.True(game.Boot());
 			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+			account.Info["tutorialDone"] = true;
+			account.RedeemedDays = account.BonusDays;
 			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
-			UI.TutorialDone = true;
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
 			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
 			GameRun.PutAwayHomeScreenMessages();
-			UI.MoveToAction("RACE");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 			PlayerLoop.RunFrames(60);
 			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();

@@ -191,18 +191,20 @@ namespace Game.Tests
 
 		static MainUIController UI { get { return MainUIController.Instance; } }
 
-		// From the title, signed in by the stored credential, to the main page.
+		// From the title, a player past the tutorial signed in by the stored credential, to the main page.
 		internal static GameServer.Player ReachMain(GameRun game)
 		{
 			Assert.True(game.Boot());
 			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
 			var account = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+			account.Info["tutorialDone"] = true;
+			account.RedeemedDays = account.BonusDays;
 			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
-			UI.TutorialDone = true;
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
 			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
 			PlayerLoop.RunFrames(30);
+			GameRun.PutAwayHomeScreenMessages();
 			return account;
 		}
 
@@ -213,7 +215,7 @@ namespace Game.Tests
 			{
 				var me = ReachMain(game);
 				// the race menu: the map's time-attack point
-				UI.MoveToAction("RACE");
+				GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);
 				Assert.True(GameDataManager.PvpDataManager.HasTimeAttackEvent);
@@ -251,7 +253,7 @@ namespace Game.Tests
 			using (var game = new GameRun())
 			{
 				ReachMain(game);
-				UI.MoveToAction("RACE");
+				GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.ActMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.ActMenu).IsPanelShown);
 				// the menu opens on the events (the event map point), listing the running one with its end date
 				Assert.True(UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "eventMode").Value);
@@ -278,7 +280,7 @@ namespace Game.Tests
 			{
 				var rival = game.Server.AddPlayer("Rival", "av_02", "pack_b");
 				var me = ReachMain(game);
-				UI.MoveToAction("RACE");
+				GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);
 				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();

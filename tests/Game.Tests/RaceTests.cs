@@ -620,7 +620,7 @@ namespace Game.Tests
 			variables.StringVariables.First(v => v.Name == "actEventIDSelected").Value = "a1";
 			variables.IntVariables.First(v => v.Name == "stageIdxSelected").Value = 0;
 			variables.StringVariables.First(v => v.Name == "raceID").Value = raceId;
-			UI.MoveToAction("FRIEND");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.FRIEND);
 			game.Until(() => UI.UIFsm.ActiveStateName == "Friends");
 			PlayerLoop.RunFrames(30);
 			RaceManager.Instance.SetupData(RaceMode.STORY, new List<Dictionary<string, object>> { Racer("m_002", true), Racer("m_001") }, GameDataManager.StageDataManager.GetStoryStage("a1s1"), false, 0);
@@ -720,7 +720,7 @@ namespace Game.Tests
 			{
 				// Signed in on the main page, then the time-attack lobby: join, then start a run with the main car.
 				SignInToMain(game);
-				UI.MoveToAction("RACE");
+				GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 				game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);
 				UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();

@@ -29,7 +29,6 @@ namespace Game.Tests
 		{
 			Assert.True(run.Boot(), "the game data loads");
 			var ui = MainUIController.Instance;
-			ui.TutorialDone = true;
 			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
 			player.Info["tutorialDone"] = true;
 			player.RedeemedDays = player.BonusDays;
@@ -48,7 +47,7 @@ namespace Game.Tests
 		{
 			ReachMain(run);
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("OPTION");
+			ui.GetPanelView(MainUIController.PanelViewID.Main).ButtonList[4].onClick.Invoke();   // its setting button
 			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.Option) != null && ui.GetPanelView(MainUIController.PanelViewID.Option).IsPanelShown));
 			return ui.GetPanelView(MainUIController.PanelViewID.Option);
 		}
@@ -116,7 +115,7 @@ namespace Game.Tests
 			{
 				ReachMain(run);
 				var ui = MainUIController.Instance;
-				ui.MoveToAction("RACE");
+				GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && ui.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);
 				ui.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
@@ -178,7 +177,7 @@ namespace Game.Tests
 			using var run = new GameRun();
 			ReachMain(run);
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("SHOP");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.SHOP);
 			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && ui.GetPanelView(MainUIController.PanelViewID.Shop) != null && ui.GetPanelView(MainUIController.PanelViewID.Shop).IsPanelShown);
 			ui.GetPanelView(MainUIController.PanelViewID.Shop).ButtonList[(int)StoreDataManager.PackageType.CURRENCY].onClick.Invoke();
 			ShopItemsPanelView page = null;
@@ -232,7 +231,7 @@ namespace Game.Tests
 			Assert.NotEqual(language, DynamicLocalizer.Language);
 			DynamicLocalizer.Language = language;
 
-			MainUIController.Instance.HandleOnClickBackButton();
+			GameRun.TapBack();
 			Assert.True(GameRun.RunUntil(() => MainUIController.Instance.UIFsm.ActiveStateName == "Main"));
 			PlayerPrefs.Reload();
 			var saved = GameLocalSaveManager.GetOptionData();

@@ -81,11 +81,14 @@ namespace Game.Tests
 		// Opens a shop category from the shop page (its button's place: draw, currency, parts, stamina, inventory).
 		ShopItemsPanelView OpenCategory(StoreDataManager.PackageType category)
 		{
-			if (State != "Shop") { UI.MoveToAction("SHOP"); Until(() => State == "Shop" && Shown(MainUIController.PanelViewID.Shop)); }
+			if (State != "Shop") { GameRun.TapMenu(MenuShortcut.MenuBtnIdx.SHOP); Until(() => State == "Shop" && Shown(MainUIController.PanelViewID.Shop)); }
 			View(MainUIController.PanelViewID.Shop).ButtonList[(int)category].onClick.Invoke();
 			Until(() => State == "ShopItems" && Shown(MainUIController.PanelViewID.ShopItems) && View(MainUIController.PanelViewID.Loader) == null);
 			return (ShopItemsPanelView)View(MainUIController.PanelViewID.ShopItems);
 		}
+
+		// The back button, from a shop category to the shop page.
+		static void BackToShop() { GameRun.TapBack(); Until(() => State == "Shop" && Shown(MainUIController.PanelViewID.Shop)); }
 
 		// The shown store cell of a list of the items page (Inventory, Refill, Currency, IAP, Items) whose name reads so.
 		static StoreCell Cell(ShopItemsPanelView page, string list, string name)
@@ -106,7 +109,7 @@ namespace Game.Tests
 		[Fact]
 		public void ShopBuysCoinsRefillsAndInventoryAndRefusesTooFewGems()
 		{
-			var player = SignIn();
+			var player = game.Server.PlayerStates[ReachMainPage().Id];
 			((Dictionary<string, object>)D(player["stamina"])["Stamina"])["qty"] = 5;    // spent on races
 			GameDataManager.PlayerDataManager.UpdateStamina(new Dictionary<string, object>(D(player["stamina"])));
 
@@ -121,7 +124,7 @@ namespace Game.Tests
 			Settle();
 
 			// A stamina refill: a full max more for 30 gems.
-			UI.MoveToAction("BACK");
+			BackToShop();
 			page = OpenCategory(StoreDataManager.PackageType.STAMINA);
 			Buy(Cell(page, "Refill", string.Format(Loc("REFILL_STAMINA"), Loc("Stamina"))));
 			Assert.Equal(0, Convert.ToInt32(D(player["info"])["gems"]));
@@ -130,7 +133,7 @@ namespace Game.Tests
 			Settle();
 
 			// The roller inventory from 40 to 60 for 3000 coins.
-			UI.MoveToAction("BACK");
+			BackToShop();
 			page = OpenCategory(StoreDataManager.PackageType.INVENTORY);
 			Buy(Cell(page, "Inventory", string.Format(Loc("INVENTORY_LIMIT"), Loc("roller"))));
 			Assert.Equal(60, Convert.ToInt32(D(player["limits"])["roller"]));
@@ -140,7 +143,7 @@ namespace Game.Tests
 			Settle();
 
 			// With no gems left, coins are refused with the code's popup, and nothing is asked of the server.
-			UI.MoveToAction("BACK");
+			BackToShop();
 			page = OpenCategory(StoreDataManager.PackageType.CURRENCY);
 			int calls = game.Server.Log.Count;
 			Cell(page, "Currency", Loc("coins_m")).BuyButton.onClick.Invoke();
@@ -241,7 +244,7 @@ namespace Game.Tests
 		public void DrawListsThePackagesDrawsAPartAndRefusesTooLittleCurrency()
 		{
 			var player = SignIn();
-			UI.MoveToAction("SHOP");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.SHOP);
 			Until(() => State == "Shop" && Shown(MainUIController.PanelViewID.Shop));
 			View(MainUIController.PanelViewID.Shop).ButtonList[(int)StoreDataManager.PackageType.DRAW].onClick.Invoke();
 			DrawPanelView page = null;
@@ -461,7 +464,7 @@ namespace Game.Tests
 		[Fact]
 		public void ItemShopSellsFragmentsByCountAndAnExpiredListIsToldAndRenewed()
 		{
-			var player = SignIn();
+			var player = game.Server.PlayerStates[ReachMainPage().Id];
 			var page = OpenCategory(StoreDataManager.PackageType.ITEM);
 			Until(() => page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StorePartCell>().Any(x => x.gameObject.activeSelf));
 			var cell = page.transform.Find("Scroll/Content/Items").GetComponentsInChildren<StorePartCell>().First(x => x.gameObject.activeSelf && x.Currency == StoreDataManager.Currency.coins);
@@ -485,7 +488,7 @@ namespace Game.Tests
 
 			// The list ends in a moment: the page says the time is up, and shows the list anew.
 			game.Server.ItemShopEnds = DateTime.UtcNow.AddSeconds(2);
-			UI.MoveToAction("BACK");
+			BackToShop();
 			page = OpenCategory(StoreDataManager.PackageType.ITEM);
 			Until(() => PopupController.IsShowingPopup && Popup is MessagePopup);
 			Assert.Equal(Loc("ITEM_TIME_EXPIRED"), PopupText);

@@ -574,7 +574,7 @@ namespace Game.Tests
 				RunTeamPage(() => History().Contains("Thanks"));
 
 				// back to the main page, and to the team page again: the history comes from the server
-				UI.HandleOnClickBackButton();
+				GameRun.TapBack();
 				RunTeamPage(() => UI.UIFsm.ActiveStateName == "Main" && team == null);
 				PlayerLoop.RunFrames(30);
 				OpenTeamPage();
