@@ -300,6 +300,14 @@ namespace Game.Tests
 			parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
 			group = Shown<InventoryGroupPanel>(MainUIController.PanelViewID.InventoryGroup);
 			Assert.Equal(byType.AsEnumerable().Reverse().ToList(), Types());
+			// The filter: a part type tapped on its popup, then back, lists that type's parts only.
+			group.transform.Find("Body/Filters/Filter").GetComponent<Button>().onClick.Invoke();
+			var filter = Shown<PartSortAndTypeFilterPopPanel>(MainUIController.PanelViewID.PartSortAndTypeFilterPopPanel);
+			filter.transform.Find("Body/Types/motor").GetComponent<Button>().onClick.Invoke();
+			GameRun.TapBack();
+			Assert.True(Wait(() => ui.GetPanelView(MainUIController.PanelViewID.PartSortAndTypeFilterPopPanel) == null));
+			PlayerLoop.RunFrames(5);
+			Assert.Equal(new[] { PartsType.motor, PartsType.motor }, Types());
 			Tab("Material");
 			var materials = Shown<InventoryMaterialPanel>(MainUIController.PanelViewID.InventoryMaterial);
 			Assert.Equal("InventoryMaterial", ui.UIFsm.ActiveStateName);
@@ -716,9 +724,16 @@ namespace Game.Tests
 				foreach (var (slider, value) in new[] { ("Hue", hue), ("Saturation", 1f), ("Brightness", 1f) })
 					popup.transform.Find("Picker/" + slider).GetComponent<Slider>().value = value;
 			}
+			// its reset button puts back the emblem it opened with
+			var layers = popup.GetComponentInChildren<TeamEmblemSetupPanel>();
+			string core = layers.Core;
+			Pick("Core", 2, 0.5f);
+			Assert.NotEqual(core, layers.Core);
+			popup.transform.Find("Buttons/Reset").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(core, layers.Core);
 			Pick("Pattern", 1, 1f / 3f);
 			Pick("Core", 2, 0f);
-			popup.ConfirmEdit();   // its confirm button's call
+			popup.transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
 			Assert.True(Wait(() => built != null));
 
 			// The emblem is drawn in the mask's round: the pattern green where it is opaque, the core red over it, the mask white elsewhere.

@@ -152,7 +152,7 @@ public class ScrollBanner : MonoBehaviour {
         dragDropEventListener.onEndDrag += HandleOnEndDrag;
         dragDropEventListener.onDrop += HandleOnDrop;
 
-        currentIndex = 1;
+        currentIndex = 1 % spList.Length;   // the middle banner's
 
         if(spList.Length == 1){
             autoScroll = false;
