@@ -601,6 +601,10 @@ namespace Game.Tests
 			Dialog(run, tutorial, "TUT_INVENTORY");
 			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 60);
 			Assert.False(ui.TutorialDone);
+			string page = ui.UIFsm.ActiveStateName;
+			GameRun.TapBack();   // off until the tutorial's end
+			PlayerLoop.RunFrames(30);
+			Assert.Equal(page, ui.UIFsm.ActiveStateName);
 			ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
 			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
 			foreach (var line in new[] { "TUT_MAIN_MENU", "TUT_EVENTS", "TUT_FRIENDS", "TUT_END" })
@@ -612,6 +616,13 @@ namespace Game.Tests
 			Assert.Null(ui.GetPanelView(MainUIController.PanelViewID.Tutorial));
 			Assert.Equal(64, GameLocalSaveManager.LoadTutorialStep());
 			Assert.True(GameDataManager.PlayerDataManager.TutorialDone);
+
+			// now the back button works: from the shop to the main page
+			GameRun.PutAwayHomeScreenMessages();
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.SHOP);
+			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && !ui.AnyViewPlayingAnimation());
+			GameRun.TapBack();
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
 		}
 
 		[Fact]

@@ -151,6 +151,13 @@ namespace Game.Tests
 			Assert.Equal(string.Format(Loc("CURRENCY_NOT_ENOUGH"), Loc("gems")), PopupText);
 			Assert.Equal(calls, game.Server.Log.Count);
 			Assert.Equal(2000, Convert.ToInt32(D(player["info"])["coins"]));
+
+			// back: the popup, the category, then the shop for the main page
+			GameRun.TapBack();
+			Settle();
+			BackToShop();
+			GameRun.TapBack();
+			Until(() => State == "Main");
 		}
 
 		[Fact]

@@ -207,11 +207,9 @@ namespace Game.Tests
 			PopupController.RemoveAllPopup();
 			PlayerLoop.RunFrames(30);
 
-			Tab("Friends");
-			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName == "Friends" && ui.GetPanelView(MainUIController.PanelViewID.SocialAddFriend) == null));
-			PlayerLoop.RunFrames(30);
-			ui.ReturnToMainPage();
-			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "Friends" && ui.GetPanelView(MainUIController.PanelViewID.SocialGroup) == null));
+			// back goes to the main page, the tabs with it
+			GameRun.TapBack();
+			game.Until(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.SocialGroup) == null);
 		}
 
 		[Fact]
@@ -689,7 +687,8 @@ namespace Game.Tests
 			Assert.Empty((List<object>)table["data"]);
 		}
 
-		// The menu's social button opens the society page, whose buttons lead to the friends, the team and the ranks.
+		// The menu's social button opens the society page, whose buttons lead to the friends, the team and the ranks; back
+		// from each goes to the main page.
 		[Fact]
 		public void TheSocietyPageLeadsToTheFriendsTheTeamAndTheRanks()
 		{
@@ -709,7 +708,7 @@ namespace Game.Tests
 				game.Until(() => UI.UIFsm.ActiveStateName == pages[i] && UI.GetPanelView(MainUIController.PanelViewID.Society) == null);
 				PlayerLoop.RunFrames(30);
 				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
-				UI.ReturnToMainPage();
+				GameRun.TapBack();   // each goes back to the main page
 				game.Until(() => UI.UIFsm.ActiveStateName == "Main" && !UI.AnyViewPlayingAnimation());
 			}
 		}
@@ -759,6 +758,12 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Blue Racers:300", "Speed Kings:120" }, rows.Select(r => r.TeamName + ":" + r.PvpPoint));
 			Assert.Equal(new[] { false, true }, rows.Select(r => r.IsPlayerTeam));
 			Assert.Equal(string.Format(TwitchyDynamicLocalizer.Get("RANK_NO"), 2), own.TeamRank);
+
+			// back (once the loader is gone) closes the rewards onto the PvP page
+			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+			GameRun.TapBack();
+			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.PvpReward) == null);
+			Assert.Equal("Pvp", UI.UIFsm.ActiveStateName);
 		}
 
 		// A rank in the rewards' leaderboard opens that player's info: their profile, team and place in it, and their car.
