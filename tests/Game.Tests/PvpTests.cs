@@ -17,7 +17,8 @@ namespace Game.Tests
 
 		static string Text(Component root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
 
-		// Signed in on the main page (a player past the tutorial), then the race menu's PvP point: the PvP page with its record loaded.
+		// Signed in on the main page (a player past the tutorial), then its banner (the shipped one, PvP's): the PvP page with its
+		// record loaded.
 		static PvpPanel ReachPvp(GameRun game, GameServer.Player account)
 		{
 			Assert.True(game.Boot());
@@ -29,10 +30,8 @@ namespace Game.Tests
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
 			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
 			GameRun.PutAwayHomeScreenMessages();
-			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
-			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
-			PlayerLoop.RunFrames(60);
-			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
+			var banners = UI.GetPanelView(MainUIController.PanelViewID.Main).transform.Find("Banner/Holder").GetComponentsInChildren<Button>();
+			banners.Single(b => b.GetComponent<RectTransform>().anchoredPosition.x == 0f).onClick.Invoke();   // the middle one
 			PvpPanel view = null;
 			game.Until(() => (view = Panel<PvpPanel>(MainUIController.PanelViewID.Pvp)) != null && view.IsPanelShown && view.ReadyButtonLable.text != "");
 			PlayerLoop.RunFrames(60);

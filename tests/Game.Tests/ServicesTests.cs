@@ -632,12 +632,19 @@ namespace Game.Tests
 			Assert.True(run.Boot());
 			PlayerLoop.RunFrames(5);
 
-			// the localiser logs the language it loads; the log window shows the newest line first
+			// its "Debug" button over the game opens its menu, whose "Log" opens the log window over the game's screen: the
+			// localiser logs the language it loads; the newest line comes first
 			var console = TwitchyDebug.Instance;
-			var logWindow = typeof(TwitchyDebug).GetField("debugText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			Assert.Contains("GetLanguageCSV:EN", (string)logWindow.GetValue(console));
+			Assert.Contains("Debug", GUILayout.Drawn);
+			GUILayout.Press("Debug");
+			PlayerLoop.Frame();
+			GUILayout.Press("Log");
+			PlayerLoop.RunFrames(2);
+			Assert.True(console.transform.Find("UntouchablePlane").gameObject.activeSelf);
+			Assert.Contains(GUILayout.Drawn, l => l.Contains("GetLanguageCSV:EN"));
 			TwitchyDebug.Log("after boot");
-			Assert.StartsWith("<color=#FFFFFF>after boot</color>", (string)logWindow.GetValue(console));
+			PlayerLoop.Frame();
+			Assert.Contains(GUILayout.Drawn, l => l.StartsWith("<color=#FFFFFF>after boot</color>"));
 
 			TwitchyDebug.UpdateDictionary("GetGashaponInfo", new Dictionary<string, object> { { "packageId", "draw_1" } });
 			Assert.Equal("draw_1", console.GetComponent<DictionaryDisplayer>().DictionaryCollection["GetGashaponInfo"]["packageId"]);
