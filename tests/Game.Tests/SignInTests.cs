@@ -234,8 +234,7 @@ namespace Game.Tests
 			EnterName(name);
 			Until(() => State == "NewPlayerChooseAvatar" && Shown(MainUIController.PanelViewID.FirstAvatarSelect));
 			var avatars = (FirstAvatarSelectPanel)View(MainUIController.PanelViewID.FirstAvatarSelect);
-			var characters = avatars.transform.Find("Characters").GetComponent<ListScrollerCollections.ListScroller>();
-			characters.AcceptFocusButton(1);   // the second of the start avatars
+			GameRun.TapListItem(avatars, 1);   // the second of the start avatars
 			PlayerLoop.RunSeconds(1f);
 			Tap(avatars.InternalButtonAry[0].Btn);
 			Until(() => State == "NewPlayerChooseCar" && Shown(MainUIController.PanelViewID.FirstCarSelect));
@@ -342,7 +341,7 @@ namespace Game.Tests
 			Until(() => State == "AvatarSelect" && Shown(MainUIController.PanelViewID.AvatarSelect));
 
 			var panel = View(MainUIController.PanelViewID.AvatarSelect);
-			panel.transform.Find("Characters").GetComponent<ListScrollerCollections.ListScroller>().AcceptFocusButton(2);   // av_03
+			GameRun.TapListItem(panel, 2);   // av_03
 			PlayerLoop.RunSeconds(1f);
 			Tap(panel.InternalButtonAry[0].Btn);
 			Until(() => State == "Main" && Shown(MainUIController.PanelViewID.Main));
