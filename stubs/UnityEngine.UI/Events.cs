@@ -23,23 +23,15 @@ namespace UnityEngine.Events
 		internal void Invoke(object[] eventArgs)
 		{
 			if (target == null) return;
-			var methods = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == method).ToArray();
-			var m = argument != null ? methods.FirstOrDefault(x => x.GetParameters().Length == 1)
-				: methods.FirstOrDefault(x => x.GetParameters().Select(p => p.ParameterType).SequenceEqual(eventArgs.Select(a => a?.GetType() ?? typeof(object)), new Assignable()))
-				?? methods.FirstOrDefault(x => x.GetParameters().Length == 0);
+			var methods = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(x => x.Name == method).ToArray();
+			var dynamic = argument == null && eventArgs.Length == 1 ? methods.FirstOrDefault(x => x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(eventArgs[0])) : null;
+			var m = dynamic ?? methods.FirstOrDefault(x => x.GetParameters().Length == (argument != null ? 1 : 0));
 			if (m == null) throw new MissingMethodException(target.GetType().Name, method);
-			var type = argument == null ? null : m.GetParameters()[0].ParameterType;
-			var args = argument == null ? (m.GetParameters().Length == 0 ? null : eventArgs)
-				: new[] { type.IsEnum ? (argument is string s ? Enum.Parse(type, s) : Enum.ToObject(type, argument)) : Convert.ChangeType(argument, type) };
+			var type = argument != null ? m.GetParameters()[0].ParameterType : null;
+			var args = dynamic != null ? eventArgs : argument != null ? new[] { type.IsEnum ? Enum.Parse(type, argument.ToString()) : Convert.ChangeType(argument, type) } : null;
 			// as a direct call: the method's own exception
 			try { m.Invoke(target, args); }
 			catch (TargetInvocationException ex) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
-		}
-
-		class Assignable : IEqualityComparer<Type>
-		{
-			public bool Equals(Type parameter, Type argument) { return parameter.IsAssignableFrom(argument); }
-			public int GetHashCode(Type t) { return 0; }
 		}
 	}
 
