@@ -202,7 +202,8 @@ namespace Game.Tests
 			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
-			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
+			game.Until(() => UI.UIFsm.ActiveStateName == "Main" && UI.GetPanelView(MainUIController.PanelViewID.Main) is UIPanelView main && main.IsPanelShown
+				&& !main.IsPlayingEnterPanelAnimation && UI.GetPanelView(MainUIController.PanelViewID.Loader) == null);   // the page's loading done
 			PlayerLoop.RunFrames(30);
 			GameRun.PutAwayHomeScreenMessages();
 			return account;
