@@ -17,21 +17,21 @@ namespace Game.Tests
 
 		static string Text(Component root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
 
-		// Signed in on the main page, then the race menu's PvP point: the PvP page with its record loaded.
+		// Signed in on the main page (a player past the tutorial), then its banner (the shipped one, PvP's): the PvP page with its
+		// record loaded.
 		static PvpPanel ReachPvp(GameRun game, GameServer.Player account)
 		{
 			Assert.True(game.Boot());
 			game.Until(() => UI != null && UI.UIFsm != null && UI.UIFsm.ActiveStateName == "Title");
+			account.Info["tutorialDone"] = true;
+			account.RedeemedDays = account.BonusDays;
 			GameLocalSaveManager.SetPlayerCredential(account.Id, account.Secret);
 			GameLocalSaveManager.SavePlayerLocalData("TOS_VERSION", GlobalSettings.tosVersion);
-			UI.TutorialDone = true;
 			UI.GetPanelView(MainUIController.PanelViewID.Title).ButtonList[0].onClick.Invoke();
 			game.Until(() => UI.UIFsm.ActiveStateName == "Main");
 			GameRun.PutAwayHomeScreenMessages();
-			UI.MoveToAction("RACE");
-			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
-			PlayerLoop.RunFrames(60);
-			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
+			var banners = UI.GetPanelView(MainUIController.PanelViewID.Main).transform.Find("Banner/Holder").GetComponentsInChildren<Button>();
+			banners.Single(b => b.GetComponent<RectTransform>().anchoredPosition.x == 0f).onClick.Invoke();   // the middle one
 			PvpPanel view = null;
 			game.Until(() => (view = Panel<PvpPanel>(MainUIController.PanelViewID.Pvp)) != null && view.IsPanelShown && view.ReadyButtonLable.text != "");
 			PlayerLoop.RunFrames(60);
@@ -78,9 +78,7 @@ namespace Game.Tests
 
 				// the race: hold, and let go at the green light
 				PlayerLoop.RunFrames(300);
-				hud.HandleOnPressHoldBtn();
-				PlayerLoop.RunSeconds(3.05f);
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.DashStart(hud);
 				var result = hud.transform.Find("Result/Pvp");
 				game.Until(() => result.gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
 

@@ -29,7 +29,6 @@ namespace Game.Tests
 		{
 			Assert.True(run.Boot(), "the game data loads");
 			var ui = MainUIController.Instance;
-			ui.TutorialDone = true;
 			var player = run.Server.AddPlayer("Kai", "av_02", "pack_a");
 			player.Info["tutorialDone"] = true;
 			player.RedeemedDays = player.BonusDays;
@@ -48,7 +47,7 @@ namespace Game.Tests
 		{
 			ReachMain(run);
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("OPTION");
+			ui.GetPanelView(MainUIController.PanelViewID.Main).ButtonList[4].onClick.Invoke();   // its setting button
 			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.Option) != null && ui.GetPanelView(MainUIController.PanelViewID.Option).IsPanelShown));
 			return ui.GetPanelView(MainUIController.PanelViewID.Option);
 		}
@@ -146,7 +145,7 @@ namespace Game.Tests
 			{
 				ReachMain(run);
 				var ui = MainUIController.Instance;
-				ui.MoveToAction("RACE");
+				GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && ui.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 				PlayerLoop.RunFrames(60);
 				ui.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
@@ -164,9 +163,7 @@ namespace Game.Tests
 				Assert.Contains("finishrace", AetherNative.Preloads);
 				PlayerLoop.RunFrames(300);
 				UnityEngine.Random.InitState(3);
-				hud.HandleOnPressHoldBtn();
-				PlayerLoop.RunSeconds(3.05f);
-				hud.HandleOnReleaseHoldBtn();
+				GameRun.DashStart(hud);
 				// the server takes the run; with its answer the result shows and the loader goes
 				run.Until(() => { lock (run.Server.Log) return run.Server.Log.Contains("POST /race/ranked/ta_s1/race 200"); });
 				run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null);
@@ -210,7 +207,7 @@ namespace Game.Tests
 			using var run = new GameRun();
 			ReachMain(run);
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("SHOP");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.SHOP);
 			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && ui.GetPanelView(MainUIController.PanelViewID.Shop) != null && ui.GetPanelView(MainUIController.PanelViewID.Shop).IsPanelShown);
 			ui.GetPanelView(MainUIController.PanelViewID.Shop).ButtonList[(int)StoreDataManager.PackageType.CURRENCY].onClick.Invoke();
 			ShopItemsPanelView page = null;
@@ -264,7 +261,7 @@ namespace Game.Tests
 			Assert.NotEqual(language, DynamicLocalizer.Language);
 			DynamicLocalizer.Language = language;
 
-			MainUIController.Instance.HandleOnClickBackButton();
+			GameRun.TapBack();
 			Assert.True(GameRun.RunUntil(() => MainUIController.Instance.UIFsm.ActiveStateName == "Main"));
 			PlayerPrefs.Reload();
 			var saved = GameLocalSaveManager.GetOptionData();
@@ -458,9 +455,7 @@ namespace Game.Tests
 				&& RaceManager.Instance.GetComponentInChildren<CarStatusController>() != null);
 			if (dialog != null) Dialog(run, tutorial, dialog);
 			PlayerLoop.RunFrames(300);
-			hud.HandleOnPressHoldBtn();
-			PlayerLoop.RunSeconds(3.05f);
-			hud.HandleOnReleaseHoldBtn();
+			GameRun.DashStart(hud);
 			var ok = hud.transform.Find("Result/Ok");
 			run.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && ok.gameObject.activeInHierarchy);
 			ok.GetComponent<Button>().onClick.Invoke();
@@ -685,6 +680,10 @@ namespace Game.Tests
 			Dialog(run, tutorial, "TUT_INVENTORY");
 			run.Until(() => GameLocalSaveManager.LoadTutorialStep() == 60);
 			Assert.False(ui.TutorialDone);
+			string page = ui.UIFsm.ActiveStateName;
+			GameRun.TapBack();   // off until the tutorial's end
+			PlayerLoop.RunFrames(30);
+			Assert.Equal(page, ui.UIFsm.ActiveStateName);
 			ui.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).ButtonList[(int)MenuShortcut.MenuBtnIdx.MAIN_PAGE].onClick.Invoke();
 			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
 			foreach (var line in new[] { "TUT_MAIN_MENU", "TUT_EVENTS", "TUT_FRIENDS", "TUT_END" })
@@ -696,6 +695,13 @@ namespace Game.Tests
 			Assert.Null(ui.GetPanelView(MainUIController.PanelViewID.Tutorial));
 			Assert.Equal(64, GameLocalSaveManager.LoadTutorialStep());
 			Assert.True(GameDataManager.PlayerDataManager.TutorialDone);
+
+			// now the back button works: from the shop to the main page
+			GameRun.PutAwayHomeScreenMessages();
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.SHOP);
+			run.Until(() => ui.UIFsm.ActiveStateName == "Shop" && !ui.AnyViewPlayingAnimation());
+			GameRun.TapBack();
+			run.Until(() => ui.UIFsm.ActiveStateName == "Main");
 		}
 
 		[Fact]
@@ -705,12 +711,19 @@ namespace Game.Tests
 			Assert.True(run.Boot());
 			PlayerLoop.RunFrames(5);
 
-			// the localiser logs the language it loads; the log window shows the newest line first
+			// its "Debug" button over the game opens its menu, whose "Log" opens the log window over the game's screen: the
+			// localiser logs the language it loads; the newest line comes first
 			var console = TwitchyDebug.Instance;
-			var logWindow = typeof(TwitchyDebug).GetField("debugText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			Assert.Contains("GetLanguageCSV:EN", (string)logWindow.GetValue(console));
+			Assert.Contains("Debug", GUILayout.Drawn);
+			GUILayout.Press("Debug");
+			PlayerLoop.Frame();
+			GUILayout.Press("Log");
+			PlayerLoop.RunFrames(2);
+			Assert.True(console.transform.Find("UntouchablePlane").gameObject.activeSelf);
+			Assert.Contains(GUILayout.Drawn, l => l.Contains("GetLanguageCSV:EN"));
 			TwitchyDebug.Log("after boot");
-			Assert.StartsWith("<color=#FFFFFF>after boot</color>", (string)logWindow.GetValue(console));
+			PlayerLoop.Frame();
+			Assert.Contains(GUILayout.Drawn, l => l.StartsWith("<color=#FFFFFF>after boot</color>"));
 
 			TwitchyDebug.UpdateDictionary("GetGashaponInfo", new Dictionary<string, object> { { "packageId", "draw_1" } });
 			Assert.Equal("draw_1", console.GetComponent<DictionaryDisplayer>().DictionaryCollection["GetGashaponInfo"]["packageId"]);

@@ -111,7 +111,7 @@ namespace Game.Tests
 			game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2));
 			As(MySecret, "POST", "social/requests", "{\"friendCode\": \"" + carl.FriendCode + "\"}");
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("FRIEND");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.FRIEND);
 			SocialFriendPanel panel = null;
 			Assert.True(GameRun.RunUntil(() => (panel = (SocialFriendPanel)ui.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady));
 			PlayerLoop.RunFrames(5);
@@ -142,7 +142,7 @@ namespace Game.Tests
 		public void AFriendsCarOpensInItsDetailAndATestRaceStartsAgainstIt()
 		{
 			BootToMain(() => game.Server.Befriend(me.Id, bob.Id, DateTime.UtcNow.AddDays(-2)));
-			UI.MoveToAction("FRIEND");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.FRIEND);
 			SocialFriendPanel panel = null;
 			game.Until(() => (panel = (SocialFriendPanel)UI.GetPanelView(MainUIController.PanelViewID.SocialFriend)) != null && panel.DataReady);
 			PlayerLoop.RunFrames(30);
@@ -168,21 +168,25 @@ namespace Game.Tests
 			Assert.Equal(new[] { false, true }, RaceManager.Instance.GetComponentsInChildren<ModelCar>().Select(m => m.shadowCar).OrderBy(s => s));   // the friend's car races as a shadow
 		}
 
+		// The friend pages' tab, once the pages stand still.
+		static void Tab(string name)
+		{
+			Assert.True(GameRun.RunUntil(() => !UI.AnyViewPlayingAnimation()));
+			Button(UI.GetPanelView(MainUIController.PanelViewID.SocialGroup), "Body/Tabs/" + name).onClick.Invoke();
+		}
 		static FriendInfoCell Cell(UIPanelView panel, string name) { return Cells(panel).Single(c => c.PlayerName == name); }
 		static void Tap(FriendInfoCell cell, FriendInfoCell.ButtonIdx button) { cell.CellButtons[(int)button].onClick.Invoke(); }
 
 		[Fact]
 		public void TheAddFriendPageAcceptsRequestsAsksPlayersAndSearchesByCode()
 		{
-			Boot();
-			ShowMenuPair();
-			As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}");
+			BootToMain(() => { carl = Other("Carl", "carl-secret"); As("carl-secret", "POST", "social/requests", "{\"friendCode\": \"" + me.FriendCode + "\"}"); });
 			var ui = MainUIController.Instance;
-			ui.MoveToAction("FRIEND");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.FRIEND);
 			Assert.True(GameRun.RunUntil(() => ui.GetPanelView(MainUIController.PanelViewID.SocialFriend) is SocialFriendPanel f && f.DataReady));
-			ui.MoveToAction("ADD_FRIENDS");
+			Tab("AddFriends");
 			UIPanelView page = null;
-			Assert.True(GameRun.RunUntil(() => (page = ui.GetPanelView(MainUIController.PanelViewID.SocialAddFriend)) != null && Cells(page).Count == 2));
+			game.Until(() => (page = ui.GetPanelView(MainUIController.PanelViewID.SocialAddFriend)) != null && Cells(page).Count == 2);
 			Assert.Equal("AddFriends", ui.UIFsm.ActiveStateName);
 			Assert.Equal(new[] { "Carl", "Bob" }, Cells(page).Select(c => c.PlayerName));   // Carl's request, then Bob among the other players
 
@@ -204,8 +208,9 @@ namespace Game.Tests
 			PopupController.RemoveAllPopup();
 			PlayerLoop.RunFrames(30);
 
-			ui.ReturnToMainPage();
-			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName != "AddFriends"));
+			// back goes to the main page, the tabs with it
+			GameRun.TapBack();
+			game.Until(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.SocialGroup) == null);
 		}
 
 		[Fact]
@@ -386,7 +391,6 @@ namespace Game.Tests
 		void BootToMain(Action beforeSignIn = null)
 		{
 			Assert.True(game.Boot());
-			UI.TutorialDone = true;
 			me = game.Server.AddPlayer("Me", "av_02", "pack_a");
 			me.Info["tutorialDone"] = true;
 			me.Info["exp"] = 4600;
@@ -583,7 +587,7 @@ namespace Game.Tests
 				RunTeamPage(() => History().Contains("Thanks"));
 
 				// back to the main page, and to the team page again: the history comes from the server
-				UI.HandleOnClickBackButton();
+				GameRun.TapBack();
 				RunTeamPage(() => UI.UIFsm.ActiveStateName == "Main" && team == null);
 				PlayerLoop.RunFrames(30);
 				OpenTeamPage();
@@ -698,7 +702,8 @@ namespace Game.Tests
 			Assert.Empty((List<object>)table["data"]);
 		}
 
-		// The menu's social button opens the society page, whose buttons lead to the friends, the team and the ranks.
+		// The menu's social button opens the society page, whose buttons lead to the friends, the team and the ranks; back
+		// from each goes to the main page.
 		[Fact]
 		public void TheSocietyPageLeadsToTheFriendsTheTeamAndTheRanks()
 		{
@@ -718,7 +723,7 @@ namespace Game.Tests
 				game.Until(() => UI.UIFsm.ActiveStateName == pages[i] && UI.GetPanelView(MainUIController.PanelViewID.Society) == null);
 				PlayerLoop.RunFrames(30);
 				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
-				UI.ReturnToMainPage();
+				GameRun.TapBack();   // each goes back to the main page
 				game.Until(() => UI.UIFsm.ActiveStateName == "Main" && !UI.AnyViewPlayingAnimation());
 			}
 		}
@@ -740,7 +745,7 @@ namespace Game.Tests
 						peer.ReceiveUntil(RPCMsg.MsgOneofCase.TeamStatus);
 					}
 			});
-			UI.MoveToAction("RACE");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 			PlayerLoop.RunFrames(60);
 			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[1].onClick.Invoke();
@@ -768,6 +773,12 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Blue Racers:300", "Speed Kings:120" }, rows.Select(r => r.TeamName + ":" + r.PvpPoint));
 			Assert.Equal(new[] { false, true }, rows.Select(r => r.IsPlayerTeam));
 			Assert.Equal(string.Format(TwitchyDynamicLocalizer.Get("RANK_NO"), 2), own.TeamRank);
+
+			// back (once the loader is gone) closes the rewards onto the PvP page
+			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.Loader) == null);
+			GameRun.TapBack();
+			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.PvpReward) == null);
+			Assert.Equal("Pvp", UI.UIFsm.ActiveStateName);
 		}
 
 		// A rank in the rewards' leaderboard opens that player's info: their profile, team and place in it, and their car.
@@ -814,7 +825,7 @@ namespace Game.Tests
 			As("bob-secret", "POST", "race/ranked/ta_s1/register");
 			var raceId = (string)As("bob-secret", "POST", "race/ranked/ta_s1/race")["raceId"];
 			As("bob-secret", "POST", "race/ranked/ta_s1/race/" + raceId, "{\"pos\":1,\"data\":\"{\\\"time\\\":29500}\"}");
-			UI.MoveToAction("RACE");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 			PlayerLoop.RunFrames(60);
 			UI.GetPanelView(MainUIController.PanelViewID.MapMenu).ButtonList[4].onClick.Invoke();
