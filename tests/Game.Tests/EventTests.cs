@@ -29,10 +29,10 @@ namespace Game.Tests
 			return StoryTests.Shown<StageMenuView>(game, MainUIController.PanelViewID.StageMenu);
 		}
 
-		// The menu's first stage, on the car-select page with the main car: its race, loaded.
-		static RaceStatusPanelView StartRace(GameRun game, StageMenuView stages)
+		// The menu's first stage (or the one given), on the car-select page with the main car: its race, loaded.
+		static RaceStatusPanelView StartRace(GameRun game, StageMenuView stages, int stage = 0)
 		{
-			stages.ForceStageSelect(0);
+			stages.ForceStageSelect(stage);
 			var cars = StoryTests.Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
 			cars.transform.Find("Body/Buttons/Select").GetComponent<Button>().onClick.Invoke();
 			RaceStatusPanelView hud = null;
@@ -87,6 +87,54 @@ namespace Game.Tests
 				game.Until(() => State == "ActEventMenu");
 				var e1 = (Dictionary<string, object>)GameDataManager.StageDataManager.GetActivityUIData()["e1"];
 				Assert.Equal(new[] { "e1s1", "e1s2" }, ((List<object>)e1["STAGES"]).Select(s => (string)((Dictionary<string, object>)s)["STAGE_ID"]));
+			}
+		}
+
+		// The part given on the server, fitted on the player's main car.
+		static void Fit(GameRun game, GameServer.Player p, string partId)
+		{
+			var car = (Dictionary<string, object>)((List<object>)p.State["cars"])[0];
+			var part = game.Server.GivePart(p.Id, partId);
+			part["carId"] = car["carId"];
+			car[(string)part["partType"]] = part;
+		}
+
+		static void UntilResult(GameRun game, RaceStatusPanelView hud)
+		{
+			game.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+		}
+
+		// #18: a car that carries a battery of its own races (the race's battery takes its place) to its result.
+		[Fact]
+		public void ACarCarryingABatteryRacesToItsResult()
+		{
+			using (var game = new GameRun())
+			{
+				var hud = StartRace(game, ReachEventStages(game, StoryTests.NewPlayer(game, p => Fit(game, p, "E0001"))));
+				Win(hud);
+				UntilResult(game, hud);
+			}
+		}
+
+		// #18: e1s2's track (tk_003) has a jump: the car whose rear stay brakes hardest (str_002) flies over it and lands, and
+		// the race ends with its result. The cars play their corner and landing clips, the race prefab's.
+		[Fact]
+		public void TheJumpStageEndsWithItsResultAndItsCarsPlayTheTracksSounds()
+		{
+			using (var game = new GameRun())
+			{
+				var me = StoryTests.NewPlayer(game, p =>
+				{
+					Fit(game, p, "str_002");
+					p.Progress["e1"] = new Dictionary<string, object> { { "e1s1", new Dictionary<string, object> { { "rank", 3 } } } };
+				});
+				var hud = StartRace(game, ReachEventStages(game, me), 1);
+				Assert.Equal("e1s2", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
+				Win(hud);
+				UntilResult(game, hud);
+				var played = RaceManager.Instance.GetComponentsInChildren<AudioSource>().SelectMany(a => a.played).Select(c => c.name).ToList();
+				Assert.Contains("sfx_car_curve", played);
+				Assert.Contains("sfx_car_landing", played);
 			}
 		}
 

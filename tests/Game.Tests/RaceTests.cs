@@ -155,6 +155,24 @@ namespace Game.Tests
 		}
 	
 
+		// #18: a car that stops (speed 0) after the lane's last event and before the goal keeps moving on it, every frame.
+		[Fact]
+		public void ACarStoppedPastTheLanesLastEventStaysOnTheTrack()
+		{
+			var car = new GameObject("car").AddComponent<MoveOnTrack>();
+			car.Init(0, StraightTrack(new LaneEventData(0, LaneEventType.Straight, 0f), new LaneEventData(10, LaneEventType.Corner, 0.95f)), 0, 0.2f, 9.81f);
+			var events = new List<LaneEventType>();
+			car.AddTrackPointCallback((idx, e) => events.Add(e.type));
+			car.AddMoveCallback(p => { });
+			car.Speed = 20f;
+			car.StartMove();
+			for (int i = 0; i < 80; i++) car.UpdateMove(0.02f);
+			Assert.Equal(new[] { LaneEventType.Straight, LaneEventType.Corner }, events);
+			car.Speed = 0f;
+			for (int i = 0; i < 3; i++) car.UpdateMove(0.02f);
+			Assert.Equal(2, events.Count);
+		}
+
 		[Fact]
 		public void RaceSoundPlaysTheClipsOfTheRaceEvents()
 		{

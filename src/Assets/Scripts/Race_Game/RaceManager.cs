@@ -355,13 +355,13 @@ public class RaceManager : TwitchySingleton<RaceManager>
             {
                 Dictionary<string, object> raceCarInfo = (Dictionary<string, object>)racerInfoList[i]["car"];
                 RaceCarData raceCarData = GameDataManager.PartsDataManager.GetRaceCarData(raceCarInfo);
-                raceCarData.partsDict.Add(EditablePartTypeEnum.battery, new BatteryData(batteryData));
+                raceCarData.partsDict[EditablePartTypeEnum.battery] = new BatteryData(batteryData);
                 newCarList.Add(raceCarData);
             }
             else if (this.racerInfoList[i].ContainsKey("RaceCarData"))
             {
                 RaceCarData raceCarData = (RaceCarData)racerInfoList[i]["RaceCarData"];
-                raceCarData.partsDict.Add(EditablePartTypeEnum.battery, new BatteryData(batteryData));
+                raceCarData.partsDict[EditablePartTypeEnum.battery] = new BatteryData(batteryData);
                 newCarList.Add(raceCarData);
             }
         }

@@ -551,7 +551,7 @@ public class MoveOnTrack : MonoBehaviour
 			}
 			else
 			{
-				while (eventIdx > 0 && eventData[eventIdx].point >= pIdx)
+				while (eventIdx > 0 && eventIdx < eventData.Length && eventData[eventIdx].point >= pIdx)
 				{
 					if (trackCallback)
 					{
