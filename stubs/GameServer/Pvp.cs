@@ -96,7 +96,7 @@ namespace GameServer
 			return e;
 		}
 
-		// The player's ranking in an event: {rank, total, eventId, playerId, rankingPts, wins, losses} (rank -1: unranked).
+		// The player's ranking in an event: {rank, total, eventId, playerId, name, rankingPts, wins, losses} (rank -1: unranked).
 		Dictionary<string, object> Ranking(RankedEvent e, string playerId)
 		{
 			var board = e.Type == "pvp"
@@ -106,7 +106,7 @@ namespace GameServer
 			if (e.Type == "pvp") pvpWins.TryGetValue(playerId, out wins); else timeRecords.TryGetValue(e.Id + "/" + playerId, out wins);
 			int rank = board.IndexOf(playerId);
 			return new Dictionary<string, object> { { "rank", rank < 0 ? -1 : rank + 1 }, { "total", board.Count }, { "eventId", e.Id }, { "playerId", playerId },
-				{ "rankingPts", e.Type == "pvp" ? Pvp(Accounts[playerId]).RankingPts : (wins == null ? 0 : wins.Best) },
+				{ "name", InfoOf(Accounts[playerId])["name"] }, { "rankingPts", e.Type == "pvp" ? Pvp(Accounts[playerId]).RankingPts : (wins == null ? 0 : wins.Best) },
 				{ "wins", wins == null ? 0 : wins.Wins }, { "losses", wins == null ? 0 : wins.Losses } };
 		}
 

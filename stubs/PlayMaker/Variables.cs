@@ -73,6 +73,7 @@ namespace HutongGames.PlayMaker
 
 		public FsmString FindFsmString(string name) { return (FsmString)Find(name, typeof(FsmString)); }
 		public FsmBool FindFsmBool(string name) { return (FsmBool)Find(name, typeof(FsmBool)); }
+		public FsmInt FindFsmInt(string name) { return (FsmInt)Find(name, typeof(FsmInt)); }
 
 		IEnumerable<NamedVariable> All()
 		{

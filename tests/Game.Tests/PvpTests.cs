@@ -99,6 +99,61 @@ namespace Game.Tests
 			}
 		}
 
+		// #18: the register's races one after the other: each from the PvP page's ready through the track info to its result
+		// and back, the page naming the player.
+		[Fact]
+		public void TheRegistersRacesRunOneAfterTheOtherAndThePageNamesThePlayer()
+		{
+			using (var game = new GameRun())
+			{
+				game.Server.AddPlayer("Rival", "av_02", "pack_b");
+				var me = game.Server.AddPlayer("Racer", "av_01", "pack_a");
+				var pvp = ReachPvp(game, me);
+				Func<bool> ready = () => UI.UIFsm.ActiveStateName == "Pvp" && (pvp = Panel<PvpPanel>(MainUIController.PanelViewID.Pvp)) != null && pvp.IsPanelShown
+					&& pvp.transform.Find("Body/Opponents").gameObject.activeSelf;
+				pvp.ButtonList[0].onClick.Invoke();
+				game.Until(ready);
+				for (int race = 1; race <= 2; race++)
+				{
+					PlayerLoop.RunFrames(60);
+					pvp.ButtonList[0].onClick.Invoke();
+					PvpTrackInfoPanel track = null;
+					game.Until(() => UI.UIFsm.ActiveStateName == "PvpTrackInfo" && (track = Panel<PvpTrackInfoPanel>(MainUIController.PanelViewID.PvpTrackInfo)) != null && track.IsPanelShown);
+					PlayerLoop.RunFrames(60);
+					track.ButtonList[0].onClick.Invoke();
+					RaceStatusPanelView hud = null;
+					game.Until(() => UI.UIFsm.ActiveStateName == "InGame" && (hud = Panel<RaceStatusPanelView>(MainUIController.PanelViewID.RaceStatus)) != null
+						&& RaceManager.Instance.GetComponentsInChildren<CarStatusController>().Length == 3);
+					PlayerLoop.RunFrames(300);
+					hud.HandleOnPressHoldBtn();
+					PlayerLoop.RunSeconds(3.05f);
+					hud.HandleOnReleaseHoldBtn();
+					game.Until(() => hud.transform.Find("Result/Pvp").gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+					Assert.Equal(race, game.Server.PvpRecords[me.Id].Total);
+					hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+					game.Until(ready);
+					Assert.Equal("Racer", Text(pvp, "Body/Data/Player/Name"));
+				}
+			}
+		}
+
+		// #18: a won race's result ends on the rank it reached and its badge (here the first place's, from none before).
+		[Fact]
+		public void AWonRacesResultShowsTheRankItReached()
+		{
+			using (var game = new GameRun())
+			{
+				ReachPvp(game, game.Server.AddPlayer("Racer", "av_01", "pack_a"));
+				var hud = (RaceStatusPanelView)UI.AddPanelView(MainUIController.PanelViewID.RaceStatus);
+				var record = GameDataManager.PvpDataManager.GetPlayerRaceRecord(GameDataManager.PvpDataManager.GetPvpEventId());
+				hud.InitPvpResult(Convert.ToInt32(record["rankingPts"]), Convert.ToInt32(record["rank"]), Convert.ToInt32(record["total"]));
+				hud.ShowPvpResultBox(1, true, 20000, 12000, 20, 1, 1, new Dictionary<string, object>(), () => { });
+				game.Until(() => hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				Assert.Equal(string.Format(Twitchy.Localization.TwitchyDynamicLocalizer.Get("RANK_NO"), 1), Text(hud, "Result/Pvp/BadgeName"));
+				Assert.Equal(UIResourceManager.GetPvpBadgesSprite(PvpDataManager.PVP_Badge.p1), hud.transform.Find("Result/Pvp/Badge").GetComponent<Image>().sprite);
+			}
+		}
+
 		[Fact]
 		public void WithNoTicketLeftTheRegisterIsRefusedWithTheCodesMessage()
 		{

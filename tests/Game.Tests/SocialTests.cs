@@ -155,14 +155,11 @@ namespace Game.Tests
 			Assert.Equal(car.Values.OfType<Dictionary<string, object>>().Select(p => (string)p["partId"]).OrderBy(p => p), player.TargetRaceCarData.partsDict.Values.Select(p => p.partsId).OrderBy(p => p));
 			Assert.True(player.transform.Find("CarData/DiffGraph").gameObject.activeSelf);
 
-			// the race group reads the page machine's race variables, which FriendsAction leaves as the session's last race set them
-			// (a fresh session's empty stage stops StoryAction.cs:99): here a test race on the PvP stage
-			var variables = UI.UIFsm.FsmVariables;
-			variables.IntVariables.First(v => v.Name == "raceGroup").Value = (int)RaceMode.TEST_TA;
-			variables.StringVariables.First(v => v.Name == "stageIDSelected").Value = GameDataManager.PvpDataManager.GetCurrentPvpStageId();
+			// the session's first race: the test race sets the race variables itself (a test race on the PvP stage)
 			player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.RACE].onClick.Invoke();
 			game.Until(() => UI.UIFsm.ActiveStateName == "InGame" && RaceManager.Instance.GetComponentsInChildren<CarStatusController>().Length == 2);
 			Assert.Equal(RaceMode.TEST_TA, RaceManager.Instance.RaceMode);
+			Assert.Equal(GameDataManager.PvpDataManager.GetCurrentPvpStageId(), UI.UIFsm.FsmVariables.FindFsmString("stageIDSelected").Value);
 			Assert.Null(Top<PlayerInfoPopup>(PopupPanel.PopupTypeEnum.PlayerInfo));
 			Assert.Equal(new[] { false, true }, RaceManager.Instance.GetComponentsInChildren<ModelCar>().Select(m => m.shadowCar).OrderBy(s => s));   // the friend's car races as a shadow
 		}
@@ -511,6 +508,30 @@ namespace Game.Tests
 				RunTeamPage(() => ContentText("Chat/Message/Viewport/Text") == "Practice on Sunday");
 				Assert.Equal("Practice on Sunday", info.transform.Find("Message").GetComponent<UnityEngine.UI.Text>().text);
 				Assert.Equal("Practice on Sunday", bobs.ReceiveUntil(RPCMsg.MsgOneofCase.SetTeamMessage).SetTeamMessage.Message);
+			}
+		}
+
+		// #18: a team member's info, from the team info's member list, races them in a test race as the session's first race.
+		[Fact]
+		public void ATeamMembersTestRaceRunsAsTheSessionsFirstRace()
+		{
+			BootToTeamPage();
+			CreateTeamFromPage("Speed Kings", "Welcome");
+			using (var bobs = new RpcPeer(teams.Port, "bob-secret"))
+			{
+				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
+				RunTeamPage(() => History().Any(m => m != null && m.Contains("Bob")));
+				Button(Content, "Chat/Info").onClick.Invoke();
+				TeamInfoPopup info = null;
+				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				info.GetComponentsInChildren<MemberInfoCell>().Single(m => m.PlayerName == "Bob").CellButton.onClick.Invoke();
+				PlayerInfoPopup player = null;
+				RunTeamPage(() => (player = Top<PlayerInfoPopup>(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
+				PlayerLoop.RunFrames(30);
+				player.ButtonList[(int)PlayerInfoPopup.ButtonIdx.RACE].onClick.Invoke();
+				game.Until(() => UI.UIFsm.ActiveStateName == "InGame" && RaceManager.Instance.GetComponentsInChildren<CarStatusController>().Length == 2);
+				Assert.Equal(RaceMode.TEST_TA, RaceManager.Instance.RaceMode);
 			}
 		}
 

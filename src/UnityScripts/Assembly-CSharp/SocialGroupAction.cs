@@ -10,6 +10,11 @@ public class SocialGroupAction : WDGroupedAction
 {
 	protected static int currentTab = 0;
 
+	[UIHint(UIHint.Variable)]
+	public FsmString stageIDSelected;
+	[UIHint(UIHint.Variable)]
+	public FsmInt raceGroup;
+
 	public override void OnClickMenuOption()
 	{
 		changeGroupAction(0,ChangePanelSubmission.ChangeActionFlag.IgnoreTitle);
@@ -103,6 +108,8 @@ public class SocialGroupAction : WDGroupedAction
 		enemyCar["shadow"] = true;
 		players.Add(targetPlayerInfo);
 
+		stageIDSelected.Value = GameDataManager.PvpDataManager.GetCurrentPvpStageId();
+		raceGroup.Value = (int)RaceMode.TEST_TA;
 		RaceManager.Instance.SetupData(RaceMode.TEST_TA, players, GameDataManager.PvpDataManager.GetCurrentPvpStageData(), false, 0);
 		changeAction("TEST_RACE", null, ChangePanelSubmission.ChangeActionFlag.HideMenuPair);
 	}

@@ -72,7 +72,7 @@ public class PvpResultContent : MonoBehaviour
         this.pointVal = point - this.currentPoint;
 
         int nextBadgeIdx = (int)GameDataManager.PvpDataManager.GetPvpBadge(rank, total, point);
-        this.badgeUp = nextBadgeIdx > this.currentBadgeIdx;
+        this.badgeUp = nextBadgeIdx < this.currentBadgeIdx;
 
         this.currentPoint = point;
         this.currentRank = rank;

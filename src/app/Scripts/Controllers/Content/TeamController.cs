@@ -468,6 +468,8 @@ public class TeamContentController : DLPContentController {
             mCarInfo.Add(carData2);
 
             
+            MainUIController.Instance.UIFsm.FsmVariables.FindFsmString("stageIDSelected").Value = GameDataManager.PvpDataManager.GetCurrentPvpStageId();
+            MainUIController.Instance.UIFsm.FsmVariables.FindFsmInt("raceGroup").Value = (int)RaceMode.TEST_TA;
             RaceManager.Instance.SetupData(RaceMode.TEST_TA, mCarInfo, GameDataManager.PvpDataManager.GetCurrentPvpStageData(), false);
             changeActionCallback("TEST_RACE");
 
