@@ -1,7 +1,8 @@
 // Stand-in for the game server's story and event races: a race starts on a stage of ActData (the story) or of an
 // event's EventData act, costing the stage's "stam_value" of the player's Stamina tickets (EventKey tickets for an
 // event), and finishes with the rank the game sends: a won race (rank > 0) gives the stage's exp and coins and keeps
-// the stage's best rank in the player's progress of its act or event.
+// the stage's best rank in the player's progress of its act or event. The tutorial's races (a player's first stage races
+// while their tutorial isn't done) give, won or not, the parts of BeginningData's "tutorialRewards", one entry a race.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,7 +11,7 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		sealed class StageRace { public string PlayerId, StageId, Table; }
+		sealed class StageRace { public string PlayerId, StageId, Table; public bool Finished; }
 
 		readonly Dictionary<string, StageRace> stageRaces = new Dictionary<string, StageRace>();
 		int nextRaceNumber = 1;
@@ -72,9 +73,9 @@ namespace GameServer
 		// {rank, data}: the race's end. A win gives the stage's exp and coins and records the rank.
 		Response FinishStageRace(Request request)
 		{
-			if (!stageRaces.TryGetValue(request.Params["raceId"], out var race) || race.PlayerId != request.PlayerId)
+			if (!stageRaces.TryGetValue(request.Params["raceId"], out var race) || race.PlayerId != request.PlayerId || race.Finished)
 				return Response.Error("SRVERR_NOTFOUND", "No race " + request.Params["raceId"], 404);
-			stageRaces.Remove(request.Params["raceId"]);
+			race.Finished = true;
 			var stage = Stage(race.Table, race.StageId);
 			var state = CallerState(request);
 			var info = (Dictionary<string, object>)state["info"];
@@ -94,6 +95,11 @@ namespace GameServer
 				int best = records.TryGetValue(race.StageId, out var old) ? Convert.ToInt32(((Dictionary<string, object>)old)["rank"]) : 0;
 				records[race.StageId] = new Dictionary<string, object> { { "rank", Math.Max(best, rank) } };
 			}
+			var player = Caller(request);
+			var tutorialRewards = beginningTable.TryGetValue("tutorialRewards", out var t) ? (List<object>)t : new List<object>();
+			if (!Convert.ToBoolean(info["tutorialDone"]) && player.TutorialRaces < tutorialRewards.Count)
+				foreach (Dictionary<string, object> reward in (List<object>)tutorialRewards[player.TutorialRaces++])
+					rewards.Add(Grant(player, (Dictionary<string, object>)DeepCopy(reward)));
 			return Response.Json(new Dictionary<string, object> { { "info", info }, { "stamina", StaminaNow(state) }, { "rewards", rewards } });
 		}
 	}

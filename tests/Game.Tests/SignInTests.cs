@@ -48,13 +48,13 @@ namespace Game.Tests
 		static void TapPanel(MainUIController.PanelViewID id, int idx) { Tap(View(id).ButtonList[idx]); }
 
 		// Answers the privacy and terms prompt, if it shows, with "agree".
-		void AgreeToTerms()
+		internal static void AgreeToTerms()
 		{
 			Settle();
 			if (PopupController.IsShowingPopup && Popup is SelectionPopup) { Tap(Popup, "Buttons/Yes"); Settle(); }
 		}
 
-		void Choose(int option)
+		internal static void Choose(int option)
 		{
 			var grid = Popup.transform.Find("Options/Grid");
 			Tap(grid.GetChild(option).GetComponent<OptionCell>().CellButton);
@@ -229,19 +229,26 @@ namespace Game.Tests
 		}
 
 		// From the name page on to the confirm page.
-		void ChooseTheNameTheSecondAvatarAndTheFirstCar(string name)
+		internal static void ChooseTheNameTheSecondAvatarAndTheSecondCar(GameRun run, string name)
 		{
 			EnterName(name);
-			Until(() => State == "NewPlayerChooseAvatar" && Shown(MainUIController.PanelViewID.FirstAvatarSelect));
+			run.Until(() => State == "NewPlayerChooseAvatar" && Shown(MainUIController.PanelViewID.FirstAvatarSelect));
 			var avatars = (FirstAvatarSelectPanel)View(MainUIController.PanelViewID.FirstAvatarSelect);
 			var characters = avatars.transform.Find("Characters").GetComponent<ListScrollerCollections.ListScroller>();
 			characters.AcceptFocusButton(1);   // the second of the start avatars
 			PlayerLoop.RunSeconds(1f);
 			Tap(avatars.InternalButtonAry[0].Btn);
-			Until(() => State == "NewPlayerChooseCar" && Shown(MainUIController.PanelViewID.FirstCarSelect));
+			run.Until(() => State == "NewPlayerChooseCar" && Shown(MainUIController.PanelViewID.FirstCarSelect));
 
-			Tap(View(MainUIController.PanelViewID.FirstCarSelect).InternalButtonAry[0].Btn);   // the first start pack
-			Until(() => State == "NewPlayerConfirm" && View(MainUIController.PanelViewID.PlayerConfirmation) != null);
+			// the car strip dragged to the left, to the second start pack
+			var cars = View(MainUIController.PanelViewID.FirstCarSelect);
+			run.Until(() => !cars.IsPlayingEnterPanelAnimation);
+			var strip = cars.transform.Find("Drag").GetComponent<DragDropEventListener>();
+			for (int i = 0; i < 4; i++) { strip.OnDrag(new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(-30f, 0f) }); PlayerLoop.RunFrames(1); }
+			strip.OnEndDrag(new UnityEngine.EventSystems.PointerEventData(null));
+			PlayerLoop.RunSeconds(0.5f);
+			Tap(cars.InternalButtonAry[0].Btn);
+			run.Until(() => State == "NewPlayerConfirm" && View(MainUIController.PanelViewID.PlayerConfirmation) != null);
 		}
 
 		[Fact]
@@ -254,7 +261,7 @@ namespace Game.Tests
 			Settle();
 			Assert.Equal("NewPlayerChooseName", State);
 
-			ChooseTheNameTheSecondAvatarAndTheFirstCar("Rin");
+			ChooseTheNameTheSecondAvatarAndTheSecondCar(run, "Rin");
 			Assert.False(GameLocalSaveManager.HasPlayerCredential());
 
 			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[0].Btn);
@@ -263,7 +270,9 @@ namespace Game.Tests
 			var info = (System.Collections.Generic.Dictionary<string, object>)run.Server.PlayerStates[id]["info"];
 			Assert.Equal("Rin", info["name"]);
 			Assert.Equal("av_02", info["avatarId"]);
-			Assert.Single((System.Collections.Generic.List<object>)run.Server.PlayerStates[id]["cars"]);
+			var car = (System.Collections.Generic.Dictionary<string, object>)Assert.Single((System.Collections.Generic.List<object>)run.Server.PlayerStates[id]["cars"]);
+			Assert.Equal("Red Arrow", car["name"]);   // pack_b's car
+			lock (run.Log) Assert.DoesNotContain(run.Log, l => l.Contains("Exception"));
 		}
 
 		// Signs a player who has done the tutorial and had the day's bonus in with its stored credential and waits for
@@ -407,7 +416,7 @@ namespace Game.Tests
 		public void NewPlayerSignsUpWithFacebook()
 		{
 			StartNewGame();
-			ChooseTheNameTheSecondAvatarAndTheFirstCar("Rin");
+			ChooseTheNameTheSecondAvatarAndTheSecondCar(run, "Rin");
 			Facebook.Unity.FB.SetTestUser("fb-3003", "Rin R");
 			Tap(View(MainUIController.PanelViewID.PlayerConfirmation).InternalButtonAry[1].Btn);   // confirm with Facebook
 			Until(() => State == "PreMainLoading");
