@@ -102,7 +102,7 @@ namespace GameServer
 				: timeRecords.Where(t => t.Key.StartsWith(e.Id + "/")).OrderBy(t => t.Value.Best).Select(t => t.Key.Substring(e.Id.Length + 1)).ToList();
 		}
 
-		// The player's ranking in an event: {rank, total, eventId, playerId, rankingPts, wins, losses} (rank -1: unranked).
+		// The player's ranking in an event: {rank, total, eventId, playerId, name, rankingPts, wins, losses} (rank -1: unranked).
 		Dictionary<string, object> Ranking(RankedEvent e, string playerId)
 		{
 			var board = Ranked(e);
@@ -110,7 +110,7 @@ namespace GameServer
 			timeRecords.TryGetValue(e.Id + "/" + playerId, out var time);
 			int rank = board.IndexOf(playerId);
 			return new Dictionary<string, object> { { "rank", rank < 0 ? -1 : rank + 1 }, { "total", board.Count }, { "eventId", e.Id }, { "playerId", playerId },
-				{ "rankingPts", e.Type == "pvp" ? pvp.RankingPts : (time == null ? 0 : time.Best) },
+				{ "name", InfoOf(Accounts[playerId])["name"] }, { "rankingPts", e.Type == "pvp" ? pvp.RankingPts : (time == null ? 0 : time.Best) },
 				{ "wins", e.Type == "pvp" ? pvp.Wins : (time == null ? 0 : time.Wins) }, { "losses", e.Type == "pvp" ? pvp.Losses : (time == null ? 0 : time.Losses) } };
 		}
 

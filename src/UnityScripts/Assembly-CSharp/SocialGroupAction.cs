@@ -11,6 +11,11 @@ public class SocialGroupAction : WDGroupedAction
 	protected static int currentTab = 0;
 	protected static SocialGroupPanel socialGroupPanel;
 
+	[UIHint(UIHint.Variable)]
+	public FsmString stageIDSelected;
+	[UIHint(UIHint.Variable)]
+	public FsmInt raceGroup;
+
 	public override void OnClickMenuOption()
 	{
 		changeGroupAction(0,ChangePanelSubmission.ChangeActionFlag.IgnoreTitle);
@@ -115,6 +120,8 @@ public class SocialGroupAction : WDGroupedAction
 		enemyCar["shadow"] = true;
 		players.Add(targetPlayerInfo);
 
+		stageIDSelected.Value = GameDataManager.PvpDataManager.GetCurrentPvpStageId();
+		raceGroup.Value = (int)RaceMode.TEST_TA;
 		RaceManager.Instance.SetupData(RaceMode.TEST_TA, players, GameDataManager.PvpDataManager.GetCurrentPvpStageData(), false, 0);
 		changeAction("TEST_RACE", null, ChangePanelSubmission.ChangeActionFlag.HideMenuPair);
 	}
