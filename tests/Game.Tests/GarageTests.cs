@@ -274,8 +274,7 @@ namespace Game.Tests
 			LoadResources();
 			var ui = MainUIController.Instance;
 			ReachMain();
-			ui.UIFsm.SendEvent("INVENTORY");
-			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			var parts = OpenInventory();
 			Assert.Equal("InventoryParts", ui.UIFsm.ActiveStateName);
 			Assert.Equal(Player.GetPartsList().Count, Cells(parts).Count);
 
@@ -295,9 +294,7 @@ namespace Game.Tests
 			Assert.True(Convert.ToBoolean(GameLocalSaveManager.GetPlayerLocalUIData(GameLocalSaveManager.LocalUIDataKey.PartsFilter)["OrderReversed"]));
 			PlayerLoop.RunSeconds(2f);
 			GameRun.PutAwayHomeScreenMessages();
-			ui.UIFsm.SendEvent("INVENTORY");
-			Assert.True(Wait(() => ui.UIFsm.ActiveStateName == "InventoryParts"));
-			parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			parts = OpenInventory();
 			group = Shown<InventoryGroupPanel>(MainUIController.PanelViewID.InventoryGroup);
 			Assert.Equal(byType.AsEnumerable().Reverse().ToList(), Types());
 			// The filter: a part type tapped on its popup, then back, lists that type's parts only.
@@ -364,12 +361,10 @@ namespace Game.Tests
 		[Fact]
 		public void InventoryPartsAreSoldAndDecomposedAndALockedOrFittedPartIsNotTaken()
 		{
-			SignIn("pack_a", "rr_002", "sh_002", "m_002");
+			SignIn("pack_a", Returning, "rr_002", "sh_002", "m_002");
 			LoadResources();
-			StartUI();
-			var ui = MainUIController.Instance;
-			ui.UIFsm.SendEvent("INVENTORY");
-			var parts = Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
+			ReachMain();
+			var parts = OpenInventory();
 			PartItemCell CellOf(string partId) => Cells(parts).First(c => c.IconImage.sprite.name == partId);
 			Button Action(string name) => parts.transform.Find("Body/Actions/" + name).GetComponent<Button>();
 			string PopupText() => string.Join("|", PopupController.GetCurrentTopPupup().GetComponentsInChildren<Text>(true).Select(t => t.text));
@@ -408,6 +403,15 @@ namespace Game.Tests
 			PopupController.GetCurrentTopPupup().transform.Find("Buttons/Yes").GetComponent<Button>().onClick.Invoke();
 			Assert.True(Wait(() => ItemsOf("sh_002").Count == 0));
 			Assert.Equal(mats + 1, Player.GetMaterialQty("mat_01"));
+		}
+
+		// The inventory, as the car page's menu option opens it (the menu's car button, then its option button).
+		static InventoryPartsPanel OpenInventory()
+		{
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CAR);
+			Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
+			MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.ShortcutMenu).transform.Find("OptionButton").GetComponent<Button>().onClick.Invoke();
+			return Shown<InventoryPartsPanel>(MainUIController.PanelViewID.InventoryPart);
 		}
 
 		// The car's pages from the main page (the menu's car button): the 3D car select's Edit, the car's page and its Edit, to the part types.
@@ -860,13 +864,12 @@ namespace Game.Tests
 			[Fact]
 		public void CarSelectPicksACarByTapMakesItMainAndCreatesAndDeletesCarsOnTheServer()
 		{
-			SignIn("pack_a", "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002", "rr_002", "rr_002");
+			SignIn("pack_a", Returning, "sh_002", "c_002", "m_002", "gr_002", "wh_002", "tr_002", "stf_002", "stm_001", "str_002", "rr_002", "rr_002", "rr_002");
 			LoadResources();
-			CarRoomController.Instance.CreateModelCarRoom();
-			StartUI();
+			ReachMain();
 			var ui = MainUIController.Instance;
 			var firstCar = Player.MainCarId;
-			ui.UIFsm.SendEvent("CAR");
+			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CAR);
 			var panel = Shown<CarSelect3DWorldPanel>(MainUIController.PanelViewID.CarSelect3DWorld);
 			Assert.Equal("CarSelect3DWorld", ui.UIFsm.ActiveStateName);
 			string ShownName() => panel.transform.Find("Body/Detail/CarData/NameInput").GetComponent<InputField>().text;

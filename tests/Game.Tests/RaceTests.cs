@@ -624,27 +624,11 @@ namespace Game.Tests
 			RaceModeTests.ReachMain(game).Info["tutorialDone"] = true;
 		}
 
-		// A story race of a1s1 (the fast motor against the slow one) entered as a mode enters it: started on the server, set up
-		// (RaceManager.SetupData), the page machine's race variables set, and TEST_RACE from a page that starts races (the
-		// friends page). The race page loads it and counts down; the player holds and lets go at the green light.
+		// A story race of a1s1 (the fast motor against the stage's enemy) entered from the story's stage menu and its car-select
+		// page. The race page loads it and counts down; the player holds and lets go at the green light.
 		static RaceStatusPanelView RunStoryRace(GameRun game, out CarStatusController player)
 		{
-			SignInToMain(game);
-			GameRun.PutAwayHomeScreenMessages();
-			string raceId = null;
-			RaceAPIHandler.StartStoryRace("a1s1", new Dictionary<string, object>(), (ok, id) => raceId = ok ? id : "");
-			game.Until(() => raceId != null);
-			FsmVariables variables = UI.UIFsm.FsmVariables;
-			variables.IntVariables.First(v => v.Name == "raceGroup").Value = (int)RaceMode.STORY;
-			variables.StringVariables.First(v => v.Name == "stageIDSelected").Value = "a1s1";
-			variables.StringVariables.First(v => v.Name == "actEventIDSelected").Value = "a1";
-			variables.IntVariables.First(v => v.Name == "stageIdxSelected").Value = 0;
-			variables.StringVariables.First(v => v.Name == "raceID").Value = raceId;
-			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.FRIEND);
-			game.Until(() => UI.UIFsm.ActiveStateName == "Friends");
-			PlayerLoop.RunFrames(30);
-			RaceManager.Instance.SetupData(RaceMode.STORY, new List<Dictionary<string, object>> { Racer("m_002", true), Racer("m_001") }, GameDataManager.StageDataManager.GetStoryStage("a1s1"), false, 0);
-			UI.MoveToAction("TEST_RACE");
+			StoryTests.SelectStageAndStart(game, StoryTests.ReachStageMenu(game, StoryTests.NewPlayer(game)), "a1s1");
 
 			RaceStatusPanelView hud = null;
 			game.Until(() => UI.UIFsm.ActiveStateName == "InGame" && (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null);

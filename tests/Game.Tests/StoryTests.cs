@@ -53,7 +53,7 @@ namespace Game.Tests
 		}
 
 		// Signed in on the main page, then the race menu's map switched to the story and the act a1 chosen: its stage menu.
-		static StageMenuView ReachStageMenu(GameRun game, GameServer.Player account)
+		internal static StageMenuView ReachStageMenu(GameRun game, GameServer.Player account)
 		{
 			ReachRaceMenu(game, account);
 			var map = Shown<MapPanelView>(game, MainUIController.PanelViewID.MapMenu);
@@ -79,7 +79,7 @@ namespace Game.Tests
 		}
 
 		// The stage's car-select page; its select starts the race.
-		static void SelectStageAndStart(GameRun game, StageMenuView stages, string stageId)
+		internal static void SelectStageAndStart(GameRun game, StageMenuView stages, string stageId)
 		{
 			GameRun.TapListItem(stages, ListedStages().IndexOf(stageId));
 			var cars = Shown<CarSelect3DWorldPanel>(game, MainUIController.PanelViewID.CarSelect3DWorld);
