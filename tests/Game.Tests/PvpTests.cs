@@ -107,6 +107,7 @@ namespace Game.Tests
 				game.Server.AddPlayer("Rival", "av_02", "pack_b");
 				var me = game.Server.AddPlayer("Racer", "av_01", "pack_a");
 				var pvp = ReachPvp(game, me);
+				Assert.Equal("Racer", Text(pvp, "Body/Data/Player/Name"));   // before any race too
 				Func<bool> ready = () => UI.UIFsm.ActiveStateName == "Pvp" && (pvp = Panel<PvpPanel>(MainUIController.PanelViewID.Pvp)) != null && pvp.IsPanelShown
 					&& pvp.transform.Find("Body/Opponents").gameObject.activeSelf;
 				pvp.ButtonList[0].onClick.Invoke();

@@ -464,6 +464,7 @@ public class PvpDataManager : MonoBehaviour
             player["total"] = -1;
             player["eventId"] = eventId;
             player["playerId"] = GameDataManager.PlayerDataManager.PlayerId;
+            player["name"] = GameDataManager.PlayerDataManager.PlayerName;
             player["rankingPts"] = 0;
             player["wins"] = 0;
             player["losses"] = 0;
