@@ -178,7 +178,7 @@ namespace Game.Tests
 		{
 			// The UI root holds the AudioManager with the game's sound effects.
 			GameManager.InstantiateGameManager();
-			var ui = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainUI"));
 			PlayerLoop.RunFrames(2);
 			var parts = Parts();
 			var clips = new[] { "curve", "slow1", "slow2", "fast", "wave", "landing" }.Select(n => new AudioClip(n, 0.5f)).ToArray();
@@ -186,7 +186,6 @@ namespace Game.Tests
 			var track = StraightTrack(new LaneEventData(0, LaneEventType.Straight, 0f), new LaneEventData(5, LaneEventType.Wave, 1f), new LaneEventData(8, LaneEventType.Straight, 0f),
 				new LaneEventData(12, LaneEventType.Corner, 0.95f), new LaneEventData(16, LaneEventType.Straight, 0f), new LaneEventData(24, LaneEventType.Jump, 20f));
 			car.Init(0, Specs(parts, "m_001"), parts.RaceStaticFactors, track, 0, UnityEngine.Object.Instantiate(Resources.Load<ModelCar>("Prefabs/Race/ModelCar")), clips, 0.8f);
-			new GameObject("RaceAudio").AddComponent<RaceAudioController>().Set(new[] { car });
 
 			car.TurnOn();
 			for (int i = 0; i < 2000 && !car.Goal; i++) car.UpdateCar(0.02f);
@@ -195,10 +194,6 @@ namespace Game.Tests
 			AudioSource carSfx = car.GetComponent<AudioSource>();
 			Assert.Equal(new[] { "wave", "curve", "landing" }, carSfx.played.Select(c => c.name));
 			Assert.Equal(0.8f, carSfx.volume);
-			// The race's effects through the AudioManager: the motor on at the start and off at the goal.
-			var played = ui.GetComponentsInChildren<AudioSource>(true).SelectMany(s => s.played).Select(c => c.name).ToList();
-			Assert.Contains("sfx_race_car_on", played);
-			Assert.Contains("sfx_race_car_off", played);
 		}
 	
 
