@@ -373,6 +373,16 @@ namespace Game.Tests
 			Assert.True(GameRun.RunUntil(until));
 		}
 
+		// The team's info popup, by the chat's info button.
+		TeamInfoPopup OpenTeamInfo()
+		{
+			Button(Content, "Chat/Info").onClick.Invoke();
+			TeamInfoPopup info = null;
+			RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
+			PlayerLoop.RunFrames(30);
+			return info;
+		}
+
 		TeamContent Content { get { return (TeamContent)team.TargetContent; } }
 		string ContentText(string path) { return team.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
 
@@ -512,10 +522,7 @@ namespace Game.Tests
 				Assert.Equal("Bob", Content.TeamChatPanel.GetComponentsInChildren<EventHistoryCell>().Single(c => c.Message == "See you there").PlayerName);
 
 				// the leader's team info has the edit button; the edit popup sets the team message
-				Button(Content, "Chat/Info").onClick.Invoke();
-				TeamInfoPopup info = null;
-				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
-				PlayerLoop.RunFrames(30);
+				var info = OpenTeamInfo();
 				Assert.Equal(new[] { "Me", "Bob" }, info.GetComponentsInChildren<MemberInfoCell>().Select(m => m.PlayerName).OrderBy(n => n != "Me"));
 				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].onClick.Invoke();
 				TeamEditPopup edit = null;
@@ -540,10 +547,7 @@ namespace Game.Tests
 			{
 				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
 				RunTeamPage(() => History().Any(m => m != null && m.Contains("Bob")));
-				Button(Content, "Chat/Info").onClick.Invoke();
-				TeamInfoPopup info = null;
-				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
-				PlayerLoop.RunFrames(30);
+				var info = OpenTeamInfo();
 				info.GetComponentsInChildren<MemberInfoCell>().Single(m => m.PlayerName == "Bob").CellButton.onClick.Invoke();
 				PlayerInfoPopup player = null;
 				RunTeamPage(() => (player = Top<PlayerInfoPopup>(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
@@ -560,10 +564,7 @@ namespace Game.Tests
 			BootToTeamPage();
 			CreateTeamFromPage("Speed Kings", "Welcome");
 			var before = Content.transform.Find("Chat/Emblem").GetComponent<UnityEngine.UI.Image>().sprite;
-			Button(Content, "Chat/Info").onClick.Invoke();
-			TeamInfoPopup info = null;
-			RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
-			PlayerLoop.RunFrames(30);
+			var info = OpenTeamInfo();
 			info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].onClick.Invoke();
 			TeamEditPopup edit = null;
 			RunTeamPage(() => (edit = Top<TeamEditPopup>(PopupPanel.PopupTypeEnum.TeamEdit)) != null);
@@ -643,9 +644,7 @@ namespace Game.Tests
 				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
 
 				// a member's info has the quit button; quitting asks first
-				Button(Content, "Chat/Info").onClick.Invoke();
-				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
-				PlayerLoop.RunFrames(30);
+				info = OpenTeamInfo();
 				Assert.False(info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Edit].gameObject.activeSelf);
 				info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Quit].onClick.Invoke();
 				RunTeamPage(() => Top<ConfirmPopup>(PopupPanel.PopupTypeEnum.Confirm) != null);
@@ -667,10 +666,7 @@ namespace Game.Tests
 			{
 				bobs.Send(new RPCMsg { JoinTeam = new JoinTeam { TeamId = GameDataManager.PlayerDataManager.TeamId } });
 				RunTeamPage(() => ContentText("Chat/Online").EndsWith("/2"));
-				Button(Content, "Chat/Info").onClick.Invoke();
-				TeamInfoPopup info = null;
-				RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
-				PlayerLoop.RunFrames(30);
+				var info = OpenTeamInfo();
 				info.GetComponentsInChildren<MemberInfoCell>().Single(m => m.PlayerName == "Bob").CellButton.onClick.Invoke();
 				PlayerInfoPopup player = null;
 				RunTeamPage(() => (player = Top<PlayerInfoPopup>(PopupPanel.PopupTypeEnum.PlayerInfo)) != null);
@@ -704,10 +700,7 @@ namespace Game.Tests
 			BootToTeamPage();
 			CreateTeamFromPage("Speed Kings", "Welcome");
 			string teamId = GameDataManager.PlayerDataManager.TeamId;
-			Button(Content, "Chat/Info").onClick.Invoke();
-			TeamInfoPopup info = null;
-			RunTeamPage(() => (info = Top<TeamInfoPopup>(PopupPanel.PopupTypeEnum.TeamInfo)) != null);
-			PlayerLoop.RunFrames(30);
+			var info = OpenTeamInfo();
 			info.ButtonList[(int)TeamInfoPopup.ButtonIdx.Disband].onClick.Invoke();
 			RunTeamPage(() => Top<ConfirmPopup>(PopupPanel.PopupTypeEnum.Confirm) != null);
 			PlayerLoop.RunFrames(30);
