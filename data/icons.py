@@ -1,7 +1,9 @@
 #!/usr/bin/env python3
 # Writes the icon bundles ResourcesManager loads (LoadPartsIcon, LoadMaterialIcon): bundles/<type>icon/ for each part
 # type of PartsData (the icons of its parts, by part id or modelId, and a body's stickers) and bundles/materialicon/
-# (the materials of ModData, by id and icon name). Each holds one SpriteDataList asset: its keys and blank sprites.
+# (the materials of ModData, by id and icon name), and bundles/mainpageicon, which the main page loads (LoadIcon) for its
+# offers' buttons: MainPageAction.OfferType's names, with their labels by IMAGE_KEY (_0 EN, _1 ZH-HK).
+# Each holds one SpriteDataList asset: its keys and blank sprites.
 # Adds the bundles to dlc.json and to the built-in assets' versions (src/Resources/BuildInAssetsVersion.json), so the
 # first start installs them with the others. Run it after changing PartsData or ModData.
 import json, os
@@ -31,6 +33,8 @@ for mat_id, row in materials.items():
             keys.append(key)
 write("materialicon", keys)
 bundles.append("materialicon")
+write("mainpageicon", [k for offer in ("starterpack", "special", "iap") for k in (offer, offer + "_0", offer + "_1")])
+bundles.append("mainpageicon")
 dlc_file = os.path.join(here, "dlc.json")
 dlc = json.load(open(dlc_file, encoding="utf-8"))
 for b in bundles:

@@ -3,7 +3,8 @@
 // It answers the calls of the SDK's C# side and calls back as the bridge does, by sending "dispatch" with a
 // "svc://call#a|b|c" message to the game object that setGameObjectName named, on a later frame. An ad watched to its
 // end is told to the game's server (AdWatched, which the host and the tests set where they start the server), as the
-// ad network tells it; a test's own call (CloseAd) closes a showing ad before its end, as the user may.
+// ad network tells it, and its reward is confirmed only where the server gives one (not for an interstitial); a
+// test's own call (CloseAd) closes a showing ad before its end, as the user may.
 // The accounts live as long as the process (the Aether server); what the game asked is kept from the
 // bridge's start (setGameObjectName) on, for tests to read.
 using System;
@@ -62,8 +63,9 @@ namespace AetherAndroid
 		public static readonly Dictionary<string, Dictionary<string, object>> PlacementSettings = new Dictionary<string, Dictionary<string, object>>();
 		// The placements the mediation has no ad to fill (set by a test): their preload fails.
 		public static readonly HashSet<string> Unfilled = new HashSet<string>();
-		// Told of each ad watched to its end: the player's id (PlayerId), the placement and its extra.
-		public static Action<string, string, string> AdWatched;
+		// Told of each ad watched to its end: the player's id (PlayerId), the placement and its extra; answers whether the
+		// placement gives a reward.
+		public static Func<string, string, string, bool> AdWatched;
 
 		static readonly Dictionary<string, List<AndroidJavaObject>> listeners = new Dictionary<string, List<AndroidJavaObject>>();
 		static readonly HashSet<string> loaded = new HashSet<string>();
@@ -282,13 +284,15 @@ namespace AetherAndroid
 							lock (gate)
 							{
 								finished = showing.Remove(placement);
-								if (finished) Rewards.Add(placement);
 								player = PlayerId;
 								extras.TryGetValue(placement, out extra);
 							}
 							if (!finished) return;
-							if (player != null) AdWatched?.Invoke(player, placement, extra);
-							Deliver("mediation", "didConfirmReward", placement);
+							if (player != null && AdWatched != null && AdWatched(player, placement, extra))
+							{
+								lock (gate) Rewards.Add(placement);
+								Deliver("mediation", "didConfirmReward", placement);
+							}
 							Deliver("mediation", "didStop", placement);
 						});
 					});

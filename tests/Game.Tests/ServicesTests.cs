@@ -24,8 +24,8 @@ namespace Game.Tests
 			GameLocalSaveManager.SaveOptionData();
 		}
 
-		// Boots the game and signs a player in from the title to the main page.
-		static void ReachMain(GameRun run)
+		// Boots the game and signs a player in from the title to the main page (and puts its messages away).
+		static void ReachMain(GameRun run, bool putAwayMessages = true)
 		{
 			Assert.True(run.Boot(), "the game data loads");
 			var ui = MainUIController.Instance;
@@ -39,7 +39,7 @@ namespace Game.Tests
 			Assert.True(GameRun.RunUntil(() => ui.UIFsm.ActiveStateName == "Main" && ui.GetPanelView(MainUIController.PanelViewID.Main) != null && ui.GetPanelView(MainUIController.PanelViewID.Main).IsPanelShown
 				&& !ui.GetPanelView(MainUIController.PanelViewID.Main).IsPlayingEnterPanelAnimation));
 			PlayerLoop.RunFrames(30);
-			GameRun.PutAwayHomeScreenMessages();
+			if (putAwayMessages) GameRun.PutAwayHomeScreenMessages();
 		}
 
 		// ... and opens the option page from it.
@@ -130,6 +130,21 @@ namespace Game.Tests
 			run.Until(() => ui.GetPanelView(MainUIController.PanelViewID.Loader) == null && PopupController.GetCurrentTopPupup() is ItemListPopup);
 			Assert.Equal(gems + 5, GameDataManager.PlayerDataManager.GetCurrency(StoreDataManager.Currency.gems));
 			Assert.Equal(gems + 5, Convert.ToInt32(player.Info["gems"]));
+		}
+
+		// A visit of the main page plays its entry once, after its loading: the home screen's ad shows once, and as an
+		// interstitial it gives no reward, so no reward message comes; the page's icons load.
+		[Fact]
+		public void TheMainPageShowsItsHomeScreenAdOnceWithNoRewardMessageAndLoadsItsIcons()
+		{
+			using var run = new GameRun();
+			ReachMain(run, false);
+			Assert.True(GameRun.RunUntil(() => AetherNative.Shows.Contains("homescreen")));
+			PlayerLoop.RunSeconds(5f);
+			Assert.Equal(1, AetherNative.Shows.Count(p => p == "homescreen"));
+			Assert.DoesNotContain("homescreen", AetherNative.Rewards);
+			Assert.False(PopupController.IsShowingPopup);
+			Assert.DoesNotContain(run.Log, l => l.Contains("mainpageicon"));
 		}
 
 		// A time-attack run from the lobby to its result: the race asks for the "finishrace" ad as it loads, and shows it

@@ -717,13 +717,13 @@ namespace Game.Tests
 		}
 
 		// The menu's social button opens the society page, whose buttons lead to the friends, the team and the ranks; back
-		// from each goes to the main page.
+		// from each, and from the society page itself, goes to the main page.
 		[Fact]
 		public void TheSocietyPageLeadsToTheFriendsTheTeamAndTheRanks()
 		{
 			BootToMain();
 			var pages = new[] { "Friends", "Guild", "Ranks" };   // the page's buttons, in order
-			for (int i = 0; i < pages.Length; i++)   // the team page is left before its content loads (no team server here)
+			for (int i = 0; i <= pages.Length; i++)   // the team page is left before its content loads (no team server here)
 			{
 				UIPanelView society = null;
 				for (int tries = 0; society == null && tries < 5; tries++)
@@ -733,10 +733,13 @@ namespace Game.Tests
 					GameRun.RunUntil(() => (society = UI.GetPanelView(MainUIController.PanelViewID.Society)) != null && !UI.AnyViewPlayingAnimation() || PopupController.IsShowingPopup);
 				}
 				Assert.Equal("Society", UI.UIFsm.ActiveStateName);
-				society.ButtonList[i].onClick.Invoke();
-				game.Until(() => UI.UIFsm.ActiveStateName == pages[i] && UI.GetPanelView(MainUIController.PanelViewID.Society) == null);
-				PlayerLoop.RunFrames(30);
-				while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
+				if (i < pages.Length)
+				{
+					society.ButtonList[i].onClick.Invoke();
+					game.Until(() => UI.UIFsm.ActiveStateName == pages[i] && UI.GetPanelView(MainUIController.PanelViewID.Society) == null);
+					PlayerLoop.RunFrames(30);
+					while (PopupController.IsShowingPopup) { PopupController.RemoveTopPopup(); PlayerLoop.RunFrames(10); }
+				}
 				GameRun.TapBack();   // each goes back to the main page
 				game.Until(() => UI.UIFsm.ActiveStateName == "Main" && !UI.AnyViewPlayingAnimation());
 			}
