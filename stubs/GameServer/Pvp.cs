@@ -209,7 +209,7 @@ namespace GameServer
 
 		// POST race/ranked/{eventId}/race/{raceId} {rank (the stars), pos (the place), data (the race's JSON)}: PvP: a win
 		// (first place) gives WinPoints and WinCoins, a loss takes half the points (not below 0); time attack: the run's
-		// time in ms (data's "time") is kept when best.
+		// time in ms (data's "time") is kept when best, for a finished run only (rank above 0: a run that left the track has none).
 		[Route("POST", "race/ranked/{eventId}/race/{raceId}")]
 		Response FinishRanked(Request request)
 		{
@@ -222,6 +222,7 @@ namespace GameServer
 				var e = RankedEvents[race.EventId];
 				var info = (Dictionary<string, object>)CallerState(request)["info"];
 				int pos = request.Json.TryGetValue("pos", out var p) ? Convert.ToInt32(p) : 0;
+				int rank = request.Json.TryGetValue("rank", out var k) ? Convert.ToInt32(k) : 0;
 				var data = request.Json.TryGetValue("data", out var d) && d is string ? MiniJSON.Json.Deserialize((string)d) as Dictionary<string, object> : null;
 				int time = data != null && data.TryGetValue("time", out var t) ? Convert.ToInt32(t) : 0;
 				var rewards = new List<object>();
@@ -246,7 +247,7 @@ namespace GameServer
 				{
 					TimeRecord best;
 					if (!timeRecords.TryGetValue(e.Id + "/" + request.PlayerId, out best)) timeRecords[e.Id + "/" + request.PlayerId] = best = new TimeRecord();
-					if (time > 0 && time < best.Best) best.Best = time;
+					if (rank > 0 && time > 0 && time < best.Best) best.Best = time;
 					best.Wins++;
 				}
 				return Response.Json(new Dictionary<string, object> { { "info", info }, { "stamina", StaminaNow(CallerState(request)) }, { "rewards", rewards }, { "ranking", Ranking(e, request.PlayerId) } });

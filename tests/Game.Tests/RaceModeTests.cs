@@ -245,6 +245,19 @@ namespace Game.Tests
 				game.Until(() => UI.UIFsm.ActiveStateName == "InGame");
 				Assert.Equal(RaceMode.TA, RaceManager.Instance.RaceMode);
 				Assert.Equal("ta_001", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
+
+				// the car leaves the track at a corner (its stability's throw of the dice): the run posts no stars, and the server
+				// keeps no time from it (the player's record has none, over the half hour the leaderboard shows as "--:--.---")
+				RaceStatusPanelView hud = null;
+				CarStatusController car = null;
+				game.Until(() => (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null && (car = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
+				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(1);
+				GameRun.DashStart(hud);
+				game.Until(() => hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				Assert.True(car.Failed && !car.Goal);
+				Assert.Contains("POST /race/ranked/ta_s1/race/r1 200", game.Server.Log);
+				Assert.True(Convert.ToInt32(GameDataManager.PvpDataManager.GetPlayerRaceRecord("ta_s1")["rankingPts"]) > 1800000);
 			}
 		}
 

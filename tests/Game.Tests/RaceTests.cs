@@ -741,6 +741,8 @@ namespace Game.Tests
 				UnityEngine.Random.InitState(3);
 				GameRun.DashStart(hud);
 				Assert.True(player.IsTurnedOn);
+				GameObject box = hud.transform.Find("Result").gameObject;
+				Assert.False(box.activeSelf);   // no result box until the race ends
 
 				// Pause: the race holds and the leave confirmation shows; "no" resumes it.
 				PlayerLoop.RunSeconds(1f);
@@ -765,18 +767,24 @@ namespace Game.Tests
 				Assert.Contains("POST /race/ranked/ta_s1/race 200", game.Server.Log);
 				Assert.Contains("POST /race/ranked/ta_s1/race/r1 200", game.Server.Log);
 				PlayerLoop.RunSeconds(10f);
+				Assert.True(box.activeSelf);
 				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
-				// Repeat: the race starts again from the start line, the camera on the player's car, the lights counting down anew.
+				// Repeat: the box closes; the race starts again from the start line, the camera on the player's car, the lights
+				// counting down anew, and no box stands over it.
 				var cameras = RaceManager.Instance.GetComponentInChildren<RaceCameraConroller>();
 				cameras.SetTarget(null);
 				hud.transform.Find("Result/Repeat").GetComponent<Button>().onClick.Invoke();
+				Assert.False(box.activeSelf);
 				game.Until(() => !player.Goal && player.CarProgress == 0f && cameras.target == player.transform);
 				PlayerLoop.RunFrames(300);
 				GameRun.DashStart(hud);
 				Assert.True(player.IsTurnedOn);
-				// Ok leaves the race for the race menu (LeaveRaceAction's way back from a mode other than PvP, through GoToStageMenu).
-				Assert.True(hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
-				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunSeconds(1f);
+				Assert.False(box.activeSelf);
+				// Leaving (the pause button, yes) goes back to the race menu (LeaveRaceAction's way from a mode other than PvP, through GoToStageMenu).
+				hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
+				PlayerLoop.RunFrames(10);
+				PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
 				game.Until(() => UI.UIFsm.ActiveStateName == "ActEventMenu");
 			}
 		}

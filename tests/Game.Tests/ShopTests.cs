@@ -285,6 +285,7 @@ namespace Game.Tests
 			Until(() => !pop.transform.Find("Buttons/Ok").gameObject.activeSelf);
 			Until(() => pop.transform.Find("Buttons/Ok").gameObject.activeSelf);
 			Assert.Equal((1500, parts + 2), (Convert.ToInt32(D(player["info"])["coins"]), GameDataManager.PlayerDataManager.GetPartsList().Count));
+			Assert.Single(pop.transform.Find("Items").GetComponentsInChildren<PartItemCell>().Where(x => x.gameObject.activeSelf));   // its own part only
 			Assert.False(pop.transform.Find("Buttons/Confirm").gameObject.activeSelf);
 			Tap(pop, "Buttons/Ok");
 			Until(() => View(MainUIController.PanelViewID.DrawConfirmPopPanel) == null);

@@ -5,7 +5,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The race result: one content for each kind of race (story, pvp, time attack).
-/// The result animates, the skip button ends its animation, then ok leaves and repeat races again.
+/// Hidden until a race ends (its prefab node starts inactive). The result animates, the skip button ends its animation,
+/// then ok leaves and repeat closes the box and races again.
 /// </summary>
 public class ResultBox : MonoBehaviour
 {
@@ -120,7 +121,7 @@ public class ResultBox : MonoBehaviour
 	private void HandleOnClickRepeat()
 	{
 		AudioManager.PlaySFX(AudioManager.SFXEnum.GeneralBtnClick);
-		repeatBtn.gameObject.SetActive(false);
+		gameObject.SetActive(false);
 		if (onClickRepeatRace != null)
 		{
 			onClickRepeatRace();

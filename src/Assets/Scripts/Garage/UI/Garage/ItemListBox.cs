@@ -50,6 +50,10 @@ internal class ItemListBox : MonoBehaviour
     public void Setup(int numOfCell, ItemCell itemPrefab, Action<int, ItemCell> cellSetter)
     {
         ready = true;
+        for (int i = 0; itemList != null && i < itemList.Length; ++i)
+        {
+            Destroy(itemList[i].gameObject);
+        }
         itemList = new ItemCell[numOfCell];
 
         for (int i = 0; i < numOfCell; ++i)
