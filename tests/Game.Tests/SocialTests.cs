@@ -841,7 +841,7 @@ namespace Game.Tests
 			BootToMain(() => game.Server.PvpRecords[bob.Id] = new GameServer.PvpRecord { RankingPts = 300, Wins = 6, Losses = 3 });
 			As("bob-secret", "POST", "race/ranked/ta_s1/register");
 			var raceId = (string)As("bob-secret", "POST", "race/ranked/ta_s1/race")["raceId"];
-			As("bob-secret", "POST", "race/ranked/ta_s1/race/" + raceId, "{\"pos\":1,\"data\":\"{\\\"time\\\":29500}\"}");
+			As("bob-secret", "POST", "race/ranked/ta_s1/race/" + raceId, "{\"rank\":1,\"pos\":1,\"data\":\"{\\\"time\\\":29500}\"}");
 			GameRun.TapMenu(MenuShortcut.MenuBtnIdx.CHAMPION);
 			game.Until(() => UI.GetPanelView(MainUIController.PanelViewID.MapMenu) != null && UI.GetPanelView(MainUIController.PanelViewID.MapMenu).IsPanelShown);
 			PlayerLoop.RunFrames(60);
