@@ -207,7 +207,8 @@ namespace GameServer
 			}
 		}
 
-		// POST race/ranked/{eventId}/race/{raceId} {rank (the stars), pos (the place), data (the race's JSON)}: PvP: a win
+		// POST race/ranked/{eventId}/race/{raceId} {rank (the stars), pos (the place), data (the race's JSON)}, each finish of the
+		// race (the game's Repeat races again on the same race): PvP: a win
 		// (first place) gives WinPoints and WinCoins, a loss takes half the points (not below 0); time attack: the run's
 		// time in ms (data's "time") is kept when best, for a finished run only (rank above 0: a run that left the track has none).
 		[Route("POST", "race/ranked/{eventId}/race/{raceId}")]
@@ -218,7 +219,6 @@ namespace GameServer
 				RankedRace race;
 				if (!rankedRaces.TryGetValue(request.Params["raceId"], out race) || race.PlayerId != request.PlayerId || race.EventId != request.Params["eventId"])
 					return Response.Error("SRVERR_NOTFOUND", "No race " + request.Params["raceId"], 404);
-				rankedRaces.Remove(request.Params["raceId"]);
 				var e = RankedEvents[race.EventId];
 				var info = (Dictionary<string, object>)CallerState(request)["info"];
 				int pos = request.Json.TryGetValue("pos", out var p) ? Convert.ToInt32(p) : 0;

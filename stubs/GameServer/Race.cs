@@ -11,7 +11,7 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		sealed class StageRace { public string PlayerId, StageId, Table; public bool Finished; }
+		sealed class StageRace { public string PlayerId, StageId, Table; }
 
 		readonly Dictionary<string, StageRace> stageRaces = new Dictionary<string, StageRace>();
 		int nextRaceNumber = 1;
@@ -70,12 +70,12 @@ namespace GameServer
 		[Route("POST", "race/events/{eventId}/{raceId}")]
 		Response FinishEventRace(Request request) { lock (gate) return FinishStageRace(request); }
 
-		// {rank, data}: the race's end. A win gives the stage's exp and coins and records the rank.
+		// {rank, data}: the race's end, its first or a repeat's (the game's Repeat races again on the same race). A win gives the
+		// stage's exp and coins and records the rank.
 		Response FinishStageRace(Request request)
 		{
-			if (!stageRaces.TryGetValue(request.Params["raceId"], out var race) || race.PlayerId != request.PlayerId || race.Finished)
+			if (!stageRaces.TryGetValue(request.Params["raceId"], out var race) || race.PlayerId != request.PlayerId)
 				return Response.Error("SRVERR_NOTFOUND", "No race " + request.Params["raceId"], 404);
-			race.Finished = true;
 			var stage = Stage(race.Table, race.StageId);
 			var state = CallerState(request);
 			var info = (Dictionary<string, object>)state["info"];

@@ -781,10 +781,12 @@ namespace Game.Tests
 				Assert.True(player.IsTurnedOn);
 				PlayerLoop.RunSeconds(1f);
 				Assert.False(box.activeSelf);
-				// Leaving (the pause button, yes) goes back to the race menu (LeaveRaceAction's way from a mode other than PvP, through GoToStageMenu).
-				hud.transform.Find("Top/PauseButton").GetComponent<Button>().onClick.Invoke();
-				PlayerLoop.RunFrames(10);
-				PopupController.GetCurrentTopPupup().InternalButtonAry[0].Btn.onClick.Invoke();
+				// The repeated run ends as the first did: its finish is posted on the same race and taken, its result shows, and Ok
+				// goes back to the race menu.
+				game.Until(() => player.Goal);
+				game.Until(() => box.activeSelf && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				Assert.Equal(2, game.Server.Log.Count(l => l.StartsWith("POST /race/ranked/ta_s1/race/r1 200")));
+				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
 				game.Until(() => UI.UIFsm.ActiveStateName == "ActEventMenu");
 			}
 		}

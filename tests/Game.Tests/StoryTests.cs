@@ -146,6 +146,15 @@ namespace Game.Tests
 				Assert.Equal(exp + 20, player.TotalExp);
 				Assert.Equal(stars, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)me.Progress["a1"])["a1s1"])["rank"]));
 
+				// Repeat: the stage is raced again on the same race and won; its finish is taken as the first was, for another 20 exp
+				hud.transform.Find("Result/Repeat").GetComponent<Button>().onClick.Invoke();
+				game.Until(() => !result.gameObject.activeInHierarchy && !car.Goal && car.CarProgress == 0f);
+				PlayerLoop.RunFrames(300);
+				GameRun.DashStart(hud);
+				game.Until(() => result.gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				Assert.Equal(2, game.Server.Log.Count(l => l.StartsWith("POST /race/story/r1 200")));
+				Assert.Equal(exp + 40, player.TotalExp);
+
 				// ok: the end dialog, then the race menu; a1s2 is open now
 				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
 				game.Until(() => State == "StoryAfterRace");
