@@ -767,6 +767,7 @@ namespace Game.Tests
 				Assert.Contains("POST /race/ranked/ta_s1/race 200", game.Server.Log);
 				Assert.Contains("POST /race/ranked/ta_s1/race/r1 200", game.Server.Log);
 				PlayerLoop.RunSeconds(10f);
+				int[] laps = hud.transform.Find("Bottom/LapRecord").GetComponent<LapRecordBox>().GetLapTimes();
 				Assert.True(box.activeSelf);
 				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
 				// Repeat: the box closes; the race starts again from the start line, the camera on the player's car, the lights
@@ -777,14 +778,20 @@ namespace Game.Tests
 				Assert.False(box.activeSelf);
 				game.Until(() => !player.Goal && player.CarProgress == 0f && cameras.target == player.transform);
 				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(3);
 				GameRun.DashStart(hud);
 				Assert.True(player.IsTurnedOn);
 				PlayerLoop.RunSeconds(1f);
 				Assert.False(box.activeSelf);
-				// The repeated run ends as the first did: its finish is posted on the same race and taken, its result shows, and Ok
-				// goes back to the race menu.
+				// The repeated run, on the same dice, races the track as the first did: its 3 laps, each the first run's, summing to
+				// its time. Its finish is posted on the same race and taken, its result shows, and Ok goes back to the race menu.
 				game.Until(() => player.Goal);
 				game.Until(() => box.activeSelf && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				Assert.Equal("03", hud.transform.Find("Top/TotalLap").GetComponent<Text>().text);
+				Assert.Equal(3, laps.Count(l => l > 0));
+				Assert.Equal(laps, hud.transform.Find("Bottom/LapRecord").GetComponent<LapRecordBox>().GetLapTimes());
+				time = laps.Sum();
+				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
 				Assert.Equal(2, game.Server.Log.Count(l => l.StartsWith("POST /race/ranked/ta_s1/race/r1 200")));
 				hud.transform.Find("Result/Ok").GetComponent<Button>().onClick.Invoke();
 				game.Until(() => UI.UIFsm.ActiveStateName == "ActEventMenu");

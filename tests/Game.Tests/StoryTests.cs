@@ -146,12 +146,18 @@ namespace Game.Tests
 				Assert.Equal(exp + 20, player.TotalExp);
 				Assert.Equal(stars, Convert.ToInt32(((Dictionary<string, object>)((Dictionary<string, object>)me.Progress["a1"])["a1s1"])["rank"]));
 
-				// Repeat: the stage is raced again on the same race and won; its finish is taken as the first was, for another 20 exp
+				// Repeat: the stage is raced again on the same race and the same dice, its track's 2 laps as the first run's, and won;
+				// its finish is taken as the first was, for another 20 exp
+				int[] laps = hud.transform.Find("Bottom/LapRecord").GetComponent<LapRecordBox>().GetLapTimes();
 				hud.transform.Find("Result/Repeat").GetComponent<Button>().onClick.Invoke();
 				game.Until(() => !result.gameObject.activeInHierarchy && !car.Goal && car.CarProgress == 0f);
 				PlayerLoop.RunFrames(300);
+				UnityEngine.Random.InitState(3);
 				GameRun.DashStart(hud);
 				game.Until(() => result.gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
+				Assert.Equal("02", hud.transform.Find("Top/TotalLap").GetComponent<Text>().text);
+				Assert.Equal(2, laps.Count(l => l > 0));
+				Assert.Equal(laps, hud.transform.Find("Bottom/LapRecord").GetComponent<LapRecordBox>().GetLapTimes());
 				Assert.Equal(2, game.Server.Log.Count(l => l.StartsWith("POST /race/story/r1 200")));
 				Assert.Equal(exp + 40, player.TotalExp);
 

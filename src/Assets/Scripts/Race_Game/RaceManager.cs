@@ -643,7 +643,7 @@ public class RaceManager : TwitchySingleton<RaceManager>
         this.camTargetIndex = 0;
         this.movingTimeScale = 1f;
         this.finishedCar = 0;
-        this.totalLap = 1;
+        this.totalLap = this.trackBuilder.trackData.lanesData.numOfLanes;
         this.timePass = 0;
         this.bestLapTime = 0;
         this.startRace = false; this.endRace = false;

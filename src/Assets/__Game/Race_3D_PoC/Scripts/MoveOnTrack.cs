@@ -199,6 +199,7 @@ public class MoveOnTrack : MonoBehaviour
 		moveSpeed = 1;
 		pIdx = 0;
 		pathPos = 0;
+		s = 0;
 		eventIdx = 0;
 		timePassed = 0;
 		distancePassed = 0;
