@@ -69,7 +69,12 @@ public class NumberPopPanel : PopPanel
 		});
 		valueInput.onEndEdit.AddListener(delegate(string _valueStr)
 		{
-			int num = Convert.ToInt32(_valueStr);
+			int num;
+			if (!int.TryParse(_valueStr, out num))
+			{
+				setCurrentValue(currentValue);
+				return;
+			}
 			if (num < 0)
 			{
 				setCurrentValue(0);
