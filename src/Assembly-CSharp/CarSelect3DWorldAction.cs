@@ -134,6 +134,8 @@ public class CarSelect3DWorldAction : WDGroupedAction
                     this.panel.SetWorldTouchable(true);
                 }));
             }
+            else
+                this.panel.SetWorldTouchable(true);
             this.removePage(MainUIController.PageEnum.Loader, (Action) null, ChangePanelSubmission.ChangeActionFlag.IgnoreTitle);
         }))), ChangePanelSubmission.ChangeActionFlag.IgnoreTitle);
     }
