@@ -153,7 +153,7 @@ public class ModelCar : MonoBehaviour {
         } else if(mountType == EditablePartTypeEnum.midroller) {
             return partsMounted[(int)PartsID.MidStay];
         } else if(mountType == EditablePartTypeEnum.rearroller) {
-            return partsMounted[(int)PartsID.RearStay];
+            return (GetPart(PartsID.Chassis) as ChassisParts).RearBumper || partsMounted[(int)PartsID.RearStay];
         }
         return true;
     }
