@@ -28,6 +28,7 @@ public class AdManager : MonoBehaviour
     List<string> pendingForPreload;
     Dictionary<string, object> pendingOptData;
     Dictionary<string, object> loadedPlacementData;
+    Dictionary<string, Dictionary<string, object>> pendingStartOptData;
     [SerializeField]
     List<string> pendingForStart;
 
@@ -76,6 +77,7 @@ public class AdManager : MonoBehaviour
         pendingForStart = new List<string>();
         pendingOptData = new Dictionary<string, object>();
         loadedPlacementData = new Dictionary<string, object>();
+        pendingStartOptData = new Dictionary<string, Dictionary<string, object>>();
         
         Aether.SDK.OnSDKInitialized += SDK_OnSDKInitialized;
         if (mediationReady)
@@ -216,6 +218,10 @@ public class AdManager : MonoBehaviour
     public void StartEvent(string placementID, Dictionary<string, object> optData)
     {
         Debug.Log("Aether StartEvent: " + placementID);
+        if (optData != null)
+        {
+            pendingStartOptData[placementID] = optData;
+        }
         if (!mediationReady)
         {
             Debug.Log("Aether StartEvent !mediationReady: " + placementID);
@@ -230,6 +236,11 @@ public class AdManager : MonoBehaviour
         {
             Debug.Log("Aether StartEvent run : " + placementID);
 
+            if (pendingStartOptData.ContainsKey(placementID))
+            {
+                optData = pendingStartOptData[placementID];
+                pendingStartOptData.Remove(placementID);
+            }
             mediation.StartEvent(placementID, optData);
         }
         else
@@ -459,6 +470,7 @@ public class AdManager : MonoBehaviour
         {
             preloadingList.Remove(e.PlacementId);
         }
+        startWaitingList.Remove(e.PlacementId);
         Delegate.SafeCall(AdFailedToLoad, e.PlacementId);
     }
     
