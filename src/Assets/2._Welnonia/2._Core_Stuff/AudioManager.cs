@@ -197,7 +197,7 @@ public class AudioManager : TwitchySingleton<AudioManager>
         if (AudioManager.instance.isPlayingMusic && AudioManager.instance.bgmSource != null)
         {
             AudioManager.instance.isPlayingMusic = false;
-            AudioManager.instance.DestroyMusicSource();
+            AudioManager.instance.bgmSource.Stop();
         }
     }
 
