@@ -68,6 +68,9 @@ public class PvpTrackInfoAction : PvpGroupAction {
                     startPVCRace(stageIDSelected.Value, (bool _isRaceStartable, string raceId) => {
                         if (_isRaceStartable) {
                             changeGroupAction(0, ChangePanelSubmission.ChangeActionFlag.HideMenuPair);
+                        } else {
+                            PopupController.RemoveLoadingPopup();
+                            startingRace = false;
                         }
                     });
                 } else {
@@ -130,6 +133,11 @@ public class PvpTrackInfoAction : PvpGroupAction {
     public override void OnExit() {
         pvpGroupLabelPanel.OnClickCarBtns -= handleOnClickCarBtns;
         pvpGroupLabelPanel.onExpiredTimer -= SetNoTicketRecord;
+        if (pvpTrackInfoPanel != null) {
+            pvpTrackInfoPanel.OnClickPanelButton -= handleOnClickPvpTrackInfoPanelBtn;
+            pvpTrackInfoPanel.OnClickBackButton -= pageBacked;
+            pvpTrackInfoPanel.OnChangeLane -= handleOnClickChangeLane;
+        }
 
         base.OnExit();
     }
