@@ -158,6 +158,10 @@ public class PreMainLoadingAction : TwitchyAction
                                     }  
                                     pageLoading(_loadItemIdx+1, _callback, _completionRatioCallback);
                                 }
+                                else
+                                {
+                                    pageLoading(_loadItemIdx+1, _callback, _completionRatioCallback);
+                                }
                             });
                         }
                     });
