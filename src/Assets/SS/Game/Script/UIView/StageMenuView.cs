@@ -450,6 +450,11 @@ public class StageMenuView : UIPanelView
 
 			stageListScroller.StartAllOptimizations();
 
+            if (_callback != null)
+            {
+                _callback();
+            }
+
 		};
 
         base.PlayViewEnterAnimation(readyCallBack);
