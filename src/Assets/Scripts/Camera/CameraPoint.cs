@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class CameraPoint : MonoBehaviour
@@ -36,14 +37,14 @@ public class CameraPoint : MonoBehaviour
     {
         return new Dictionary<string, object>
         {
-            { "position", cacheTransform.localPosition.ToString() },
-            { "rotateAngles", cacheTransform.localEulerAngles.ToString() },
+            { "position", Vector3ToString(cacheTransform.localPosition) },
+            { "rotateAngles", Vector3ToString(cacheTransform.localEulerAngles) },
             { "fieldOfView", fieldOfView },
             { "followPosition", followPosition },
             { "followRotation", followRotation },
             { "lookAtTarget", lookAtTarget }, 
-            { "offsetPosition", offsetPoint.localPosition.ToString() },
-            { "offsetRotateAngles", offsetPoint.localEulerAngles.ToString() },
+            { "offsetPosition", Vector3ToString(offsetPoint.localPosition) },
+            { "offsetRotateAngles", Vector3ToString(offsetPoint.localEulerAngles) },
         };
     }
 
@@ -59,15 +60,22 @@ public class CameraPoint : MonoBehaviour
         offsetPoint.localEulerAngles = StringToVector3((string)data["offsetRotateAngles"]);
     }
 
+    private static string Vector3ToString(Vector3 v)
+    {
+        return "(" + v.x.ToString("R", CultureInfo.InvariantCulture) + ", "
+            + v.y.ToString("R", CultureInfo.InvariantCulture) + ", "
+            + v.z.ToString("R", CultureInfo.InvariantCulture) + ")";
+    }
+
     private Vector3 StringToVector3(string pointString)
     {
         Vector3 resultVec = Vector3.zero;
         string[] array = pointString.Replace("(", System.String.Empty).Replace(")", System.String.Empty).Split(',');
         if (array.Length == 3)
         {
-            resultVec.x = float.Parse(array[0]);
-            resultVec.y = float.Parse(array[1]);
-            resultVec.z = float.Parse(array[2]);
+            resultVec.x = float.Parse(array[0], CultureInfo.InvariantCulture);
+            resultVec.y = float.Parse(array[1], CultureInfo.InvariantCulture);
+            resultVec.z = float.Parse(array[2], CultureInfo.InvariantCulture);
         }
 
         return resultVec;
