@@ -187,11 +187,13 @@ namespace Twitchy.Animation
 
         protected override IEnumerator Run(Delegate.VoidDelegate _callback)
         {
+            bool isCallbackReported = false;
             // Immediately forward
             if (animStates[RequestedStateIndex] == AnimationStates.Animate || animStates[RequestedStateIndex] == AnimationStates.ReverseAnimate)
             {
                 currentStateIndex = requestedStateIndex;
                 Delegate.SafeCall(_callback);
+                isCallbackReported = true;
             }
 
             bool isThreadAnimReversed = isAnimReversed;
@@ -215,7 +217,8 @@ namespace Twitchy.Animation
                                 ReportCurrentFrame(1.0f);
                             }
                         }
-                        Delegate.SafeCall(_callback);
+                        if (!isCallbackReported)
+                            Delegate.SafeCall(_callback);
                         yield break;
                     }
 
@@ -266,7 +269,8 @@ namespace Twitchy.Animation
 
             // Forward state
             currentStateIndex = requestedStateIndex;
-            Delegate.SafeCall(_callback);
+            if (!isCallbackReported)
+                Delegate.SafeCall(_callback);
         }
 
         protected override void Set()
@@ -352,7 +356,7 @@ namespace Twitchy.Animation
                 return;
             }
 
-            if(stateNum>=defaultState+1)
+            if(stateNum>defaultState+1)
             {
                 RequestedStateIndex = defaultState + 1;
             }
