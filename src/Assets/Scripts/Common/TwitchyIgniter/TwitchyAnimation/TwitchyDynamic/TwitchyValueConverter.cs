@@ -12,7 +12,7 @@ namespace Twitchy
         // ----- PROTECTED METHOD AREA S -----
         protected override void ReportNextChangersRequestedStateIndex()
         {
-            if (convertedValues[requestedStateIndex] == -1)
+            if (requestedStateIndex < convertedValues.Length && convertedValues[requestedStateIndex] == -1)
                 return;
 
             for (int i = 0; i < NextChangerAry.Length; i++)
@@ -36,7 +36,7 @@ namespace Twitchy
 
         protected override void ReportAfterAnimationChangersStateIndex()
         {
-            if (convertedValues[requestedStateIndex] == -1)
+            if (requestedStateIndex < convertedValues.Length && convertedValues[requestedStateIndex] == -1)
                 return;
 
             for (int i = 0; i < AfterAnimChangerAry.Length; i++)
@@ -68,12 +68,12 @@ namespace Twitchy
 
         protected override void ReportRunNextChangers()
         {
-            if (convertedValues[currentStateIndex] == -1)
+            if (currentStateIndex < convertedValues.Length && convertedValues[currentStateIndex] == -1)
                 return;
 
             for (int i = 0; i < NextChangerAry.Length; i++)
             {
-                if (requestedStateIndex < convertedValues.Length)
+                if (currentStateIndex < convertedValues.Length)
                 {
                     NextChangerAry[i].CurrentStateIndex = convertedValues[currentStateIndex];
                 }
