@@ -19,6 +19,8 @@ public class PvpAction : PvpGroupAction
 
     private List<object> _leaderboardData;
 
+    private System.Action _rewardPageBack;
+
 	Dictionary<string, object> _currentInfoPopupData;    
 
 
@@ -33,6 +35,8 @@ public class PvpAction : PvpGroupAction
                 stageIDSelected.Value = GameDataManager.PvpDataManager.GetCurrentPvpStageId();
                 pvpRaceData = GameDataManager.PvpDataManager.GetPvpStage(stageIDSelected.Value);
                 UpdatePvpData();
+                pvpGroupLabelPanel.onExpiredTimer -= HandleOnTicketExpired;
+                pvpGroupLabelPanel.onExpiredTimer += HandleOnTicketExpired;
 
                 ReloadExpiredTimerAndRound();
             }else{
@@ -78,6 +82,7 @@ public class PvpAction : PvpGroupAction
         pvpPanel.OnOpponentSelected = handleOnOpponentSelected;
         pvpPanel.OnOpponentInfoBtnClicked = handleOnOpponentInfoBtnClicked;
         pvpPanel.OnClickPanelButton = handleOnClickPvpPanelBtn;
+        pvpGroupLabelPanel.OnClickCarBtns -= handleOnClickCarBtns;
         pvpGroupLabelPanel.OnClickCarBtns += handleOnClickCarBtns;
 
 
@@ -154,6 +159,9 @@ public class PvpAction : PvpGroupAction
 		addPage(MainUIController.PageEnum.PvpReward, () =>
 		{
 			pvpRewardPopPanel = (PvpRewardPopPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.PvpReward);
+			pvpRewardPopPanel.OnClickBackButton -= _rewardPageBack;
+			_rewardPageBack = PvpRewardPopPanelPageBack;
+			pvpRewardPopPanel.OnClickBackButton += _rewardPageBack;
 
             addPage(MainUIController.PageEnum.Loader, null, () =>
             {
@@ -165,11 +173,14 @@ public class PvpAction : PvpGroupAction
                                 if(_success){
                                     _leaderboardData = _data;
                     			    pvpRewardPopPanel.SetLeaderboard(_leaderboardData, GameDataManager.PvpDataManager.GetPlayerRaceRecord(pvpEventId.Value), GameDataManager.PlayerDataManager.BasicData, "PVP" , false);
+                                    pvpRewardPopPanel.OnClickPanelButton -= HandleOnClickRewardButton;
                                     pvpRewardPopPanel.OnClickPanelButton += HandleOnClickRewardButton;
+			                        pvpRewardPopPanel.OnSwitchTab -= PvpRewardPopPanelSwitchTab;
 			                        pvpRewardPopPanel.OnSwitchTab += PvpRewardPopPanelSwitchTab;
+                                    pvpRewardPopPanel.OnClickLeaderboardButton -= HandleOnClickLeaderboardButton;
                                     pvpRewardPopPanel.OnClickLeaderboardButton += HandleOnClickLeaderboardButton;
+                                    pvpRewardPopPanel.OnClickTeamLeaderboardButton -= HandleOnClickTeamLeaderboardButton;
                                     pvpRewardPopPanel.OnClickTeamLeaderboardButton += HandleOnClickTeamLeaderboardButton;
-                                    pvpRewardPopPanel.OnClickBackButton += PvpRewardPopPanelPageBack;
                                 }
                                 removePage(MainUIController.PageEnum.Loader);
                             });
@@ -226,6 +237,10 @@ public class PvpAction : PvpGroupAction
 		PopupController.AddLoadingPopup ();
 		GameDataManager.SocialManager.SearchPlayerByFriendCode (_info.PlayerID, (bool success, Dictionary<string, object> data) => {
 			TwitchyDebug.UpdateDictionary("SearchPlayerByFriendCode", data);
+			if (!success) {
+				PopupController.RemoveLoadingPopup ();
+				return;
+			}
 			data["playerId"] = _info.PlayerID;
 			string friendCode = data["friendCode"].ToString();
 			GameDataManager.SocialManager.CheckFirendMode(friendCode, (string mode) => {
