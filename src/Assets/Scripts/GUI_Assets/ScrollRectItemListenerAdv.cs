@@ -64,12 +64,10 @@ public class ScrollRectItemListenerAdv : ScrollRectItemListener
 	{
 		int count = scrollRectItemList.Count;
 		int num3 = 0;
-		Rect rect = new Rect();
-		rect.center = Vector2.zero;
-		rect.size = cacheRectTransform.sizeDelta;
+		Rect rect = cacheRectTransform.rect;
 		for (int i = 0; i < scrollRectItemList.Count; i++)
 		{
-			if (rect.Overlaps(scrollRectItemList[i].CacheTransform.rect))
+			if (rect.Overlaps(GetItemRectInView(scrollRectItemList[i].CacheTransform)))
 			{
 				count = Mathf.Min(count, i);
 				num3 = Mathf.Max(num3, i);
@@ -82,6 +80,15 @@ public class ScrollRectItemListenerAdv : ScrollRectItemListener
 		}
 		hideIdxTop = count;
 		hideIdxBot = num3;
+	}
+
+	private Rect GetItemRectInView(RectTransform item)
+	{
+		Vector3[] corners = new Vector3[4];
+		item.GetWorldCorners(corners);
+		Vector3 a = cacheRectTransform.InverseTransformPoint(corners[0]);
+		Vector3 b = cacheRectTransform.InverseTransformPoint(corners[2]);
+		return new Rect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Abs(b.x - a.x), Mathf.Abs(b.y - a.y));
 	}
 
 	protected override void UpdateIndexs()
