@@ -246,8 +246,8 @@ namespace Game.Tests
 				Assert.Equal(RaceMode.TA, RaceManager.Instance.RaceMode);
 				Assert.Equal("ta_001", UI.UIFsm.FsmVariables.StringVariables.First(v => v.Name == "stageIDSelected").Value);
 
-				// the car leaves the track at a corner (its stability's throw of the dice): the run posts no stars, and the server
-				// keeps no time from it (the player's record has none, over the half hour the leaderboard shows as "--:--.---")
+				// the car's three rollers win back in the corners what they cost its stability: it runs to the goal, and the server
+				// keeps its time (the player's record is under the half hour the leaderboard shows as "--:--.---")
 				RaceStatusPanelView hud = null;
 				CarStatusController car = null;
 				game.Until(() => (hud = UI.GetPanelView(MainUIController.PanelViewID.RaceStatus) as RaceStatusPanelView) != null && (car = RaceManager.Instance.GetComponentInChildren<CarStatusController>()) != null);
@@ -255,9 +255,9 @@ namespace Game.Tests
 				UnityEngine.Random.InitState(1);
 				GameRun.DashStart(hud);
 				game.Until(() => hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
-				Assert.True(car.Failed && !car.Goal);
+				Assert.True(car.Goal && !car.Failed);
 				Assert.Contains("POST /race/ranked/ta_s1/race/r1 200", game.Server.Log);
-				Assert.True(Convert.ToInt32(GameDataManager.PvpDataManager.GetPlayerRaceRecord("ta_s1")["rankingPts"]) > 1800000);
+				Assert.True(Convert.ToInt32(GameDataManager.PvpDataManager.GetPlayerRaceRecord("ta_s1")["rankingPts"]) < 1800000);
 			}
 		}
 

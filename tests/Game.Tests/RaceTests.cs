@@ -554,10 +554,12 @@ namespace Game.Tests
 		{
 			using (var game = new GameRun())
 			{
-				// Story stage a1s2 (tk_002: three laps of four corners and a wave, each draining stability, which nothing on the
-				// start parts wins back): the slow motor's car loses a little more at each, lap after lap.
+				// Story stage a1s2 (tk_002: three laps of four corners and a wave, each draining stability, more than its one roller
+				// wins back on the fast motor and gearset): the fast car loses a little more at each, lap after lap.
 				Boot(game);
-				LoadRace(RaceMode.STORY, GameDataManager.StageDataManager.GetStoryStage("a1s2"), 0, Racer("m_001", true), Racer("m_001"));
+				var fast = Racer("m_002", true);
+				((Dictionary<string, object>)fast["car"])["gearset"] = Item("gearset", "gr_002");
+				LoadRace(RaceMode.STORY, GameDataManager.StageDataManager.GetStoryStage("a1s2"), 0, fast, Racer("m_001"));
 				var hud = (RaceStatusPanelView)MainUIController.Instance.AddPanelView(MainUIController.PanelViewID.RaceStatus);
 				CarStatusController[] cars = RaceManager.Instance.GetComponentsInChildren<CarStatusController>().OrderBy(c => c.name).ToArray();
 				CarStatusController player = cars[0];

@@ -190,6 +190,7 @@ public class Mini4WD : MonoBehaviour
         }
 
         stabilityDecRate = (1 - Mathf.Abs(steerangle)) * staticFactors.STEERANGLE_STAB_FACTOR * (1 + velocity * staticFactors.VELOCITY_DEC_STAB_FACTOR) * (specs.stabDecRate);
+        stabilityChangeRate = 0;
         // Waving & Corner
         if (waving)
         {
@@ -202,7 +203,7 @@ public class Mini4WD : MonoBehaviour
             stabilityChangeRate += specs.cornerStability;
         }
 
-        stabilityChangeRate = -stabilityDecRate;
+        stabilityChangeRate -= stabilityDecRate;
     }
 
     float DriveForce(float torque)
@@ -413,8 +414,10 @@ public class Mini4WD : MonoBehaviour
         velocity += acceleration * delta_t;
         engine_rpm = EngineRPM(velocity);
 
-        if (velocity == 0)
+        if (velocity <= 0)
         {
+            velocity = 0;
+            engine_rpm = 0;
             moving = false;
         }
 
