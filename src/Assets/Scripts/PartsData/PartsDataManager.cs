@@ -672,10 +672,10 @@ public class PartsDataManager : MonoBehaviour
                     return partDataX.partsId.CompareTo(partDataY.partsId);
                 }
             case "new_parts":
-                if (GameLocalSaveManager.IsNewPart(partDataX.id))
-                    return 1;
-                if (GameLocalSaveManager.IsNewPart(partDataY.id))
-                    return -1;
+                bool isNewPartX = GameLocalSaveManager.IsNewPart(partDataX.id);
+                bool isNewPartY = GameLocalSaveManager.IsNewPart(partDataY.id);
+                if (isNewPartX != isNewPartY)
+                    return isNewPartX ? 1 : -1;
 
                 return partDataX.partsId.CompareTo(partDataY.partsId);
             case "WEIGHT":
