@@ -263,6 +263,7 @@ namespace HutongGames.PlayMaker.Actions
             addPage(MainUIController.PageEnum.PvpReward, () =>
                     {
                         pvpRewardPopPanel = (PvpRewardPopPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.PvpReward);
+                        pvpRewardPopPanel.OnClickBackButton += PvpRewardPopPanelPageBack;
 
                         addPage(MainUIController.PageEnum.Loader, null, () =>
                         {
@@ -280,7 +281,6 @@ namespace HutongGames.PlayMaker.Actions
 
                                                 pvpRewardPopPanel.OnSwitchTab += PvpRewardPopPanelSwitchTab;
                                                 pvpRewardPopPanel.OnClickLeaderboardButton  += HandleOnClickLeaderboardButton;
-                                                pvpRewardPopPanel.OnClickBackButton         += PvpRewardPopPanelPageBack;
                                                 pvpRewardPopPanel.OnClickPanelButton        += HandleOnClickRewardButton;
                                                 pvpRewardPopPanel.SetLeaderboard(_leaderboardData, GameDataManager.PvpDataManager.GetPlayerRaceRecord(taEventId.Value), GameDataManager.PlayerDataManager.BasicData, "TA", false);
                                             }
