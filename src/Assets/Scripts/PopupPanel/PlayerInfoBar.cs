@@ -191,6 +191,8 @@ public partial class PlayerInfoBar : UIPanelView
 		}
 	}
 
+	private void OnDestroy () { OnDestory (); }
+
 	private void OnDestory ()
 	{
 		StaminaTimer.OnTick = null;
