@@ -80,12 +80,14 @@ public class RPCManager : TwitchySingleton<RPCManager>
 
     // Use this for initialization
     void Start () {
-        byte[] privkey_bytes = new byte[4];
+        byte[] privkey_bytes = new byte[32];
         using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
         {
             rng.GetBytes(privkey_bytes);
         }
-        this.dh_privkey = (ScottGarland.BigInteger)(BitConverter.ToUInt32(privkey_bytes, 0) | 1u);
+        privkey_bytes[0] &= 0x7F;
+        privkey_bytes[privkey_bytes.Length - 1] |= 1;
+        this.dh_privkey = new BigInteger(privkey_bytes);
 	}
 
     void OnDestroy()
@@ -154,6 +156,7 @@ public class RPCManager : TwitchySingleton<RPCManager>
 
             if (serverHandshake == null || serverHandshake.P == null || serverHandshake.G == null)
             {
+                Disconnect();
                 OnRPCConnectionError(new RPCErrorEventArgs("Error while connecting"));
                 OnRPCDisconnected(new EventArgs());
                 yield break;
@@ -189,10 +192,17 @@ public class RPCManager : TwitchySingleton<RPCManager>
                 OnRPCConnected(new EventArgs());
                 this.StartCoroutine(this._messageloop());
             }
+            else
+            {
+                Disconnect();
+                OnRPCConnectionError(new RPCErrorEventArgs("Error while connecting"));
+                OnRPCDisconnected(new EventArgs());
+            }
         }
-        catch (SocketException e)
+        catch (Exception e)
         {
             Debug.LogException(e);
+            Disconnect();
             OnRPCConnectionError(new RPCErrorEventArgs("Error while connecting", e));
             OnRPCDisconnected(new EventArgs());
         }
