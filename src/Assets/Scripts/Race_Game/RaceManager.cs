@@ -648,7 +648,7 @@ public class RaceManager : TwitchySingleton<RaceManager>
         this.bestLapTime = 0;
         this.startRace = false; this.endRace = false;
         this.speed = 1f;
-        this.playerCarIdx = 0;
+        this.camTargetIndex = this.playerCarIdx;
         this.playerFail = false;
         this.playerGoal = false;
         this.playerReleased = false;
