@@ -511,7 +511,17 @@ public class EmblemManager : Twitchy.TwitchySingleton<EmblemManager>
                 Directory.CreateDirectory(DLCManager.DataSavePath + "/GuildEmblem");
             }
 
-            Texture2D mergeTex = CombineSprite(sprite, color, textSprite, textPos);
+            Texture2D mergeTex;
+            try
+            {
+                mergeTex = CombineSprite(sprite, color, textSprite, textPos);
+            }
+            catch (Exception e)
+            {
+                TwitchyDebug.Log("LoadImageEnumerator combine error:" + e.Message);
+                callback(null);
+                yield break;
+            }
 
             if (justFilename != "TEMP")
             {
