@@ -69,7 +69,7 @@ public class Track : MonoBehaviour
 
             List<LaneEventData> laneEventData = new List<LaneEventData>(lanesData.eventData);
 
-            LaneEventData end = laneEventData[laneEventData.Count - 1];
+            LaneEventData end = new LaneEventData(laneEventData[laneEventData.Count - 1]);
 
             end.type = LaneEventType.LapEnd;
 
