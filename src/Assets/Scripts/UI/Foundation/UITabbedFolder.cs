@@ -29,7 +29,10 @@ public class UITabbedFolder : MonoBehaviour
 
     protected virtual void OnEnable()
     {
-        currentTab = 0;
+        if (currentTab != 0)
+        {
+            SwitchTabOrder(currentTab, 0);
+        }
 
         for(int i = 0; i < tabs.Length; i++)
         {
