@@ -86,8 +86,14 @@ public class UIValueBar : MonoBehaviour
         {
             float sizeY = backgroundImage.rectTransform.sizeDelta.y * _value;
 
-            valueImage.rectTransform.sizeDelta =
-                backgroundImage.rectTransform.sizeDelta - (Vector2.up * sizeY);
+            if (visualType == VisualType.Size)
+            {
+                valueImage.rectTransform.sizeDelta = Vector2.up * sizeY;
+            }
+            else
+            {
+                valueImage.rectTransform.localPosition = (Vector2.up * sizeY) - (Vector2.up * valueImage.rectTransform.pivot.y * backgroundImage.rectTransform.sizeDelta.y);
+            }
         }
     }
 }
