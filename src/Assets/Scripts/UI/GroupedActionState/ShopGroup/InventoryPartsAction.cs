@@ -166,6 +166,7 @@ public class InventoryPartsAction : InventoryGroupAction {
 
 	protected override void atBeginLeave(string _executingEvent) {
 		inventoryGroupPanel.InternalButtonAry[1].onSubBtnClicked -= handleOnClickFilterBtns;
+		partPanel.OnClickActionBtns -= handleOnClickActionBtns;
 		base.atBeginLeave(_executingEvent);
 	}
 
