@@ -23,13 +23,13 @@ public class LoadingPanelAction : FsmStateAction
         selectedCarID.Value = _firstCarID;
         break;
       }
-
-      CarManager.SetupPlayerCar (CarRoomController.Instance.CustomModelCar, _firstCarID, (carName) =>
-      {
-        CarRoomController.Instance.HideCar ();
-        Finish ();
-      });
     }
+
+    CarManager.SetupPlayerCar (CarRoomController.Instance.CustomModelCar, selectedCarID.Value, (carName) =>
+    {
+      CarRoomController.Instance.HideCar ();
+      Finish ();
+    });
   }
 
   public override void OnEnter ()
