@@ -84,7 +84,7 @@ public class UIHighlighter : MonoBehaviour
         }
         else
         {
-            int lvl = level % highlightSprites.Length;
+            int lvl = highlightObject.Length > 0 ? level % highlightObject.Length : 0;
             for (int i = 0; i < highlightObject.Length; ++i)
                 if (highlightObject[i] != null)
                 {
