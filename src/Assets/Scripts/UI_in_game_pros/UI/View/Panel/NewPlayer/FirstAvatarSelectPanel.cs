@@ -138,6 +138,8 @@ public class FirstAvatarSelectPanel : NewPlayerPanel
         Action callback = () =>
         {
             enableOrDisableSelectBtn(true);
+            if (_callback != null)
+                _callback();
         };
         base.PlayViewEnterAnimation(callback);
     }
