@@ -15,7 +15,7 @@ public class UITabbedFolderSeperate : MonoBehaviour
 
     protected void OnEnable()
     {
-        currentTab = 0;
+        SwitchTab(0);
         if (selectedTabSpr != null)
         {
             tabsImgs[0].sprite = selectedTabSpr;
