@@ -380,6 +380,9 @@ public class TutorialController : TwitchySingleton<TutorialController>
 			var carSelPanel = MainUIController.Instance.GetPanelView (MainUIController.PanelViewID.CarSelect3DWorld) as CarSelect3DWorldPanel;
 
 			carSelPanel.carDetailAnimationEnd += (bool show)=>{
+				if (tutorialValue != "SelectCar") {
+					return;
+				}
 				tutPopup.RunButtonTutorial(carSelPanel.InternalButtonAry[4].Btn);
 			};
 
@@ -453,6 +456,10 @@ public class TutorialController : TwitchySingleton<TutorialController>
 
 			if (partsSelPanel.IsViewReady) {
 				tutPopup.RunButtonTutorial (partsSelPanel.InternalButtonAry [0].Btn, true);
+			} else {
+				partsSelPanel.OnEnterAnimComplete += ()=>{
+					tutPopup.RunButtonTutorial (partsSelPanel.InternalButtonAry [0].Btn, true);
+				};
 			}
 
 		} else if( actionValue == "EditPart" )
