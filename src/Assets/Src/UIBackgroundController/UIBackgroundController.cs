@@ -69,6 +69,15 @@ public class UIBackgroundController : MonoBehaviour
 
 	protected void SetMainBG(Sprite bgSprite , bool _isUseAnimChange , System.Action _callback )
 	{
+		if(!_isUseAnimChange)
+		{
+			SetMainBG(bgSprite);
+			if(_callback != null)
+			{
+				_callback();
+			}
+			return;
+		}
 
 		
 		mainChangeBG.gameObject.SetActive(true);
@@ -86,6 +95,10 @@ public class UIBackgroundController : MonoBehaviour
 		colorDynamic.AcceptSetRequestedStateIndex((int)TwitchySpriteAnimationState.On , delegate ()
 		{
 			mainChangeBG.gameObject.SetActive(false);
+			if(_callback != null)
+			{
+				_callback();
+			}
 		} );
 
 
