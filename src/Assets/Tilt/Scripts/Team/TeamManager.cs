@@ -387,6 +387,10 @@ public class TeamManager : TwitchySingleton<TeamManager>
 	
 	public static void Connect()
 	{
+		RPCManager.RPCConnected -= instance.OnRPCConnectedHandler;
+		RPCManager.RPCDisconnected -= instance.OnRPCDisconnectedHandler;
+		RPCManager.RPCConnectionError -= instance.OnRPCConnectionErrorHandler;
+		RPCManager.RPCMessageReceived -= instance.OnRPCMessageReceivedHandler;
 		RPCManager.RPCConnected += new EventHandler(instance.OnRPCConnectedHandler);
 		RPCManager.RPCDisconnected += new EventHandler(instance.OnRPCDisconnectedHandler);
 		RPCManager.RPCConnectionError += new EventHandler<RPCErrorEventArgs>(instance.OnRPCConnectionErrorHandler);
