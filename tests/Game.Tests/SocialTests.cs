@@ -231,6 +231,7 @@ namespace Game.Tests
 			Assert.True(Await<bool>(done => social.GetFriendRequests(done)));
 			Assert.True(social.IsRequestReceived(carl.FriendCode));
 			Assert.True(Await<bool>(done => social.AcceptFriendRequest(carl.FriendCode, done)));
+			Assert.True(social.HasFriendData(carl.FriendCode));   // the accept refreshes the list, though it was fetched just now
 			Assert.True(Await<bool>(done => social.GetFriendList(done)));
 			Assert.Equal(new[] { bob.FriendCode, carl.FriendCode }, social.FriendList.Keys.OrderBy(k => k));
 			Assert.Equal(((Dictionary<string, object>)game.Server.PlayerStates[bob.Id]["info"])["carId"], ((Dictionary<string, object>)((Dictionary<string, object>)social.GetFriendData(bob.FriendCode)["profile"])["car"])["carId"]);

@@ -443,6 +443,7 @@ public class SocialManager : MonoBehaviour {
 		ServerCommManager.AcceptFriendRequest ((string)requestData ["requestId"], delegate(bool _isSuccess, Dictionary<string, object> _data) {
 			if (_isSuccess) {
 				RemoveRequestData (friendCode);
+				lastUpdateFirendListTime = DateTime.MinValue;
 				UpdateFirendList (delegate(bool success) {
 					callback(success);
 				});
