@@ -55,36 +55,36 @@ public class RaceCarData
         //================
         // Check front and rear roller sizes
         int frontRolersLen = 0;
-        if (partsDict.ContainsKey(EditablePartTypeEnum.frontroller))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.frontroller) && partsDict[EditablePartTypeEnum.frontroller] != null)
         {
             frontRolersLen = (int)((RollerData)partsDict[EditablePartTypeEnum.frontroller]).size;
         }
 
         int midRollersLen = 0;
-        if (partsDict.ContainsKey(EditablePartTypeEnum.midroller))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.midroller) && partsDict[EditablePartTypeEnum.midroller] != null)
         {
             midRollersLen = (int)((RollerData)partsDict[EditablePartTypeEnum.midroller]).size;
         }
 
         int rearRollersLen = 0;
-        if (partsDict.ContainsKey(EditablePartTypeEnum.rearroller))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.rearroller) && partsDict[EditablePartTypeEnum.rearroller] != null)
         {
             rearRollersLen = (int)((RollerData)partsDict[EditablePartTypeEnum.rearroller]).size;
         }
 
         //================
         // Check front and rear stays sizes
-        if (partsDict.ContainsKey(EditablePartTypeEnum.frontstay))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.frontstay) && partsDict[EditablePartTypeEnum.frontstay] != null)
         {
             frontRolersLen += (int)((StayData)partsDict[EditablePartTypeEnum.frontstay]).size;
         }
 
-        if (partsDict.ContainsKey(EditablePartTypeEnum.midstay))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.midstay) && partsDict[EditablePartTypeEnum.midstay] != null)
         {
             midRollersLen += (int)((StayData)partsDict[EditablePartTypeEnum.midstay]).size;
         }
 
-        if (partsDict.ContainsKey(EditablePartTypeEnum.rearstay))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.rearstay) && partsDict[EditablePartTypeEnum.rearstay] != null)
         {
             rearRollersLen += (int)((StayData)partsDict[EditablePartTypeEnum.rearstay]).size;
         }
@@ -133,19 +133,19 @@ public class RaceCarData
     public RollerHeight GetRollerHeightSetUp()
     {
         int frontRollerHieght = -1;
-        if (partsDict.ContainsKey(EditablePartTypeEnum.frontroller))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.frontroller) && partsDict[EditablePartTypeEnum.frontroller] != null)
         {
             frontRollerHieght = (int)((RollerData)partsDict[EditablePartTypeEnum.frontroller]).rollerType;
         }
 
         int midRollerHieght = -1;
-        if (partsDict.ContainsKey(EditablePartTypeEnum.midroller))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.midroller) && partsDict[EditablePartTypeEnum.midroller] != null)
         {
             midRollerHieght = (int)((RollerData)partsDict[EditablePartTypeEnum.midroller]).rollerType;
         }
 
         int rearRollerHieght = -1;
-        if (partsDict.ContainsKey(EditablePartTypeEnum.rearroller))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.rearroller) && partsDict[EditablePartTypeEnum.rearroller] != null)
         {
             rearRollerHieght = (int)((RollerData)partsDict[EditablePartTypeEnum.rearroller]).rollerType;
         }
@@ -155,7 +155,7 @@ public class RaceCarData
             return RollerHeight.UNABLE;
         }
 
-        if (partsDict.ContainsKey(EditablePartTypeEnum.rearstay))
+        if (partsDict.ContainsKey(EditablePartTypeEnum.rearstay) && partsDict[EditablePartTypeEnum.rearstay] != null)
         {
             rearRollerHieght += (int)((RearStayData)partsDict[EditablePartTypeEnum.rearstay]).rollerHeight - 2;
         }
