@@ -59,6 +59,7 @@ public class UIPanelView : MonoBehaviour
 
 	protected bool isSet;
 	protected bool isAnimDefaultStateSet = false;
+	private bool isInternalBtnsSet = false;
 
 	[HideInInspector] [SerializeField] protected TextDictionary textDict = new TextDictionary ();
 	[HideInInspector] [SerializeField] protected ImageLocalizeDictionary imageLocalizeDict = new ImageLocalizeDictionary();
@@ -190,6 +191,8 @@ public class UIPanelView : MonoBehaviour
 	}
 
 	protected virtual void SetInternalBtns(){
+		if (isInternalBtnsSet) return;
+		isInternalBtnsSet = true;
 		for (int i = 0; i < internalButtonAry.Length; i++) {
 			if (internalButtonAry [i] != null)
 			{
