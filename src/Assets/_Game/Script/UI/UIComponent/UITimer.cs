@@ -48,6 +48,7 @@ public class UITimer : MonoBehaviour
 	public void DisableTimer()
     {
 		base.StopAllCoroutines();
+		base.CancelInvoke("ExpiredTimer");
 		this.TargetText.text = string.Empty;
 		base.gameObject.SetActive(false);
 	}
@@ -55,6 +56,7 @@ public class UITimer : MonoBehaviour
 	public void SetCountDownTimer (DateTime _expireTime)
 	{
 		this.expireTime = _expireTime;
+		base.CancelInvoke("ExpiredTimer");
 		this.ExpiredTimer();
 		base.gameObject.SetActive(true);
 	}
