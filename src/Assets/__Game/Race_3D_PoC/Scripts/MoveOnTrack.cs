@@ -585,8 +585,8 @@ public class MoveOnTrack : MonoBehaviour
 
 	public void RemoveTrackPointCallback(Action<int, LaneEventData> callback)
 	{
-		trackCallback = false;
 		onEnterTrackPoint -= callback;
+		trackCallback = onEnterTrackPoint != null;
 	}
 
 	public void AddMoveCallback(Action<int> callback)
