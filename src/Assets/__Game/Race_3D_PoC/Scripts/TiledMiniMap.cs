@@ -43,30 +43,32 @@ public class TiledMiniMap : MonoBehaviour
 		{
 			return new Bounds();
 		}
-		float left = 0;
-		float right = 0;
-		float bottom = 0;
-		float top = 0;
+		float left = float.MaxValue;
+		float right = float.MinValue;
+		float bottom = float.MaxValue;
+		float top = float.MinValue;
 		foreach (var parts in partsList)
 		{
-			if (left > parts.rectTransform.rect.min.x)
+			Vector2 partsMin = (Vector2)parts.rectTransform.localPosition + parts.rectTransform.rect.min;
+			Vector2 partsMax = (Vector2)parts.rectTransform.localPosition + parts.rectTransform.rect.max;
+			if (left > partsMin.x)
 			{
-				left = parts.rectTransform.rect.min.x;
+				left = partsMin.x;
 			}
 
-			if (bottom > parts.rectTransform.rect.min.y)
+			if (bottom > partsMin.y)
 			{
-				bottom = parts.rectTransform.rect.min.y;
+				bottom = partsMin.y;
 			}
 
-			if (right < parts.rectTransform.rect.max.x)
+			if (right < partsMax.x)
 			{
-				right = parts.rectTransform.rect.max.x;
+				right = partsMax.x;
 			}
 
-			if (top < parts.rectTransform.rect.max.y)
+			if (top < partsMax.y)
 			{
-				top = parts.rectTransform.rect.max.y;
+				top = partsMax.y;
 			}
 		}
 
