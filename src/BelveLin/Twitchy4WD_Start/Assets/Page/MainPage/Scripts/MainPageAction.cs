@@ -93,6 +93,10 @@ public class MainPageAction : TwitchyAction
 				PlayerAPIHandler.GetMailMessages((success) =>
 					{
 						HandleGetMails(success);
+						if (offerMails == null)
+						{
+							LoadMailData(null);
+						}
 						pageLoading(_loadItemIdx + 1, _callback, _completionRatioCallback);
 					});
 				break;
@@ -1127,6 +1131,10 @@ public class MainPageAction : TwitchyAction
 						callback(idx);
 					}
 				};			
+		}
+		else if (callback != null)
+		{
+			callback(idx);
 		}
 	}
 
