@@ -21,6 +21,8 @@ public class FacebookManager : TwitchySingleton<FacebookManager>
         if (FB.IsInitialized)
         {
             FB.ActivateApp();
+            if (FB.IsLoggedIn && AccessToken.CurrentAccessToken != null)
+                accessToken = AccessToken.CurrentAccessToken;
         }
         else
         {
