@@ -779,7 +779,7 @@ public class ResourcesManager : TwitchySingleton<ResourcesManager>
 
 		System.Action<bool> loadingIconPartsCallback = delegate(bool success)
 		{
-			isPartTypesIconsLoaded[(int)_partType] = true;
+			isPartTypesIconsLoaded[(int)_partType] = success;
 			isPartTypesIconsLoading[(int)_partType] = false;
 
 			if(partTypesLoadedCallback[(int)_partType] != null)
