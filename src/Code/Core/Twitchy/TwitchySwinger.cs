@@ -37,7 +37,7 @@ namespace Twitchy
 					startPoss.Add (Items [i].transform.position);
 				}
 
-				if (isPosLocal) {
+				if (isRotLocal) {
 					startRots.Add (Items [i].transform.localRotation.eulerAngles);
 				} else {
 					startRots.Add (Items [i].transform.rotation.eulerAngles);
@@ -78,7 +78,7 @@ namespace Twitchy
 						Items [i].transform.position = startPoss [i] + t;
 					}
 
-					if (isPosLocal) {
+					if (isRotLocal) {
 						Items [i].transform.localEulerAngles = startRots [i];
 					} else {
 						Items [i].transform.eulerAngles = startRots [i];
@@ -90,7 +90,7 @@ namespace Twitchy
 				t = rotSwingDelta * val;
 
 				for (int i = 0; i < Items.Count; i++) {
-					if (isPosLocal) {
+					if (isRotLocal) {
 						Items [i].transform.localEulerAngles = startRots [i] + t;
 					} else {
 						Items [i].transform.eulerAngles = startRots [i] + t;
