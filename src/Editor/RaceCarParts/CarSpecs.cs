@@ -430,7 +430,7 @@ public class CarSpecs
         jumpAngleDec += mods[10];
         jumpSpeedDec += mods[11];
 
-        stabSegments[0] += stabSegments[0] * 0.12f;
+        stabSegments[0] += mods[12];
         stabSegments[1] += mods[13];
         stabSegments[2] += mods[14];
         float tDiv = stabSegments[0] + stabSegments[1] + stabSegments[2];
