@@ -146,6 +146,8 @@ public class ActMenuView : UIPanelView {
 				buttonAnims [i].CurrentStateIndex = 1;
 			}			
 			actListScroller.StartAllOptimizations ();
+			if (_callback != null)
+				_callback ();
 		};
 
 		base.PlayViewEnterAnimation (_callback2);
