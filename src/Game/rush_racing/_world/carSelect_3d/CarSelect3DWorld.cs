@@ -538,6 +538,9 @@ public class CarSelect3DWorld : UIWorld<CarSelect3DWorld> {
 
     public void HandleOnEndDrag(Vector2 _speed) {
         if (isScalingCoolDown) {
+            isDragging = false;
+            dragAnalyser = null;
+            isLastFramePressed = false;
             return;
         }
 
