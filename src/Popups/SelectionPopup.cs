@@ -145,8 +145,11 @@ public class SelectionPopup : ConfirmPopup
     /// <param name="idx">Index of the cell to be selected.</param>
     public void SetSelected( int idx )
     {
-        OptionCell prev = (OptionCell)itemCellSetter.GetItem(selected);
-        prev.Unselect();
+        if(selected != -1)
+        {
+            OptionCell prev = (OptionCell)itemCellSetter.GetItem(selected);
+            prev.Unselect();
+        }
 
         OptionCell current = (OptionCell)itemCellSetter.GetItem(idx);
         current.Selected();
