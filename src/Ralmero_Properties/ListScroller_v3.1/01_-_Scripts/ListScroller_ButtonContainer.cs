@@ -225,7 +225,7 @@ namespace ListScrollerCollections {
 				float smallestDistance = Mathf.Abs(_realButton.transform.position.y - ButtonToSelect_templatePos.y);
 				closest = _realButton;
 				foreach(ListScroller_Button btn in buttons) {
-					if(btn.ClonedFrom == closest) {
+					if(btn.ClonedFrom == _realButton) {
 						if(Mathf.Abs(btn.transform.position.y - ButtonToSelect_templatePos.y) < smallestDistance) {
 							smallestDistance = Mathf.Abs(btn.transform.position.y - ButtonToSelect_templatePos.y);
 							closest = btn;
@@ -237,7 +237,7 @@ namespace ListScrollerCollections {
 				float smallestDistance = Mathf.Abs(_realButton.transform.position.x - ButtonToSelect_templatePos.x);
 				closest = _realButton;
 				foreach(ListScroller_Button btn in buttons) {
-					if(btn.ClonedFrom == closest) {
+					if(btn.ClonedFrom == _realButton) {
 						if(Mathf.Abs(btn.transform.position.x - ButtonToSelect_templatePos.x) < smallestDistance) {
 							smallestDistance = Mathf.Abs(btn.transform.position.x - ButtonToSelect_templatePos.x);
 							closest = btn;
@@ -790,6 +790,7 @@ namespace ListScrollerCollections {
 				}
 				if(targetIndex >= buttons.Count
 					|| targetIndex < 0) {
+					isForceFocusButton = false;
 					return;
 				}
 			}
@@ -1001,8 +1002,6 @@ namespace ListScrollerCollections {
 			
 			int templateIndex = 0;
 			
-			buttonToSelect_templatePos = templateButtonRects[templateIndex].gameObject.transform.position;
-			
 			if(templateButtonRects.Count <= 2) {
 				templateButtonRects = new List<RectTransform>();
 				Component[] allButtonsRectTransform = gameObject.GetComponentsInChildren<ListScroller_Button>();
@@ -1010,6 +1009,7 @@ namespace ListScrollerCollections {
 					templateButtonRects.Add(c.gameObject.GetComponent<RectTransform>());
 				}
 			}
+			buttonToSelect_templatePos = templateButtonRects[templateIndex].gameObject.transform.position;
 			if(Controller.IsVerticalScroll) {
 				distanceBetweenNeighbouringButtons = 
 					Mathf.Abs(templateButtonRects[templateIndex].position.y - templateButtonRects[templateIndex + 1].position.y);
@@ -1087,7 +1087,7 @@ namespace ListScrollerCollections {
 					pixelNormalizeRatio = 
 						DistanceBetweenNeighbouringButtons
 						/ (Mathf.Abs(
-								templateButtonRects[index].anchoredPosition.y - templateButtonRects[index + 1].anchoredPosition.y
+								transform.InverseTransformPoint(templateButtonRects[index].position).y - transform.InverseTransformPoint(templateButtonRects[index + 1].position).y
 							)
 						);
 				}
@@ -1095,7 +1095,7 @@ namespace ListScrollerCollections {
 					pixelNormalizeRatio = 
 						DistanceBetweenNeighbouringButtons
 						/ (Mathf.Abs(
-								templateButtonRects[index].anchoredPosition.x - templateButtonRects[index + 1].anchoredPosition.x
+								transform.InverseTransformPoint(templateButtonRects[index].position).x - transform.InverseTransformPoint(templateButtonRects[index + 1].position).x
 							)
 						);
 				}
