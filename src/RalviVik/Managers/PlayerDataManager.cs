@@ -552,10 +552,14 @@ public class PlayerDataManager : MonoBehaviour {
             int exp;
             int maxExp;
             ExpToLevelData(_exp, out level, out exp, out maxExp);
+            _level = level;
             if (curLevel != level) {
                 difference["level"] = level;
             }
             MainUIController.MenuPair.PlayerInfo.UpdataPlayerExp(level, exp, maxExp);
+            if (onPlayerExpChange != null) {
+                onPlayerExpChange(level, exp, maxExp);
+            }
         }
 
         int currement_login_count = Convert.ToInt32(this._playerBasicDataDict["playDays"]);
