@@ -64,6 +64,15 @@ public class DebugHelper : MonoBehaviour, System.IComparable<DebugHelper>
 
     public static void Log(string text, bool isNextLine)
     {
+        if (isNextLine || lines.Count == 0)
+        {
+            lines.Add(text);
+        }
+        else
+        {
+            lines[lines.Count - 1] += text;
+        }
+
         if (showConsoleDebug)
         {
             Debug.Log(text);
