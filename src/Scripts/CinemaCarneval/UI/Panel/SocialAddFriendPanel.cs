@@ -42,7 +42,7 @@ public class SocialAddFriendPanel : UIPanelView
             return true;
         });
 
-        var anotherReady = false;
+        var anotherReady = receivedRequestsList == null || randomPlayerList == null;
         if (receivedRequestsList != null)
         {
             friendCellSetter.SetItems(receivedRequestsList.Count, (idx, item) =>
