@@ -186,7 +186,7 @@ public class PopupController : TwitchySingleton<PopupController>
             popupDimBackgroundPanel.PlayViewLeaveAnimation(() =>
             {
                 Destroy(temp_popupDimBackgroundPanel.gameObject);
-                if (popupQueue.Count >= 1)
+                if (popupQueue.Count >= 1 && popupDimBackgroundPanel == null)
                 {
                     startPopupSession();
                 }
@@ -659,11 +659,12 @@ public class PopupController : TwitchySingleton<PopupController>
             return;
         }
 
+        UIPanelView temp_popupDimBackgroundPanel = instance.popupDimBackgroundPanel;
         instance.popupDimBackgroundPanel.PlayViewLeaveAnimation(() =>
         {
-            Destroy(instance.popupDimBackgroundPanel.gameObject);
-            instance.popupDimBackgroundPanel = null;
+            Destroy(temp_popupDimBackgroundPanel.gameObject);
         });
+        instance.popupDimBackgroundPanel = null;
     }
     public static bool IsShowingPopup
     {
