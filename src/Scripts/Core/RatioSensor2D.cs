@@ -76,30 +76,32 @@ public class RatioSensor2D : MonoBehaviour
         Vector3 bottomLeft = corners[0];
         Vector3 topRight = corners[2];
 
+        Vector3 pivot = Vector3.zero;
+
         Vector2 movementDist = new Vector2();
         Vector2 movementRatio = new Vector2();
-        if (_localPos.y >= rectTransform.localPosition.y)
+        if (_localPos.y >= pivot.y)
         {
-            movementDist.y = _localPos.y - rectTransform.localPosition.y;
-            movementRatio.y = movementDist.y / (topRight.y - rectTransform.localPosition.y);
+            movementDist.y = _localPos.y - pivot.y;
+            movementRatio.y = movementDist.y / (topRight.y - pivot.y);
             movementRatio.y = 1 - movementRatio.y;
         }
         else
         {
             movementDist.y = _localPos.y - bottomLeft.y;
-            movementRatio.y = movementDist.y / (rectTransform.localPosition.y - bottomLeft.y);
+            movementRatio.y = movementDist.y / (pivot.y - bottomLeft.y);
         }
 
-        if (_localPos.x >= rectTransform.localPosition.x)
+        if (_localPos.x >= pivot.x)
         {
-            movementDist.x = _localPos.x - rectTransform.localPosition.x;
-            movementRatio.x = movementDist.x / (topRight.x - rectTransform.localPosition.x);
+            movementDist.x = _localPos.x - pivot.x;
+            movementRatio.x = movementDist.x / (topRight.x - pivot.x);
             movementRatio.x = 1 - movementRatio.x;
         }
         else
         {
             movementDist.x = _localPos.x - bottomLeft.x;
-            movementRatio.x = movementDist.x / (rectTransform.localPosition.x - bottomLeft.x);
+            movementRatio.x = movementDist.x / (pivot.x - bottomLeft.x);
         }
         return movementRatio;
     }
