@@ -106,6 +106,7 @@ public class PartSelectAction : CarEditGroupAction {
         partSelectPanel = (PartSelectPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.PartSelect);
         //Add in all listeners for the different interactables
 
+        partSelectPanel.onTypeArrowClicked -= handleOnClickTypeArrow;
         partSelectPanel.onTypeArrowClicked += handleOnClickTypeArrow;
         partSelectPanel.onPartSelect = atModifyingPart;
         partSelectPanel.onPartEquipped = atEquipPart;
@@ -297,7 +298,7 @@ public class PartSelectAction : CarEditGroupAction {
     //handle type of part invs changing
     private void changeType(int _idx) {
         //re-equip the original part invs's id
-        if (partIDEquipped != partIDFocused) {
+        if (partIDEquipped != partIDFocused && !string.IsNullOrEmpty(partIDEquipped)) {
             PartsData partData = GameDataManager.PlayerDataManager.GetPartsData(partIDEquipped);
             string sticker = ((int)partsType == (int)PartsType.body) ? ((BodyData)partData).sticker : string.Empty;
             CarRoomController.Instance.SetCarPart(editablePartType, partData.partsId, sticker, () => {
@@ -305,6 +306,8 @@ public class PartSelectAction : CarEditGroupAction {
                     CarRoomController.Instance.CustomModelCar.SetBodyColor(((BodyData)partData).color);
                 }
             });
+        } else if (partIDEquipped != partIDFocused) {
+            CarRoomController.Instance.UnmountCarPart(editablePartType);
         }
         SetModifiedCarDetail(new System.Collections.Generic.Dictionary<string, string>(originalCarDetail));
 
