@@ -62,6 +62,7 @@ public class MaterialPanelView: UIPanelView
 						_cell.CurrentState = SelectableCell.State.Highlight;
 						_cell.HighlightNo = _value.ToString ();
 						selectedValue = _value;
+						materialCellsSelected [_cell] = selectedValue;
 					}
 				}
 				handleAddOrRemoveNumberPopupPanelPage (false);
