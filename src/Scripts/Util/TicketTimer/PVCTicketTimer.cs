@@ -63,7 +63,7 @@ public class PVCTicketTimer : Twitchy.TwitchySingleton<PVCTicketTimer> {
 
   public static int SecondsToFull {
     get {
-      if (instance.Timer == null) {
+      if (instance.Timer == null || Value >= MaxValue) {
         return 0;
       }
       return instance.Timer.SecondsToIncrement + (MaxValue - Value - 1) * Instance.Timer.Interval;
