@@ -71,6 +71,9 @@ public class StaminaTimer : Twitchy.TwitchySingleton<StaminaTimer> {
       if (instance.Timer == null) {
         return 0;
       }
+      if (Value >= MaxValue) {
+        return 0;
+      }
       return instance.Timer.SecondsToIncrement + (MaxValue - Value - 1) * Instance.Timer.Interval;
     }
   }
