@@ -416,6 +416,8 @@ public class InGameAction : RaceGroupAction
         {
             playVideoAd = false;
             waitForReward = false;
+            RaceManager.PauseRace(false);
+            PopupController.RemoveLoadingPopup();
             PopupController.AddMessagePopup("",
                 TwitchyDynamicLocalizer.Get("AD_REWARD_FAIL"),
                 "",
@@ -434,6 +436,7 @@ public class InGameAction : RaceGroupAction
         {
             playVideoAd = false;
             waitForReward = false;
+            RaceManager.PauseRace(false);
             PopupController.RemoveLoadingPopup();
             changeGroupAction(0);
         }
