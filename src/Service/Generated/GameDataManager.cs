@@ -191,6 +191,14 @@ public class GameDataManager : TwitchySingleton<GameDataManager>
 			return;
 		}
 
+		Action<bool, string> resultCallback = callback;
+		callback = ( ok, msg ) => {
+			if ( ! ok ) {
+				GameDataManager.instance._initialized = false;
+			}
+			resultCallback( ok, msg );
+		};
+
 		if ( null == GameDataManager.instance._playerDataManager ) {
             GameDataManager.instance._playerDataManager = GameDataManager.instance.gameObject.GetComponentInChildren<PlayerDataManager>();
 		}
