@@ -98,11 +98,12 @@ public class RaceMenuGroupAction : WDGroupedAction
 					string[] tOrder; int tNoOrderNum;
 
 					//out of range, move to next episode.
-					int actOrder = System.Convert.ToInt32(tDictionary["ORDER"])-1;
+					int actOrder = System.Convert.ToInt32(tDictionary["ORDER"]);
 					this.extractRaceGroupDataOrder(raceGroupData, out tOrder, out tNoOrderNum);						
 					actEventIDSelected.Value = tOrder[MathGeneral.IndexLoop(tOrder.Length, actOrder, 1)];
 
-					stageIDSelected.Value = (string)((Dictionary<string, object>)tData[0])["STAGE_ID"];
+					List<object> tNextData = (List<object>)((Dictionary<string, object>)raceGroupData[actEventIDSelected.Value])["STAGES"];
+					stageIDSelected.Value = (string)((Dictionary<string, object>)tNextData[0])["STAGE_ID"];
 				}
 				else
 				{
