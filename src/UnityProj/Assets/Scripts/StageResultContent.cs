@@ -165,6 +165,10 @@ public class StageResultContent : MonoBehaviour
                     setFinCallback();
                 });
             }
+            else
+            {
+                setFinCallback();
+            }
         }
         else
         {
