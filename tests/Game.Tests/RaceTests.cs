@@ -768,10 +768,15 @@ namespace Game.Tests
 				Assert.True(time < 30000 && UI.UIFsm.FsmVariables.BoolVariables.First(v => v.Name == "winRace").Value);
 				Assert.Contains("POST /race/ranked/ta_s1/race 200", game.Server.Log);
 				Assert.Contains("POST /race/ranked/ta_s1/race/r1 200", game.Server.Log);
+				// Skip shows the result at once: the first run is the player's best, so its time shows as the best time too.
+				game.Until(() => box.activeSelf && hud.transform.Find("Result/Skip").gameObject.activeInHierarchy);
+				hud.transform.Find("Result/Skip").GetComponent<Button>().onClick.Invoke();
+				string shown = string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000);
+				Assert.Equal(shown, hud.transform.Find("Result/TimeAttack/BestTime/Value").GetComponent<Text>().text);
 				PlayerLoop.RunSeconds(10f);
 				int[] laps = hud.transform.Find("Bottom/LapRecord").GetComponent<LapRecordBox>().GetLapTimes();
 				Assert.True(box.activeSelf);
-				Assert.Equal(string.Format("{0:00}:{1:00}.{2:000}", time / 60000, time / 1000 % 60, time % 1000), hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
+				Assert.Equal(shown, hud.transform.Find("Result/TimeAttack/Time/Value").GetComponent<Text>().text);
 				// Repeat: the box closes; the race starts again from the start line, the camera on the player's car, the lights
 				// counting down anew, and no box stands over it.
 				var cameras = RaceManager.Instance.GetComponentInChildren<RaceCameraConroller>();

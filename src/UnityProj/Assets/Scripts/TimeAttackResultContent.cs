@@ -138,7 +138,7 @@ public class TimeAttackResultContent : MonoBehaviour
             if (this.timeVal < this.bestTimeVal || this.bestTimeVal < 0)
             {
                 newRecordAnimation.SkipAnimation();
-                this.bestTime.Skip(Mathf.Min(this.bestTimeVal, this.timeVal));
+                this.bestTime.Skip(this.timeVal);
             }
             else
             {
