@@ -36,6 +36,7 @@ namespace UnityEngine
 	{
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public int[] triangles { get; set; } = new int[0];
+		public Rendering.IndexFormat indexFormat { get; set; }
 		// The box around the vertices, as RecalculateBounds last found it (or as set).
 		public Bounds bounds { get; set; }
 		public void RecalculateBounds()
@@ -322,4 +323,9 @@ namespace UnityEngine
 			return crc ^ 0xFFFFFFFFu;
 		}
 	}
+}
+
+namespace UnityEngine.Rendering
+{
+	public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
 }

@@ -19,6 +19,10 @@ public static class MeshSerializer
             int indexCount = reader.ReadInt32();
 
             Mesh mesh = new Mesh();
+            if (vertexCount > 65535)
+            {
+                mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+            }
             Vector3[] vertices = new Vector3[vertexCount];
             for (int i = 0; i < vertexCount; i++)
             {
