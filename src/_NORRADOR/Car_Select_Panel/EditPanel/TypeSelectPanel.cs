@@ -116,6 +116,7 @@ public class TypeSelectPanel : UIPanelView {
                 buttonAnims [i].CurrentStateIndex = 1;
             }
             typeSelecter.StartAllOptimizations();
+            if (_callback != null) { _callback(); }
         };
         base.PlayViewEnterAnimation(onComplete);
     }
@@ -130,7 +131,7 @@ public class TypeSelectPanel : UIPanelView {
             buttonsAnimController.LayeredAnimations[i, 1] = buttonAnims[MathGeneral.IndexLoop(buttonAnims.Count,
                                                                                               typeSelecter.ButtonContainer.CurrentClosestButtonIndex, -i)];
         }
-        if (hintBox.anims [0].CurrentStateIndex == 1) {
+        if (panelChangeAnimationController != null && hintBox.anims [0].CurrentStateIndex == 1) {
             panelChangeAnimationController.LayeredAnimations.AcceptLayerAddCell(0, hintBox.anims [0]);
         }
         if (panelChangeAnimationController != null && isWillPlayEnterPanelAnimation) {
