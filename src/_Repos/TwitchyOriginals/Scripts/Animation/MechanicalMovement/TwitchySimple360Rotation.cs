@@ -35,7 +35,7 @@ namespace Twitchy.Animation
             {
                 for (int i = 0; i < items.Count; i++)
                 {
-                    Vector3 targetRot = items[i].transform.localEulerAngles;
+                    Vector3 targetRot = Vector3.zero;
                     if (isXRot)
                     {
                         targetRot.x += speed * Time.deltaTime;
@@ -48,7 +48,7 @@ namespace Twitchy.Animation
                     {
                         targetRot.z += speed * Time.deltaTime;
                     }
-                    items[i].transform.localEulerAngles = targetRot;
+                    items[i].transform.Rotate(targetRot, Space.Self);
                 }
                 yield return null;
             }
