@@ -60,14 +60,14 @@ namespace Twitchy.UI
         #region ANIMATION
         private void HalfInterval()
         {
-            halfInterval = TweenBridge.move(gameObject
+            halfInterval = TweenBridge.move(animatedGO
                 , startPos, intervalTime / 2.0f);
 
             halfInterval.AddOnCompleteCallback(ReportNextAnimation);
         }
         private void BeginInterval()
         {
-            beginInterval = TweenBridge.move(gameObject
+            beginInterval = TweenBridge.move(animatedGO
                 , targetDelta + startPos, intervalTime / 2.0f);
 
             beginInterval.AddOnCompleteCallback(ReportNextAnimation);
@@ -122,6 +122,14 @@ namespace Twitchy.UI
         protected override void ReportState()
         {
             animationState = stateAry[CurrentStateIndex];
+            if (beginInterval != null) // one of the tween's callbacks will be called, so cancel it
+            {
+                beginInterval.cancel();
+            }
+            if (halfInterval != null)
+            {
+                halfInterval.cancel();
+            }
             if (animationState == TwitchyAnimation.AnimationStates.Animate)
             {
                 AnimationProcessIndex = 1;
