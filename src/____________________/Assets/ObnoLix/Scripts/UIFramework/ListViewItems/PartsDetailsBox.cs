@@ -219,6 +219,7 @@ public class PartsDetailsBox : MonoBehaviour
         else
         {
             slotCount = modSlots.Length;
+            SetButtonInteractable(MenuBtnIdx.Mod, true);
         }
         for (int i = 0; i < 3; i++)
         {
