@@ -116,6 +116,7 @@ public class TeamContentController : DLPContentController {
 
         teamSearchResult = new Dictionary<string, TeamManager.TeamInfo>();
         requestPlayerName = new Dictionary<string, string>();
+        joinRequestCell = new Dictionary<string, EventHistoryCell>();
         nextEventName = completeEvent;
         guildContent = (TeamContent)TargetContent;
         guildContent.SearchPanel.onSearchTeam += HandleOnSearchTeam;
@@ -533,6 +534,8 @@ public class TeamContentController : DLPContentController {
                 // Close Loading Popup;
                 PopupController.RemoveLoadingPopup();
             }
+        } else {
+            PopupController.RemoveLoadingPopup();
         }
 
     }
@@ -592,6 +595,10 @@ public class TeamContentController : DLPContentController {
             GameDataManager.SocialManager.SearchPlayerByFriendCode(args.PlayerId, (success, data) => {
 
                 TwitchyDebug.UpdateDictionary("SearchPlayerByFriendCode", data);
+                if (!success) {
+                    MainUIController.Instance.SetLoaderVisible(false);
+                    return;
+                }
 
                 data["friendCode"] = args.PlayerId;
                 GameDataManager.SocialManager.CheckFirendMode(data["friendCode"].ToString(), (mode) => {
