@@ -39,11 +39,13 @@ namespace Twitchy
 
         protected override IEnumerator Run(Delegate.VoidDelegate _callback)
         {
+            bool isCallbackReported = false;
             if (animStates[RequestedStateIndex] == AnimationStates.Animate ||
                 animStates[RequestedStateIndex] == AnimationStates.ReverseAnimate)
             {
                 currentStateIndex = requestedStateIndex;
                 Delegate.SafeCall(_callback);
+                isCallbackReported = true;
             }
 
             bool isThreadAnimReversed = isAnimReversed;
@@ -65,7 +67,8 @@ namespace Twitchy
                                 ReportCurrentFrame(1f);
                         }
 
-                        Delegate.SafeCall(_callback);
+                        if (!isCallbackReported)
+                            Delegate.SafeCall(_callback);
                         yield break;
                     }
 
@@ -92,7 +95,8 @@ namespace Twitchy
 
             currentStateIndex = requestedStateIndex;
             yield return null;
-            Delegate.SafeCall(_callback);
+            if (!isCallbackReported)
+                Delegate.SafeCall(_callback);
         }
 
         protected override void ReportRunAnimation(Delegate.VoidDelegate _callback, bool _isUseSmoothFPS)
