@@ -151,6 +151,11 @@ namespace Twitchy.UI
                     AnimationProcessIndex = 0;
                     break;
                 case AnimationStates.Animate:
+                    if (beginInterval != null) // one of the tween's callbacks will be called, so cancel it
+                        beginInterval.cancel();
+                    if (halfInterval != null)
+                        halfInterval.cancel();
+
                     switch (AnimationProcessIndex)
                     {
                         case 0:
@@ -209,6 +214,11 @@ namespace Twitchy.UI
                     AnimationProcessIndex = 0;
                     break;
                 case AnimationStates.Animate:
+                    if (beginInterval != null) // one of the tween's callbacks will be called, so cancel it
+                        beginInterval.cancel();
+                    if (halfInterval != null)
+                        halfInterval.cancel();
+
                     switch (AnimationProcessIndex)
                     {
                         case 0:
