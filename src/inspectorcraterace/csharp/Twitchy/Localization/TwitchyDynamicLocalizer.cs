@@ -151,10 +151,14 @@ namespace Twitchy.Localization {
 
 		public static void AutoLocalize(Text textDisplay, string keysAndSubstrings)
         {
+			if (instance != null) {
+				instance.textKeys[textDisplay] = keysAndSubstrings;
+			}
 			textDisplay.text = Get(keysAndSubstrings);
 		}
 
         public static void AutoLocalizeImage(Image imageDisplay, List<Sprite> sprites) {
+            instance.images[imageDisplay] = sprites;
             int localizeValue = Convert.ToInt32(Get(instance.imageLocalizeKey));
             if (sprites.Count > localizeValue) {
                 imageDisplay.sprite = sprites[localizeValue];
