@@ -171,7 +171,7 @@ public class TwitchyBezierSpline : MonoBehaviour
         int curveIndex = (_index + 1) / 3;
         BezierControlPointMode mode = controlPointsModes[curveIndex];
 
-        if (mode == BezierControlPointMode.Free || (IsLoop && (curveIndex == 0 || (curveIndex == controlPointsModes.Count - 1)))) {
+        if (mode == BezierControlPointMode.Free || (!IsLoop && (curveIndex == 0 || (curveIndex == controlPointsModes.Count - 1)))) {
             return;
         }
         int middleIndex = curveIndex * 3;
