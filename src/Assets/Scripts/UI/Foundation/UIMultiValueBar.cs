@@ -76,8 +76,14 @@ public class UIMultiValueBar : UIValueBar
         {
             float sizeY = backgroundImage.rectTransform.sizeDelta.y * val;
 
-            subValueImages[idx].rectTransform.sizeDelta =
-                backgroundImage.rectTransform.sizeDelta - (Vector2.up * sizeY);
+            if (visualType == VisualType.Size)
+            {
+                subValueImages[idx].rectTransform.sizeDelta = Vector2.up * sizeY;
+            }
+            else
+            {
+                subValueImages[idx].rectTransform.localPosition = (Vector2.up * sizeY) - (Vector2.up * subValueImages[idx].rectTransform.pivot.y * backgroundImage.rectTransform.sizeDelta.y);
+            }
         }
     }
 
