@@ -229,6 +229,8 @@ public class AvatarSelectPanel : UIPanelView {
 		//callback hack, animation completed don't need interactive
 		Action tempCallback = () => {
 			enableOrDisableSelectBtn(true);
+			if (_callback != null)
+				_callback();
 		};
 
 		base.PlayViewEnterAnimation(tempCallback);
