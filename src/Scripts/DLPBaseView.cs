@@ -25,5 +25,6 @@ public class DLPBaseView : UIPanelView
 
 	public override void PlayViewEnterAnimation(System.Action callback)
 	{
+		if (callback != null) callback();
 	}
 }
