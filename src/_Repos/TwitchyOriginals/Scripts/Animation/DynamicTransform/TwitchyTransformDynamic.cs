@@ -334,7 +334,7 @@ namespace Twitchy.Animation
             {
                 return;
             }
-            if(stateNum >= (defaultState + 1))
+            if(stateNum > (defaultState + 1))
             {
                 RequestedStateIndex = defaultState + 1;
             }            
