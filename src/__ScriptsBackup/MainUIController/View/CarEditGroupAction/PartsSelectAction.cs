@@ -32,7 +32,9 @@ public class PartsSelectAction : CarEditGroupAction
 	protected override void firstPageEntering()
 	{
 		partSelectPanel = (PartsSelectPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.PartSelect);
+		partSelectPanel.onTypeArrowClicked -= HandleOnClickTypeArrow;
 		partSelectPanel.onTypeArrowClicked += HandleOnClickTypeArrow;
+		partSelectPanel.onClickHints -= HandleOnClickHints;
 		partSelectPanel.onClickHints += HandleOnClickHints;
 		partSelectPanel.onPartModify = HandleOnModifyPart;
 		partSelectPanel.onPartEquip = HandleOnEquipPart;
