@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue #3: the start, the refusal of altered data, and the data rules the jobs rest on, on the shipped data.
+	// The start, the refusal of altered data, and the data rules the jobs rest on, on the shipped data.
 	public class BootTests : EngineTest
 	{
 		readonly GameRun game = new GameRun();
@@ -70,7 +70,7 @@ namespace Game.Tests
 			Assert.Equal("Title", MainUIController.Instance.UIFsm.ActiveStateName);
 		}
 
-		// Issue #21: every key that the shipped tables hand the localizer has a text in each language.
+		// Every key that the shipped tables hand the localizer has a text in each language.
 		[Fact]
 		public void TheKeysInTheShippedTablesHaveTextsInEachLanguage()
 		{

@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue #9: an activity event's race from the race menu's event list, for its event keys, and back; #12: the bonus ads after a race;
-	// #19: a bonus ad closed early, the bonus's mail, the race's start in the analytics.
+	// An activity event's race from the race menu's event list, for its event keys, and back; the bonus ads after a race;
+	// a bonus ad closed early, the bonus's mail, the race's start in the analytics.
 	public class EventTests : EngineTest
 	{
 		static MainUIController UI { get { return MainUIController.Instance; } }
@@ -122,7 +122,7 @@ namespace Game.Tests
 			game.Until(() => hud.transform.Find("Result/Story").gameObject.activeInHierarchy && hud.transform.Find("Result/Ok").gameObject.activeInHierarchy);
 		}
 
-		// #18: a car that carries a battery of its own races (the race's battery takes its place) to its result.
+		// A car that carries a battery of its own races (the race's battery takes its place) to its result.
 		[Fact]
 		public void ACarCarryingABatteryRacesToItsResult()
 		{
@@ -134,7 +134,7 @@ namespace Game.Tests
 			}
 		}
 
-		// #18: e1s2's track (tk_003) has a jump: the car whose rear stay brakes hardest (str_002) flies over it and lands, and
+		// e1s2's track (tk_003) has a jump: the car whose rear stay brakes hardest (str_002) flies over it and lands, and
 		// the race ends with its result. The cars play their corner and landing clips, the race prefab's.
 		[Fact]
 		public void TheJumpStageEndsWithItsResultAndItsCarsPlayTheTracksSounds()
@@ -187,7 +187,7 @@ namespace Game.Tests
 			}
 		}
 
-		// #12: the mode's bonus ad after a race, requested with the race's id as the race page enters. Ready, and with its
+		// The mode's bonus ad after a race, requested with the race's id as the race page enters. Ready, and with its
 		// placement's prompt on: offered, shown, rewarded, and its reward goes to the mail; not ready: no offer, no ad.
 		[Fact]
 		public void AfterARaceItsModesBonusAdIsOfferedOnlyWhenReadyAndItsRewardGoesToTheMail()
@@ -232,7 +232,7 @@ namespace Game.Tests
 			}
 		}
 
-		// #19: the bonus ad closed by the player before its end: no reward and no mail; the loader goes, and the player goes on
+		// The bonus ad closed by the player before its end: no reward and no mail; the loader goes, and the player goes on
 		// to the race menu as after no.
 		[Fact]
 		public void ABonusAdClosedBeforeItsEndGivesNoRewardAndLetsThePlayerGoOn()

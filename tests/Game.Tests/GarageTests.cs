@@ -1,4 +1,4 @@
-// Issue #7: the garage. The rules the jobs rest on (CarRoomController's part rules, CarSpecs' stats, ModelCar's
+// The garage. The rules the jobs rest on (CarRoomController's part rules, CarSpecs' stats, ModelCar's
 // linked parts and mount rules, CarManager's car building) on the shipped data; the inventory pages through the page
 // machine; and the garage's work through CustomizationAPIHandler and the server stand-in.
 using System;

@@ -1,4 +1,4 @@
-// Jobs of the Twitchy UI and animation kit (#4), through the kit's own code on the player loop.
+// Jobs of the Twitchy UI and animation kit, through the kit's own code on the player loop.
 using System.Collections.Generic;
 using ListScrollerCollections;
 using Newtonsoft.Json.Linq;

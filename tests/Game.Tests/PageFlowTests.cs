@@ -1,4 +1,4 @@
-// Issue #5: the UI root (MainUI) with its page machine, panels and popups.
+// The UI root (MainUI) with its page machine, panels and popups.
 using System.Collections.Generic;
 using System.Linq;
 using HutongGames.PlayMaker;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue #9 job 4 from the ready step: the PvP page's track info, confirm and loading, the race against another
+	// From the ready step: the PvP page's track info, confirm and loading, the race against another
 	// player's car, its result, the way back, and the leaderboards and badge rewards.
 	public class PvpTests : EngineTest
 	{
@@ -97,7 +97,7 @@ namespace Game.Tests
 			}
 		}
 
-		// #18: the register's races one after the other: each from the PvP page's ready through the track info to its result
+		// The register's races one after the other: each from the PvP page's ready through the track info to its result
 		// and back, the page naming the player.
 		[Fact]
 		public void TheRegistersRacesRunOneAfterTheOtherAndThePageNamesThePlayer()
@@ -134,7 +134,7 @@ namespace Game.Tests
 			}
 		}
 
-		// #18: a won race's result ends on the rank it reached and its badge (here the first place's, from none before).
+		// A won race's result ends on the rank it reached and its badge (here the first place's, from none before).
 		[Fact]
 		public void AWonRacesResultShowsTheRankItReached()
 		{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue #9: the race modes' rules (the race menu's group order, PvP badges and registers, the events' time left)
+	// The race modes' rules (the race menu's group order, PvP badges and registers, the events' time left)
 	// and the ranked races on the server.
 	public class RaceModeTests : EngineTest
 	{

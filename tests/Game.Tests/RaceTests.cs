@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue #8: the race's rules, on the shipped parts and race data.
+	// The race's rules, on the shipped parts and race data.
 	public class RaceTests : EngineTest
 	{
 		static string Data(string bundle, string file) { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "bundles", bundle, file)); }
@@ -155,7 +155,7 @@ namespace Game.Tests
 		}
 	
 
-		// #18: a car that stops (speed 0) after the lane's last event and before the goal keeps moving on it, every frame.
+		// A car that stops (speed 0) after the lane's last event and before the goal keeps moving on it, every frame.
 		[Fact]
 		public void ACarStoppedPastTheLanesLastEventStaysOnTheTrack()
 		{

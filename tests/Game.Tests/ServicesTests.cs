@@ -1,4 +1,4 @@
-// The SDK services (#12): the Aether SDK and its services, ads, analytics, notifications, options, audio, tutorial, debug.
+// The SDK services: the Aether SDK and its services, ads, analytics, notifications, options, audio, tutorial, debug.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue #10: the shop, draws, purchases, tickets, mail and daily bonus; and the rules they rest on.
+// The shop, draws, purchases, tickets, mail and daily bonus; and the rules they rest on.
 using System;
 using System.Collections.Generic;
 using System.Linq;

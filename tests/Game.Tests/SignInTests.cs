@@ -1,4 +1,4 @@
-// Issue #6: the title page, sign-in and sign-up, the new player, the pre-main loading and the main page, against the
+// The title page, sign-in and sign-up, the new player, the pre-main loading and the main page, against the
 // game server stand-in.
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Issue #11: friends, teams' REST side and rankings, from the booted game against the server stand-in.
+// Friends, teams' REST side and rankings, from the booted game against the server stand-in.
 // The game's player is "Me"; Bob and Carl are other players, who act on the server directly (their own clients).
 using System;
 using System.Collections.Generic;
@@ -437,7 +437,7 @@ namespace Game.Tests
 			RunTeamPage(() => Content.TeamChatPanel.gameObject.activeSelf && ContentText("Chat/Title") == name);
 		}
 
-		// Issue #21: the title plays the opening music, the menus the menu music and the team page its own.
+		// The title plays the opening music, the menus the menu music and the team page its own.
 		[Fact]
 		public void TheTitleTheMenusAndTheTeamPagePlayTheirMusic()
 		{
@@ -538,7 +538,7 @@ namespace Game.Tests
 			}
 		}
 
-		// #18: a team member's info, from the team info's member list, races them in a test race as the session's first race.
+		// A team member's info, from the team info's member list, races them in a test race as the session's first race.
 		[Fact]
 		public void ATeamMembersTestRaceRunsAsTheSessionsFirstRace()
 		{

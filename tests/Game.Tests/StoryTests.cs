@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Issue #9: the story mode from the race menu's map to a stage's race and back, and the race's car-select pages.
+	// The story mode from the race menu's map to a stage's race and back, and the race's car-select pages.
 	public class StoryTests : EngineTest
 	{
 		static MainUIController UI { get { return MainUIController.Instance; } }
