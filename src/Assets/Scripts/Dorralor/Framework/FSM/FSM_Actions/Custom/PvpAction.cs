@@ -19,8 +19,6 @@ public class PvpAction : PvpGroupAction
 
     private List<object> _leaderboardData;
 
-    private System.Action _rewardPageBack;
-
 	Dictionary<string, object> _currentInfoPopupData;    
 
 
@@ -159,9 +157,8 @@ public class PvpAction : PvpGroupAction
 		addPage(MainUIController.PageEnum.PvpReward, () =>
 		{
 			pvpRewardPopPanel = (PvpRewardPopPanel)MainUIController.Instance.GetPanelView(MainUIController.PanelViewID.PvpReward);
-			pvpRewardPopPanel.OnClickBackButton -= _rewardPageBack;
-			_rewardPageBack = PvpRewardPopPanelPageBack;
-			pvpRewardPopPanel.OnClickBackButton += _rewardPageBack;
+			pvpRewardPopPanel.OnClickBackButton -= PvpRewardPopPanelPageBack;
+			pvpRewardPopPanel.OnClickBackButton += PvpRewardPopPanelPageBack;
 
             addPage(MainUIController.PageEnum.Loader, null, () =>
             {
