@@ -273,6 +273,24 @@ namespace Game.Tests
 			Vector3 toCar = (car.transform.position + cameras.targetOffset - cam.position).normalized;
 			Assert.True(Vector3.Dot(cam.forward, toCar) > 0.99f);
 			Assert.Equal(60f, cameras.FieldOfView);
+
+			// On a lane of unequal segments (2 and 6 long in turn), a fast car goes on forward from one segment into the next.
+			Track uneven = StraightTrack();
+			for (int i = 0; i < uneven.lanesData.pointsPosition.Length; i++) uneven.lanesData.pointsPosition[i].z = i * 4f - i % 2 * 2;
+			var racer = new GameObject("racer").AddComponent<CarMovement>();
+			racer.Init(0, uneven, 0, 0.2f, 9.81f);
+			int segment = 0;
+			racer.AddTrackPointCallback((idx, e) => { });
+			racer.AddMoveCallback(p => segment = p);
+			racer.Speed = 40f;
+			racer.StartMove();
+			float z = 0f;
+			for (int i = 0; i < 60; i++)
+			{
+				racer.UpdateMove(0.02f);
+				Assert.True(segment == 0 || racer.transform.position.z >= z);
+				z = racer.transform.position.z;
+			}
 		}
 	
 

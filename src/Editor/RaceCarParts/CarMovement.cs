@@ -13,9 +13,9 @@ public class CarMovement : MoveOnTrack
         while (j < t)
         {
             dirt += sizes[currPt];
-            j = (s + dirt + sizes[currPt]) / mag;
             currPt++;
             currPt = (int)Mathf.Repeat(currPt, posPath.Length - 1);
+            j = (s + dirt + sizes[currPt]) / mag;
         }
 
         //add to total dist
