@@ -134,9 +134,8 @@ public class CarRoomController : TwitchySingleton<CarRoomController> {
     public void SelelctAllCarPart () {
         if (CustomModelCar != null) {
             this.customModelCar.SelectPart (PartsID.Body, PartsID.RRRoller);
+            this.customModelCar.HideEngine ();
         }
-
-        this.customModelCar.HideEngine ();
     }
 
     public void DeselectAllCarPart () {
